@@ -1,0 +1,21 @@
+namespace GARLEZO
+{
+    /// <summary>
+    /// 任务软件类型
+    /// </summary>
+    public enum RenderSoftType
+    {
+        /// <summary>
+        /// Max
+        /// </summary>
+        Max = 0,
+        /// <summary>
+        /// Maya
+        /// </summary>
+        Maya = 1,
+        /// <summary>
+        /// C4D
+        /// </summary>
+        C4D = 2
+    }
+}

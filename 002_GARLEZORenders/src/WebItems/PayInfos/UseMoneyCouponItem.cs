@@ -1,0 +1,27 @@
+namespace GARLEZO.Renders.WebItems.PayInfos
+{
+    using GARLEZO.Basic.Services.WebApis;
+
+    /// <summary>
+    /// Redeems a money coupon by id. It uses the same endpoint as the Profiles copy.
+    /// </summary>
+    public class UseMoneyCouponItem : ApiBasicItemSimple
+    {
+        public string Id
+        {
+            get
+            {
+                return this.GetParamter("id");
+            }
+            set
+            {
+                this.SetParamter("id", value);
+            }
+        }
+
+        public UseMoneyCouponItem()
+        {
+            this.Url = "api/v1/pay/coupon/my/trade";
+        }
+    }
+}

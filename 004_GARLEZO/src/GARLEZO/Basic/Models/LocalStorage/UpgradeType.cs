@@ -1,0 +1,11 @@
+namespace GARLEZO.Basic.Models.LocalStorage
+{
+    /// <summary>
+    /// Whether an upgrade targets the main program or a plugin.
+    /// </summary>
+    public enum UpgradeType
+    {
+        MainApp,
+        Plugin
+    }
+}

@@ -1,0 +1,15 @@
+namespace GARLEZO.Basic.Models.ShowMsg
+{
+    /// <summary>
+    /// 内容框模式
+    /// </summary>
+    public enum BoxCategory
+    {
+        /// <summary>
+        /// How message box content is read: plain text, HTML or a URL.
+        /// </summary>
+        Text,
+        Html,
+        Url
+    }
+}

@@ -1,0 +1,58 @@
+namespace GARLEZO.Basic.Services.Languages
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Windows.Markup;
+
+    public class LanguageExtension : MarkupExtension
+    {
+
+        public string LanguageKey { get; set; }
+
+        public LanguageExtension(string key)
+        {
+            LanguageKey = key;
+        }
+
+        /// <summary>
+        /// Resolved once when the layout loads; later language changes do not update it.
+        /// </summary>
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            return LanguageS.GetConstText(LanguageKey);
+        }
+    }
+
+    public class LanguageFormatExtension : MarkupExtension
+    {
+        public string StringFormat { get; set; }
+        public string LangKey0 { get; set; }
+        public string LangKey1 { get; set; }
+        public string LangKey2 { get; set; }
+        public string LangKey3 { get; set; }
+        public string LangKey4 { get; set; }
+        public string LangKey5 { get; set; }
+        public string LangKey6 { get; set; }
+        public string LangKey7 { get; set; }
+
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            // The keys are inserted as given, not looked up; unused slots format as empty text.
+            return string.Format(StringFormat,LangKey0,LangKey1,LangKey2,LangKey3, LangKey4, LangKey5, LangKey6, LangKey7);
+        }
+    }
+
+    public static class LanguageS
+    {
+        internal static Dictionary<string, string> ConstTextMap;
+
+        public static string GetConstText(string key)
+        {
+            if (ConstTextMap != null && ConstTextMap.ContainsKey(key))
+                return ConstTextMap[key];
+            // Falls back to the key itself when there is no table or no entry, so missing
+            // translations show the key.
+            return key;
+        }
+    }
+}

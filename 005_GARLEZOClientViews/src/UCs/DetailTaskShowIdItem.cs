@@ -1,0 +1,29 @@
+using GARLEZO.Basic.Services.Shell;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace GARLEZO.Client.Views.UCs
+{
+    /// <summary>
+    /// Row with a "复制编号" button sharing the content's grid cell.
+    /// </summary>
+    public class DetailTaskShowIdItem : DetailItem
+    {
+        public string OwnerName { get; set; }
+        protected override void LayoutContentToGrid(Grid grid, int column, int row, int columnSpan)
+        {
+            base.LayoutContentToGrid(grid, column, row, columnSpan);
+            Button vipec = new Button() { Content = "复制编号", HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Center, Style = Application.Current.FindResource("BtnDefault2") as Style };
+            vipec.Click += Copy_Click;
+            grid.Children.Add(vipec);
+            Grid.SetColumn(vipec, column);
+            Grid.SetRow(vipec, row);
+        }
+
+        private void Copy_Click(object sender, RoutedEventArgs e)
+        {
+            // The copied text is the "任务号：" prefix followed by Content, not Content alone.
+            GARLEZO.Basic.Services.Shell.Clipboard.Copy("任务号：" + Content);
+        }
+    }
+}
