@@ -36,7 +36,8 @@ namespace GARLEZO.Pictures.Uninstall
     /// </summary>
     public partial class MainWindow : Window
     {
-        private const string Host = "picture-service.example";
+        // The service's host[:port]: the setting GARLEZO_API_HOST (an address such as http://127.0.0.1:5080/), else the stand-in on this machine.
+        private static readonly string Host = new Uri(Environment.GetEnvironmentVariable("GARLEZO_API_HOST") ?? "http://127.0.0.1:5080/").Authority;
 
         private DateTime CurrentTime;
         private long userid;

@@ -151,11 +151,16 @@ namespace Conditions.Model.Shared
                 leftDouble = lleft;
             }
 
-            // A numeric left side accepts a long or a numeric string on the right; a double on the
-            // right, as produced by "num:" constants, falls through and the check fails.
+            // A numeric left side accepts a long, a double (a "num:" constant) or a numeric string
+            // on the right.
             if (leftDouble != null && valueright is long lright)
             {
                 return numthan(leftDouble.Value, lright);
+            }
+
+            if (leftDouble != null && valueright is double dright)
+            {
+                return numthan(leftDouble.Value, dright);
             }
 
             if (leftDouble != null && valueright is string strright && double.TryParse(strright, out var strd))

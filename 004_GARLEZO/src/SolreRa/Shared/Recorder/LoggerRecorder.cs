@@ -27,11 +27,11 @@ namespace SolreRa.Shared.Recorder
         /// stack flag and output for later callers.
         /// </summary>
         static ConcurrentDictionary<string, IRecorder> keyValuePairs = new ConcurrentDictionary<string, IRecorder>();
-        public static IRecorder GetRecorder(bool isStack = true, [CallerMemberName] string cate = null, string fname = null)
+        public static IRecorder GetRecorder(bool isStack = true, [CallerMemberName] string cate = null, string fname = null, bool syncWhenNearCrash = true)
         {
             // The category defaults to the caller's member name; a null cate throws in
             // ConcurrentDictionary, so callers must not pass null explicitly.
-            return keyValuePairs.GetOrAdd(cate, (c) => NewRecorder(isStack, cate, fname));
+            return keyValuePairs.GetOrAdd(cate, (c) => NewRecorder(isStack, cate, fname, syncWhenNearCrash));
         }
 
         /// <summary>
@@ -50,20 +50,26 @@ namespace SolreRa.Shared.Recorder
             // affect recorders already cached.
             if (SolreRaConst.LogTest)
             {
-                return keyValuePairs.GetOrAdd(cate, (c) => NewRecorder(isStack, cate, null));
+                return keyValuePairs.GetOrAdd(cate, (c) => NewRecorder(isStack, cate, null, true));
             }
             else
             {
                 return keyValuePairs.GetOrAdd(cate, (c) => new NotoutputRecorder());
             }
         }
-        static IRecorder NewRecorder(bool stack, string cate, string fname)
+        static IRecorder NewRecorder(bool stack, string cate, string fname, bool syncWhenNearCrash)
         {
             // Without a file name the shared default outputer is used; with one, the recorder gets
             // its own outputer configured for that file.
-            return fname == null ?
+            LoggerRecorder recorder = fname == null ?
                 new LoggerRecorder(stack, cate) { Outputer = LoggerOutputer.GetDefault() }
                 : new LoggerRecorder(stack, cate) { Outputer = new LoggerOutputer() { CurrentLogConfig = new LogConfigModel(fname, null) } };
+            // Stacked entries of this recorder are written before the process ends on a crash.
+            if (syncWhenNearCrash)
+            {
+                recorder.Outputer.FlushWhenNearCrash();
+            }
+            return recorder;
         }
 
         /// <summary>

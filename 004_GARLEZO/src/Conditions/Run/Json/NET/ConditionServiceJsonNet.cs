@@ -30,7 +30,7 @@ namespace Conditions.Run.Json.NET
                     {
                         // Matches array elements by JSON value equality, so the string "1" does
                         // not match the number 1.
-                        return jarray.Contains(new JValue(vright));
+                        return jarray.Any(m => JToken.DeepEquals(m, new JValue(vright)));
 
                     }
 
@@ -56,6 +56,11 @@ namespace Conditions.Run.Json.NET
                 else if (valueright is JArray jarraay)
                 {
                     return jarraay.ToObject<List<T>>();
+                }
+                else if (valueright is List<T> list)
+                {
+                    // An "arrn:" or "arrt:" constant, already read as a list.
+                    return list;
                 }
             }
 

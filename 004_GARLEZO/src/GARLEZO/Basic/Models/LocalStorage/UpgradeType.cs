@@ -6,6 +6,10 @@ namespace GARLEZO.Basic.Models.LocalStorage
     public enum UpgradeType
     {
         MainApp,
-        Plugin
+        Plugin,
+        /// <summary>
+        /// The same as Plugin.
+        /// </summary>
+        Right = Plugin
     }
 }

@@ -20,6 +20,14 @@ namespace GARLEZO.Basic.Models.ShowMsg
         /// <summary>
         /// 灰色边
         /// </summary>
-        GrayBorder = 3
+        GrayBorder = 3,
+        /// <summary>
+        /// 警示按钮
+        /// </summary>
+        Danger = 4,
+        Normal = Default,
+        Highlight = ThemeStyle,
+        Blue = ThemeStyle,
+        Cancel = GrayBorder
     }
 }

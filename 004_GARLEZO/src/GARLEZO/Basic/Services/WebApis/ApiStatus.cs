@@ -16,7 +16,11 @@ namespace GARLEZO.Basic.Services.WebApis
         /// <summary>
         /// 两者状态都有
         /// </summary>
-        Both
+        Both,
+        /// <summary>
+        /// The same as AllSuccess.
+        /// </summary>
+        Complated = AllSuccess
     }
 
     /// <summary>

@@ -1,3 +1,5 @@
+using System.Runtime.Serialization;
+
 namespace GARLEZO.Basic.Services.WebApis
 {
     public enum OrderType
@@ -6,6 +8,14 @@ namespace GARLEZO.Basic.Services.WebApis
         /// Lower case names, so they serialize directly as sort order text.
         /// </summary>
         desc,
-        asc
+        asc,
+        [EnumMember(Value = "asc")]
+        ASC = asc,
+        [EnumMember(Value = "asc")]
+        Asc = asc,
+        [EnumMember(Value = "desc")]
+        Desc = desc,
+        [EnumMember(Value = "desc")]
+        Descendant = desc
     }
 }

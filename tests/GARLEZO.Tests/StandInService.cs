@@ -1,0 +1,90 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace GARLEZO.Tests
+{
+    /// <summary>
+    /// Runs stubs/RenderService on a free 127.0.0.1 port for the tests of a class, and points the
+    /// clients' default host at it.
+    /// </summary>
+    public sealed class StandInService : IDisposable
+    {
+        private readonly Process process;
+
+        public string Host { get; }
+
+        public StandInService()
+        {
+            var dir = Path.GetDirectoryName(typeof(StandInService).Assembly.Location);
+            while (!File.Exists(Path.Combine(dir, "GARLEZO.sln")))
+            {
+                dir = Path.GetDirectoryName(dir);
+            }
+            var dll = Path.Combine(dir, "stubs", "RenderService", "bin", "Debug", "net10.0", "RenderService.dll");
+            Host = "http://127.0.0.1:" + FreePort() + "/";
+            process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {Host.TrimEnd('/')}")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            process.OutputDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            var until = DateTime.Now.AddSeconds(60);
+            while (true)
+            {
+                try
+                {
+                    using (var client = new TcpClient("127.0.0.1", new Uri(Host).Port))
+                    {
+                        break;
+                    }
+                }
+                catch (SocketException) when (DateTime.Now < until && !process.HasExited)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+            Environment.SetEnvironmentVariable(Basic.Services.WebApis.ApiBasic.HostSettingName, Host);
+        }
+
+        /// <summary>
+        /// Sends setup data to one of the stand-in's /stub/ routes.
+        /// </summary>
+        public string Post(string path, string json)
+        {
+            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                return client.UploadString(Host + path.TrimStart('/'), json);
+            }
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                process.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+            }
+        }
+    }
+}
