@@ -421,11 +421,15 @@ namespace GARLEZO.Basic.Services.WebApis
         }
 
         /// <summary>
-        /// Aborts a request that runs past its timeout as a whole, sending and reading included.
+        /// Aborts a request whose reply, read to its end, takes longer than its timeout.
         /// </summary>
         private IDisposable StartAbortTimer(HttpWebRequest request)
         {
-            var timer = new System.Timers.Timer(Math.Max(1, request.Timeout)) { AutoReset = false };
+            if (request.Timeout <= 0)
+            {
+                return null;
+            }
+            var timer = new System.Timers.Timer(request.Timeout) { AutoReset = false };
             timer.Elapsed += (s, e) => request.Abort();
             timer.Start();
             return timer;
