@@ -3,7 +3,7 @@ using System.Text.Json.Nodes;
 
 namespace RenderService
 {
-    public class Store
+    public partial class Store
     {
         private readonly object sync = new object();
         private readonly List<JsonObject> versions = new List<JsonObject>();

@@ -114,6 +114,24 @@ namespace System
             });
         }
 
+        /// <summary>
+        /// The message followed by one raw body of the arguments, as LogFast.
+        /// </summary>
+        public static void Log(this IRecorder recorder, string msg, LoggerArgs args, [CallerMemberName] string? memName = null, [CallerLineNumber] int lineNo = -1, [CallerFilePath] string? path = null)
+        {
+            LogFast(recorder, msg, args, memName, lineNo, path);
+        }
+
+        /// <summary>
+        /// The message followed by the given bodies.
+        /// </summary>
+        public static void Log(this IRecorder recorder, string msg, params LogBodyModel[] bodies)
+        {
+            var list = new List<LogBodyModel>() { new LogBodyModel(msg) };
+            list.AddRange(bodies);
+            recorder.Log(new LogRecordModel() { BodyList = list });
+        }
+
         public static void LogFast(this IRecorder recorder, string msg, LoggerArgs raws, [CallerMemberName] string? memName = null, [CallerLineNumber] int lineNo = -1, [CallerFilePath] string? path = null)
         {
             // A missing or empty argument list falls back to a single-body Log, passing the
@@ -180,6 +198,11 @@ namespace System
                 }
             });
         }
+        public static void LogModelListV(this IRecorder recorder, params LogBodyModel[] logs)
+        {
+            LogModelListV(recorder, new List<LogBodyModel>(logs));
+        }
+
         public static void LogModelListV(this IRecorder recorder, List<LogBodyModel> logs)
         {
             recorder.Log(new LogRecordModel()

@@ -625,6 +625,8 @@ namespace GARLEZO.Renders.WebItems.Tasks
 
 
 
+    // An older copy of UploadTask (UploadTask.cs holds the one that is built); left out of the build.
+#if OLD_UPLOADTASK_COPY
     public class UploadTask : TransferItemBase
     {
         private const string TaskGroupText = "TaskGroup";
@@ -834,4 +836,5 @@ namespace GARLEZO.Renders.WebItems.Tasks
             }.Start();
         }
     }
+#endif
 }

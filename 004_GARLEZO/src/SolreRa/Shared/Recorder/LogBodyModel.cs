@@ -28,9 +28,9 @@ namespace SolreRa.Shared.Recorder
         /// <summary>
         /// Raw marks a body whose text is given as is rather than as a format with arguments.
         /// </summary>
-        public LogBodyModel(bool raw, string content, params object[] args) : this(content, args)
+        public LogBodyModel(bool isBodySift, string content, params object[] args) : this(content, args)
         {
-            Raw = raw;
+            Raw = isBodySift;
         }
     }
 }
