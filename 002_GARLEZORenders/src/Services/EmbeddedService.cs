@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using GARLEZO.Basic.Services.Extends;
-using GARLEZO.Basic.Services.Networks;
 using System;
 using System.Collections.Generic;
 

@@ -23,6 +23,7 @@ namespace GARLEZO.Renders.Models.Optionals
         /// <summary>
         /// 所有任务完成后自动关机
         /// </summary>
-        All = 3
+        All = 3,
+        Nothing = No
     }
 }

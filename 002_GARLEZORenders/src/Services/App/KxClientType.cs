@@ -11,6 +11,7 @@ namespace GARLEZO.Renders.Services.App
         AllHidden = 0,
         Video = 1,
         Pictures = 2,
-        All = 3
+        All = 3,
+        None = AllHidden
     }
 }

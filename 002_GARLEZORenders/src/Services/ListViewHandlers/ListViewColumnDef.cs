@@ -385,7 +385,7 @@ namespace GARLEZO.Renders.Services.ListViewHandlers
             }
             catch (Exception ex)
             {
-                MsgBoxEx.ShowMsg(text: ex.ToString());
+                MsgBoxEx.ShowMsg(null, ex.ToString());
             }
         }
 

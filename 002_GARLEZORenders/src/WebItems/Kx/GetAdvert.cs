@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using GARLEZO.Basic.Services.WebApis;
 using Microsoft.Win32;
 using GARLEZO.Basic.Services.WebSockets;
-using GARLEZO.Renders.Conditions.Model.Shared;
+using Conditions.Model.Shared;
 
 namespace GARLEZO.Renders.WebItems.Kx
 {

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 
 using GARLEZO.Basic.Services.WebApis;
-using GARLEZO.Renders.Conditions.Model.Impl;
-using GARLEZO.Renders.Conditions.Model.Shared.Condition;
 using Microsoft.Win32;
 using GARLEZO.Basic.Services.WebSockets;
 using Newtonsoft.Json;
-using GARLEZO.Renders.Conditions.Model.Shared;
-using GARLEZO.Renders.Conditions.Model.Shared.Operator;
+using Conditions.Model.Shared;
 
 namespace GARLEZO.Renders.WebItems.Kx
 {

@@ -16,6 +16,10 @@ namespace GARLEZO.Renders.WebItems.Kx
         /// <summary>
         /// 消费记录界面右侧广告位置
         /// </summary>
-        PayInfoRightPart
+        PayInfoRightPart,
+        // Names the screens use for the places above.
+        AppShow = MainWndBottomLine,
+        LoginFirstTimeShow = FirstAdvertWnd,
+        充值展示 = PayInfoRightPart
     }
 }

@@ -1,4 +1,3 @@
-using GARLEZO.Basic.Services.Renders;
 using GARLEZO.Basic.Services.WebApis;
 
 namespace GARLEZO.Renders.WebItems.Profiles

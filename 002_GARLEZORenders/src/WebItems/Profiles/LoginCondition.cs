@@ -1,14 +1,14 @@
 namespace GARLEZO.Renders.WebItems.Profiles
 {
     /// <summary>
-    /// Explicit codes 0 to 3, with Success as 0.
+    /// Explicit codes 0 to 3, with Pass as 0.
     /// </summary>
     public enum LoginCondition
     {
         /// <summary>
         /// 成功
         /// </summary>
-        Success = 0,
+        Pass = 0,
         /// <summary>
         /// 账号已经过期
         /// </summary>

@@ -33,5 +33,31 @@ namespace GARLEZO.Renders.WebItems.Profiles
         /// 挂靠的，区域代理商
         /// </summary>
         Agency,
+        Vip,
+        vip2,
+        Partner_SendP,
+        VoucherUser,
+        优速渲染专享,
+        DL_Big2,
+        DL_Big3,
+        DL_Big4,
+        Pds,
+        NonUploadBandwidth,
+        D9_Video,
+        // Names the screens use for the types above.
+        User = Normal,
+        Primary = Normal,
+        Member = Normal,
+        Corp = CompanyMain,
+        Corporation = CompanyMain,
+        Company = CompanyMain,
+        Sub = CompanySub,
+        SubUser = CompanySub,
+        Subuser = CompanySub,
+        Partner = AgentMain,
+        Agent_Lvl1 = AgentMain,
+        Channel = Agency,
+        VIP = Vip,
+        vip = Vip,
     }
 }

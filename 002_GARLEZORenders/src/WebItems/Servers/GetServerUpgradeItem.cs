@@ -8,7 +8,6 @@ using GARLEZO.Renders.Models.ServerUpgrade;
 using GARLEZO.Basic.Services;
 using System.Threading;
 using GARLEZO.Basic.Services.Extends;
-using GARLEZO.Basic.Extends;
 
 namespace GARLEZO.Renders.WebItems.Servers
 {

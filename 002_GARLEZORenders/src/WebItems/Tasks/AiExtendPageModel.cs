@@ -1,5 +1,3 @@
-using GARLEZO.Basic.Models.Commons;
-using GARLEZO.Basic.Models.WebApis;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Renders.Models.BigDatas.Commons;
 using GARLEZO.Renders.Models.BigDatas.Projects;

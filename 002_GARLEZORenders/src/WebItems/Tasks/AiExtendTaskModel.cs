@@ -1,6 +1,4 @@
-using GARLEZO.Basic.Models.Commons;
 using GARLEZO.Basic.Services.Extends;
-using GARLEZO.Basic.Services.Values;
 using GARLEZO.Renders.Models.BigDatas.Projects;
 using GARLEZO.Renders.Models.Commons;
 using Newtonsoft.Json;

@@ -1,4 +1,3 @@
-using GARLEZO.Basic.Models.Collections;
 using GARLEZO.Renders.Models.Networks;
 using System.Collections.Generic;
 

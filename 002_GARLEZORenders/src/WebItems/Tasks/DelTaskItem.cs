@@ -1,5 +1,4 @@
 using GARLEZO.Basic.Services.WebApis;
-using GARLEZO.Basic.Models.WebApis;
 
 namespace GARLEZO.Renders.WebItems.Tasks
 {

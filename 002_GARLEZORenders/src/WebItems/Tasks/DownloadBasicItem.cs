@@ -5,7 +5,6 @@ using GARLEZO.Basic.Models.Exceptions;
 using GARLEZO.Basic.Models.LocalStorage;
 using GARLEZO.Basic.Models.ShowMsg;
 using GARLEZO.Basic.Services.App;
-using GARLEZO.Basic.Services.DataCaches;
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Services.Languages;
 using GARLEZO.Basic.Services.WebApis;

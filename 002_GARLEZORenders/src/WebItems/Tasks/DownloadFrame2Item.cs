@@ -1,8 +1,6 @@
 using GARLEZO.Basic;
 using GARLEZO.Basic.Models.Exceptions;
-using GARLEZO.Basic.Models.Extends;
 using GARLEZO.Basic.Services;
-using GARLEZO.Basic.Services.Encodes;
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Services.Third;
 using GARLEZO.Basic.Services.WebApis;

@@ -7,7 +7,6 @@ using System.Net;
 using System.Threading;
 using GARLEZO.Basic;
 using GARLEZO.Basic.Models.Exceptions;
-using GARLEZO.Basic.Models.Extends;
 using GARLEZO.Basic.Services;
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Services.Third;

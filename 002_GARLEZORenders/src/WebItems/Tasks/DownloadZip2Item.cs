@@ -7,6 +7,7 @@ using GARLEZO.Renders.Services.Tasks;
 using GARLEZO.Renders.Services.Tasks.Changed;
 using GARLEZO.Renders.WebItems.Tasks.Urls.Interfaces;
 using Newtonsoft.Json;
+using SolreRa.Shared.Recorder;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,8 +1,6 @@
-using GARLEZO.Basic.Models.WebApis;
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Renders.Models.BigDatas.Requests;
-using GARLEZO.Basic.Models.Commons;
 using Newtonsoft.Json;
 
 namespace GARLEZO.Renders.WebItems.Tasks

@@ -1,10 +1,8 @@
 using GARLEZO.Basic.Services.WebApis;
-using GARLEZO.Basic.Models.WebApis;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Renders.Models.Products;
-using GARLEZO.Basic.Models.Values;
 using GARLEZO.Renders.Models.Networks;
 
 namespace GARLEZO.Renders.WebItems.Tasks

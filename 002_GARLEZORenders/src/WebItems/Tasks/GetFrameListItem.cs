@@ -1,4 +1,3 @@
-using GARLEZO.Basic.Models.WebApis;
 using GARLEZO.Basic.Services.WebApis;
 using Newtonsoft.Json;
 

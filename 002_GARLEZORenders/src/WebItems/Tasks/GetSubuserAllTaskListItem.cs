@@ -1,6 +1,5 @@
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Services.WebApis;
-using GARLEZO.Basic.Services.WebApis.Tools;
 using System;
 
 namespace GARLEZO.Renders.WebItems.Tasks

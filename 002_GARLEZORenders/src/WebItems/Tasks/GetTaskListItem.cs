@@ -1,7 +1,6 @@
 using SolreRa.Shared.Recorder;
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Services.WebApis;
-using GARLEZO.Basic.Services.WebApis.Tools;
 using System;
 using System.Linq;
 

@@ -1,4 +1,3 @@
-using GARLEZO.Basic.Enums;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Renders.Models.Commons;
 using System.Collections.Generic;

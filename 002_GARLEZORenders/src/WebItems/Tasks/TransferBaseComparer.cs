@@ -12,7 +12,6 @@ using GARLEZO.Renders;
 using GARLEZO.Renders.Models.Tasks;
 using GARLEZO.Renders.Services.RemoteCall;
 using SolreRa;
-using SolreRa.Extends;
 using Newtonsoft.Json;
 using GARLEZO.Renders.WebItems.Accounts;
 using GARLEZO.Basic.Services.App;
@@ -269,7 +268,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                         }
                         catch (System.Exception moveex)
                         {
-                            Recorder.Error("move:", moveex.ToString());
+                            Logger.Error("move:", moveex.ToString());
                         }
                     }
                     System.IO.File.Move(Filename + ".dl", Filename);
@@ -277,7 +276,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 }
                 catch (System.Exception ex)
                 {
-                    Recorder.Error("m2", ex.ToString());
+                    Logger.Error("m2", ex.ToString());
                     continue;
                 }
             }
@@ -371,10 +370,10 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 if (this.LoginIndex != ApiBasic.S_LoginIndex)
                 {
                     int c = TransferItemBase.DoClearItem(LoginIndex);
-                    this.Recorder.Info("remove transfers", c,string.Join(",",TaskIdList));
+                    Logger.Info("remove transfers", c,string.Join(",",TaskIdList));
                 }
                 else
-                    this.Recorder.Info("remove transfers long.MinValue", string.Join(",", TaskIdList));
+                    Logger.Info("remove transfers long.MinValue", string.Join(",", TaskIdList));
             }
             else if (money < 0)
             {

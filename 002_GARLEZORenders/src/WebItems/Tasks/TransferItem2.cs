@@ -66,7 +66,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
             // 250 ms gives 2000000. A zero interval divides by zero and yields infinity or NaN,
             // not an exception.
             Speed = (OffsetPosition - LastPosition) / ts.TotalMilliseconds * 1000.0;
-            this.Logger.Info("last process change:", BlockIndex, ts, OffsetPosition - LastPosition, Speed.ToShowSizeText());
+            SolreRa.Shared.Recorder.Logger.Info.LogFastV("last process change:", BlockIndex, ts, OffsetPosition - LastPosition, Speed.ToShowSizeText());
             // Resetting the time and position here makes each call measure only the span since the
             // one before.
             LastProcessChangeTime = DateTime.Now;

@@ -828,7 +828,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			ErrorMsg = errorMsg;
 			Status = TransferStatus.Errored;
 			IRecorderHasCallerEx.LogRaw(Logger.Error, GetType().Name + " Error:" + Filename + "\nmsg:" + errorMsg + "\nfilesize:" + FileSize + "\ntaskid(old):" + string.Join(";", oldtasklist) + "taskid:" + string.Join(";", TaskIdList));
-			MsgBoxEx.ShowNotify(this, title, TaskShow + "\n" + ErrorMsg, BoxCategory.OkOrCancel, null, shortShowSecond: 0, delay: -1L, type);
+			MsgBoxEx.ShowNotify(this, title, TaskShow + "\n" + ErrorMsg, BoxCategory.OkOrCancel, null, 0, delay: -1L, type);
 		}
 
 		/// <summary>

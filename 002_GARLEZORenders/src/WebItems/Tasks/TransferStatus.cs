@@ -56,6 +56,15 @@ namespace GARLEZO.Renders.WebItems.Tasks
         /// <summary>
         /// 重新开始传输
         /// </summary>
-        ReTransferring
+        ReTransferring,
+        // Names the screens use for the states above.
+        Wait = Waiting,
+        Run = Transfering,
+        Error = Errored,
+        Failed = Errored,
+        Complated = Completed,
+        Success = Completed,
+        Pasuing = Pausing,
+        Pause = Paused
     }
 }

@@ -1,4 +1,3 @@
-using GARLEZO.Basic.Models.Color;
 using GARLEZO.Basic.Services.WebApis;
 using SolreRa.Shared.Recorder;
 using GARLEZO.Renders.WebItems.Profiles;
@@ -13,7 +12,6 @@ using GARLEZO.Basic;
 using System.Windows;
 using System.CodeDom.Compiler;
 using System.Linq;
-using GARLEZO.Basic.Services.WebApis.Busniess.Tasks;
 using GARLEZO.Basic.Services.Languages;
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Renders.Services.Extends;
@@ -21,11 +19,7 @@ using System.Windows.Controls;
 using GARLEZO.Basic.Services.Third;
 using GARLEZO.Basic.Services;
 using GARLEZO.Basic.Models.ShowMsg;
-using GARLEZO.Basic.Services.WebApis.Busniess.Folders;
 using GARLEZO.Renders.Services.App;
-using SolreRa.Shared.Recorder.Data;
-using IRecorderLog = SolreRa.Shared.Recorder.ILogExEx;
-using GARLEZO.Basic.ThirdExtend;
 using System.Net.Http;
 using System.Diagnostics;
 

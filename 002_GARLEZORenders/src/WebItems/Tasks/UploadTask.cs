@@ -77,7 +77,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
             // blocks. The final argument is true here and false in DownloadZip.
             AddTimeSpanToList(ref UsedTimeSpanList, sender, ref CurrentBlockSize, this.DataCenter.GetValueOrDefault(), true);
 
-            var blockInterval = this.GetUploadAwaitItem.GetBlockInterval();
+            var blockInterval = GetUploadAwaitItem.GetBlockInterval();
             if (blockInterval > 0)
             {
                 // Blocks the thread that raised this event for the interval before the next item

@@ -1,11 +1,7 @@
 using SolreRa.Shared.Recorder;
 using GARLEZO.Basic.Models.Exceptions;
-using GARLEZO.Basic.Protocols;
-using GARLEZO.Basic.Protocols.Apis;
-using GARLEZO.Basic.Services.Apis.Renders;
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Services.Third;
-using GARLEZO.Basic.Services.Utils;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Renders;
 using GARLEZO.Renders.Models.Configs;
@@ -418,7 +414,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
         /// </summary>
         internal void InitHash()
         {
-            if (IsUploadBuildHash)
+            if (TransferItemBase.IsUploadBuildHash)
             {
                 byte[] buffer = new byte[2 * 1024 * 1024];
                 int num = 0;

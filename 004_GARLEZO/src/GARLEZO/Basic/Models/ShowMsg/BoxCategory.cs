@@ -10,6 +10,18 @@ namespace GARLEZO.Basic.Models.ShowMsg
         /// </summary>
         Text,
         Html,
-        Url
+        Url,
+        /// <summary>
+        /// A warning.
+        /// </summary>
+        Warning,
+        /// <summary>
+        /// Text asking the user to confirm or cancel.
+        /// </summary>
+        OkOrCancel,
+        /// <summary>
+        /// The same as Text.
+        /// </summary>
+        default_config = Text
     }
 }

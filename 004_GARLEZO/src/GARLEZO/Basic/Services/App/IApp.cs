@@ -42,7 +42,11 @@ namespace GARLEZO.Basic.Services.App
         /// <summary>
         /// Local system's RAS driver not installed.
         /// </summary>
-        RasInstall = 0x00000010
+        RasInstall = 0x00000010,
+        /// <summary>
+        /// Local system only has link-local addresses, so no route to the Internet.
+        /// </summary>
+        LinkLocalOnly = 0x00000040
     }
 
     /// <summary>

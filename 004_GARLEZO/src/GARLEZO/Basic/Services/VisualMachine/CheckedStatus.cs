@@ -7,6 +7,7 @@ namespace GARLEZO.Basic.Services.VisualMachine
     {
         NoVm = 0,
         HasVmTools = 1,
-        HasSystemInfoVM = 2
+        HasSystemInfoVM = 2,
+        NonVM = NoVm
     }
 }
