@@ -9,6 +9,7 @@ using RenderService;
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.ClearProviders();
 var app = builder.Build();
+app.UseWebSockets();
 var store = new Store();
 
 // The version list of a client or plugin type, newest first: type, [apptype], [count], [level].
@@ -40,4 +41,11 @@ app.MapPost("/api/v1/aaa/uninstall/info", async (HttpRequest req) =>
     return Reply.Ok(null);
 });
 
+app.MapWebSocketRoutes(store);
+app.MapAccountRoutes(store);
+app.MapMailRoutes(store);
+app.MapSubuserRoutes(store);
+app.MapStaticRoutes(store);
+app.MapMoneyRoutes(store);
+app.MapTaskRoutes(store);
 app.Run();

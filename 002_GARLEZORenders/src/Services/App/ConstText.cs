@@ -76,7 +76,10 @@ namespace GARLEZO.Renders.Services.App
             {
                 if (Host == null)
                 {
-                    Host = Extends.IRenderAppEx.GetApp(Application.Current).IsSandBox ? KxSandbox + ".content.example" : KxHost;
+                    // The setting GARLEZO_API_HOST (an address such as http://127.0.0.1:5080/) names the service; without it, the stand-in on this machine.
+                    var service = new System.Uri(System.Environment.GetEnvironmentVariable(ApiBasic.HostSettingName) ?? "http://127.0.0.1:5080/");
+                    UseSSL = service.Scheme == "https";
+                    Host = service.Authority;
                 }
                 return (UseSSL ? "https" : "http") + "://" + Host + HostPort + "/";
             }

@@ -48,8 +48,6 @@ namespace GARLEZO.Renders.Services.Emojis
 
             ApiBasicItemResultData<int> item = new ApiBasicItemResultData<int>
             {
-                Host = "https://content.example/",
-
                 Url = $"/emoji-version.json"
             };
             item.Complated += GetEmojiVersionItem_Complated;
@@ -77,8 +75,7 @@ namespace GARLEZO.Renders.Services.Emojis
 
                 ApiBasicItemResultData<string> item = new ApiBasicItemResultData<string>
                 {
-                    Url = $"/emojisconfig.json",
-                    Host = "https://content.example/"
+                    Url = $"/emojisconfig.json"
                 };
                 item.Complated += GetEmojiConfigItem_Complated;
                 item.Start();
@@ -102,7 +99,7 @@ namespace GARLEZO.Renders.Services.Emojis
                 if (emojiPacketList.Count > 0)
                 {
                     HttpClient emojiDownloader = new HttpClient();
-                    emojiDownloader.BaseAddress = new Uri("https://content.example/emojis/");
+                    emojiDownloader.BaseAddress = new Uri(App.ConstText.DefaultAliyunHost + "emojis/");
                     foreach (EmojiPacketModel item in emojiPacketList)
                     {
                         // Key becomes a file and zip name, so anything that is not a plain file

@@ -12,6 +12,14 @@ namespace GARLEZO.Renders.Services.ExtFileHandlers
     {
         private static Dictionary<string, IExtFileHandler> ExtFileHandlerMap = new Dictionary<string, IExtFileHandler>();
         /// <summary>
+        /// Image lists and cache descriptions bring in the files they name.
+        /// </summary>
+        static MakeUpFiles()
+        {
+            AddHandler<IflExtFileHandler>(".ifl");
+            AddHandler<XmlExtFileHandler>(".xml");
+        }
+        /// <summary>
         /// Extensions are stored lower-case and include the dot, as Path.GetExtension returns it.
         /// The first handler registered for an extension wins.
         /// </summary>

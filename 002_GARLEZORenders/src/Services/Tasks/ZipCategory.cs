@@ -7,6 +7,16 @@ namespace GARLEZO.Renders.Services.Tasks
     {
         ZipStandard = 0,
         Zip7 = 1,
-        Zip7Exe = 2
+        Zip7Exe = 2,
+
+        /// <summary>
+        /// The client's own 7-Zip (7z\7z.exe), the default choice.
+        /// </summary>
+        Zip7_Default = Zip7Exe,
+
+        /// <summary>
+        /// A standard zip made with .NET's own zip support.
+        /// </summary>
+        DotNetZip = ZipStandard
     }
 }

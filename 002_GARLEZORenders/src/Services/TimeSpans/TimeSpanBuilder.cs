@@ -121,14 +121,17 @@ namespace GARLEZO.Renders.Services.TimeSpans
                     items.AddModel(model, i, 13);
                 }
             }
-            // Month 0 keeps this entry for any begin month of 2019.
-            items.AddModel(new SelectorItemModel { Content = "2019年及以前", UrlSub = "/2019" }, 2019, 0);
-            // Until 06:00 on the 4th, last month's entry points at the marker; DateTime.Now is
-            // used here instead of date, and when no item matches the search returns null and this
-            // throws.
+            // Month 13 keeps this entry for any begin month of 2019.
+            items.AddModel(new SelectorItemModel { Content = "2019年及以前", UrlSub = "/2019" }, 2019, 13);
+            // Until 06:00 on the 4th, last month's entry points at the marker; an account that
+            // began this month has no such entry.
             if (now.Day < 4 || (now.Day == 4 && now.Hour < 6))
             {
-                GetFirstFromFunc(items, m => m.UrlSub == "/" + DateTime.Now.AddMonths(-1).ToString("yyyyMM")).UrlSub = LastMonthLessDay5;
+                var lastMonth = GetFirstFromFunc(items, m => m.UrlSub == "/" + now.AddMonths(-1).ToString("yyyyMM"));
+                if (lastMonth != null)
+                {
+                    lastMonth.UrlSub = LastMonthLessDay5;
+                }
             }
             return items;
         }

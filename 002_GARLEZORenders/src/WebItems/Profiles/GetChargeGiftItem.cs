@@ -34,6 +34,12 @@ namespace GARLEZO.Renders.WebItems.Profiles
         public int Type { get; set; }
         public bool recharge_day_only { get; set; }
         public List<GiftModel> Rewards { get; set; }
+
+        /// <summary>
+        /// Start and end of the offer in server seconds; 0 leaves the client's own bounds.
+        /// </summary>
+        public long StartTime { get; set; }
+        public long EndTime { get; set; }
     }
 
 
@@ -55,6 +61,11 @@ namespace GARLEZO.Renders.WebItems.Profiles
 
         [Newtonsoft.Json.JsonProperty("coupon_type")]
         public int Type { get; set; }
+
+        /// <summary>
+        /// Name of the reward as the offer lists it.
+        /// </summary>
+        public string DisplayName { get; set; }
     }
 
 }

@@ -116,5 +116,10 @@ namespace GARLEZO.Renders.WebItems.Profiles
         /// 标签集合
         /// </summary>
         public List<string> Labels { get; set; }
+
+        /// <summary>
+        /// 96速渲耗时, shown in the recharge and consumption lists.
+        /// </summary>
+        public double task96timecost { get; set; }
     }
 }

@@ -24,7 +24,7 @@ namespace GARLEZO.Renders.WebItems.Servers
         public static SUModel CurrentUpgrade { get; private set; }
         public GetServerUpgradeItem()
         {
-            Host = @"https://sandbox2.example/";
+            Host = BuilderDefaultHost?.Invoke();
             // Sandbox apps read their own file. When there is no app, the online file is used.
             Url = Application.Current.GetIApp()?.IsSandBox ?? false ? @"/server_repair_sandbox.json" : @"/server_repair_online.json";
             IsGnore404 = true;

@@ -1,7 +1,6 @@
 using SolreRa.Shared.Models;
 using SolreRa.Shared.Recorder;
 using GARLEZO.Basic.Models.ShowMsg;
-using GARLEZO.Basic.Services.Reflection;
 using GARLEZO.Basic.Services.Shell;
 using Microsoft.Win32;
 using Newtonsoft.Json;

@@ -26,14 +26,32 @@ namespace GARLEZO.RenderConfig.Commons
 		/// <summary>
 		/// 继续、取消
 		/// </summary>
-		ContinueAndCancel
+		ContinueAndCancel,
+		/// <summary>
+		/// 异常、错误提示：仅显示消息，关闭
+		/// </summary>
+		Exception = OnlyOK,
+		Error = OnlyOK,
+		/// <summary>
+		/// 节点异常、空层提示：继续、取消
+		/// </summary>
+		Node = ContinueAndCancel,
+		/// <summary>
+		/// 参数异常：自动修改、手动修改、继续
+		/// </summary>
+		Param = AutoChangeAndPeopleChangeAndContinue
 	}
 
+	/// <summary>
+	/// Sent to the plugin by name (ToString), so every member keeps a value of its own.
+	/// </summary>
 	public enum MessageResult
 	{
 		Continue,
 		Cancel,
-		AutoChange
+		AutoChange,
+		RenderImmediately,
+		Import
 	}
 
 	/// <summary>

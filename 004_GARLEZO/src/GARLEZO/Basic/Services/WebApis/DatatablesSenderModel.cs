@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 using System.Collections.Generic;
 
 namespace GARLEZO.Basic.Services.WebApis
@@ -87,9 +86,14 @@ namespace GARLEZO.Basic.Services.WebApis
         [JsonIgnore]
         public int column { get => Column; set => Column = value; }
 
-        [JsonProperty("dir")]
-        [JsonConverter(typeof(StringEnumConverter))]
+        [JsonIgnore]
         public OrderType dir { get; set; }
+
+        /// <summary>
+        /// The direction as the service reads it, "asc" or "desc".
+        /// </summary>
+        [JsonProperty("dir")]
+        private string DirText { get => dir == OrderType.asc ? "asc" : "desc"; set => dir = value == "asc" ? OrderType.asc : OrderType.desc; }
 
         /// <summary>
         /// The first column, newest first.

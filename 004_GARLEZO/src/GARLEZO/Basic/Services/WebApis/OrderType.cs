@@ -1,5 +1,3 @@
-using System.Runtime.Serialization;
-
 namespace GARLEZO.Basic.Services.WebApis
 {
     public enum OrderType
@@ -9,13 +7,10 @@ namespace GARLEZO.Basic.Services.WebApis
         /// </summary>
         desc,
         asc,
-        [EnumMember(Value = "asc")]
+        // Names the screens use for the directions above.
         ASC = asc,
-        [EnumMember(Value = "asc")]
         Asc = asc,
-        [EnumMember(Value = "desc")]
         Desc = desc,
-        [EnumMember(Value = "desc")]
         Descendant = desc
     }
 }

@@ -8,6 +8,10 @@ namespace GARLEZO.Basic.Services.WebSockets
         /// <summary>
         /// 被强制登陆了
         /// </summary>
-        KilledUserLogin
+        KilledUserLogin,
+        /// <summary>
+        /// 会话已失效，需要重新登录
+        /// </summary>
+        Relogin
     }
 }

@@ -1,3 +1,6 @@
+// GARLEZO.Renders' RenderPipe uses ConstText and the EventModel wire record.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("GARLEZO.Renders")]
+
 namespace GARLEZO.Render.Shared.Services.Configs
 {
     /// <summary>

@@ -1,0 +1,44 @@
+using GARLEZO.Basic.Services.WebSockets;
+using System;
+
+namespace GARLEZO.Renders.Services.WebSockets
+{
+    /// <summary>
+    /// Server pushes of the render clients: the night discount settings. Routed as "notify", like
+    /// the client views' NotifyController, whose actions have other names.
+    /// </summary>
+    public class NotifyController : ControllerBasic
+    {
+        /// <summary>
+        /// Night discount settings last pushed by the server or fetched by GetNightModeItem; null
+        /// until one arrives.
+        /// </summary>
+        public static NightModeModel NightMode { get; set; }
+
+        /// <summary>
+        /// Whether the night discount is given by data center, as last pushed by the server.
+        /// </summary>
+        public static bool NightModeDataCenter { get; set; }
+
+        /// <summary>
+        /// Raised on the socket's thread after either push, with the current settings (may be null).
+        /// </summary>
+        public static event EventHandler<NightModeModel> NightModeChanged;
+
+        [Action("nightmode.change")]
+        public object NightModeChange(NightModeModel model)
+        {
+            NightMode = model;
+            NightModeChanged?.Invoke(this, NightMode);
+            return Success();
+        }
+
+        [Action("nightmode.datacenter")]
+        public object NightModeDataCenterChange(bool enabled)
+        {
+            NightModeDataCenter = enabled;
+            NightModeChanged?.Invoke(this, NightMode);
+            return Success();
+        }
+    }
+}

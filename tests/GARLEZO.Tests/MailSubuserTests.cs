@@ -1,0 +1,247 @@
+using GARLEZO.Basic.Services.Extends;
+using GARLEZO.Basic.Services.WebApis;
+using GARLEZO.Renders.Models.ServerUpgrade;
+using GARLEZO.Renders.WebItems.Kx;
+using GARLEZO.Renders.WebItems.Mails;
+using GARLEZO.Renders.WebItems.Profiles;
+using GARLEZO.Renders.WebItems.Servers;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading.Tasks;
+using Xunit;
+using AgentMoneyAddItem = GARLEZO.Renders.WebItems.Subusers.AgentMoneyAddItem;
+using AgentMoneySubItem = GARLEZO.Renders.WebItems.Subusers.AgentMoneySubItem;
+using MoneyHandleModel = GARLEZO.Renders.WebItems.Subusers.MoneyHandleModel;
+
+namespace GARLEZO.Tests
+{
+    [Collection("StandIn")]
+    public class MailSubuserTests : IClassFixture<StandInService>
+    {
+        private const string Password = "abc12345";
+
+        private readonly StandInService service;
+
+        public MailSubuserTests(StandInService service)
+        {
+            this.service = service;
+        }
+
+        private JToken Stub(string path, object body)
+        {
+            return JObject.Parse(service.Post(path, JsonConvert.SerializeObject(body)))["data"];
+        }
+
+        /// <summary>
+        /// Puts a user with the given fields in the stand-in and signs in as that user.
+        /// </summary>
+        private async Task SignIn(string username, object info)
+        {
+            Stub("stub/user", new { username, password = Password, info });
+            Assert.Equal(0, (await new LoginItem { SendData = new LoginModel { Username = username, Password = Password } }.StartAsync()).Code);
+        }
+
+        /// <summary>
+        /// Adds a sub-account as AddSubuserWnd does: captcha, SMS code to its phone, then the form.
+        /// </summary>
+        private async Task<long> AddSubuser(string name, string phone)
+        {
+            var captcha = await new GetSmsCaptchaItem().StartAsync();
+            var answer = (string)Stub("stub/captcha", new { captchaid = captcha.Data.CaptchaID });
+            var sms = await new AddSubuserSmsCodeItem { SendData = new AddSubuserSmsCodeModel { SubAccountPhone = phone, captchaid = captcha.Data.CaptchaID, captchavalue = answer } }.StartAsync();
+            var code = (string)Stub("stub/sms", new { phone });
+            var added = await new AddSubuserItem { SendData = new AddSubuserModel { Name = name, Phone = phone, Password = Password, PictureQuota = 1234, VideoQuota = 0, SMSCode = code, UseCoupon = true } }.StartAsync();
+
+            Assert.Equal(0, sms.Code);
+            Assert.Equal(0, added.Code);
+            return (await new GetSubuserListItem().StartAsync()).Data.Single(m => m.Name == name).UserId;
+        }
+
+        [Fact]
+        public async Task MailsAreCountedListedReadAnsweredAndDeleted()
+        {
+            await SignIn("mail_user", null);
+            var first = (long)Stub("stub/mail", new { username = "mail_user", title = "发票", content = "请提供发票抬头" });
+            var second = (long)Stub("stub/mail", new { username = "mail_user", title = "渲染失败", content = "已为您重新渲染" });
+
+            var count = await new GetInitMailInfosItem().StartAsync();
+            var page = await new GetMailListItem { Page = "0", Count = "1" }.StartAsync();
+            var read = await new GetMailMsgListItem { MailId = first.ToString() }.StartAsync();
+            var sent = await new SendMsgToMailItem { SendData = new ReplayMailModel { MailId = first, ContentType = 1, Content = "某某有限公司" } }.StartAsync();
+            var thread = await new GetMailMsgListItem { MailId = first.ToString() }.StartAsync();
+            var countAfterRead = await new GetInitMailInfosItem().StartAsync();
+            var deleted = await new DelMailItem { SendData = new DelMailModel { MailId = new List<long> { second } } }.StartAsync();
+            var left = await new GetMailListItem { Page = "0", Count = "20" }.StartAsync();
+
+            Assert.Equal(2, count.Data.TotalCount);
+            Assert.Equal(new[] { second, first }, count.Data.List.Select(m => m.Id));
+            Assert.Equal(2, page.Data.TotalCount);
+            Assert.Equal(2, page.Data.TotalPage);
+            Assert.Equal("渲染失败", Assert.Single(page.Data.List).Title);
+            Assert.Equal("请提供发票抬头", Assert.Single(read.Data.List).Content);
+            Assert.Equal(0, sent.Code);
+            // Newest first: MailMsgWnd walks the list from its end.
+            Assert.Equal(new[] { "某某有限公司", "请提供发票抬头" }, thread.Data.List.Select(m => m.Content));
+            // A mail once read no longer pops up, but still counts while it waits for a reply.
+            Assert.Equal(2, countAfterRead.Data.TotalCount);
+            Assert.Equal(second, Assert.Single(countAfterRead.Data.List).Id);
+            Assert.Equal(0, deleted.Code);
+            Assert.Equal(first, Assert.Single(left.Data.List).Id);
+        }
+
+        [Fact]
+        public async Task ClosedMailRefusesRepliesAndLeavesTheCount()
+        {
+            await SignIn("mail_closed", null);
+            var id = (long)Stub("stub/mail", new { username = "mail_closed", title = "工单", content = "问题已解决" });
+            Stub("stub/mail/close", new { mail_id = id });
+
+            var send = new SendMsgToMailItem { SendData = new ReplayMailModel { MailId = id, ContentType = 1, Content = "谢谢" } };
+            ApiEventArgs<ApiResultBasic> errored = null;
+            send.Errored += (s, e) => errored = e;
+            await send.StartAsync();
+            var thread = await new GetMailMsgListItem { MailId = id.ToString() }.StartAsync();
+            var count = await new GetInitMailInfosItem().StartAsync();
+
+            Assert.Equal(3, errored.ResultData.Code);
+            Assert.Single(thread.Data.List);
+            Assert.Equal(0, count.Data.TotalCount);
+            Assert.Empty(count.Data.List);
+        }
+
+        [Fact]
+        public async Task SubAccountIsAddedEditedFrozenAndItsRightsSet()
+        {
+            await SignIn("company_main", new { Type = (int)UserType.CompanyMain });
+            var id = await AddSubuser("designer_01", "13800000011");
+            var added = Assert.Single((await new GetSubuserListItem().StartAsync()).Data);
+
+            var edited = await new EditSubuserItem { SendData = new ModifySubuserModel { SubAccountID = id, Name = "designer_02", Phone = "13800000011", Password = "xyz12345", PictureQuota = 5000, VideoQuota = 100, UseCoupon = true, DownloadSourceFile = true } }.StartAsync();
+            // SubuserListUC.HandStatus_Click: status only.
+            var frozen = await new EditSubuserItem { SendData = new ModifySubuserModel { SubAccountID = id, Status = 1 } }.StartAsync();
+            var priority = await new SetSubuserPriorityItem { SendData = new List<SetSubuserPriorityModel> { new SetSubuserPriorityModel { ID = id, TaskPriority = 60 } } }.StartAsync();
+            // SubuserChangePWnd: 0 leaves a right, 1 allows it, 2 denies it.
+            var batch = await new UpdateSubuserInfosItem { SendData = new UpdateSubuserInfosModel { Ids = new List<long> { id }, UseCoupon = 2, UseFree = 1 } }.StartAsync();
+            var permission = await new ChangeSubuserPermisionItem { SendData = new ChangeSubuserPermisionModel { SubAccountId = id, Permission = "DisabledDownloadZip" } }.StartAsync();
+            var sub = Assert.Single((await new GetSubuserListItem().StartAsync()).Data);
+            var subLogin = await new LoginItem { SendData = new LoginModel { Username = "designer_02", Password = "xyz12345" } }.StartAsync();
+
+            Assert.Equal(1234, added.PictureQuota);
+            Assert.True(added.UseCoupon);
+            Assert.False(added.CanDownloadZip);
+            Assert.Equal(new[] { 0, 0, 0, 0, 0 }, new[] { edited.Code, frozen.Code, priority.Code, batch.Code, permission.Code });
+            Assert.Equal("designer_02", sub.Name);
+            Assert.Equal(5000, sub.PictureQuota);
+            Assert.Equal(100, sub.VideoQuota);
+            Assert.Equal(1, sub.Status);
+            Assert.Equal(60, sub.TaskPriority);
+            Assert.False(sub.UseCoupon);
+            Assert.True(sub.UseFree);
+            Assert.False(sub.CanDownloadZip);
+            Assert.Equal(0, subLogin.Code);
+        }
+
+        [Fact]
+        public async Task FundingMovesBalanceToTheSubAccountAndWithdrawingBack()
+        {
+            await SignIn("agent_main", new { Type = (int)UserType.AgentMain, balancepicture = 10000, balancevideo = 500 });
+            var id = await AddSubuser("agent_sub01", "13800000021");
+
+            var funded = await new AgentMoneyAddItem { SendData = new MoneyHandleModel { SubAccountID = id, BalancePicture = 3000, BalanceVideo = 200, Note = "月度" } }.StartAsync();
+            var withdrawn = await new AgentMoneySubItem { SendData = new MoneyHandleModel { SubAccountID = id, BalancePicture = 1000, BalanceVideo = 0 } }.StartAsync();
+            var sub = Assert.Single((await new GetSubuserListItem().StartAsync()).Data);
+            var parent = (await new GetUserInfoItem().StartAsync()).Data;
+
+            Assert.Equal(0, funded.Code);
+            Assert.Equal(0, withdrawn.Code);
+            Assert.Equal(2000, sub.BalancePicture);
+            Assert.Equal(200, sub.BalanceVideo);
+            Assert.Equal(8000, parent.balancepicture);
+            Assert.Equal(300, parent.balancevideo);
+        }
+
+        [Fact]
+        public async Task NeitherSideGivesMoreThanItHolds()
+        {
+            await SignIn("agent_low", new { Type = (int)UserType.AgentMain, balancepicture = 100, balancevideo = 0 });
+            var id = await AddSubuser("agent_sub02", "13800000031");
+            await new AgentMoneyAddItem { SendData = new MoneyHandleModel { SubAccountID = id, BalancePicture = 100 } }.StartAsync();
+
+            var overFund = new AgentMoneyAddItem { SendData = new MoneyHandleModel { SubAccountID = id, BalancePicture = 1 } };
+            overFund.Errored += (s, e) => { };
+            var overWithdraw = new AgentMoneySubItem { SendData = new MoneyHandleModel { SubAccountID = id, BalancePicture = 101 } };
+            overWithdraw.Errored += (s, e) => { };
+            var funded = await overFund.StartAsync();
+            var withdrawn = await overWithdraw.StartAsync();
+            var sub = Assert.Single((await new GetSubuserListItem().StartAsync()).Data);
+            var parent = (await new GetUserInfoItem().StartAsync()).Data;
+
+            Assert.Equal(6, funded.Code);
+            Assert.Equal(6, withdrawn.Code);
+            Assert.Equal(100, sub.BalancePicture);
+            Assert.Equal(0, parent.balancepicture);
+        }
+
+        /// <summary>
+        /// GetServerUpgradeItem's constructor picks the sandbox or online file through the running
+        /// WPF application, which Mono cannot load, and its Start never sends the call. The item is
+        /// built here as that constructor builds it for a client outside the sandbox, without that
+        /// line, and polled with StartSync.
+        /// </summary>
+        private static GetServerUpgradeItem UpgradeItem()
+        {
+            var item = (GetServerUpgradeItem)FormatterServices.GetUninitializedObject(typeof(GetServerUpgradeItem));
+            typeof(ApiBasicItemResultData<SUModel>).GetConstructor(Type.EmptyTypes).Invoke(item, null);
+            item.Host = ApiBasic.BuilderDefaultHost?.Invoke();
+            item.Url = "/server_repair_online.json";
+            item.IsGnore404 = true;
+            item.IsGnoreApiRecored = true;
+            var handler = typeof(GetServerUpgradeItem).GetMethod("GetServerUpgradeItem_Complated", BindingFlags.Instance | BindingFlags.NonPublic);
+            item.Complated += (EventHandler<ApiEventArgs<ApiResultBasic<SUModel>>>)Delegate.CreateDelegate(typeof(EventHandler<ApiEventArgs<ApiResultBasic<SUModel>>>), item, handler);
+            return item;
+        }
+
+        [Fact]
+        public void MaintenanceNoticeFindsTheWindowUnderWayAndEndsWithIt()
+        {
+            var now = DateTime.Now.GetServerTime();
+            Stub("stub/maintenance", new
+            {
+                windows = new[]
+                {
+                    new { RepairTime = now - 7200, TimeSpan = 60, AdvanceTip = 30, TipMsg = "上次维护" },
+                    new { RepairTime = now - 120, TimeSpan = 30, AdvanceTip = 30, TipMsg = "数据库升级" },
+                    new { RepairTime = now + 86400, TimeSpan = 60, AdvanceTip = 30, TipMsg = "下次维护" },
+                },
+            });
+            int started = 0, completed = 0;
+            EventHandler onStart = (s, e) => started++, onCompleted = (s, e) => completed++;
+            GetServerUpgradeItem.RepairStart += onStart;
+            GetServerUpgradeItem.RepairCompleted += onCompleted;
+            try
+            {
+                UpgradeItem().StartSync();
+                var during = GetServerUpgradeItem.CurrentUpgrade;
+                Stub("stub/maintenance", new { windows = new object[0] });
+                UpgradeItem().StartSync();
+
+                Assert.Equal("数据库升级", during.TipMsg);
+                Assert.Equal(now - 120, during.RepairTime);
+                Assert.True(during.IsStarted);
+                Assert.Equal(1, started);
+                Assert.Equal(1, completed);
+                Assert.Null(GetServerUpgradeItem.CurrentUpgrade);
+            }
+            finally
+            {
+                GetServerUpgradeItem.RepairStart -= onStart;
+                GetServerUpgradeItem.RepairCompleted -= onCompleted;
+            }
+        }
+    }
+}
