@@ -289,8 +289,8 @@ namespace RenderService
                         var name = (string)file["name"];
                         var bytes = Convert.FromBase64String((string)file["content"] ?? "");
                         resultFiles[name] = new ResultFile { TaskId = id, Bytes = bytes };
-                        files.Add(new JsonObject { ["name"] = name, ["size"] = bytes.Length });
-                        outputs.Add(new JsonObject { ["name"] = name, ["size"] = bytes.Length });
+                        files.Add(new JsonObject { ["name"] = name, ["size"] = (long)bytes.Length });
+                        outputs.Add(new JsonObject { ["name"] = name, ["size"] = (long)bytes.Length });
                     }
                     task.Frames.Add(new JsonObject
                     {
@@ -494,7 +494,7 @@ namespace RenderService
                     continue;
                 }
                 var comparer = Comparer<string>.Create(CompareCells);
-                var desc = string.Equals((string)order["dir"], "desc", StringComparison.OrdinalIgnoreCase);
+                var desc = ((string)order["dir"] ?? "").StartsWith("desc", StringComparison.OrdinalIgnoreCase);
                 ordered = ordered == null
                     ? (desc ? list.OrderByDescending(m => CellText(m[name]), comparer) : list.OrderBy(m => CellText(m[name]), comparer))
                     : (desc ? ordered.ThenByDescending(m => CellText(m[name]), comparer) : ordered.ThenBy(m => CellText(m[name]), comparer));

@@ -26,12 +26,8 @@ namespace GARLEZO.Renders.Services.Tasks
     public static class CreateTaskService
     {
         /// <summary>
-        /// States of a created task until its files are on the service (GetTaskPreviewStatus).
+        /// The TaskPreviewStatus of each task being created.
         /// </summary>
-        private const int PreviewUploading = 1;
-        private const int PreviewArranging = 2;
-        private const int PreviewZipping = 3;
-
         private static readonly Dictionary<long, int> previewStatus = new Dictionary<long, int>();
 
         /// <summary>
@@ -223,7 +219,7 @@ namespace GARLEZO.Renders.Services.Tasks
             var ids = group.SuccessList.Select(m => m.NewId).ToList();
             NewTaskCreated?.Invoke(null, EventArgs.Empty);
 
-            SetPreviewStatus(ids, PreviewArranging);
+            SetPreviewStatus(ids, TaskPreviewStatus.Arranging);
             var renames = new Dictionary<string, string>();
             var files = GatherFiles(valid, group, renames);
             if (files == null)
@@ -232,7 +228,7 @@ namespace GARLEZO.Renders.Services.Tasks
                 return null;
             }
 
-            SetPreviewStatus(ids, PreviewZipping);
+            SetPreviewStatus(ids, TaskPreviewStatus.Zipping);
             var zipped = Zip(files.Values.ToList(), renames, group, ids);
             if (zipped == null)
             {
@@ -245,7 +241,7 @@ namespace GARLEZO.Renders.Services.Tasks
                 IsGnoreWebException = true,
             }.IgnoreErrors().Start();
 
-            SetPreviewStatus(ids, PreviewUploading);
+            SetPreviewStatus(ids, TaskPreviewStatus.Uploading);
             var upload = new UploadTask
             {
                 Filename = group.FileName,

@@ -12,6 +12,13 @@ namespace GARLEZO.Renders.WebItems.Tasks
         public int Month { get; set; }
         //主要用来区分是远程桌面（0）还是分享（1）
         public int Times { get; set; }
+
+        public GetTaskListItem()
+        {
+            Url = "api/v1/quavera/task/datatables";
+            Complated += GetTaskListItem_Complated;
+        }
+
         /// <summary>
         /// Logs the raw response when Data is null so an empty or malformed reply can be inspected;
         /// otherwise only the row count is logged.

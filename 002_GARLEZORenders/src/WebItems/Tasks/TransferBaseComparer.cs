@@ -464,6 +464,11 @@ namespace GARLEZO.Renders.WebItems.Tasks
                     if (DownloadFrame.HashExtEnabled.Contains(ext))
                         MustCheckHash = true;
                 }
+                // A hash check decided only now needs the map the constructor makes for the others.
+                if (MustCheckHash && HashMap == null)
+                {
+                    HashMap = new Dictionary<string, HashObj>();
+                }
                 if (FileSize == 0)
                 {
                     DoError("文件无大小", "下载出错","filesize0");
