@@ -45,7 +45,7 @@ namespace GARLEZO
                 try
                 {
                     // 解压插件到目标软件目录
-                    var sevenZipPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "7z", "7z.exe");
+                    var sevenZipPath = GetSevenZipPath();
                     if (!File.Exists(sevenZipPath))
                     {
                         result.Success = false;
@@ -450,7 +450,7 @@ namespace GARLEZO
         private static int InstallToAllMaxVersions(List<RenderSoftConfig> maxInstalls, string zipFile)
         {
             int successCount = 0;
-            var sevenZipPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "7z", "7z.exe");
+            var sevenZipPath = GetSevenZipPath();
             
             if (!File.Exists(sevenZipPath))
             {
@@ -680,7 +680,7 @@ namespace GARLEZO
         {
             try
             {
-                var scriptsDir = Path.Combine(maxConfig.Path, "scripts");
+                var scriptsDir = Path.Combine(maxConfig.Path, "Scripts");
                 var startupDir = Path.Combine(scriptsDir, "Startup");
                 var targetDir = Path.Combine(startupDir, GetAppName());
                 var pluginTypeDir = Path.Combine(targetDir, GetPluginType() ?? "Pictures");
@@ -809,6 +809,24 @@ namespace GARLEZO
         private static string GetPluginType()
         {
             return "Pictures";
+        }
+
+        /// <summary>
+        /// 7z\7z.exe beside the program; where it is absent (off Windows), the 7z program that the
+        /// setting GARLEZO_7Z names, by default Debian's /usr/bin/7z (p7zip-full).
+        /// </summary>
+        private static string GetSevenZipPath()
+        {
+            var sevenZipPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "7z", "7z.exe");
+            if (!File.Exists(sevenZipPath))
+            {
+                sevenZipPath = Environment.GetEnvironmentVariable("GARLEZO_7Z");
+                if (string.IsNullOrEmpty(sevenZipPath))
+                {
+                    sevenZipPath = "/usr/bin/7z";
+                }
+            }
+            return sevenZipPath;
         }
 
         private static List<RenderSoftConfig> GetRenderSoftConfigList(ref string exLineNo)

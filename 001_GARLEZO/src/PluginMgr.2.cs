@@ -495,7 +495,7 @@ namespace GARLEZO
             // Uninstall read and delete this same name.
             string destTXTPath = Path.Combine(destPath, AppName + plugin_tt);
             var fileName2 = string.Empty;
-            foreach (var fn in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins", config.PluginFolder)))
+            foreach (var fn in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins", config.PluginFolder)))
             {
                 string fileName = Path.GetFileName(fn);
                 // This keeps only the last file enumerated. Maya's autoload line below is built

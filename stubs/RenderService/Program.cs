@@ -48,4 +48,5 @@ app.MapSubuserRoutes(store);
 app.MapStaticRoutes(store);
 app.MapMoneyRoutes(store);
 app.MapTaskRoutes(store);
+app.MapPluginRoutes(store);
 app.Run();

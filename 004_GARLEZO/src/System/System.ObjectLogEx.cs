@@ -11,5 +11,28 @@ namespace System
         {
             recorder.LogFastV(msg, raws);
         }
+
+        public static void Log(this object @this, IRecorder recorder, string msg)
+        {
+            recorder.Log(msg);
+        }
+
+        public static void LogRaw(this object @this, IRecorder recorder, string msg)
+        {
+            recorder.LogRaw(msg);
+        }
+
+        /// <summary>
+        /// Into the info log.
+        /// </summary>
+        public static void Log(this object @this, string msg)
+        {
+            Logger.Info.Log(msg);
+        }
+
+        public static void LogRaw(this object @this, string msg)
+        {
+            Logger.Info.LogRaw(msg);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using GARLEZO.Basic.Models.ShowMsg;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Client.ViewModels;

@@ -1,10 +1,7 @@
 using GARLEZO.Basic;
-using GARLEZO.Basic.Commons;
 using GARLEZO.Basic.Models.LocalStorage;
 using GARLEZO.Basic.Models.ShowMsg;
 using GARLEZO.Basic.Services.Languages;
-using GARLEZO.Basic.Services.LocalStorage;
-using GARLEZO.Basic.Services.LocalStorage.FileOperating;
 using GARLEZO.Basic.Services.Shell;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Basic.Views;

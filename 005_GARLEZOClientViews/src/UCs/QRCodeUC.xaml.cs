@@ -68,7 +68,7 @@ namespace GARLEZO.Client.Views.UCs
 
         private void RefreshDDConfig()
         {
-            var get = new Renders.WebItems.Kx.GetDD2Item("/qrcodelist.json");
+            var get = new GARLEZO.Renders.WebItems.Kx.GetDD2Item("/qrcodelist.json");
             get.Complated += GetDD2Item_Complated;
             get.Start();
         }
@@ -144,7 +144,7 @@ namespace GARLEZO.Client.Views.UCs
             }
         }
 
-        private bool CheckCanShow(Renders.WebItems.Kx.DDModel dd)
+        private bool CheckCanShow(GARLEZO.Renders.WebItems.Kx.DDModel dd)
         {
             var app = IRenderAppEx.GetApp(System.Windows.Application.Current);
             var userInfo = app.CurrentUser;

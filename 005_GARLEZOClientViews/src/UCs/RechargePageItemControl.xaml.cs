@@ -1,7 +1,6 @@
 using GARLEZO.Basic.Services.App;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Basic.Views;
-using GARLEZO.Basic.Views.Controller.Webs;
 using GARLEZO.Client.Views.App;
 using GARLEZO.Renders.Services.App;
 using GARLEZO.Renders.Services.Extends;

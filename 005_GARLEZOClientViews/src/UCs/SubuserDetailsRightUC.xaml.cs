@@ -1,15 +1,10 @@
 using GARLEZO.Basic.Services.App;
-using GARLEZO.Basic.Services.Features.Alert;
-using GARLEZO.Basic.Services.Http;
 using GARLEZO.Basic.ViewModels;
 using GARLEZO.Client.ViewModels;
 using GARLEZO.Client.Views.Wnds;
 using GARLEZO.Client.Views.Widgets;
-using GARLEZO.Renders.Bees.Models;
 using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Renders.WebItems.Profiles;
-using GARLEZO.Renders.Widgets.Renders;
-using GARLEZO.Renders.Widgets.Renders.FreeFuntions;
 using System;
 using System.Windows;
 

@@ -385,7 +385,7 @@ namespace GARLEZO.Client.Views.UCs
             // The bound row is ignored; visibility depends only on the signed-in user's type, so
             // only company accounts see Edit.
             var currUser = Application.Current.GetApp().CurrentUser;
-            return currUser.Type == Renders.WebItems.Profiles.UserType.Company ? Visibility.Visible : Visibility.Collapsed;
+            return currUser.Type == GARLEZO.Renders.WebItems.Profiles.UserType.Company ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -400,7 +400,7 @@ namespace GARLEZO.Client.Views.UCs
         {
             // Same as above for agent accounts, which alone see the funding button.
             var currUser = Application.Current.GetApp().CurrentUser;
-            return currUser.Type == Renders.WebItems.Profiles.UserType.Agent ? Visibility.Visible : Visibility.Collapsed;
+            return currUser.Type == GARLEZO.Renders.WebItems.Profiles.UserType.Agent ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -1,5 +1,5 @@
+using GARLEZO.Basic.Models;
 using GARLEZO.Basic.Services.App;
-using GARLEZO.Basic.Services.Http;
 using GARLEZO.Client.ViewModels;
 using GARLEZO.Client.Views.Wnds;
 using GARLEZO.Renders.Services.Extends;

@@ -13,15 +13,11 @@ using System.Windows.Media.Animation;
 using GARLEZO.Basic;
 using GARLEZO.Basic.Models.LocalStorage;
 using GARLEZO.Basic.Models.ShowMsg;
-using GARLEZO.Basic.Models.Tasks;
-using GARLEZO.Basic.Models.Tasks.Transfers;
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Services.Shell;
 using GARLEZO.Basic.Services.Third;
-using GARLEZO.Basic.Services.Third.WebSites;
 using GARLEZO.Basic.Services.Upgrade;
 using GARLEZO.Basic.Services.WebApis;
-using GARLEZO.Basic.Shared.Services.Extends;
 using GARLEZO.Client.Models.Users;
 using GARLEZO.Client.Services.WebSockets;
 using GARLEZO.Client.Services.WebSockets.NetworkChange;
@@ -30,13 +26,11 @@ using GARLEZO.Client.Views.Mails;
 using GARLEZO.Client.Views.Wnds;
 using GARLEZO.Renders.Models.Optionals;
 using GARLEZO.Renders.Models.Tasks;
-using GARLEZO.Renders.Models.Tasks.ConvertFiles;
 using GARLEZO.Renders.Services.App;
 using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Renders.Services.Tasks;
 using GARLEZO.Renders.Services.WebApis;
 using GARLEZO.Renders.Services.WebSockets;
-using GARLEZO.Renders.Views.UCs;
 using GARLEZO.Renders.WebItems.Mails;
 using GARLEZO.Renders.WebItems.Profiles;
 using GARLEZO.Renders.WebItems.Servers;
@@ -165,6 +159,9 @@ namespace GARLEZO.Client.Views.UCs
             ApiBasicItemResultData<TransferBlockCountModel> getTransferBlock = new ApiBasicItemResultData<TransferBlockCountModel>() { Url = "/transferblockconfig.json", IsGnoreWebException = true, IsGnore404 = true };
             getTransferBlock.Complated += getTransferBlockCount_Complated;
             getTransferBlock.Start();
+
+            // The upload pacing rules (upload_await_list.json) the upload blocks read.
+            new GetUploadAwaitItem().Start();
         }
 
         bool initTransferBlock = false;

@@ -1,3 +1,4 @@
+using GARLEZO.Renders.WebItems.Tasks;
 using GARLEZO.Basic.Views;
 
 namespace GARLEZO.Client.Views.UCs

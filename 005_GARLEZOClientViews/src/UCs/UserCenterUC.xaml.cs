@@ -1,9 +1,7 @@
 using SolreRa.Shared.Recorder;
-using SolreRa.Shared.Recorder.Ext;
 using GARLEZO.Basic.Models;
 using GARLEZO.Basic.Models.ShowMsg;
 using GARLEZO.Basic.Services;
-using GARLEZO.Basic.Services.API;
 using GARLEZO.Basic.Services.App;
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Services.Languages;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using CefSharp;
 using CefSharp.Wpf;
-using GARLEZO.Basic.Rs.MVVMs;
 using GARLEZO.Basic.Services;
 using GARLEZO.Client.Services;
 using GARLEZO.Client.ViewModels.Wins;

@@ -15,7 +15,6 @@ using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Basic.Services.App;
 using GARLEZO.Basic.Services.Languages;
 using GARLEZO.Basic.Services.WebApis;
-using GARLEZO.Basic.Services.WebApis.Interface;
 using GARLEZO.Renders.WebItems.Kx;
 using GARLEZO.Renders.WebItems.Profiles;
 using GARLEZO.Basic.Models.ShowMsg;

@@ -36,8 +36,8 @@ namespace GARLEZO.Client.Views.Wnds
         private async void CefLoaderWnd_Loaded(object sender, RoutedEventArgs e)
         {
             // Removing first keeps a repeated Loaded from subscribing the handler twice.
-            CEF.DownloadProcessChanged -= CEF_DownloadProcessChanged;
-            CEF.DownloadProcessChanged += CEF_DownloadProcessChanged;
+            GARLEZO.CEF.Shared.CEF.DownloadProcessChanged -= CEF_DownloadProcessChanged;
+            GARLEZO.CEF.Shared.CEF.DownloadProcessChanged += CEF_DownloadProcessChanged;
             await Task.Delay(1000);
             // Polls every 100 ms until the engine is installed; closing the window ends the loop
             // without a result.

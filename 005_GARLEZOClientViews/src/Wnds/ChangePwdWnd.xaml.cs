@@ -32,15 +32,15 @@ namespace GARLEZO.Client.Views.Wnds
                 tipPwd2.Text = Basic.Services.Languages.LanguageS.GetConstText("Login.PasswordCannotBeEmpty");
                 tipPwd2.Visibility = Visibility.Visible;
             }
-            if (!Renders.Services.Extends.TipChecked.CheckTipTextBlockArr(tipPwd, tipPwd2)) { return; }
+            if (!GARLEZO.Renders.Services.Extends.TipChecked.CheckTipTextBlockArr(tipPwd, tipPwd2)) { return; }
             // CheckPwd returns null for an empty password, so the empty case is caught only by the
             // tip checks above.
             if (CheckPwd(pwd) != null) { return; }
             if (CheckPwd2() != null) { return; }
             // Controls are re-enabled only on error. On success the dialog closes instead.
             HandleControls(false);
-            var item = new Renders.WebItems.Profiles.ChangePwdItem();
-            item.SendData = new Renders.WebItems.Profiles.ChangePwdSenderModel
+            var item = new GARLEZO.Renders.WebItems.Profiles.ChangePwdItem();
+            item.SendData = new GARLEZO.Renders.WebItems.Profiles.ChangePwdSenderModel
             {
                 Pwd = pwdOld,
                 PwdNew = pwd,
@@ -114,12 +114,12 @@ namespace GARLEZO.Client.Views.Wnds
             // The text is read before the lambda, so the check uses the value at the moment focus
             // was lost.
             var pwd = GARLEZO.Basic.Views.TextBoxEx.GetPasswrod(this.txtPwdNew1);
-            Renders.Services.Extends.TipChecked.CheckTipShow(tipPwd, () => { return CheckPwd(pwd); });
+            GARLEZO.Renders.Services.Extends.TipChecked.CheckTipShow(tipPwd, () => { return CheckPwd(pwd); });
         }
 
         private void txtPwdNew2_LostFocus(object sender, RoutedEventArgs e)
         {
-            Renders.Services.Extends.TipChecked.CheckTipShow(tipPwd2, () => { return CheckPwd2(); });
+            GARLEZO.Renders.Services.Extends.TipChecked.CheckTipShow(tipPwd2, () => { return CheckPwd2(); });
         }
 
     }

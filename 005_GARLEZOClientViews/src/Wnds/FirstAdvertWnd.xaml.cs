@@ -19,7 +19,7 @@ namespace GARLEZO.Client.Views.Wnds
         /// </summary>
         static bool Showing = false;
         static Grid LastGrid;
-        static Renders.WebItems.Kx.AdvertModel LastAdvert;
+        static GARLEZO.Renders.WebItems.Kx.AdvertModel LastAdvert;
         static bool isInited = false;
         static string LastTitle;
         public static bool CanShowLastFirstAdvert
@@ -120,7 +120,7 @@ namespace GARLEZO.Client.Views.Wnds
             window.AutoCloseTime = autoCloseTime;
             window.Show();
         }
-        public async static void ShowMe(Renders.WebItems.Kx.AdvertModel obj)
+        public async static void ShowMe(GARLEZO.Renders.WebItems.Kx.AdvertModel obj)
         {
             LastAdvert = obj;
             // If building the grid fails, no window is shown and the error is discarded.

@@ -1,3 +1,4 @@
+using System;
 using GARLEZO.Basic.Services.App;
 using GARLEZO.Renders.Services.Extends;
 using System.Collections.Generic;

@@ -1,11 +1,9 @@
 using GARLEZO.Basic.Services.Languages;
 using GARLEZO.Basic.Services.Extends;
-using GARLEZO.Basic.Services.Systems;
 using GARLEZO.Basic.Views;
 using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Renders.WebItems.Kx;
 using GARLEZO.Renders.WebItems.Profiles;
-using GARLEZO.Renders.WebItems.Sys;
 using System;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -18,7 +16,6 @@ using System.IO;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Renders.Models;
 using GARLEZO.Renders.Services.WebApis;
-using GARLEZO.Renders.Models.Projects.Kx;
 
 namespace GARLEZO.Client.Views.Wnds
 {

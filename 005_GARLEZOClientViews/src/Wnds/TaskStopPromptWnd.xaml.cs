@@ -1,11 +1,8 @@
-using GARLEZO.Basic.IConfigs;
 using GARLEZO.Basic.Models.ShowMsg;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Basic.Views;
 using GARLEZO.Renders.Models;
-using GARLEZO.Renders.Services.Configs;
 using GARLEZO.Renders.Services.Extends;
-using GARLEZO.Renders.WebItems.Orders;
 using System.Windows;
 using System.Windows.Controls;
 

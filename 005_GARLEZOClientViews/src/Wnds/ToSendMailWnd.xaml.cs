@@ -19,7 +19,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using System.Windows.Controls.Primitives;
 
 namespace GARLEZO.Client.Views.Wnds

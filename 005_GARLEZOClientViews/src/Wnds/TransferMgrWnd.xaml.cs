@@ -1,5 +1,4 @@
 using GARLEZO.Basic.Services.Extends;
-using GARLEZO.Basic.Services.Logs;
 using GARLEZO.Basic.ViewModels;
 using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Renders.WebItems.Tasks;

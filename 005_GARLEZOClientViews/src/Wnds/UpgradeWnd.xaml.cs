@@ -1,11 +1,7 @@
-using GARLEZO.Basic.Handlers;
-using GARLEZO.Basic.LocalStorage;
+using static GARLEZO.Basic.LocalStorage;
 using GARLEZO.Basic.Models.ShowMsg;
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Views;
-using GARLEZO.Renders.Configs;
-using GARLEZO.Renders.Models.JsonModels;
-using GARLEZO.Renders.Models.Notifiers;
 using GARLEZO.Renders.Services.App;
 using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Renders.Services.WebApis;

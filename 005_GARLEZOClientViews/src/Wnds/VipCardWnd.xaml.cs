@@ -1,3 +1,4 @@
+using System;
 using GARLEZO.Basic.Models.ShowMsg;
 using GARLEZO.Basic.Services.Shell;
 using GARLEZO.Basic.Services.WebApis;
@@ -168,7 +169,7 @@ namespace GARLEZO.Client.Views.Wnds
 
         private void ActiveVipCardItem_Errored(object sender, ApiEventArgs<ApiResultBasic> e)
         {
-            MsgBoxEx.ShowMsg(this, null, "", contentItems: new List<ContentExModel>() {
+            MsgBoxEx.ShowMsg(this, null, "", contentex: new List<ContentExModel>() {
                 new ContentExModel(@"激活失败", "#FFF")
                 {
                     FontSize = 20
@@ -261,7 +262,7 @@ namespace GARLEZO.Client.Views.Wnds
 
         private void TranferCouponItem_Errored(object sender, ApiEventArgs<ApiResultBasic> e)
         {
-            MsgBoxEx.ShowMsg(this, null, "", contentItems: new List<ContentExModel>() {
+            MsgBoxEx.ShowMsg(this, null, "", contentex: new List<ContentExModel>() {
                 new ContentExModel(@"转赠失败", "#FFF")
                 {
                     FontSize = 20

@@ -1,3 +1,4 @@
+using System;
 using GARLEZO.Client.Views.UCs;
 using GARLEZO.Renders.Models.Commons;
 using GARLEZO.Renders.Services.App;

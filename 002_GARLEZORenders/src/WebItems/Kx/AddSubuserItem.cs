@@ -58,6 +58,9 @@ namespace GARLEZO.Renders.WebItems.Kx
 
         [JsonProperty("use_free_coupon")]
         public int UseFree { get; set; } = 0;
+
+        [JsonProperty("use_render96_time")]
+        public int UseRender96Time { get; set; } = 0;
     }
 
 
@@ -93,6 +96,9 @@ namespace GARLEZO.Renders.WebItems.Kx
 
         [JsonProperty("use_free_coupon")]
         public bool UseFree { get; set; } = false;
+
+        [JsonProperty("use_render96_time")]
+        public bool UseRender96Time { get; set; } = false;
 
         [JsonProperty("download_source_file")]
         public bool DownloadSourceFile { get; set; } = false;

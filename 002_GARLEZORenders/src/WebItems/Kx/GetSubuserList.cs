@@ -31,6 +31,8 @@ namespace GARLEZO.Renders.WebItems.Kx
         public bool UseCoupon { get; set; }
         [JsonProperty("use_free_coupon")]
         public bool UseFree { get; set; }
+        [JsonProperty("use_render96_time")]
+        public bool UseRender96Time { get; set; }
         /// <summary>
         /// Downloading zips is allowed unless Permission contains DisabledDownloadZip; a null
         /// Permission allows it.

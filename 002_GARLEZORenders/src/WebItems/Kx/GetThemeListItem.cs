@@ -1,4 +1,5 @@
 using GARLEZO.Basic.Models.Themes;
+using GARLEZO.Basic.Models;
 using GARLEZO.Basic.Services.App;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Renders.Services.Extends;

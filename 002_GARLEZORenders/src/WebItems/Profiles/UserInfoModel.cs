@@ -111,6 +111,8 @@ namespace GARLEZO.Renders.WebItems.Profiles
 
         public long firstpaytime { get; set; }
 
+        public long lastpaytime { get; set; }
+
         public bool VpsEnabled { get; set; }
 
         public int VpsMachines { get; set; }

@@ -55,6 +55,7 @@ namespace GARLEZO.Renders.WebItems.Profiles
         SubUser = CompanySub,
         Subuser = CompanySub,
         Partner = AgentMain,
+        Agent = AgentMain,
         Agent_Lvl1 = AgentMain,
         Channel = Agency,
         VIP = Vip,

@@ -106,7 +106,10 @@ namespace GARLEZO.RenderConfig.Commons
             Write(e.EventName, JsonConvert.SerializeObject(e.Arg));
         }
 
-        private void Send(string eventName, ICacheTree tree)
+        /// <summary>
+        /// Sends a CacheTree message to the plugin; fails quietly like SendTextMsg.
+        /// </summary>
+        public void Send(string eventName, ICacheTree tree)
         {
             SendMsg?.Invoke(this, new EventMsgModel() { EventName = eventName, Arg = tree });
             Write(eventName, tree.ToJsonText());

@@ -3,6 +3,7 @@ using GARLEZO.Basic.Services.ListViewHandlers;
 using GARLEZO.Basic.Services.Shell;
 using GARLEZO.Basic.ViewModels;
 using GARLEZO.Basic.Views;
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

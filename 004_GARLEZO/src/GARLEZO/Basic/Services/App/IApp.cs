@@ -1,3 +1,4 @@
+using GARLEZO.Basic.Services.XEnum;
 using GARLEZO.Basic.Shared.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -150,6 +151,11 @@ namespace GARLEZO.Basic.Services.App
         /// Integer status of the embedded web view; its values are set by implementers.
         /// </summary>
         int WebViewStatus { set; get; }
+
+        /// <summary>
+        /// Whether the Chromium engine is in place (CefLoaderWnd waits for Install).
+        /// </summary>
+        CefCheckStatus CefStatus { set; get; }
         string PacketLogs();
 
         /// <summary>

@@ -25,6 +25,14 @@ namespace GARLEZO.Basic.Services.Extends
             return UnixBegin.AddSeconds(time).ToLocalTime();
         }
 
+        /// <summary>
+        /// Whether the seconds fall between 1970 and the year 9999, which GetDateTime can show.
+        /// </summary>
+        public static bool IsValidTimeStamp(this long time)
+        {
+            return time >= 0 && time <= 253402300799L;
+        }
+
         public static string GetDateTimeText(this long time)
         {
             return time.GetDateTime().ToString("yyyy-MM-dd HH:mm:ss");

@@ -19,7 +19,7 @@ namespace GARLEZO.Basic.Services.Shell
         /// A URL ending in "#login" is opened with login status and the suffix removed. ask shows a
         /// confirm box first.
         /// </summary>
-        public static void Start(string url, string title, bool ask = false, bool withLoginStatus = false)
+        public static void Start(string url, string title = "", bool ask = false, bool withLoginStatus = false)
         {
             // 开始阶段是判断如果后缀是#login则是需要携带登录web
             if (!withLoginStatus && url.EndsWith("#login"))

@@ -71,7 +71,7 @@ namespace GARLEZO.Client.Services.WebSockets
             Application.Current.Dispatcher.Invoke(() => {
                 NewMailArrived?.Invoke(this, mailArrive);
                 // The mail window is selected after subscribers have seen the new mail.
-                MailMsgWnd.SelectedWnd(mailArrive.Id,mailArrive.Title);
+                MailMsgWnd.SelectedWnd(mailArrive.Id,mailArrive.Title, 0);
             });
            
             return Success();
