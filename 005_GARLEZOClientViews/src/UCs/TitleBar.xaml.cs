@@ -29,7 +29,6 @@ using GARLEZO.Renders.Models.Tasks;
 using GARLEZO.Renders.Services.App;
 using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Renders.Services.Tasks;
-using GARLEZO.Renders.Services.WebApis;
 using GARLEZO.Renders.Services.WebSockets;
 using GARLEZO.Renders.WebItems.Mails;
 using GARLEZO.Renders.WebItems.Profiles;

@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.IO;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Renders.Models;
-using GARLEZO.Renders.Services.WebApis;
 
 namespace GARLEZO.Client.Views.Wnds
 {

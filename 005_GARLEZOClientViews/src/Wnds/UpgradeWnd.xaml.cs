@@ -4,7 +4,6 @@ using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Views;
 using GARLEZO.Renders.Services.App;
 using GARLEZO.Renders.Services.Extends;
-using GARLEZO.Renders.Services.WebApis;
 using Newtonsoft.Json;
 using System;
 using System.IO;

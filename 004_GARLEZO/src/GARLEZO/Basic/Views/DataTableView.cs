@@ -250,7 +250,7 @@ namespace GARLEZO.Basic.Views
             set { SetValue(ThumbLineVisibilityProperty, value); }
         }
 
-        public List<DataTableColumn> Columns { get; private set; } = new List<DataTableColumn>();
+        public List<DataTableColumn> Columns { get; } = new List<DataTableColumn>();
         private StackPanel spHeaderFixLeft;
         private StackPanel spHeaderMiddle;
         private StackPanel spHeaderFixRight;
