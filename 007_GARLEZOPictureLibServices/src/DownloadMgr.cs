@@ -8,11 +8,8 @@ using GARLEZO.Basic.Services.Optional;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Picture.Lib.Models;
 using GARLEZO.Renders.Models.Tasks;
-using GARLEZO.Renders.Services.Categorys;
 using GARLEZO.Renders.Services.Extends;
-using GARLEZO.Renders.Services.Folders;
 using GARLEZO.Renders.Services.Tasks;
-using GARLEZO.Renders.WebItems.Folders;
 using GARLEZO.Renders.WebItems.Profiles;
 using GARLEZO.Renders.WebItems.Tasks;
 using Newtonsoft.Json;
@@ -288,7 +285,7 @@ namespace GARLEZO.Picture.Lib.Services
             {
                 // Sandbox and production keep separate map files so task ids from the two
                 // environments never mix.
-                if (GetApp(Application.Current).IsSandBox)
+                if (Application.Current.GetApp().IsSandBox)
                 {
                     return fffSandbox;
                 }
@@ -307,7 +304,7 @@ namespace GARLEZO.Picture.Lib.Services
         /// </summary>
         private static void SaveDownloadPath()
         {
-            using (var stream = new StreamWriter(Path.Combine(GetApp(Application.Current).LocalAppData, fff)))
+            using (var stream = new StreamWriter(Path.Combine(Application.Current.GetApp().LocalAppData, fff)))
             {
                 stream.Write(JsonConvert.SerializeObject(new DownloadPathModel() { r1 = DownloadDirId2DirPath, r2 = TaskId2DownloadDirId }));
             }
@@ -349,7 +346,7 @@ namespace GARLEZO.Picture.Lib.Services
 
         private static void LoadMore(DateTime dt)
         {
-            var pathfile = Path.Combine(GetApp(Application.Current).LocalAppData, fff);
+            var pathfile = Path.Combine(Application.Current.GetApp().LocalAppData, fff);
             if (File.Exists(pathfile))
             {
                 using (var stream = new StreamReader(pathfile))
@@ -392,7 +389,7 @@ namespace GARLEZO.Picture.Lib.Services
         {
             bool? isOverride;
 
-            var user = GetApp(Application.Current)?.CurrentUser;
+            var user = Application.Current.GetApp()?.CurrentUser;
             if (user == null)
             {
                 return;
@@ -500,7 +497,7 @@ namespace GARLEZO.Picture.Lib.Services
                                 }),
                                 new MsgHandler("取消下载", null)
                             }
-                            , BoxCategory.default_config, null);
+                            , callback: m => m.Cate = BoxCategory.default_config);
                         return;
                     }
                     else
@@ -511,7 +508,7 @@ namespace GARLEZO.Picture.Lib.Services
                 }
                 // The callback is only told about the planned files when the account balance is
                 // not negative.
-                if (GetApp(Application.Current).GetBlance() >= 0 && todownloadcallback != null)
+                if (Application.Current.GetApp().GetBlance() >= 0 && todownloadcallback != null)
                 {
                     todownloadcallback(ddir, toDownloadList.Select(m => m.SavePath).ToList());
                 }
@@ -520,7 +517,7 @@ namespace GARLEZO.Picture.Lib.Services
                 {
                     LoggerS.LogFastV(Logger.Info, "task do download zip begin:", item.ShowId, JsonConvert.SerializeObject(toDownloadList));
 
-                    var d = Path.Combine(GetApp(Application.Current).LocalAppData, "ZipOutDownload");
+                    var d = Path.Combine(Application.Current.GetApp().LocalAppData, "ZipOutDownload");
                     if (!Directory.Exists(d))
                     {
                         Directory.CreateDirectory(d);
@@ -544,13 +541,13 @@ namespace GARLEZO.Picture.Lib.Services
                             {
                                 LoggerS.LogFastV(Logger.Info, "task do download zip:", item.ShowId, JsonConvert.SerializeObject(toDownloadList));
                                 ExtractingStatusChanged?.Invoke(null, new ExtractingStatusChangedEventArgs { TaskId = item.Id, IsExtracting = true });
-                                var d2 = Path.Combine(d, item.ShowId + date);
+                                var d2 = Path.Combine(d, item.ShowId + "_" + date);
                                 Process p = new Process();
                                 p.StartInfo.CreateNoWindow = true;
                                 p.StartInfo.UseShellExecute = false;
                                 p.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "7z", "7z.exe");
                                 // "x" extracts with full paths into d2, which is the archive name
-                                // without the ".7z" extension (ShowId + date), so FileDelete can
+                                // without the ".7z" extension (ShowId_date), so FileDelete can
                                 // remove it by trimming the extension.
                                 p.StartInfo.Arguments = $"x \"{filename}\" -o\"{d2}\"";
                                 p.Start();
@@ -675,8 +672,7 @@ namespace GARLEZO.Picture.Lib.Services
                     File.Delete(filename + ".dl");
                 }
                 // Drops the last three characters, turning "...\{ShowId}_{date}.7z" into the
-                // folder name. With the names built in NewDownload this yields "{ShowId}_{date}",
-                // while the extraction folder is "{ShowId}{date}".
+                // extraction folder "{ShowId}_{date}".
                 var start = filename.Substring(0, filename.Length - 3);
                 if (Directory.Exists(start))
                 {

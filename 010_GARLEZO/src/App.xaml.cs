@@ -217,8 +217,8 @@ namespace GARLEZO
             try
             {
                 this.InitComViews();
-                WebView.AppendParamter = ApiBasicItemChooseIpEx.testservertoken;
-                AppDomain.CurrentDomain.AssemblyResolve += WebView.CurrentDomainAssemblyResolve;
+                GARLEZO.WebView.Share.WebView.AppendParamter = ApiBasicItemChooseIpEx.testservertoken;
+                AppDomain.CurrentDomain.AssemblyResolve += GARLEZO.WebView.Share.WebView.CurrentDomainAssemblyResolve;
                 this.InitEx();
                 this.Startup += App_Startup;
             }

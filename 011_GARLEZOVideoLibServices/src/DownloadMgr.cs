@@ -5,16 +5,11 @@ using GARLEZO.Basic.Services.Languages;
 using GARLEZO.Basic.Services.Optional;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Renders.Models.Tasks;
-using GARLEZO.Renders.Renders.Services;
-using GARLEZO.Renders.Renders.Services.Extends;
 using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Renders.Services.Tasks;
-using GARLEZO.Renders.Utils;
-using GARLEZO.Renders.WebApis.Extends;
 using GARLEZO.Renders.WebItems.Profiles;
 using GARLEZO.Renders.WebItems.Tasks;
 using GARLEZO.Video.Lib.Models;
-using SolreRa.Shared.Loggers;
 using SolreRa.Shared.Recorder;
 using System;
 using System.Collections.Generic;
@@ -278,7 +273,7 @@ namespace GARLEZO.Video.Lib.Services
             }
             catch (Exception ex)
             {
-                ex.LogError();
+                ex.LogError(ex.ToString());
                 return null;
             }
         }
@@ -425,7 +420,7 @@ namespace GARLEZO.Video.Lib.Services
             }
             if (isAddNotify)
             {
-                ("download new notify 1", showid).LogInfo();
+                Logger.Info.LogFastV("download new notify 1", showid);
                 var notify = new Basic.Models.LocalStorage.NotifyModel
                 {
                     Type = (int)Basic.Models.LocalStorage.NotifyType.Taskdownloadnotification,

@@ -49,4 +49,5 @@ app.MapStaticRoutes(store);
 app.MapMoneyRoutes(store);
 app.MapTaskRoutes(store);
 app.MapPluginRoutes(store);
+app.MapClientRoutes(store);
 app.Run();

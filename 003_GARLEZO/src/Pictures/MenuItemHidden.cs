@@ -1,6 +1,4 @@
-using GARLEZO.Basic.Services.Extensions;
 using GARLEZO.Basic.Services.Languages;
-using GARLEZO.Basic.Services.Logs;
 using GARLEZO.Client.Models.MenuGroups;
 using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Renders.WebItems.Profiles;

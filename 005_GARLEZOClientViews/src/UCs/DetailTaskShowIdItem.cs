@@ -1,6 +1,7 @@
 using GARLEZO.Basic.Services.Shell;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace GARLEZO.Client.Views.UCs
 {
@@ -10,9 +11,15 @@ namespace GARLEZO.Client.Views.UCs
     public class DetailTaskShowIdItem : DetailItem
     {
         public string OwnerName { get; set; }
+        /// <summary>
+        /// Gestures on the task number (as a double click that shows the internal id); they are
+        /// given to the number's label.
+        /// </summary>
+        public InputBindingCollection InputBindings { get; } = new InputBindingCollection();
         protected override void LayoutContentToGrid(Grid grid, int column, int row, int columnSpan)
         {
             base.LayoutContentToGrid(grid, column, row, columnSpan);
+            grid.Children[grid.Children.Count - 1].InputBindings.AddRange(InputBindings);
             Button vipec = new Button() { Content = "复制编号", HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Center, Style = Application.Current.FindResource("BtnDefault2") as Style };
             vipec.Click += Copy_Click;
             grid.Children.Add(vipec);

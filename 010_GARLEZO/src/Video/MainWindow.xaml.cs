@@ -9,9 +9,7 @@ using System.Windows.Shapes;
 using System.Windows.Media.Animation;
 using GARLEZO.Video.Views.Wnds;
 using GARLEZO.Client.Models.MenuGroups;
-using GARLEZO.Client.Views.WndsC;
 using GARLEZO.Basic.Services.Win32API;
-using GARLEZO.Basic.Services.PluginInfos;
 using GARLEZO.Client.Views.Wnds;
 using GARLEZO.Renders.Models.Tasks;
 using GARLEZO.Client.Models;
@@ -20,7 +18,7 @@ using GARLEZO.Video.Views.UCs;
 using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Basic.Services.Languages;
 using GARLEZO.Basic.Services.App;
-using GARLEZO.Renders.Services.Engines;
+using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Services.Optional;
 using GARLEZO.Renders.WebItems.Tasks;
 

@@ -9,6 +9,8 @@ namespace GARLEZO.Renders.Models.Tasks
 
         long Owner { get; }
 
+        long CompanyId { get; }
+
         int DataCenter { get; }
 
         long CreateTime { get; }

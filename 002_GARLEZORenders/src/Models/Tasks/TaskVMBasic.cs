@@ -44,6 +44,11 @@ namespace GARLEZO.Renders.Models.Tasks
         public string Take { get; set; }
         public string Layer { get; set; }
         public long Owner { get; set; }
+        /// <summary>
+        /// Company the task belongs to; 0 for none.
+        /// </summary>
+        public long CompanyId { get; set; }
+        public bool Is360Camera { get; set; }
         public string OutputFilename { get; set; }
         public List<RenderOutputFileModel> FileList { get; set; }
         public RenderOutputFileModel OutputZipFile { get; set; }

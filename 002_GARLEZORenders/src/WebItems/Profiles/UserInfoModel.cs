@@ -127,6 +127,18 @@ namespace GARLEZO.Renders.WebItems.Profiles
 
         public int totaltaskcount { get; set; }
 
+        /// <summary>
+        /// Company the user belongs to; 0 for none.
+        /// </summary>
+        public long companyid { get; set; }
+
+        /// <summary>
+        /// Seconds left of the "96" fast-render pack, and the pack's total seconds.
+        /// </summary>
+        public long render96time { get; set; }
+
+        public long render96timetotal { get; set; }
+
         public Dictionary<string, string> Properties { get; set; }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using GARLEZO.Basic.Models.Interfaces;
 using GARLEZO.Basic.Services.Extends;
 using System.Collections.Generic;
 using System.Text;
@@ -8,7 +9,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
     /// A render task as the task list and task get replies carry it. Times are the service's
     /// seconds, money fields are in cents. The JSON names are the lower case property names.
     /// </summary>
-    public class RenderTaskModel
+    public class RenderTaskModel : IShowIdModel
     {
         public long ID { get; set; }
 

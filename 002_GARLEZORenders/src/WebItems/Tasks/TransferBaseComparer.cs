@@ -133,6 +133,11 @@ namespace GARLEZO.Renders.WebItems.Tasks
 
         public bool MustCheckHash { get; set; }
         public bool SetDownload { get; set; }
+        /// <summary>
+        /// Download engine the client's settings chose (as UploadTask's TransferEngine); the block
+        /// download here is the one engine.
+        /// </summary>
+        public int TransferEngine { get; set; }
         public int DownloadCate { get; set; }
         public bool IsMainImage { get; set; }
         /// <summary>

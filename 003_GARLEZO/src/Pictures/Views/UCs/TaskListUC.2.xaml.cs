@@ -220,6 +220,13 @@ namespace GARLEZO.Pictures.Views.UCs
 
       public bool DownloadFileNotChanged { get; set; }
 
+      /// <summary>
+      /// The results are being unpacked from their archive (DownloadMgr.ExtractingStatusChanged).
+      /// </summary>
+      public bool IsExtracting { get; set; }
+
+      public double task96timecost { get; set; }
+
       private bool _NotOpenDired;
 
       public bool NotOpenDired

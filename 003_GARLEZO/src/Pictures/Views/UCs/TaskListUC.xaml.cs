@@ -14,7 +14,6 @@ using GARLEZO.Client.Views.Wnds;
 using GARLEZO.Picture.Lib.Models;
 using GARLEZO.Picture.Lib.Services;
 using GARLEZO.Pictures.Views.Wnds;
-using GARLEZO.Renders.Models.Datas;
 using GARLEZO.Renders.Models.Tasks;
 using GARLEZO.Renders.Services.App;
 using GARLEZO.Renders.Services.Extends;
@@ -664,7 +663,7 @@ namespace GARLEZO.Pictures.Views.UCs
                 if (vm.StartTime == 0)
                 {
                     vm.StartTime = e.StartTime;
-                    vm.RefreshProperty(() => vm.StartTime);
+                    vm.RefreshProperty(nameof(vm.StartTime));
                 }
             });
 
@@ -708,19 +707,19 @@ namespace GARLEZO.Pictures.Views.UCs
         {
             ContextMenu contextMenu = new ContextMenu();
             contextMenu.AddItemLanguage("TaskList.LV_OpenDirTip", openDirMI_Click, vm).AddItem("核样启渲", startupItemMI_Click
-                , vm, vm: vm.IsMini && vm.Status == 2)
+                , vm, isEnabled: vm.IsMini && vm.Status == 2)
                 .AddItemLanguage("TaskList.LV_DownloadTip", DownMI_Click, vm);
-            contextMenu.AddItem("终止下载", stopDownloadMI_Click, vm, vm: vm.IsTransferingItem && vm.TransferType.HasFlag(TransferType.Download));
+            contextMenu.AddItem("终止下载", stopDownloadMI_Click, vm, isEnabled: vm.IsTransferingItem && vm.TransferType.HasFlag(TransferType.Download));
             contextMenu.AddItemLanguage("TaskList.LV_DownloadTip2", ShowFilesTouched, vm, "适用于下载成图质量异常时的纠错重下，速度较慢且可能伴随电脑卡顿，请慎重使用！", vm.Status == 2, null, "")
-                .AddItemLanguage("TaskList.LV_PreviewTip", PreviewMI_Click, vm, vm: ConverterEx.ToConvert<bool, Status2PreviewImageBtnEnabledConverter>(new object[] { vm.Status, vm.RenderingCount, vm.IsCanDownloaded, vm.UserStopValue, vm.IsMini }))
-                .AddItemLanguage("TaskList.LV_StopTip", StopTaskMI_Click, vm, vm: ConverterEx.ToConvert<bool, StatusIsRenderingConverter>(vm.Status))
-                .AddItemLanguage("TaskList.LV_DelTip", DeleteMI_Click, vm, vm: ConverterEx.ToConvert<bool, DelBtnStatusConverter>(vm))
+                .AddItemLanguage("TaskList.LV_PreviewTip", PreviewMI_Click, vm, isEnabled: ConverterEx.ToConvert<bool, Status2PreviewImageBtnEnabledConverter>(new object[] { vm.Status, vm.RenderingCount, vm.IsCanDownloaded, vm.UserStopValue, vm.IsMini }))
+                .AddItemLanguage("TaskList.LV_StopTip", StopTaskMI_Click, vm, isEnabled: ConverterEx.ToConvert<bool, StatusIsRenderingConverter>(vm.Status))
+                .AddItemLanguage("TaskList.LV_DelTip", DeleteMI_Click, vm, isEnabled: ConverterEx.ToConvert<bool, DelBtnStatusConverter>(vm))
                 .AddItemLanguage("TaskList.LV_DetailTip", DetailMI_Click, vm);
             // Zip download is offered only for statuses 1 to 4 and only when a zip file name is
             // known.
             if (vm.Status > 0 && vm.Status < 5)
             {
-                contextMenu.AddItemLanguage("DownloadZip.Title", DownloadZipMI_Click, vm, vm: !string.IsNullOrEmpty(vm.renderzipfile));
+                contextMenu.AddItemLanguage("DownloadZip.Title", DownloadZipMI_Click, vm, isEnabled: !string.IsNullOrEmpty(vm.renderzipfile));
             }
             // Priority change applies to mode 7 tasks in statuses 5 to 7, and only primary or
             // company accounts may do it.
@@ -913,7 +912,7 @@ namespace GARLEZO.Pictures.Views.UCs
 
             if (ApiBasicItemChooseIpEx.CanDataCenter(vm.DataCenter) == false)
             {
-                MsgBoxEx.ShowNotify(this, LanguageS.GetConstText("DownloadDataCenterDisabledErrorTitle"), Basic.Services.Languages.LanguageS.GetConstText("DownloadZipDataCenterDisabledError"), GARLEZO.Basic.Models.ShowMsg.BoxCategory.Warning, tipTag: "download zip datacenter disabled");
+                MsgBoxEx.ShowNotify(this, LanguageS.GetConstText("DownloadDataCenterDisabledErrorTitle"), Basic.Services.Languages.LanguageS.GetConstText("DownloadZipDataCenterDisabledError"), GARLEZO.Basic.Models.ShowMsg.BoxCategory.Warning, uniqueId: "download zip datacenter disabled");
                 return;
             }
             long currentId = IRenderAppEx.GetApp(Application.Current).CurrentUser.Id;
@@ -1045,7 +1044,7 @@ namespace GARLEZO.Pictures.Views.UCs
                     return;
                 }
 
-                MsgBoxEx.ShowMsg(this, "1、该任务将中止，不可恢复，将输出当前已渲染结果；\n2、渲染和图形保存处理过程将产生费用。", msgs: new List<MsgHandler>{
+                MsgBoxEx.ShowMsg(this, "1、该任务将中止，不可恢复，将输出当前已渲染结果；\n2、渲染和图形保存处理过程将产生费用。", handlers: new List<MsgHandler>{
                     new MsgHandler(LanguageS.GetConstText("MsgBox.Ok"),  ()=>{
                         StopTaskToSaveItem item = new StopTaskToSaveItem();
                         item.SendData = new HandleJobIdModel() { JobId = vm.IsMini ? vm.SampleJobId : vm.JobId, ID = vm.Id };
@@ -1058,7 +1057,7 @@ namespace GARLEZO.Pictures.Views.UCs
                         Debug.LogLineEx = $@"stop to save userId:{vm.Owner} taskId:|{vm.Id} jobId:{vm.JobId}";
                     }),
                     new MsgHandler(LanguageS.GetConstText("MsgBox.Cancel"), null)
-                }, tip: "注意：保存处理需要一定时长，请耐心等待！");
+                }, important: "注意：保存处理需要一定时长，请耐心等待！");
             }
             else if (vm.RenderName == "vray")
             {
@@ -1180,7 +1179,7 @@ namespace GARLEZO.Pictures.Views.UCs
                 {
                     return false;
                 }
-                MsgBoxEx.ShowNotify(0, LanguageS.GetConstText("DownloadDataCenterDisabledErrorTitle"), Basic.Services.Languages.LanguageS.GetConstText("DownloadFrameDataCenterDisabledError"), GARLEZO.Basic.Models.ShowMsg.BoxCategory.Warning, tipTag: "download frame datacenter disabled");
+                MsgBoxEx.ShowNotify(0, LanguageS.GetConstText("DownloadDataCenterDisabledErrorTitle"), Basic.Services.Languages.LanguageS.GetConstText("DownloadFrameDataCenterDisabledError"), GARLEZO.Basic.Models.ShowMsg.BoxCategory.Warning, uniqueId: "download frame datacenter disabled");
                 return false;
             }
             return true;
@@ -1529,14 +1528,14 @@ namespace GARLEZO.Pictures.Views.UCs
             {
                 // Returning true tells OpenDir that the missing-folder case was handled here with
                 // a re-download offer. That re-download forces the client directory.
-                MsgBoxEx.ShowMsg(this, LanguageS.GetConstText("TaskList.OpenTaskDirNotExist"), msgs: new List<MsgHandler>() {
+                MsgBoxEx.ShowMsg(this, LanguageS.GetConstText("TaskList.OpenTaskDirNotExist"), handlers: new List<MsgHandler>() {
                new MsgHandler(LanguageS.GetConstText("TaskList.Redownload"), ()=>{
                     ToDownload(vm, true, false);
                }),
                new MsgHandler(LanguageS.GetConstText("MsgBox.Cancel"), null)
                 });
                 return true;
-            }, oksetting: (dir) =>
+            }, success: (dir) =>
             {
                 // The first successful open of a downloaded folder clears NotOpenDired and records
                 // it in the config file, so the marker survives a restart. Read or write errors
@@ -2539,14 +2538,14 @@ namespace GARLEZO.Pictures.Views.UCs
                                         DataCenter = item.DataCenter,
                                         OutputZipFile = item.renderoutputzipfile,
                                     };
-                                    ToDownload(vm, false);
+                                    ToDownload(vm, false, false);
                                 });
                             }
                         }
                     }
                     if (unDataCenterList.Count > 0)
                     {
-                        MsgBoxEx.ShowNotify(this, LanguageS.GetConstText("DownloadDataCenterDisabledErrorTitle"), Basic.Services.Languages.LanguageS.GetConstText("DownloadFrameDataCenterDisabledError"), GARLEZO.Basic.Models.ShowMsg.BoxCategory.Warning, tipTag: "download frame datacenter disabled");
+                        MsgBoxEx.ShowNotify(this, LanguageS.GetConstText("DownloadDataCenterDisabledErrorTitle"), Basic.Services.Languages.LanguageS.GetConstText("DownloadFrameDataCenterDisabledError"), GARLEZO.Basic.Models.ShowMsg.BoxCategory.Warning, uniqueId: "download frame datacenter disabled");
                     }
                 }
                 catch (Exception ex)
@@ -2598,7 +2597,7 @@ namespace GARLEZO.Pictures.Views.UCs
             {
                 if (sender is Button button && button.DataContext is TaskVM task && !string.IsNullOrEmpty(task.ShowId))
                 {
-                    Clipboard.SetText(task.ShowId);
+                    System.Windows.Clipboard.SetText(task.ShowId);
                     await MsgBoxEx.ShowMsgWait(this, 1000, "任务编号已复制");
                 }
             }
@@ -2629,7 +2628,7 @@ namespace GARLEZO.Pictures.Views.UCs
                 var showIds = selectedTasks.Where(t => !string.IsNullOrEmpty(t.ShowId)).Select(t => t.ShowId).ToList();
                 if (showIds.Count > 0)
                 {
-                    Clipboard.SetText(string.Join("\n", showIds));
+                    System.Windows.Clipboard.SetText(string.Join("\n", showIds));
                     await MsgBoxEx.ShowMsgWait(this, 1000, $"已复制 {showIds.Count} 个任务编号");
                 }
             }
@@ -2875,7 +2874,7 @@ namespace GARLEZO.Pictures.Views.UCs
         {
             var vm = ListVM.First();
             vm.Flags = new List<string>();
-            vm.RefreshProperty(() => vm.Flags);
+            vm.RefreshProperty(nameof(vm.Flags));
         }
 
         private void search_Search(object sender, EventArgs e)

@@ -9,18 +9,11 @@ using System.Windows.Threading;
 using GARLEZO.Basic;
 using GARLEZO.Basic.Converters;
 using GARLEZO.Basic.Models.ShowMsg;
-using GARLEZO.Basic.Services.Controls;
 using GARLEZO.Basic.Services.Extends;
-using GARLEZO.Basic.Services.Status;
-using GARLEZO.Basic.Views.UCs;
 using GARLEZO.Pictures.ViewModels.Tasks;
 using GARLEZO.Pictures.Views.Pages;
 using GARLEZO.Renders.Services.App;
-using GARLEZO.Renders.Services.DownloadExs;
 using GARLEZO.Renders.Services.Extends;
-using GARLEZO.Renders.Services.Files;
-using GARLEZO.Renders.Services.IO;
-using GARLEZO.Renders.Services.Plus.AboutLimits;
 using GARLEZO.Renders.Services.Tasks;
 using GARLEZO.Renders.WebItems.Tasks;
 

@@ -1,9 +1,6 @@
 using GARLEZO.Basic.Models.ShowMsg;
-using GARLEZO.Basic.Services.Globals;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Pictures.Views.UCs;
-using GARLEZO.Renders.Services.THs;
-using GARLEZO.Renders.WebApis;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;

@@ -13,23 +13,12 @@ using static System.MsgBoxEx;
 using GARLEZO.Basic.Models.ShowMsg;
 using GARLEZO.Basic.Services.Shell;
 using GARLEZO.Basic.Services.WebApis;
-using static GARLEZO.Pictures.ManagerData.PicBoardService;
-using GARLEZO.Renders.WebItems.Pics;
-using GARLEZO.Client.ViewModels.Renders.Pics;
-using GARLEZO.Client.ViewModels.Tasks;
-using GARLEZO.WebApis.Items.Picture;
 using GARLEZO.Client.Views.UCs;
-using GARLEZO.Client.Views.Tasks.Downloads;
 using GARLEZO.Pictures.Models.RenderInfos.Downloads;
-using GARLEZO.WebApis.Items.RenderInfos.Files;
 using System.IO.Compression;
 using GARLEZO.Pictures.Models.RenderInfos.Downloads.Newest;
 using GARLEZO.Pictures.ManagerData;
-using GARLEZO.WebApis.Items.Tasks;
-using GARLEZO.Client.Views.Picture.Files;
 using GARLEZO.Basic.Services;
-using GARLEZO.Client.Views.Picture;
-using GARLEZO.Client.OutLets.Tasks.FileMaps;
 using GARLEZO.Pictures.Models.RenderInfos;
 
 namespace GARLEZO.Pictures.Views.Wnds

@@ -6,7 +6,8 @@ namespace GARLEZO.Basic.Converters
 {
     /// <summary>
     /// One-way converter of a whole model: a subclass only converts a TData to a TResult. A value
-    /// that is not a TData gives the default of TResult.
+    /// that is not a TData gives GetDefault (the default of TResult unless a subclass says
+    /// otherwise).
     /// </summary>
     public abstract class MConverterBasic<TData, TResult> : IValueConverter
     {
@@ -16,6 +17,11 @@ namespace GARLEZO.Basic.Converters
         {
             if (value is TData data)
                 return Convert(data);
+            return GetDefault();
+        }
+
+        public virtual TResult GetDefault()
+        {
             return default(TResult);
         }
 

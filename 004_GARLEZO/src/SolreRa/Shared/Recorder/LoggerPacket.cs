@@ -13,12 +13,12 @@ namespace SolreRa.Shared.Recorder
     public static class LoggerPacket
     {
         /// <summary>
-        /// Packs the logs of logName in logPath written in the last offsetDays days (0: today) into
+        /// Packs the logs of logName in logPath written in the last offsetDays days (1: today) into
         /// outFile.
         /// </summary>
         public static void Packet(string logPath, string logName, int offsetDays, string outFile)
         {
-            var since = DateTime.Now.Date.AddDays(-offsetDays);
+            var since = DateTime.Now.Date.AddDays(1 - offsetDays);
             var files = Directory.GetFiles(logPath, logName + "*." + SolreRaConst.LogFileExt)
                 .Where(m => File.GetLastWriteTime(m) >= since)
                 .Concat(Directory.GetFiles(logPath, logName + "*." + SolreRaConst.LogDictionaryExt));

@@ -1,7 +1,6 @@
 using GARLEZO.Basic.ViewModels;
 using GARLEZO.Basic.Views;
 using GARLEZO.Renders.WebItems.Tasks;
-using GARLEZO.Video.Lib.Models;
 using System.Collections.Generic;
 
 namespace GARLEZO.Video.Views.Wnds

@@ -62,7 +62,7 @@ namespace GARLEZO.Video.Views.Wnds
                 // entry.
                 if (ts > TimeSpan.FromMilliseconds(500))
                 {
-                    this.LogFastV(Logger.Info, "transfer paused wait timespan:", ts.ToString());
+                    this.LogFast(Logger.Info, "transfer paused wait timespan:", ts.ToString());
                 }
 
                 // A fixed 400 ms pause after the list empties before the form is enabled again.
@@ -272,7 +272,7 @@ namespace GARLEZO.Video.Views.Wnds
             if (Keyboard.IsKeyDown(Key.LeftCtrl))
             {
                 MsgBoxEx.ShowMsg(this, "清空所有断点续传任务？",
-                btnHandlers: new System.Collections.Generic.List<MsgHandler>()
+                handlers: new System.Collections.Generic.List<MsgHandler>()
                 {
                     new MsgHandler("清除",()=>
                     {

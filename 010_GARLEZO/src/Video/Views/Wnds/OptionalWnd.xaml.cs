@@ -11,7 +11,6 @@ using GARLEZO.Client.Views.Wnds;
 using GARLEZO.Renders.Services;
 using GARLEZO.Renders.Services.ListViewHandlers;
 using GARLEZO.Renders.Services.Tasks;
-using GARLEZO.Renders.Views.UCs;
 using GARLEZO.Video.Lib.Services;
 using System;
 using System.Collections.Generic;
@@ -82,7 +81,7 @@ namespace GARLEZO.Video.Views.Wnds
             comTransferOrder.SelectedIndex = CurrentObject.NormalOptionalItem.TransferOrderCate;
 
             //初始化列表选项
-            versionListView.RegisterListViewColumns();
+            ListViewColumnDef.RegisterListViewColumns(versionListView);
 
             //初始化服务器线路自动选择
             cItemAuto.Content = string.Format(LanguageS.GetConstText("Optional.Line_AutoFormat"), IPServer.AutoLineCate);
@@ -226,7 +225,7 @@ namespace GARLEZO.Video.Views.Wnds
                     SoftVersion = win.Config.Id,
                     Name = win.Config.Name,
                     Path = win.Config.Path,
-                    SoftType = win.Config.SoftType
+                    SoftType = (RenderSoftType)win.Config.SoftType
                 }, ref error))
                 {
                     MsgBoxEx.ShowMsg(this, LanguageS.GetConstText("PluginMgr.InstallSuccess"));

@@ -1,13 +1,10 @@
 using GARLEZO.Basic.Services.Languages;
-using GARLEZO.Basic.Services.TaskWork;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Client.Views.UCs;
 using GARLEZO.Client.Views.Wnds;
-using GARLEZO.Renders.Models.Profiles;
 using GARLEZO.Renders.Services;
 using GARLEZO.Renders.Services.Tasks;
 using GARLEZO.Renders.WebItems.Tasks;
-using GARLEZO.Video.Lib.Models;
 using GARLEZO.Video.Lib.Services;
 using GARLEZO.Video.Lib.Services.WebItems;
 using GARLEZO.Video.Views.UCs;

@@ -5,7 +5,6 @@ namespace GARLEZO.Video.Views.Wnds
     using Basic.Services.Languages;
     using Basic.Views;
     using GARLEZO.Client.Views.UCs;
-    using GARLEZO.Renders.Models.Profiles;
     using GARLEZO.Renders.Services;
     using GARLEZO.Renders.Services.ListViewHandlers;
     using GARLEZO.Renders.WebItems.Tasks;

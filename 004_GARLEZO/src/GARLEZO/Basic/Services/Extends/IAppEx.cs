@@ -83,5 +83,17 @@ namespace GARLEZO.Basic.Services.Extends
             Process.Start(Assembly.GetEntryAssembly().Location);
             app.Shutdown();
         }
+
+        /// <summary>
+        /// Packs the logs of today and yesterday into a ".klogpkg" file in the temporary folder
+        /// (IApp.PacketLogs) and returns its path.
+        /// </summary>
+        public static string PacketLogs()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Assembly.GetEntryAssembly().GetName().Name + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".klogpkg");
+            var config = SolreRa.Shared.Recorder.LogConfigModel.Default;
+            SolreRa.Shared.Recorder.LoggerPacket.Packet(config.LogPath, config.LogName, 1, file);
+            return file;
+        }
     }
 }

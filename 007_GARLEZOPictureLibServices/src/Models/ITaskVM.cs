@@ -1,7 +1,8 @@
+using GARLEZO.Renders.Models.Tasks;
 using GARLEZO.Renders.WebItems.Tasks;
 using System.Collections.Generic;
 
-namespace GARLEZO.Renders.Models.Tasks
+namespace GARLEZO.Picture.Lib.Models
 {
     /// <summary>
     /// A task row of the picture client as its downloads and previews see it: the owner, where

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GARLEZO.Renders.Models.Tasks
+namespace GARLEZO.Picture.Lib.Models
 {
     /// <summary>
     /// An AI extend task as its download sees it: the output files on the server.
