@@ -50,4 +50,7 @@ app.MapMoneyRoutes(store);
 app.MapTaskRoutes(store);
 app.MapPluginRoutes(store);
 app.MapClientRoutes(store);
+app.MapPictureRoutes(store);
+app.MapAchievementRoutes(store);
+app.MapVideoRoutes(store);
 app.Run();

@@ -47,6 +47,7 @@ namespace GARLEZO.Video
             this.Closed += MainWindow_Closed;
             this.Closing += this.MainWindow_Closing;
             this.menuGroup.HiddenMenuItemCallback = new MenuItemHidden();
+            this.menuGroup.ContentPanel = this.content;
 
             // Ties process lifetime to whichever window is Application.Current.MainWindow;
             // NoCheckLogout replaces it with the login window before closing this one so the app
@@ -326,6 +327,7 @@ namespace GARLEZO.Video
 
         public void ShowToTaskListCurrent(int cate = 0)
         {
+            this.ShowCurrentTaskList();
         }
 
         private void titleBar_TaskDataCenterChanged(object sender, EventArgs e)

@@ -354,6 +354,7 @@ namespace GARLEZO.Renders.Services.Tasks
             long srcSize = files.Sum(m => new FileInfo(m).Length);
             var args = new ZipEventArgs
             {
+                GUID = group.Guid,
                 TaskName = group.Name,
                 FileSize = srcSize,
                 TaskIdList = ids,

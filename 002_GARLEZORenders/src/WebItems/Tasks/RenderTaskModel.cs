@@ -29,6 +29,13 @@ namespace GARLEZO.Renders.WebItems.Tasks
 
         public string OwnerName { get; set; }
 
+        public string SoftName { get; set; }
+
+        /// <summary>
+        /// How many times the task was suspended.
+        /// </summary>
+        public int suspendtimes { get; set; }
+
         public long companyid { get; set; }
 
         /// <summary>
