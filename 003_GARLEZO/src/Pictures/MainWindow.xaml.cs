@@ -3,7 +3,9 @@ using GARLEZO.Pictures.Views.UCs;
 using GARLEZO.Pictures.Views.Wnds;
 using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Renders.WebItems.Profiles;
+using GARLEZO.Client.Models.MenuGroups;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 
@@ -20,6 +22,10 @@ namespace GARLEZO.Pictures
             InitializeComponent();
             this.menuGroup.ContentPanel = this.content;
             this.menuGroup.HiddenMenuItemCallback = new MenuItemHidden();
+            foreach (var item in this.menuGroup.MenuGroupList.SelectMany(m => m.Children).OfType<MenuItem2ClickEventModel>().Where(m => m.Name == "miJoinCompany"))
+            {
+                item.ClickEvent = () => new GARLEZO.Client.Views.Companys.JoinCompanyWnd() { Owner = this }.ShowDialog();
+            }
             this.titleBar.Logout += (s, e) => this.Logout();
             this.titleBar.OptionalBtnClick += (s, e) => this.OptionalShow();
             this.Loaded += MainWindow_Loaded;
