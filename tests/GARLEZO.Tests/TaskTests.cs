@@ -235,7 +235,7 @@ namespace GARLEZO.Tests
             // A file list stands for the scene file.
             Assert.True(Model("3dsmax", "1-10").CheckValid(ref errmsg));
             Assert.False(Model("3dsmax", null).CheckValid(ref errmsg));
-            Assert.Equal("\nCreateTaskService.TaskModel.FrameList", errmsg);
+            Assert.Equal("\n" + GARLEZO.Basic.Services.Languages.LanguageS.GetConstText("CreateTaskService.TaskModel.FrameList"), errmsg);
             // Maya may take the frames of its layers, when the plugin says so in these exact words.
             Assert.True(Model("Maya", null, new Dictionary<string, string> { ["use_layer_frame_setting"] = "true" }).CheckValid(ref errmsg));
             Assert.False(Model("Maya", null, new Dictionary<string, string> { ["use_layer_frame_setting"] = "True" }).CheckValid(ref errmsg));

@@ -44,7 +44,16 @@ namespace GARLEZO.Basic.Services.Languages
 
     public static class LanguageS
     {
-        internal static Dictionary<string, string> ConstTextMap;
+        /// <summary>
+        /// Filled from the embedded zh-CN.json (a flat key to text object) on first use.
+        /// </summary>
+        internal static Dictionary<string, string> ConstTextMap = Load();
+
+        private static Dictionary<string, string> Load()
+        {
+            using (var reader = new System.IO.StreamReader(typeof(LanguageS).Assembly.GetManifestResourceStream("GARLEZO.Basic.Services.Languages.zh-CN.json")))
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(reader.ReadToEnd());
+        }
 
         public static string GetConstText(string key)
         {
