@@ -34,18 +34,13 @@ namespace GARLEZO.Tests
             }
         }
 
-        private JToken Stub(string path, object body)
-        {
-            return JObject.Parse(service.Post(path, JsonConvert.SerializeObject(body)))["data"];
-        }
-
         /// <summary>
         /// A captcha's id and, read from the stand-in, the answer its image shows.
         /// </summary>
         private async Task<(string Id, string Answer)> Captcha()
         {
             var captcha = await new GetSmsCaptchaItem().StartAsync();
-            return (captcha.Data.CaptchaID, (string)Stub("stub/captcha", new { captchaid = captcha.Data.CaptchaID }));
+            return (captcha.Data.CaptchaID, (string)service.Stub("stub/captcha", new { captchaid = captcha.Data.CaptchaID }));
         }
 
         private async Task<string> SmsCode(string phone)
@@ -53,7 +48,7 @@ namespace GARLEZO.Tests
             var (id, answer) = await Captcha();
             var sent = await new SendSmsItem { Phone = phone, CaptchaID = id, CaptchaValue = answer }.StartAsync();
             Assert.Equal(0, sent.Code);
-            return (string)Stub("stub/sms", new { phone });
+            return (string)service.Stub("stub/sms", new { phone });
         }
 
         private static async Task<ApiResultBasic> Register(string username, string phone, string smsCode)
@@ -122,7 +117,7 @@ namespace GARLEZO.Tests
             var (id, answer) = await Captcha();
 
             var forgot = await new ForgotPwdItem { SendData = new ForgotPwdModel { Username = "acct_reset", Phone = "13900000003", captchaid = id, captchavalue = answer } }.StartAsync();
-            var code = (string)Stub("stub/sms", new { phone = "13900000003" });
+            var code = (string)service.Stub("stub/sms", new { phone = "13900000003" });
             var reset = await new ResetPwdItem { SendData = new ResetPwdModel { Username = "acct_reset", Phone = "13900000003", SmsCode = code, Password = "reset123" } }.StartAsync();
 
             Assert.Equal(0, forgot.Code);

@@ -20,18 +20,11 @@ namespace GARLEZO.Tests
     [Collection("StandIn")]
     public class AchievementTests : IClassFixture<StandInService>
     {
-        private const string Password = "abc12345";
-
         private readonly StandInService service;
 
         public AchievementTests(StandInService service)
         {
             this.service = service;
-        }
-
-        private JToken Stub(string path, object body)
-        {
-            return JObject.Parse(service.Post(path, JsonConvert.SerializeObject(body)))["data"];
         }
 
         /// <summary>
@@ -57,10 +50,9 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task CompletedAchievementIsClaimedOnceForItsCoupon()
         {
-            var owner = (long)Stub("stub/user", new { username = "achiever", password = Password });
-            Assert.Equal(0, (await new LoginItem { SendData = new LoginModel { Username = "achiever", Password = Password } }.StartAsync()).Code);
-            var coupon = (long)Stub("stub/coupons", new[] { new { name = "体验卡", type = 2, amount = 1000, status = 1 } })[0]["id"];
-            var id = (long)Stub("stub/achievements", new[]
+            var owner = await service.SignIn("achiever");
+            var coupon = (long)service.Stub("stub/coupons", new[] { new { name = "体验卡", type = 2, amount = 1000, status = 1 } })[0]["id"];
+            var id = (long)service.Stub("stub/achievements", new[]
             {
                 new
                 {
@@ -69,13 +61,13 @@ namespace GARLEZO.Tests
                     conds = new { cond = new { cate = 2, check = new { type = 1, name = "render", attr = new { count = new { value = 2 } } } } },
                 },
             })[0]["id"];
-            Stub("stub/tasks", new { owner, tasks = new[] { new { name = "a", status = 2 }, new { name = "b", status = 1 } } });
+            service.Stub("stub/tasks", new { owner, tasks = new[] { new { name = "a", status = 2 }, new { name = "b", status = 1 } } });
 
             var badge = await Badge(id);
             Assert.Equal("未达成 1/2", badge.StatusText);
             Assert.Equal(3, (await Claim(id)).Code);
 
-            Stub("stub/tasks", new { owner, tasks = new[] { new { name = "c", status = 2 } } });
+            service.Stub("stub/tasks", new { owner, tasks = new[] { new { name = "c", status = 2 } } });
             Assert.True((await Badge(id)).CanClaim);
             Assert.Equal(0, (await Claim(id)).Code);
             Assert.Equal(2, (await Badge(id)).Status);

@@ -31,18 +31,11 @@ namespace GARLEZO.Tests
     [Collection("StandIn")]
     public class ClientTests : IClassFixture<StandInService>
     {
-        private const string Password = "abc12345";
-
         private readonly StandInService service;
 
         public ClientTests(StandInService service)
         {
             this.service = service;
-        }
-
-        private JToken Stub(string path, object body)
-        {
-            return JObject.Parse(service.Post(path, JsonConvert.SerializeObject(body)))["data"];
         }
 
         private JToken StubGet(string pathAndQuery)
@@ -51,16 +44,6 @@ namespace GARLEZO.Tests
             {
                 return JObject.Parse(client.DownloadString(service.Host + pathAndQuery))["data"];
             }
-        }
-
-        /// <summary>
-        /// A new user, signed in; returns its id.
-        /// </summary>
-        private async Task<long> SignIn(string username)
-        {
-            var id = (long)Stub("stub/user", new { username, password = Password });
-            Assert.Equal(0, (await new LoginItem { SendData = new LoginModel { Username = username, Password = Password } }.StartAsync()).Code);
-            return id;
         }
 
         private static string NewFolder()
@@ -110,10 +93,10 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task SourceZipIsPackedDownloadedAndCharged()
         {
-            var owner = await SignIn("clientzip");
-            var id = Stub("stub/tasks", new { owner, tasks = new[] { new { name = "hall", status = 2 } } })[0].Value<long>();
+            var owner = await service.SignIn("clientzip");
+            var id = service.Stub("stub/tasks", new { owner, tasks = new[] { new { name = "hall", status = 2 } } })[0].Value<long>();
             var source = File.ReadAllBytes(NewFile("hall.max", 70000));
-            Stub("stub/task/source", new { id, name = "hall.max", content = Convert.ToBase64String(source) });
+            service.Stub("stub/task/source", new { id, name = "hall.max", content = Convert.ToBase64String(source) });
             var file = Path.Combine(NewFolder(), "hall.zip");
             var changes = new List<long>();
             EventHandler<long> changed = (s, e) => changes.Add(e);
@@ -170,9 +153,9 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task SourceThatCannotBePackedIsNotDownloaded()
         {
-            var owner = await SignIn("clientzipfail");
+            var owner = await service.SignIn("clientzipfail");
             // A task whose source package never arrived whole.
-            var id = Stub("stub/tasks", new { owner, tasks = new[] { new { name = "hall", status = 2 } } })[0].Value<long>();
+            var id = service.Stub("stub/tasks", new { owner, tasks = new[] { new { name = "hall", status = 2 } } })[0].Value<long>();
             var file = Path.Combine(NewFolder(), "hall.zip");
             var changes = new List<long>();
             EventHandler<long> changed = (s, e) => changes.Add(e);
@@ -287,7 +270,7 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task MailPictureIsUploadedAndServedAtTheAnsweredAddress()
         {
-            await SignIn("clientmail");
+            await service.SignIn("clientmail");
             var file = NewFile("shot.png", 3000);
             // As MailMsgWnd sends a picked picture (its host is the mail server's, here the stand-in).
             var request = AsTheScreensPost(service.Host + "client/mail/user/image");
@@ -325,7 +308,7 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task FeedbackIsKeptWithItsPictures()
         {
-            await SignIn("clientfeedback");
+            await service.SignIn("clientfeedback");
             var files = new[] { NewFile("a.png", 1000), NewFile("b.jpg", 2000) };
             // The pictures first, as CommitFeedback sends them: File0, File1... on the API host.
             var request = AsTheScreensPost("api/v1/pay/feedback/img");

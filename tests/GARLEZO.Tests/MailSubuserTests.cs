@@ -32,17 +32,12 @@ namespace GARLEZO.Tests
             this.service = service;
         }
 
-        private JToken Stub(string path, object body)
-        {
-            return JObject.Parse(service.Post(path, JsonConvert.SerializeObject(body)))["data"];
-        }
-
         /// <summary>
         /// Puts a user with the given fields in the stand-in and signs in as that user.
         /// </summary>
         private async Task SignIn(string username, object info)
         {
-            Stub("stub/user", new { username, password = Password, info });
+            service.Stub("stub/user", new { username, password = Password, info });
             Assert.Equal(0, (await new LoginItem { SendData = new LoginModel { Username = username, Password = Password } }.StartAsync()).Code);
         }
 
@@ -52,9 +47,9 @@ namespace GARLEZO.Tests
         private async Task<long> AddSubuser(string name, string phone)
         {
             var captcha = await new GetSmsCaptchaItem().StartAsync();
-            var answer = (string)Stub("stub/captcha", new { captchaid = captcha.Data.CaptchaID });
+            var answer = (string)service.Stub("stub/captcha", new { captchaid = captcha.Data.CaptchaID });
             var sms = await new AddSubuserSmsCodeItem { SendData = new AddSubuserSmsCodeModel { SubAccountPhone = phone, captchaid = captcha.Data.CaptchaID, captchavalue = answer } }.StartAsync();
-            var code = (string)Stub("stub/sms", new { phone });
+            var code = (string)service.Stub("stub/sms", new { phone });
             var added = await new AddSubuserItem { SendData = new AddSubuserModel { Name = name, Phone = phone, Password = Password, PictureQuota = 1234, VideoQuota = 0, SMSCode = code, UseCoupon = true } }.StartAsync();
 
             Assert.Equal(0, sms.Code);
@@ -66,8 +61,8 @@ namespace GARLEZO.Tests
         public async Task MailsAreCountedListedReadAnsweredAndDeleted()
         {
             await SignIn("mail_user", null);
-            var first = (long)Stub("stub/mail", new { username = "mail_user", title = "发票", content = "请提供发票抬头" });
-            var second = (long)Stub("stub/mail", new { username = "mail_user", title = "渲染失败", content = "已为您重新渲染" });
+            var first = (long)service.Stub("stub/mail", new { username = "mail_user", title = "发票", content = "请提供发票抬头" });
+            var second = (long)service.Stub("stub/mail", new { username = "mail_user", title = "渲染失败", content = "已为您重新渲染" });
 
             var count = await new GetInitMailInfosItem().StartAsync();
             var page = await new GetMailListItem { Page = "0", Count = "1" }.StartAsync();
@@ -98,8 +93,8 @@ namespace GARLEZO.Tests
         public async Task ClosedMailRefusesRepliesAndLeavesTheCount()
         {
             await SignIn("mail_closed", null);
-            var id = (long)Stub("stub/mail", new { username = "mail_closed", title = "工单", content = "问题已解决" });
-            Stub("stub/mail/close", new { mail_id = id });
+            var id = (long)service.Stub("stub/mail", new { username = "mail_closed", title = "工单", content = "问题已解决" });
+            service.Stub("stub/mail/close", new { mail_id = id });
 
             var send = new SendMsgToMailItem { SendData = new ReplayMailModel { MailId = id, ContentType = 1, Content = "谢谢" } };
             ApiEventArgs<ApiResultBasic> errored = null;
@@ -210,7 +205,7 @@ namespace GARLEZO.Tests
         public void MaintenanceNoticeFindsTheWindowUnderWayAndEndsWithIt()
         {
             var now = DateTime.Now.GetServerTime();
-            Stub("stub/maintenance", new
+            service.Stub("stub/maintenance", new
             {
                 windows = new[]
                 {
@@ -227,7 +222,7 @@ namespace GARLEZO.Tests
             {
                 UpgradeItem().StartSync();
                 var during = GetServerUpgradeItem.CurrentUpgrade;
-                Stub("stub/maintenance", new { windows = new object[0] });
+                service.Stub("stub/maintenance", new { windows = new object[0] });
                 UpgradeItem().StartSync();
 
                 Assert.Equal("数据库升级", during.TipMsg);

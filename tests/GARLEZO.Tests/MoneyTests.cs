@@ -25,14 +25,9 @@ namespace GARLEZO.Tests
             this.service = service;
         }
 
-        private JToken Stub(string path, object body)
-        {
-            return JObject.Parse(service.Post(path, JsonConvert.SerializeObject(body)))["data"];
-        }
-
         private void AddUser(string username, string phone)
         {
-            Stub("stub/user", new { username, password = Password, phone });
+            service.Stub("stub/user", new { username, password = Password, phone });
         }
 
         private static async Task Login(string username)
@@ -105,7 +100,7 @@ namespace GARLEZO.Tests
         {
             AddUser("money_redeem", "13700000011");
             await Login("money_redeem");
-            var code = (string)Stub("stub/redeemcodes", new { balance = 5000 })[0];
+            var code = (string)service.Stub("stub/redeemcodes", new { balance = 5000 })[0];
 
             var redeemed = await Redeem(code, 1);
             var history = await new GetRedeemCodeHisItem().StartAsync();
@@ -122,7 +117,7 @@ namespace GARLEZO.Tests
         {
             AddUser("money_redeem_twice", "13700000012");
             await Login("money_redeem_twice");
-            var code = (string)Stub("stub/redeemcodes", new { balance = 1000 })[0];
+            var code = (string)service.Stub("stub/redeemcodes", new { balance = 1000 })[0];
 
             await Redeem(code, 0);
             var again = await Redeem(code, 0);
@@ -138,7 +133,7 @@ namespace GARLEZO.Tests
         {
             AddUser("money_card", "13700000013");
             await Login("money_card");
-            var id = (int)Stub("stub/coupons", new[] { new { name = "渲染券", type = 4, amount = 2000, status = 1, apptype = 1 } })[0]["id"];
+            var id = (int)service.Stub("stub/coupons", new[] { new { name = "渲染券", type = 4, amount = 2000, status = 1, apptype = 1 } })[0]["id"];
 
             var claimable = await new GetCanCouponListItem().StartAsync();
             var claimed = await new GetCouponFromIdItem { SendData = new List<int> { id } }.StartAsync();
@@ -163,7 +158,7 @@ namespace GARLEZO.Tests
             AddUser("money_receiver", "13700000015");
             AddUser("money_giver", "13700000014");
             await Login("money_giver");
-            var code = (string)Stub("stub/redeemcodes", new { coupons = new[] { new { name = "VIP周卡", type = 3, viplevel = 2, vipdays = 7 } } })[0];
+            var code = (string)service.Stub("stub/redeemcodes", new { coupons = new[] { new { name = "VIP周卡", type = 3, viplevel = 2, vipdays = 7 } } })[0];
             await Redeem(code, 1);
             var mine = (await new GetMyCouponListItem().StartAsync()).Data.Single();
 
@@ -184,7 +179,7 @@ namespace GARLEZO.Tests
             AddUser("money_receiver2", "13700000017");
             AddUser("money_giver2", "13700000016");
             await Login("money_giver2");
-            var code = (string)Stub("stub/redeemcodes", new { coupons = new[] { new { name = "渲染券", type = 4, amount = 500 } } })[0];
+            var code = (string)service.Stub("stub/redeemcodes", new { coupons = new[] { new { name = "渲染券", type = 4, amount = 500 } } })[0];
             await Redeem(code, 1);
             var mine = (await new GetMyCouponListItem().StartAsync()).Data.Single();
 
@@ -202,7 +197,7 @@ namespace GARLEZO.Tests
         {
             AddUser("money_records", "13700000018");
             await Login("money_records");
-            foreach (var code in (JArray)Stub("stub/redeemcodes", new { count = 2, balance = 1000 }))
+            foreach (var code in (JArray)service.Stub("stub/redeemcodes", new { count = 2, balance = 1000 }))
             {
                 await Redeem((string)code, 0);
             }
@@ -224,7 +219,7 @@ namespace GARLEZO.Tests
 
             var trade = await new WxPayItem { Money = "100" }.StartAsync();
             var before = await new WxQueryStatusItem { TradeNo = trade.Data.TradeNo }.StartAsync();
-            Stub("stub/weixinpay/paid", new { tradeno = trade.Data.TradeNo });
+            service.Stub("stub/weixinpay/paid", new { tradeno = trade.Data.TradeNo });
             var after = await new WxQueryStatusItem { TradeNo = trade.Data.TradeNo }.StartAsync();
             var user = await new GetUserInfoItem().StartAsync();
 

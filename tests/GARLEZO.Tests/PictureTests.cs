@@ -32,8 +32,6 @@ namespace GARLEZO.Tests
     [Collection("StandIn")]
     public class PictureTests : IClassFixture<StandInService>
     {
-        private const string Password = "abc12345";
-
         /// <summary>
         /// The task row of the picture client's list (internal to GARLEZO.Pictures).
         /// </summary>
@@ -46,26 +44,9 @@ namespace GARLEZO.Tests
             this.service = service;
         }
 
-        private JToken Stub(string path, object body)
-        {
-            return JObject.Parse(service.Post(path, JsonConvert.SerializeObject(body)))["data"];
-        }
-
-        private async Task<long> SignIn(string username)
-        {
-            var id = (long)Stub("stub/user", new { username, password = Password });
-            Assert.Equal(0, (await new LoginItem { SendData = new LoginModel { Username = username, Password = Password } }.StartAsync()).Code);
-            return id;
-        }
-
-        private List<long> AddTasks(long owner, params object[] tasks)
-        {
-            return Stub("stub/tasks", new { owner, tasks }).ToObject<List<long>>();
-        }
-
         private void Results(long id, params string[] files)
         {
-            Stub("stub/task/result", new
+            service.Stub("stub/task/result", new
             {
                 id,
                 frames = new[] { new { frameindex = 1, status = 5, files = files.Select(m => new { name = m, content = Convert.ToBase64String(new byte[300]) }) } },
@@ -127,8 +108,8 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task TaskListRowFindsItsDownloadRecordBesideTheResults()
         {
-            var owner = await SignIn("picturelist");
-            var id = AddTasks(owner, new { name = "hall", type = 1 })[0];
+            var owner = await service.SignIn("picturelist");
+            var id = service.AddTasks(owner, new { name = "hall", type = 1 })[0];
             Results(id, id + "/frames/hall.png");
             // A finished download marks the task downloaded (ToDownloadCallback).
             Assert.Equal(0, (await new SetTaskDownloadedItem { SendData = new List<long> { id } }.StartAsync()).Code);
@@ -195,8 +176,8 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task StopToSaveMarksTheTaskAndThePollFindsTheSavedImage()
         {
-            var owner = await SignIn("picturesave");
-            var id = AddTasks(owner, new { name = "hall", status = 1, rendername = "corona", renderoutputdir = "hall save/" })[0];
+            var owner = await service.SignIn("picturesave");
+            var id = service.AddTasks(owner, new { name = "hall", status = 1, rendername = "corona", renderoutputdir = "hall save/" })[0];
             var task = (await GetTasks(id)).Data.Single();
             // Only Corona renders can stop to save.
             Assert.True((bool)TaskVMType.GetProperty("CanStopToSave").GetValue(TaskVM(("RenderName", task.rendername))));
@@ -224,8 +205,8 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task DeletingSelectedTasksReportsEachTask()
         {
-            var owner = await SignIn("picturedelete");
-            var ids = AddTasks(owner, new { name = "queued", status = 0 }, new { name = "rendering", status = 1 });
+            var owner = await service.SignIn("picturedelete");
+            var ids = service.AddTasks(owner, new { name = "queued", status = 0 }, new { name = "rendering", status = 1 });
             var realTime = TimeSpanBuilder.Build(DateTime.Now, 2019, 1)[0];
 
             // As BtnBDel_Click deletes the selected rows: one call each, reported together.
@@ -252,11 +233,11 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task CloneNeedsTheTaskFilesAndRendersEachCamera()
         {
-            var owner = await SignIn("pictureclone");
-            var ids = AddTasks(owner,
+            var owner = await service.SignIn("pictureclone");
+            var ids = service.AddTasks(owner,
                 new { name = "hall", type = 1, rendername = "corona", properties = new Dictionary<string, string> { ["_pass_limit"] = "100", ["_time_limit"] = "30" } },
                 new { name = "lobby", type = 1 });
-            Stub("stub/task/source", new { id = ids[0], name = "hall.max", content = Convert.ToBase64String(new byte[64]) });
+            service.Stub("stub/task/source", new { id = ids[0], name = "hall.max", content = Convert.ToBase64String(new byte[64]) });
 
             // The clone window first asks whether the task's files are still there.
             async Task<int> Exist(long id)

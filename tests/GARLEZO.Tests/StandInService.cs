@@ -1,10 +1,16 @@
+using GARLEZO.Renders.WebItems.Profiles;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
 
 namespace GARLEZO.Tests
 {
@@ -14,6 +20,8 @@ namespace GARLEZO.Tests
     /// </summary>
     public sealed class StandInService : IDisposable
     {
+        public const string Password = "abc12345";
+
         private readonly Process process;
 
         public string Host { get; }
@@ -65,6 +73,32 @@ namespace GARLEZO.Tests
                 client.Headers[HttpRequestHeader.ContentType] = "application/json";
                 return client.UploadString(Host + path.TrimStart('/'), json);
             }
+        }
+
+        /// <summary>
+        /// The "data" of a /stub/ route's reply.
+        /// </summary>
+        public JToken Stub(string path, object body)
+        {
+            return JObject.Parse(Post(path, JsonConvert.SerializeObject(body)))["data"];
+        }
+
+        /// <summary>
+        /// A new user, signed in; returns its id.
+        /// </summary>
+        public async Task<long> SignIn(string username)
+        {
+            var id = (long)Stub("stub/user", new { username, password = Password });
+            Assert.Equal(0, (await new LoginItem { SendData = new LoginModel { Username = username, Password = Password } }.StartAsync()).Code);
+            return id;
+        }
+
+        /// <summary>
+        /// Tasks of the owner put into the stand-in; returns their ids.
+        /// </summary>
+        public List<long> AddTasks(long owner, params object[] tasks)
+        {
+            return Stub("stub/tasks", new { owner, tasks }).ToObject<List<long>>();
         }
 
         public static int FreePort()

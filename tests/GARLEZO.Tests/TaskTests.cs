@@ -21,33 +21,11 @@ namespace GARLEZO.Tests
     [Collection("StandIn")]
     public class TaskTests : IClassFixture<StandInService>
     {
-        private const string Password = "abc12345";
-
         private readonly StandInService service;
 
         public TaskTests(StandInService service)
         {
             this.service = service;
-        }
-
-        private JToken Stub(string path, object body)
-        {
-            return JObject.Parse(service.Post(path, JsonConvert.SerializeObject(body)))["data"];
-        }
-
-        /// <summary>
-        /// A new user, signed in; returns its id.
-        /// </summary>
-        private async Task<long> SignIn(string username)
-        {
-            var id = (long)Stub("stub/user", new { username, password = Password });
-            Assert.Equal(0, (await new LoginItem { SendData = new LoginModel { Username = username, Password = Password } }.StartAsync()).Code);
-            return id;
-        }
-
-        private List<long> AddTasks(long owner, params object[] tasks)
-        {
-            return Stub("stub/tasks", new { owner, tasks }).ToObject<List<long>>();
         }
 
         private byte[] Package(long id, out bool finished)
@@ -94,9 +72,9 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task TaskListPageHoldsTheTasksOfTheChosenTime()
         {
-            var owner = await SignIn("tasklist");
+            var owner = await service.SignIn("tasklist");
             var now = DateTime.Now;
-            var ids = AddTasks(owner,
+            var ids = service.AddTasks(owner,
                 new { name = "old", type = 1, createtime = now.AddDays(-10).GetServerTime() },
                 new { name = "a", type = 1, createtime = now.AddDays(-2).GetServerTime() },
                 new { name = "b", type = 1, createtime = now.AddDays(-1).GetServerTime() },
@@ -133,9 +111,9 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task TaskGetBringsTheAskedTasksAndCode8ForGoneOnes()
         {
-            var owner = await SignIn("taskget");
+            var owner = await service.SignIn("taskget");
             var created = new DateTime(2024, 6, 10, 12, 0, 0);
-            var ids = AddTasks(owner,
+            var ids = service.AddTasks(owner,
                 new { name = "hall", createtime = created.GetServerTime() },
                 new { name = "lobby", createtime = created.GetServerTime() });
 
@@ -151,8 +129,8 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task PauseResumePriorityStopAndDeleteChangeTheTask()
         {
-            var owner = await SignIn("taskcontrol");
-            var ids = AddTasks(owner, new { name = "rendering", status = 1 }, new { name = "queued", status = 0 });
+            var owner = await service.SignIn("taskcontrol");
+            var ids = service.AddTasks(owner, new { name = "rendering", status = 1 }, new { name = "queued", status = 0 });
             var rendering = await GetTask(ids[0]);
 
             Assert.Equal(0, (await new PauseTaskItem { SendData = new ResumeModel { Id = rendering.ID } }.StartAsync()).Code);
@@ -178,9 +156,9 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task FrameListHoldsTheFramesOfTheTask()
         {
-            var owner = await SignIn("taskframes");
-            var ids = AddTasks(owner, new { name = "hall", status = 1 }, new { name = "lobby", status = 1 });
-            Stub("stub/task/result", new
+            var owner = await service.SignIn("taskframes");
+            var ids = service.AddTasks(owner, new { name = "hall", status = 1 }, new { name = "lobby", status = 1 });
+            service.Stub("stub/task/result", new
             {
                 id = ids[0],
                 frames = new[]
@@ -189,7 +167,7 @@ namespace GARLEZO.Tests
                     new { frameindex = 2, status = 5, files = new[] { new { name = ids[0] + "/out0002.png", content = Convert.ToBase64String(RandomBytes(200)) } } },
                 },
             });
-            Stub("stub/task/result", new { id = ids[1], frames = new[] { new { frameindex = 1, status = 5, files = new object[0] } } });
+            service.Stub("stub/task/result", new { id = ids[1], frames = new[] { new { frameindex = 1, status = 5, files = new object[0] } } });
 
             // As the task detail window asks for them: this task's frames, last frame first.
             var item = new GetFrameListItem
@@ -249,8 +227,8 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task UploadBlockTheServiceFindsDamagedIsSentAgain()
         {
-            var owner = await SignIn("taskblock");
-            var id = AddTasks(owner, new { name = "hall" })[0];
+            var owner = await service.SignIn("taskblock");
+            var id = service.AddTasks(owner, new { name = "hall" })[0];
             var bytes = RandomBytes(300 * 1024);
             var file = Path.Combine(NewFolder(), "hall.zip");
             File.WriteAllBytes(file, bytes);
@@ -259,7 +237,7 @@ namespace GARLEZO.Tests
             TransferItemBase.IsUploadBuildHash = true;
             try
             {
-                Stub("stub/task/corruptupload", new { count = 1 });
+                service.Stub("stub/task/corruptupload", new { count = 1 });
                 var block = new UploadTask2Item { TransferItemBase = upload, BlockSize = bytes.Length, DataCenter = 1 };
                 var sent = new TaskCompletionSource<bool>();
                 block.TransferCompleted += (s, e) => sent.TrySetResult(true);

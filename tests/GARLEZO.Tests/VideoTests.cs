@@ -33,30 +33,13 @@ namespace GARLEZO.Tests
     [Collection("StandIn")]
     public class VideoTests : IClassFixture<StandInService>
     {
-        internal const string Password = "abc12345";
+        internal const string Password = StandInService.Password;
 
         private readonly StandInService service;
 
         public VideoTests(StandInService service)
         {
             this.service = service;
-        }
-
-        private JToken Stub(string path, object body)
-        {
-            return JObject.Parse(service.Post(path, JsonConvert.SerializeObject(body)))["data"];
-        }
-
-        private async Task<long> SignIn(string username)
-        {
-            var id = (long)Stub("stub/user", new { username, password = Password });
-            Assert.Equal(0, (await new LoginItem { SendData = new LoginModel { Username = username, Password = Password } }.StartAsync()).Code);
-            return id;
-        }
-
-        private List<long> AddTasks(long owner, params object[] tasks)
-        {
-            return Stub("stub/tasks", new { owner, tasks }).ToObject<List<long>>();
         }
 
         /// <summary>
@@ -139,7 +122,7 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task PluginTaskFileBecomesTasksWhosePackageUploadReachesTheService()
         {
-            await SignIn("vid_create");
+            await service.SignIn("vid_create");
             var dir = NewFolder();
             var scene = NewFile(dir, "hall.max", 3000);
             var list = Path.Combine(dir, "files.txt");
@@ -198,7 +181,7 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task PackageStoppedWhileZippingEndsItsTasksAndItsProgressEntry()
         {
-            await SignIn("vid_zipstop");
+            await service.SignIn("vid_zipstop");
             var dir = NewFolder();
             var task = new PluginAddTaskModel { Name = "lobby", FileName = NewFile(dir, "lobby.max", 3000), SoftName = "3dsmax", SoftVersion = "2020", FrameList = "1", Type = 1 };
             ZipEventArgs zipping = null;
@@ -224,11 +207,11 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task FrameResultOfATaskIsDownloadedFromTheService()
         {
-            var owner = await SignIn("vid_download");
-            var ids = AddTasks(owner, new { name = "hall", status = 1, properties = new { rendoutputfilename = "D:/out/hall.png" } }, new { name = "gone", status = 2 });
+            var owner = await service.SignIn("vid_download");
+            var ids = service.AddTasks(owner, new { name = "hall", status = 1, properties = new { rendoutputfilename = "D:/out/hall.png" } }, new { name = "gone", status = 2 });
             var image = RandomBytes(300 * 1024);
             var files = new[] { ids[0] + "/hall_Alpha0012.png", ids[0] + "/hall0012.png" };
-            Stub("stub/task/result", new
+            service.Stub("stub/task/result", new
             {
                 id = ids[0],
                 frames = new[] { new { frameindex = 12, status = 5, files = new[] { new { name = files[0], content = Convert.ToBase64String(RandomBytes(100)) }, new { name = files[1], content = Convert.ToBase64String(image) } } } },
@@ -279,11 +262,11 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task PreviewOfARenderingFrameBringsItsProgressAndImageSoFar()
         {
-            var owner = await SignIn("vid_preview");
-            var id = AddTasks(owner, new { name = "hall", status = 1 })[0];
+            var owner = await service.SignIn("vid_preview");
+            var id = service.AddTasks(owner, new { name = "hall", status = 1 })[0];
             var image = RandomBytes(2000);
-            Stub("stub/task/rendering", new { id, frameindex = 3, taskid = 7003, progress = "45%", snapshot = Convert.ToBase64String(image) });
-            Stub("stub/task/rendering", new { id, frameindex = 4, taskid = 7004, progress = "0%" });
+            service.Stub("stub/task/rendering", new { id, frameindex = 3, taskid = 7003, progress = "45%", snapshot = Convert.ToBase64String(image) });
+            service.Stub("stub/task/rendering", new { id, frameindex = 4, taskid = 7004, progress = "0%" });
 
             // As the task detail window asks for the frame selected (status 4, rendering).
             GetPreviewImageItem Item(string jobid, long frametaskid) => new GetPreviewImageItem { FrameId = 3, DataCenter = 1, SendData = new PreviewModel { jobid = jobid, frametaskid = frametaskid } };

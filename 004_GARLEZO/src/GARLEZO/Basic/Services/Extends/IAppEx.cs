@@ -85,7 +85,7 @@ namespace GARLEZO.Basic.Services.Extends
         }
 
         /// <summary>
-        /// Packs the logs of today and yesterday into a ".klogpkg" file in the temporary folder
+        /// Packs today's logs into a ".klogpkg" file in the temporary folder
         /// (IApp.PacketLogs) and returns its path.
         /// </summary>
         public static string PacketLogs()
