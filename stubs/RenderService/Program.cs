@@ -43,6 +43,7 @@ app.MapPost("/api/v1/aaa/uninstall/info", async (HttpRequest req) =>
 
 app.MapWebSocketRoutes(store);
 app.MapAccountRoutes(store);
+app.MapProfileRoutes(store);
 app.MapMailRoutes(store);
 app.MapSubuserRoutes(store);
 app.MapStaticRoutes(store);
@@ -53,4 +54,5 @@ app.MapClientRoutes(store);
 app.MapPictureRoutes(store);
 app.MapAchievementRoutes(store);
 app.MapVideoRoutes(store);
+app.MapServiceRoutes(store);
 app.Run();

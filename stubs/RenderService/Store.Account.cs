@@ -202,6 +202,14 @@ namespace RenderService
                     }
                 }
             }
+            return GreyPng(raw, width, height);
+        }
+
+        /// <summary>
+        /// A grey-scale PNG of the rows of raw: each row its filter byte (0), then one byte a pixel.
+        /// </summary>
+        private static byte[] GreyPng(byte[] raw, int width, int height)
+        {
             var header = new byte[13];
             WriteInt(header, 0, width);
             WriteInt(header, 4, height);

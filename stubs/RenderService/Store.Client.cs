@@ -31,6 +31,11 @@ namespace RenderService
         /// </summary>
         public const int SourceKeepDays = 14;
 
+        /// <summary>
+        /// What a finished source download costs (the client's notice: 1 of the render money).
+        /// </summary>
+        public const long SourceDownloadGross = 100;
+
         private readonly List<UploadedImage> images = new List<UploadedImage>();
         private readonly List<JsonObject> feedbacks = new List<JsonObject>();
         private readonly Dictionary<long, int> sourceDownloadPays = new Dictionary<long, int>();
@@ -92,17 +97,20 @@ namespace RenderService
         }
 
         /// <summary>
-        /// Charges a source download of the user's task; the number of charges of the task.
+        /// Charges a source download of the user's task to the client type's balance, with its
+        /// consumption record; the number of charges of the task.
         /// </summary>
-        public (int Code, string Msg)? PaySourceDownload(UserRecord user, long id, out int count)
+        public (int Code, string Msg)? PaySourceDownload(UserRecord user, long id, int appType, out int count)
         {
             count = 0;
             lock (sync)
             {
-                if (!tasks.Any(m => m.Id == id && m.Owner == user.Id))
+                var task = tasks.FirstOrDefault(m => m.Id == id && m.Owner == user.Id);
+                if (task == null)
                 {
                     return (TaskNotExists, "任务不存在");
                 }
+                Consume(user, MethodSourceDownload, id.ToString(), SourceDownloadGross, appType, "源文件下载", new JsonObject { ["rendertaskname"] = (string)task.Data["name"] });
                 sourceDownloadPays.TryGetValue(id, out count);
                 sourceDownloadPays[id] = ++count;
                 return null;

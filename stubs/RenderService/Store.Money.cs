@@ -45,6 +45,13 @@ namespace RenderService
         public const int ActionCharge = 1;
 
         /// <summary>
+        /// Action of the pay records that take money (the user centre's consumption list asks for
+        /// action 2): a render by balance (method 1) or a source download (method 16, which the
+        /// list shows as the download's name).
+        /// </summary>
+        public const int ActionConsume = 2, MethodRender = 1, MethodSourceDownload = 16;
+
+        /// <summary>
         /// States of a user's coupon, as the coupon pack reads them: 1 not yet used or activated,
         /// 2 used, 3 a render card in use, 4 given away.
         /// </summary>
@@ -55,6 +62,11 @@ namespace RenderService
         /// </summary>
         public const string TradeUnpaid = "NOTPAY";
         public const string TradePaid = "SUCCESS";
+
+        /// <summary>
+        /// Hours of the 96 render pack that the pack trade buys.
+        /// </summary>
+        public const int Render96PackHours = 100;
 
         /// <summary>
         /// The characters of a redeem code: 2-9 and ASCII letters without o, O, l and L.
@@ -169,6 +181,41 @@ namespace RenderService
         }
 
         /// <summary>
+        /// Whether a time falls in a history period of the lists: "yyyyMM" one month, any other
+        /// text (as "2019") the times before 2020.
+        /// </summary>
+        public static bool InPeriod(long time, string period)
+        {
+            DateTime from, to;
+            if (period.Length == 6 && DateTime.TryParseExact(period, "yyyyMM", CultureInfo.InvariantCulture, DateTimeStyles.None, out from))
+            {
+                to = from.AddMonths(1);
+            }
+            else
+            {
+                from = DateTime.MinValue;
+                to = new DateTime(2020, 1, 1);
+            }
+            long fromTime = from == DateTime.MinValue ? long.MinValue : new DateTimeOffset(from).ToUnixTimeSeconds();
+            return time >= fromTime && time < new DateTimeOffset(to).ToUnixTimeSeconds();
+        }
+
+        /// <summary>
+        /// Charges the user an amount of a client type's balance, with a pay record of action 2
+        /// (the consumption list); fields go into the record (rendertaskname, camera, ...).
+        /// </summary>
+        private void Consume(UserRecord user, int method, string payId, long gross, int appType, string note, JsonObject fields)
+        {
+            AddBalance(user, appType, -gross);
+            var record = AddPayRecord(user, method, payId, gross, appType, note);
+            record["action"] = ActionConsume;
+            foreach (var item in fields)
+            {
+                record[item.Key] = item.Value?.DeepClone();
+            }
+        }
+
+        /// <summary>
         /// Pay records of the user, or of the user's sub-accounts; a period "yyyyMM" keeps one
         /// month, "2019" the records before 2020.
         /// </summary>
@@ -182,19 +229,7 @@ namespace RenderService
                 IEnumerable<JsonObject> rows = payRecords.Where(m => owners.Contains(Num(m["owner"])));
                 if (!string.IsNullOrEmpty(period))
                 {
-                    DateTime from, to;
-                    if (period.Length == 6 && DateTime.TryParseExact(period, "yyyyMM", CultureInfo.InvariantCulture, DateTimeStyles.None, out from))
-                    {
-                        to = from.AddMonths(1);
-                    }
-                    else
-                    {
-                        from = DateTime.MinValue;
-                        to = new DateTime(2020, 1, 1);
-                    }
-                    long fromTime = from == DateTime.MinValue ? long.MinValue : new DateTimeOffset(from).ToUnixTimeSeconds();
-                    long toTime = new DateTimeOffset(to).ToUnixTimeSeconds();
-                    rows = rows.Where(m => Num(m["time"]) >= fromTime && Num(m["time"]) < toTime);
+                    rows = rows.Where(m => InPeriod(Num(m["time"]), period));
                 }
                 return TablePage(rows, sender);
             }
@@ -670,9 +705,10 @@ namespace RenderService
 
         /// <summary>
         /// Opens a WeChat Pay trade of an amount (hundredths) for the user, with an optional
-        /// coupon of the user and charge gift; it stays unpaid until MarkTradePaid.
+        /// coupon of the user and charge gift, or one that buys hours of the 96 render pack; it
+        /// stays unpaid until MarkTradePaid.
         /// </summary>
-        public Refusal NewTrade(UserRecord user, long amount, long? couponId, long? giftId, int appType, out JsonObject trade)
+        public Refusal NewTrade(UserRecord user, long amount, long? couponId, long? giftId, int appType, out JsonObject trade, int render96Hours = 0)
         {
             lock (sync)
             {
@@ -703,6 +739,7 @@ namespace RenderService
                     ["chargegift"] = giftId,
                     ["apptype"] = appType,
                     ["state"] = TradeUnpaid,
+                    ["render96hours"] = render96Hours,
                 };
                 trades[tradeNo] = trade;
                 trade = (JsonObject)trade.DeepClone();
@@ -729,7 +766,8 @@ namespace RenderService
         }
 
         /// <summary>
-        /// Test side: the trade is paid. The amount, the best promotion's bonus and a bonus coupon
+        /// Test side: the trade is paid. A 96 render pack trade gives its hours to the user's pack,
+        /// with a pay record. Otherwise the amount, the best promotion's bonus and a bonus coupon
         /// (types 3 and 4; other coupons were taken off the price) go to the balance, with one pay
         /// record; the coupon is used and the charge gift's rewards become coupons.
         /// </summary>
@@ -748,6 +786,15 @@ namespace RenderService
                 var user = GetUser(Num(trade["owner"]));
                 long amount = Num(trade["amount"]);
                 int appType = (int)Num(trade["apptype"]);
+                long packSeconds = Num(trade["render96hours"]) * 3600;
+                if (packSeconds > 0)
+                {
+                    trade["state"] = TradePaid;
+                    user.Info["render96time"] = Num(user.Info["render96time"]) + packSeconds;
+                    user.Info["render96timetotal"] = Num(user.Info["render96timetotal"]) + packSeconds;
+                    AddPayRecord(user, MethodWeixinPay, tradeNo, amount, appType, "96速渲包" + Num(trade["render96hours"]) + "H");
+                    return null;
+                }
                 long bonus = PromotionBonus(user, amount);
                 long couponGross = 0;
                 long paid = amount;

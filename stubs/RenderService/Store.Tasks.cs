@@ -162,6 +162,53 @@ namespace RenderService
         }
 
         /// <summary>
+        /// The tasks of the user's sub-accounts, created in the history period when one is given
+        /// (see InPeriod).
+        /// </summary>
+        public List<JsonObject> SubuserTasksOf(UserRecord user, string period)
+        {
+            lock (sync)
+            {
+                return tasks.Where(m => Num(GetUser(m.Owner)?.Info["ParentId"]) == user.Id && (period == null || InPeriod(Num(m.Data["createtime"]), period)))
+                    .Select(m => (JsonObject)m.Data.DeepClone()).ToList();
+            }
+        }
+
+        public List<JsonObject> SubuserFramesOf(UserRecord user)
+        {
+            lock (sync)
+            {
+                return tasks.Where(m => Num(GetUser(m.Owner)?.Info["ParentId"]) == user.Id).SelectMany(m => m.Frames).Select(m => (JsonObject)m.DeepClone()).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Charges a completed task its render money: the part of its "gross" (which a test gives
+        /// it, as the stand-in prices no render) not charged yet goes from the owner's balance,
+        /// with a consumption record.
+        /// </summary>
+        public void ChargeRender(TaskRecord task)
+        {
+            lock (sync)
+            {
+                long due = Num(task.Data["gross"]) - Num(task.Data["chargedgross"]);
+                var user = GetUser(task.Owner);
+                if (due <= 0 || user == null)
+                {
+                    return;
+                }
+                task.Data["chargedgross"] = Num(task.Data["gross"]);
+                Consume(user, MethodRender, task.Id.ToString(), due, (int)Num(task.Data["apptype"]), "渲染", new JsonObject
+                {
+                    ["rendertaskid"] = task.Id,
+                    ["rendertaskname"] = (string)task.Data["name"],
+                    ["camera"] = task.Data["camera"]?.DeepClone(),
+                    ["renderframeindex"] = task.Data["framelist"]?.DeepClone(),
+                });
+            }
+        }
+
+        /// <summary>
         /// Changes a task of the user under the lock: change returns an error (code, text) or null.
         /// </summary>
         public (int Code, string Msg)? ChangeTask(UserRecord user, long id, Func<TaskRecord, (int, string)?> change)
@@ -269,7 +316,8 @@ namespace RenderService
 
         /// <summary>
         /// Gives a task its frames and result files (what a render would make): frames is a list of
-        /// {frameindex, status, files: [{name, content (base64)}]}. The task is then completed.
+        /// {frameindex, status, files: [{name, content (base64)}]}. The task is then completed (and
+        /// charged).
         /// </summary>
         public (int Code, string Msg)? SetResults(long id, JsonArray frames)
         {
@@ -311,6 +359,7 @@ namespace RenderService
                 task.Data["framecount"] = task.Frames.Count;
                 task.Status = TaskCompleted;
                 task.Data["completedtime"] = TaskClock;
+                ChargeRender(task);
                 return null;
             }
         }

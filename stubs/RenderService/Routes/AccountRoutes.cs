@@ -31,6 +31,11 @@ namespace RenderService
             public string Position { get; set; }
             public string Weixin { get; set; }
             public List<string> SoftwaresUsed { get; set; }
+
+            /// <summary>
+            /// The user who referred the new one (its referral list shows it).
+            /// </summary>
+            public string Introducername { get; set; }
         }
 
         public class LoginBody
@@ -131,6 +136,7 @@ namespace RenderService
                 store.SetInfo(user, "Position", body.Position);
                 store.SetInfo(user, "Weixin", body.Weixin);
                 store.SetInfo(user, "SoftwaresUsed", body.SoftwaresUsed == null ? null : new JsonArray(body.SoftwaresUsed.Select(m => (JsonNode)m).ToArray()));
+                store.SetInfo(user, "introducername", body.Introducername);
                 return Reply.Ok(null);
             });
 

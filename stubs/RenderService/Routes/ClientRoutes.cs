@@ -53,8 +53,8 @@ namespace RenderService
                 return error == null ? Reply.Ok(new { file_path = path, file_size = size }) : Reply.Error(error.Value.Code, error.Value.Msg);
             });
 
-            // Charges a finished source download of the user's task {"TaskId"}: the task's number
-            // of charges.
+            // Charges a finished source download of the user's task {"TaskId"} to the balance of
+            // the client type (header x-client-type): the task's number of charges.
             app.MapPost("/api/v1/quavera/task/downloadpay", (PackBody body, HttpRequest req) =>
             {
                 var user = store.SessionUser(req);
@@ -62,7 +62,7 @@ namespace RenderService
                 {
                     return NotLogin();
                 }
-                var error = store.PaySourceDownload(user, body?.TaskId ?? 0, out var count);
+                var error = store.PaySourceDownload(user, body?.TaskId ?? 0, int.TryParse(req.Headers["x-client-type"], out var type) ? type : 0, out var count);
                 return error == null ? Reply.Ok(count) : Reply.Error(error.Value.Code, error.Value.Msg);
             });
 

@@ -1,6 +1,6 @@
 // Stand-in for the rendering service (not the real service): money. Redeem codes and their
 // history, the coupon pack (claim, lists, count, activate, give away, use), pay and VIP records,
-// WeChat Pay trades and their state, recharge cards, promotions and charge gifts, answered from the
+// WeChat Pay trades (also of the 96 render pack) and their state, recharge cards, promotions and charge gifts, answered from the
 // data in Store.Money.cs for the signed-in user. A refusal of the rules answers code 1 with the
 // reason in "extra", as the client's coupon windows read it. No trade is ever paid here: only the
 // test route /stub/weixinpay/paid marks one paid.
@@ -185,6 +185,30 @@ namespace RenderService
                 long? coupon = long.TryParse(form["coupon"], out var cp) ? cp : null;
                 long? gift = long.TryParse(req.Query["chargegift"], out var g) ? g : null;
                 var refused = store.NewTrade(user, (long)(yuan * 100), coupon, gift, ClientType(req), out var trade);
+                if (refused != null)
+                {
+                    return Refuse(refused);
+                }
+                var tradeNo = (string)trade["tradeno"];
+                return Reply.Ok(new { QrCode = Convert.ToBase64String(Store.TradePicture(tradeNo)), TradeNo = tradeNo });
+            });
+
+            // A WeChat Pay trade that buys 100 hours of the 96 render pack: form apptype, amount
+            // (yuan). Answers as the recharge trade does; once paid the hours go to the pack.
+            app.MapPost("/api/v1/pay/weixinpay/buyrender96time", async (HttpRequest req) =>
+            {
+                var user = store.SessionUser(req);
+                if (user == null)
+                {
+                    return NotLogin();
+                }
+                var form = await req.ReadFormAsync();
+                if (!decimal.TryParse(form["amount"], NumberStyles.Number, CultureInfo.InvariantCulture, out var yuan))
+                {
+                    return Refuse(new Refusal(1, 0, "缺少参数 amount"));
+                }
+                int appType = int.TryParse(form["apptype"], out var at) ? at : ClientType(req);
+                var refused = store.NewTrade(user, (long)(yuan * 100), null, null, appType, out var trade, Store.Render96PackHours);
                 if (refused != null)
                 {
                     return Refuse(refused);

@@ -26,12 +26,13 @@ namespace RenderService
             });
 
             // Test route: a static file, {file: "RechargeTime.json", data: ...}; data null removes it.
+            // A file of a folder ("plugin_setup/....json") is read through api/v1/quavera/task/json/get.
             app.MapPost("/stub/static", (JsonObject body) =>
             {
                 var file = ((string)body["file"])?.TrimStart('/');
-                if (string.IsNullOrEmpty(file) || file.Contains('/') || !file.EndsWith(".json"))
+                if (string.IsNullOrEmpty(file) || !file.EndsWith(".json"))
                 {
-                    return Reply.Error(1, "file must name a .json file of the root");
+                    return Reply.Error(1, "file must name a .json file");
                 }
                 store.PutStaticFile(file, body["data"]);
                 return Reply.Ok(null);

@@ -1,10 +1,11 @@
 // Stand-in for the rendering service (not the real service): the render tasks of the signed-in
-// user. Create, the block upload of a task's package and its end, the task list pages, task get,
-// stop, suspend and resume, delete, priority, complete, the frame list, the result files (sizes,
-// ranges, the CRC32 hash file) and the downloaded marks, answered from the tasks the stand-in holds
-// (Store.Tasks.cs). The stand-in does not render: the /stub/ routes let a test add tasks,
-// give a task its results, read a package and damage the next upload blocks or the next ranges
-// of a result file.
+// user. Create, the block upload of a task's package and its end, the task list pages (also the
+// sub-accounts' tasks, and by history period), task get, stop, suspend and resume (a finished
+// sample resumes into its full render), delete, priority, complete (which charges the task), the
+// frame list (also of sub-accounts' tasks), the result files (sizes, ranges, the CRC32 hash file)
+// and the downloaded marks, answered from the tasks the stand-in holds (Store.Tasks.cs). The
+// stand-in does not render: the /stub/ routes let a test add tasks, give a task its results, read
+// a package and damage the next upload blocks or the next ranges of a result file.
 using System.Text.Json.Nodes;
 
 namespace RenderService
@@ -85,11 +86,21 @@ namespace RenderService
         }
 
         /// <summary>
-        /// A stop, suspend or priority change names the task's job: another job id is refused.
+        /// Whose result files a call reads: the sub-account it names, when the user owns it, else
+        /// the user.
+        /// </summary>
+        private static UserRecord FilesOwner(Store store, UserRecord user, long subId)
+        {
+            return (subId == 0 ? null : store.SubuserOf(user, subId)) ?? user;
+        }
+
+        /// <summary>
+        /// A stop, priority change or completion names the task's job or its sample's: another
+        /// job id is refused.
         /// </summary>
         private static bool OtherJob(TaskRecord task, string jobId)
         {
-            return !string.IsNullOrEmpty(jobId) && jobId != (string)task.Data["jobid"];
+            return !string.IsNullOrEmpty(jobId) && jobId != (string)task.Data["jobid"] && jobId != (string)task.Data["samplejobid"];
         }
 
         public static void MapTaskRoutes(this WebApplication app, Store store)
@@ -126,6 +137,8 @@ namespace RenderService
                 {
                     fields["datacenter"] = dc;
                 }
+                // The client type whose balance pays the render.
+                fields["apptype"] = int.TryParse(req.Headers["x-client-type"], out var appType) ? appType : 0;
                 var task = store.NewTask(user, fields);
                 return Results.Json(new Dictionary<string, object> { ["error"] = 0, ["errormsg"] = "", ["id"] = task.Id });
             });
@@ -186,11 +199,20 @@ namespace RenderService
                 return Reply.Ok(null);
             });
 
-            // A page of the user's tasks.
-            app.MapPost("/api/v1/quavera/task/datatables", (JsonObject body, HttpRequest req) =>
+            // A page of the user's tasks, or with "subaccount" of the sub-accounts' tasks; each
+            // optionally of a history period "/yyyyMM" or "/2019" (the time block of the lists).
+            app.MapPost("/api/v1/quavera/task/datatables/{*rest}", (string rest, JsonObject body, HttpRequest req) =>
             {
                 var user = store.SessionUser(req);
-                return user == null ? NotLogin() : DataTable(store.TasksOf(user), body ?? new JsonObject());
+                if (user == null)
+                {
+                    return NotLogin();
+                }
+                var parts = (rest ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries).ToList();
+                var period = parts.FirstOrDefault(m => m != "subaccount");
+                var rows = parts.Contains("subaccount") ? store.SubuserTasksOf(user, period)
+                    : store.TasksOf(user).Where(m => period == null || Store.InPeriod(Store.Num(m["createtime"]), period)).ToList();
+                return DataTable(rows, body ?? new JsonObject());
             });
 
             // The user's tasks of a list of ids; none of them: code 8.
@@ -262,7 +284,7 @@ namespace RenderService
                 }));
             });
 
-            // Resumes a suspended task.
+            // Resumes a suspended task; a finished sample starts its full render.
             app.MapPost("/api/v1/quavera/task/resume", (IdBody body, HttpRequest req) =>
             {
                 var user = store.SessionUser(req);
@@ -272,7 +294,14 @@ namespace RenderService
                 }
                 return Result(store.ChangeTask(user, body?.Id ?? 0, task =>
                 {
-                    if (task.Status != Store.TaskSuspended)
+                    if (task.Status == Store.TaskCompleted && Store.Num(task.Data["isminicaleresult"]) != 0)
+                    {
+                        task.Data["isminicaleresult"] = false;
+                        task.Data["jobid"] = "J" + task.Id;
+                        task.Data["starttime"] = Store.TaskClock;
+                        task.Data["completedtime"] = 0;
+                    }
+                    else if (task.Status != Store.TaskSuspended)
                     {
                         return (Store.TaskStateError, "任务未暂停");
                     }
@@ -281,8 +310,9 @@ namespace RenderService
                 }));
             });
 
-            // Deletes a task ("id"); a rendering one must be stopped first.
-            app.MapGet("/api/v1/quavera/task/delete", (HttpRequest req) =>
+            // Deletes a task ("id"), on the address of its history period or not; a rendering one
+            // must be stopped first.
+            app.MapGet("/api/v1/quavera/task/delete/{*period}", (HttpRequest req) =>
             {
                 var user = store.SessionUser(req);
                 if (user == null)
@@ -315,7 +345,7 @@ namespace RenderService
                 }));
             });
 
-            // Marks a task's job complete.
+            // Marks a task's job (or its sample's) complete, and charges the task.
             app.MapPost("/api/v1/quavera/task/complete", (IdBody body, HttpRequest req) =>
             {
                 var user = store.SessionUser(req);
@@ -331,6 +361,7 @@ namespace RenderService
                     }
                     task.Status = Store.TaskCompleted;
                     task.Data["completedtime"] = Store.TaskClock;
+                    store.ChargeRender(task);
                     return null;
                 }));
             });
@@ -361,6 +392,13 @@ namespace RenderService
                 return user == null ? NotLogin() : DataTable(store.FramesOf(user), body ?? new JsonObject());
             });
 
+            // A page of the frames of the tasks of the user's sub-accounts (a task's detail).
+            app.MapPost("/api/v1/quavera/task/renderframe/datatables/subaccount", (JsonObject body, HttpRequest req) =>
+            {
+                var user = store.SessionUser(req);
+                return user == null ? NotLogin() : DataTable(store.SubuserFramesOf(user), body ?? new JsonObject());
+            });
+
             app.MapPost("/api/v1/quavera/task/renderframe/setdownloaded", (List<long> ids, HttpRequest req) =>
             {
                 var user = store.SessionUser(req);
@@ -372,7 +410,7 @@ namespace RenderService
                 return count == 0 ? Reply.Error(Store.FileNotExists, "帧不存在") : Reply.Ok(count);
             });
 
-            // The size of a result file.
+            // The size of a result file (of a sub-account's task: "SubUserID").
             app.MapPost("/api/v1/quavera/task/filesize", (FileSizeBody body, HttpRequest req) =>
             {
                 var user = store.SessionUser(req);
@@ -380,12 +418,13 @@ namespace RenderService
                 {
                     return NotLogin();
                 }
-                var file = string.IsNullOrEmpty(body?.FilePath) ? null : store.FindResultFile(user, body.FilePath);
+                var file = string.IsNullOrEmpty(body?.FilePath) ? null : store.FindResultFile(FilesOwner(store, user, body.SubUserID), body.FilePath);
                 return file == null ? Reply.Error(Store.FileNotExists, "文件不存在") : Reply.Ok((long)file.Bytes.Length);
             });
 
-            // A result file, whole or the byte range asked for; "<path>.kxhash.json" is the CRC32
-            // (8 lower case hex digits) of each range served of it, by "bytes=a-b".
+            // A result file (of a sub-account's task: "subid"), whole or the byte range asked for;
+            // "<path>.kxhash.json" is the CRC32 (8 lower case hex digits) of each range served of
+            // it, by "bytes=a-b".
             app.MapMethods("/api/v1/quavera/task/download/{**path}", new[] { "GET", "HEAD" }, (string path, HttpRequest req, HttpResponse resp) =>
             {
                 var user = store.SessionUser(req);
@@ -393,14 +432,15 @@ namespace RenderService
                 {
                     return NotLogin();
                 }
+                var owner = FilesOwner(store, user, long.TryParse(req.Query["subid"], out var subId) ? subId : 0);
                 const string hashExt = ".kxhash.json";
                 if (path.EndsWith(hashExt, StringComparison.OrdinalIgnoreCase))
                 {
-                    var hashed = store.FindResultFile(user, path.Substring(0, path.Length - hashExt.Length));
+                    var hashed = store.FindResultFile(owner, path.Substring(0, path.Length - hashExt.Length));
                     var hashes = hashed == null ? null : store.RangeHashesOf(hashed);
                     return hashes == null || hashes.Count == 0 ? Reply.Error(Store.FileNotExists, "文件不存在") : Results.Json(hashes);
                 }
-                var file = store.FindResultFile(user, path);
+                var file = store.FindResultFile(owner, path);
                 if (file == null)
                 {
                     return Reply.Error(Store.FileNotExists, "文件不存在");
