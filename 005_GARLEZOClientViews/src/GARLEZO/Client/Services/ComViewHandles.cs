@@ -93,6 +93,10 @@ namespace GARLEZO.Client.Services
 
             //登录过期处理
             SesstionServices.InitSesstion(DefaultFuncs.Relogin);
+            //带登录状态打开网页
+            WebSiteStart.LoginWebSiteCallBackFunc = GARLEZO.Renders.Services.WebSiteOpen.WebSiteWithLoginStatus.WebSiteWithLoginStatusCallback;
+            //表情包更新
+            GARLEZO.Renders.Services.Emojis.EmojiService.InitUpdate();
         }
 
         /// <summary>
