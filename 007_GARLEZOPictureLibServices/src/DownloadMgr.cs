@@ -31,6 +31,15 @@ namespace GARLEZO.Picture.Lib.Services
         private static Dictionary<string, long> DownloadDirId2DirPath { get; set; } = new Dictionary<string, long>();
         static char[] LastV = new char[] { '\\', '/' };
 
+        /// <summary>
+        /// The running client, called here in the plain form (using static does not bring in
+        /// IRenderAppEx.GetApp, an extension method, under its simple name).
+        /// </summary>
+        private static GARLEZO.Renders.Services.App.IRenderApp GetApp(Application app)
+        {
+            return IRenderAppEx.GetApp(app);
+        }
+
         public static event EventHandler<ExtractingStatusChangedEventArgs> ExtractingStatusChanged;
 
         private static string private_OverrideFileTipText = null;
@@ -285,7 +294,7 @@ namespace GARLEZO.Picture.Lib.Services
             {
                 // Sandbox and production keep separate map files so task ids from the two
                 // environments never mix.
-                if (Application.Current.GetApp().IsSandBox)
+                if (GetApp(Application.Current).IsSandBox)
                 {
                     return fffSandbox;
                 }
@@ -304,7 +313,7 @@ namespace GARLEZO.Picture.Lib.Services
         /// </summary>
         private static void SaveDownloadPath()
         {
-            using (var stream = new StreamWriter(Path.Combine(Application.Current.GetApp().LocalAppData, fff)))
+            using (var stream = new StreamWriter(Path.Combine(GetApp(Application.Current).LocalAppData, fff)))
             {
                 stream.Write(JsonConvert.SerializeObject(new DownloadPathModel() { r1 = DownloadDirId2DirPath, r2 = TaskId2DownloadDirId }));
             }
@@ -346,7 +355,7 @@ namespace GARLEZO.Picture.Lib.Services
 
         private static void LoadMore(DateTime dt)
         {
-            var pathfile = Path.Combine(Application.Current.GetApp().LocalAppData, fff);
+            var pathfile = Path.Combine(GetApp(Application.Current).LocalAppData, fff);
             if (File.Exists(pathfile))
             {
                 using (var stream = new StreamReader(pathfile))
@@ -389,7 +398,7 @@ namespace GARLEZO.Picture.Lib.Services
         {
             bool? isOverride;
 
-            var user = Application.Current.GetApp()?.CurrentUser;
+            var user = GetApp(Application.Current)?.CurrentUser;
             if (user == null)
             {
                 return;
@@ -508,7 +517,7 @@ namespace GARLEZO.Picture.Lib.Services
                 }
                 // The callback is only told about the planned files when the account balance is
                 // not negative.
-                if (Application.Current.GetApp().GetBlance() >= 0 && todownloadcallback != null)
+                if (GetApp(Application.Current).GetBlance() >= 0 && todownloadcallback != null)
                 {
                     todownloadcallback(ddir, toDownloadList.Select(m => m.SavePath).ToList());
                 }
@@ -517,7 +526,7 @@ namespace GARLEZO.Picture.Lib.Services
                 {
                     LoggerS.LogFastV(Logger.Info, "task do download zip begin:", item.ShowId, JsonConvert.SerializeObject(toDownloadList));
 
-                    var d = Path.Combine(Application.Current.GetApp().LocalAppData, "ZipOutDownload");
+                    var d = Path.Combine(GetApp(Application.Current).LocalAppData, "ZipOutDownload");
                     if (!Directory.Exists(d))
                     {
                         Directory.CreateDirectory(d);

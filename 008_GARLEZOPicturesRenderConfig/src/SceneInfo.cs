@@ -12,7 +12,8 @@ namespace GARLEZO.Pictures.RenderConfig
     /// The scene as the 3ds Max plugin describes it in "basics": section "main" (soft, plugin,
     /// width, height, maxWidth, maxHeight, maxFilePath, ...) and section "cama" ("&lt;key&gt;-name",
     /// "&lt;key&gt;-info" = "width*height*changed"). The choices sent back with "submit", and kept
-    /// as the last config, have the same shape. Names no WPF window type, so tests run it.
+    /// as the last config, have the same shape. MainWindow reads the plugin's scene into it and
+    /// builds from it the tree that it submits and keeps.
     /// </summary>
     public class SceneInfo
     {

@@ -36,8 +36,9 @@ namespace GARLEZO.Pictures.Uninstall
     /// </summary>
     public partial class MainWindow : Window
     {
-        // The service's host[:port]: the setting GARLEZO_API_HOST (an address such as http://127.0.0.1:5080/), else the stand-in on this machine.
-        private static readonly string Host = new Uri(Environment.GetEnvironmentVariable("GARLEZO_API_HOST") ?? "http://127.0.0.1:5080/").Authority;
+        private const string Host = "picture-service.example";
+        // The setting GARLEZO_API_HOST (an address such as http://127.0.0.1:5080/), when set, takes the place of Host.
+        private static readonly string ServiceHost = Environment.GetEnvironmentVariable("GARLEZO_API_HOST") is string setting ? new Uri(setting).Authority : Host;
 
         private DateTime CurrentTime;
         private long userid;
@@ -133,7 +134,7 @@ namespace GARLEZO.Pictures.Uninstall
             // 查询更新版本
             // 查询客户端更新版本
             HttpClient client = new HttpClient();
-            string version = await (await client.GetAsync("http://" + Host + "/api/v1/version/client/get?type=1&count=1&apptype=1")).Content.ReadAsStringAsync();
+            string version = await (await client.GetAsync("http://" + ServiceHost + "/api/v1/version/client/get?type=1&count=1&apptype=1")).Content.ReadAsStringAsync();
             ApiResultCode rr = JsonConvert.DeserializeObject<ApiResultCode>(version);
             string exefile = Path.Combine(Path.GetDirectoryName(App.UninstallExefilename), "GARLEZO.Pictures.exe");
             Version current = new Version(1, 0);
@@ -150,7 +151,7 @@ namespace GARLEZO.Pictures.Uninstall
                 {
                     path = path.Substring(1);
                 }
-                this.downloadUrl = "http://" + Host + "/" + path;
+                this.downloadUrl = "http://" + ServiceHost + "/" + path;
             }
             else
             {
@@ -428,7 +429,7 @@ namespace GARLEZO.Pictures.Uninstall
             };
 
             HttpClient client = new HttpClient() { DefaultRequestHeaders = { { "User-Agent", "uninstall" } } };
-            await client.PostAsync("http://" + Host + "/api/v1/aaa/uninstall/info", new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json"));
+            await client.PostAsync("http://" + ServiceHost + "/api/v1/aaa/uninstall/info", new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json"));
         }
     }
 }

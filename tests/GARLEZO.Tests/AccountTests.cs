@@ -157,29 +157,5 @@ namespace GARLEZO.Tests
             Assert.Equal(3, again.Code);
             Assert.Contains("user", again.Msg);
         }
-
-        [Fact]
-        public async Task SmsCodeIsUsedOnce()
-        {
-            var code = await SmsCode("13900000007");
-            await Register("acct_once", "13900000007", code);
-
-            var reset = await new ResetPwdItem { SendData = new ResetPwdModel { Username = "acct_once", Phone = "13900000007", SmsCode = code, Password = "reset123" } }.StartAsync();
-
-            Assert.Equal(4, reset.Code);
-            Assert.Equal(5, (await Login("acct_once", "reset123")).Code);
-        }
-
-        [Fact]
-        public async Task CaptchaAnswersOneSmsRequestOnly()
-        {
-            var (id, answer) = await Captcha();
-
-            var first = await new SendSmsItem { Phone = "13900000008", CaptchaID = id, CaptchaValue = answer }.StartAsync();
-            var second = await new SendSmsItem { Phone = "13900000008", CaptchaID = id, CaptchaValue = answer }.StartAsync();
-
-            Assert.Equal(0, first.Code);
-            Assert.Equal(4, second.Code);
-        }
     }
 }

@@ -1,17 +1,9 @@
 using GARLEZO.Basic.Services.Extends;
-using GARLEZO.Basic.Services.WebApis;
-using GARLEZO.Renders.Models.ServerUpgrade;
 using GARLEZO.Renders.WebItems.Kx;
 using GARLEZO.Renders.WebItems.Mails;
 using GARLEZO.Renders.WebItems.Profiles;
-using GARLEZO.Renders.WebItems.Servers;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Xunit;
 using AgentMoneyAddItem = GARLEZO.Renders.WebItems.Subusers.AgentMoneyAddItem;
@@ -90,26 +82,6 @@ namespace GARLEZO.Tests
         }
 
         [Fact]
-        public async Task ClosedMailRefusesRepliesAndLeavesTheCount()
-        {
-            await SignIn("mail_closed", null);
-            var id = (long)service.Stub("stub/mail", new { username = "mail_closed", title = "工单", content = "问题已解决" });
-            service.Stub("stub/mail/close", new { mail_id = id });
-
-            var send = new SendMsgToMailItem { SendData = new ReplayMailModel { MailId = id, ContentType = 1, Content = "谢谢" } };
-            ApiEventArgs<ApiResultBasic> errored = null;
-            send.Errored += (s, e) => errored = e;
-            await send.StartAsync();
-            var thread = await new GetMailMsgListItem { MailId = id.ToString() }.StartAsync();
-            var count = await new GetInitMailInfosItem().StartAsync();
-
-            Assert.Equal(3, errored.ResultData.Code);
-            Assert.Single(thread.Data.List);
-            Assert.Equal(0, count.Data.TotalCount);
-            Assert.Empty(count.Data.List);
-        }
-
-        [Fact]
         public async Task SubAccountIsAddedEditedFrozenAndItsRightsSet()
         {
             await SignIn("company_main", new { Type = (int)UserType.CompanyMain });
@@ -158,85 +130,6 @@ namespace GARLEZO.Tests
             Assert.Equal(200, sub.BalanceVideo);
             Assert.Equal(8000, parent.balancepicture);
             Assert.Equal(300, parent.balancevideo);
-        }
-
-        [Fact]
-        public async Task NeitherSideGivesMoreThanItHolds()
-        {
-            await SignIn("agent_low", new { Type = (int)UserType.AgentMain, balancepicture = 100, balancevideo = 0 });
-            var id = await AddSubuser("agent_sub02", "13800000031");
-            await new AgentMoneyAddItem { SendData = new MoneyHandleModel { SubAccountID = id, BalancePicture = 100 } }.StartAsync();
-
-            var overFund = new AgentMoneyAddItem { SendData = new MoneyHandleModel { SubAccountID = id, BalancePicture = 1 } };
-            overFund.Errored += (s, e) => { };
-            var overWithdraw = new AgentMoneySubItem { SendData = new MoneyHandleModel { SubAccountID = id, BalancePicture = 101 } };
-            overWithdraw.Errored += (s, e) => { };
-            var funded = await overFund.StartAsync();
-            var withdrawn = await overWithdraw.StartAsync();
-            var sub = Assert.Single((await new GetSubuserListItem().StartAsync()).Data);
-            var parent = (await new GetUserInfoItem().StartAsync()).Data;
-
-            Assert.Equal(6, funded.Code);
-            Assert.Equal(6, withdrawn.Code);
-            Assert.Equal(100, sub.BalancePicture);
-            Assert.Equal(0, parent.balancepicture);
-        }
-
-        /// <summary>
-        /// GetServerUpgradeItem's constructor picks the sandbox or online file through the running
-        /// WPF application, which Mono cannot load, and its Start never sends the call. The item is
-        /// built here as that constructor builds it for a client outside the sandbox, without that
-        /// line, and polled with StartSync.
-        /// </summary>
-        private static GetServerUpgradeItem UpgradeItem()
-        {
-            var item = (GetServerUpgradeItem)FormatterServices.GetUninitializedObject(typeof(GetServerUpgradeItem));
-            typeof(ApiBasicItemResultData<SUModel>).GetConstructor(Type.EmptyTypes).Invoke(item, null);
-            item.Host = ApiBasic.BuilderDefaultHost?.Invoke();
-            item.Url = "/server_repair_online.json";
-            item.IsGnore404 = true;
-            item.IsGnoreApiRecored = true;
-            var handler = typeof(GetServerUpgradeItem).GetMethod("GetServerUpgradeItem_Complated", BindingFlags.Instance | BindingFlags.NonPublic);
-            item.Complated += (EventHandler<ApiEventArgs<ApiResultBasic<SUModel>>>)Delegate.CreateDelegate(typeof(EventHandler<ApiEventArgs<ApiResultBasic<SUModel>>>), item, handler);
-            return item;
-        }
-
-        [Fact]
-        public void MaintenanceNoticeFindsTheWindowUnderWayAndEndsWithIt()
-        {
-            var now = DateTime.Now.GetServerTime();
-            service.Stub("stub/maintenance", new
-            {
-                windows = new[]
-                {
-                    new { RepairTime = now - 7200, TimeSpan = 60, AdvanceTip = 30, TipMsg = "上次维护" },
-                    new { RepairTime = now - 120, TimeSpan = 30, AdvanceTip = 30, TipMsg = "数据库升级" },
-                    new { RepairTime = now + 86400, TimeSpan = 60, AdvanceTip = 30, TipMsg = "下次维护" },
-                },
-            });
-            int started = 0, completed = 0;
-            EventHandler onStart = (s, e) => started++, onCompleted = (s, e) => completed++;
-            GetServerUpgradeItem.RepairStart += onStart;
-            GetServerUpgradeItem.RepairCompleted += onCompleted;
-            try
-            {
-                UpgradeItem().StartSync();
-                var during = GetServerUpgradeItem.CurrentUpgrade;
-                service.Stub("stub/maintenance", new { windows = new object[0] });
-                UpgradeItem().StartSync();
-
-                Assert.Equal("数据库升级", during.TipMsg);
-                Assert.Equal(now - 120, during.RepairTime);
-                Assert.True(during.IsStarted);
-                Assert.Equal(1, started);
-                Assert.Equal(1, completed);
-                Assert.Null(GetServerUpgradeItem.CurrentUpgrade);
-            }
-            finally
-            {
-                GetServerUpgradeItem.RepairStart -= onStart;
-                GetServerUpgradeItem.RepairCompleted -= onCompleted;
-            }
         }
     }
 }

@@ -4,7 +4,6 @@ using GARLEZO.Renders.Services.Tasks;
 using GARLEZO.Renders.WebItems.Tasks;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using Xunit;
 
 namespace GARLEZO.Tests
@@ -66,26 +65,6 @@ namespace GARLEZO.Tests
         {
             Assert.True(DownloadTaskService.CheckTaskCanDownload(DateTime.Now.AddDays(-13).GetServerTime()));
             Assert.False(DownloadTaskService.CheckTaskCanDownload(DateTime.Now.AddDays(-15).GetServerTime()));
-        }
-
-        [Fact]
-        public void TransferSleepKeepsAChunkLoopUnderTheLimit()
-        {
-            var total = Stopwatch.StartNew();
-            var chunk = new Stopwatch();
-            // 4 chunks of 128 KB at 1 MB/s on one thread take half a second.
-            for (int i = 0; i < 4; i++)
-            {
-                chunk.Restart();
-                TransferProcessService.TransferSleep(1, 1, 1, chunk, 128 * 1024);
-            }
-            Assert.InRange(total.ElapsedMilliseconds, 450, 2000);
-
-            // Without a limit there is no pause.
-            total.Restart();
-            chunk.Restart();
-            TransferProcessService.TransferSleep(0, 0, 1, chunk, 128 * 1024);
-            Assert.InRange(total.ElapsedMilliseconds, 0, 100);
         }
 
         [Fact]

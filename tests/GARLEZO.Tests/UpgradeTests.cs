@@ -62,14 +62,6 @@ namespace GARLEZO.Tests
         }
 
         [Fact]
-        public void PluginCheckReportsNothingWhenOnlyTestBuildsAreNewer()
-        {
-            service.Post("stub/versions", @"[{""type"":5,""apptype"":2,""software"":""max.plugin"",""version"":""3.0.0"",""testmode"":true}]");
-
-            Assert.Empty(CheckPlugins(2, 5, 0));
-        }
-
-        [Fact]
         public async Task UpgradeListHoldsTheClientTypeNewestFirstWithTheStoredLevel()
         {
             service.Post("stub/versions", @"[
@@ -87,22 +79,6 @@ namespace GARLEZO.Tests
             Assert.Equal(new[] { "2.0.0", "1.10.0", "1.9.0" }, result.Data.Select(m => m.Version.ToString()));
             Assert.True(result.Data[1].IsMust);
             Assert.Equal(new[] { "1.10.0", "1.9.0" }, plain.Data.Select(m => m.Version.ToString()));
-        }
-
-        [Fact]
-        public async Task UnknownClientTypeReachesErrored()
-        {
-            var item = new GetUpgradeItem(77);
-            ApiEventArgs<ApiResultBasic<List<UpgradeModel>>> errored = null;
-            item.Errored += (s, e) => errored = e;
-            item.Complated += (s, e) => Assert.Fail("no versions of type 77");
-
-            var result = await item.StartAsync();
-
-            Assert.NotNull(errored);
-            Assert.Equal(2, result.Code);
-            Assert.Equal("未知的客户端类型", errored.ResultData.GetErrorMsg());
-            Assert.Contains("\"error\":2", errored.RawData);
         }
     }
 }

@@ -855,8 +855,14 @@ namespace GARLEZO.Client.Views.Mails
                     }
                 }
 
-                // The mail service is reached at the service's host (setting GARLEZO_API_HOST).
-                string url = ApiBasic.BuilderDefaultHost() + "client/mail/user/image" + path;
+                // The sandbox flag picks the upload port: 6889 in sandbox, otherwise 6888.
+                int port = Application.Current.GetApp().IsSandBox ? 6889 : 6888;
+                string url = $"http://mail.api.example:{port}/client/mail/user/image" + path;
+                // The setting GARLEZO_API_HOST, when set, takes the place of the mail host and port.
+                if (ApiBasic.SettingHost != null)
+                {
+                    url = ApiBasic.SettingHost + "client/mail/user/image" + path;
+                }
 
                 //加入其它头
                 HttpRequestMessage httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, url);

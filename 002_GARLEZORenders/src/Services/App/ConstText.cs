@@ -76,10 +76,14 @@ namespace GARLEZO.Renders.Services.App
             {
                 if (Host == null)
                 {
-                    // The setting GARLEZO_API_HOST (an address such as http://127.0.0.1:5080/) names the service; without it, the stand-in on this machine.
-                    var service = new System.Uri(System.Environment.GetEnvironmentVariable(ApiBasic.HostSettingName) ?? "http://127.0.0.1:5080/");
-                    UseSSL = service.Scheme == "https";
-                    Host = service.Authority;
+                    Host = Extends.IRenderAppEx.GetApp(Application.Current).IsSandBox ? KxSandbox + ".content.example" : KxHost;
+                    // The setting GARLEZO_API_HOST (an address such as http://127.0.0.1:5080/), when set, takes the place of that host.
+                    if (ApiBasic.SettingHost != null)
+                    {
+                        var service = new System.Uri(ApiBasic.SettingHost);
+                        UseSSL = service.Scheme == "https";
+                        Host = service.Authority;
+                    }
                 }
                 return (UseSSL ? "https" : "http") + "://" + Host + HostPort + "/";
             }

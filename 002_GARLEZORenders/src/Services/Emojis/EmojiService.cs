@@ -48,8 +48,12 @@ namespace GARLEZO.Renders.Services.Emojis
 
             ApiBasicItemResultData<int> item = new ApiBasicItemResultData<int>
             {
+                Host = "https://content.example/",
+
                 Url = $"/emoji-version.json"
             };
+            // The setting GARLEZO_API_HOST, when set, takes the place of the emoji host (here and below).
+            item.Host = ApiBasic.SettingHost ?? item.Host;
             item.Complated += GetEmojiVersionItem_Complated;
             item.Start();
         }
@@ -75,8 +79,10 @@ namespace GARLEZO.Renders.Services.Emojis
 
                 ApiBasicItemResultData<string> item = new ApiBasicItemResultData<string>
                 {
-                    Url = $"/emojisconfig.json"
+                    Url = $"/emojisconfig.json",
+                    Host = "https://content.example/"
                 };
+                item.Host = ApiBasic.SettingHost ?? item.Host;
                 item.Complated += GetEmojiConfigItem_Complated;
                 item.Start();
             }
@@ -99,7 +105,11 @@ namespace GARLEZO.Renders.Services.Emojis
                 if (emojiPacketList.Count > 0)
                 {
                     HttpClient emojiDownloader = new HttpClient();
-                    emojiDownloader.BaseAddress = new Uri(App.ConstText.DefaultAliyunHost + "emojis/");
+                    emojiDownloader.BaseAddress = new Uri("https://content.example/emojis/");
+                    if (ApiBasic.SettingHost != null)
+                    {
+                        emojiDownloader.BaseAddress = new Uri(ApiBasic.SettingHost + "emojis/");
+                    }
                     foreach (EmojiPacketModel item in emojiPacketList)
                     {
                         // Key becomes a file and zip name, so anything that is not a plain file

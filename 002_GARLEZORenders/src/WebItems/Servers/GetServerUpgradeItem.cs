@@ -24,7 +24,9 @@ namespace GARLEZO.Renders.WebItems.Servers
         public static SUModel CurrentUpgrade { get; private set; }
         public GetServerUpgradeItem()
         {
-            Host = BuilderDefaultHost?.Invoke();
+            Host = @"https://sandbox2.example/";
+            // The setting GARLEZO_API_HOST, when set, takes the place of that host.
+            Host = SettingHost ?? Host;
             // Sandbox apps read their own file. When there is no app, the online file is used.
             Url = Application.Current.GetIApp()?.IsSandBox ?? false ? @"/server_repair_sandbox.json" : @"/server_repair_online.json";
             IsGnore404 = true;

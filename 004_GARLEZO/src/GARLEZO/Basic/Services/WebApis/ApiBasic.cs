@@ -63,17 +63,26 @@ namespace GARLEZO.Basic.Services.WebApis
         public static Func<Dictionary<string, string>> BuilderDefaultHeadersFunc { get; set; }
 
         /// <summary>
+        /// The service's address from the setting GARLEZO_API_HOST, as scheme://host[:port]/; null when it is not set.
+        /// Where set, it takes the place of the hosts that the code names.
+        /// </summary>
+        public static string SettingHost
+        {
+            get
+            {
+                var host = Environment.GetEnvironmentVariable(HostSettingName);
+                if (string.IsNullOrEmpty(host))
+                {
+                    return null;
+                }
+                return host.EndsWith("/") ? host : host + "/";
+            }
+        }
+
+        /// <summary>
         /// 默认Host构造函数，返回 scheme://host[:port]/
         /// </summary>
-        public static Func<string> BuilderDefaultHost { get; set; } = () =>
-        {
-            var host = Environment.GetEnvironmentVariable(HostSettingName);
-            if (string.IsNullOrEmpty(host))
-            {
-                host = "http://127.0.0.1:5080/";
-            }
-            return host.EndsWith("/") ? host : host + "/";
-        };
+        public static Func<string> BuilderDefaultHost { get; set; } = () => SettingHost ?? "http://127.0.0.1:5080/";
 
         /// <summary>
         /// 依据数据中心返回Host的函数; without one the default host is used.
