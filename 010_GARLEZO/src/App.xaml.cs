@@ -97,6 +97,7 @@ namespace GARLEZO
             }), null, new BitmapImage(new Uri("pack://application:,,,/logo-v.ico")), string.Format(LanguageS.GetConstText("App.NotifyTooltipFormat"), LanguageS.GetConstText("App.Name"), LanguageS.GetConstText("Login.LoginTitle"), LanguageS.GetConstText("App.ClientType")), IRenderAppEx.HighOptionalMI_Click, "高级设置");
             this.UsingThemeService();
             CreateTaskService.ZipFileCacheDir = Optional<VideoOptional>.Current.NormalOptionalItem.ZipCacheDir;
+            GARLEZO.Basic.Services.Zip.SeventZipExeFile.SevenZipThread = Optional<VideoOptional>.Current.NormalOptionalItem.SevenZipThread;
             // Both start before the login: the login window re-checks through ShowMustUpgrade
             // (code 33) and reads GetServerUpgradeItem.CurrentUpgrade (a 502 in maintenance).
             this.CheckUpgrade(false);

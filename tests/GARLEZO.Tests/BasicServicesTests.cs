@@ -188,5 +188,22 @@ namespace GARLEZO.Tests
             Assert.Equal(new[] { "n5", "n4", "n1" }, LocalStorage.GetNotifyesFromPage(0, 10, ref count).Select(m => m.Content));
             Assert.Equal(3, count);
         }
+
+        [Fact]
+        public void AddedNotificationIsHandedToTheOpenList()
+        {
+            var handed = new List<NotifyModel>();
+            LocalStorage.NotifyAdded = handed.Add;
+            try
+            {
+                var notify = new NotifyModel { Content = "done", AddTime = 2000, Type = 1 };
+                LocalStorage.AddNotify(notify);
+                Assert.Contains(notify, handed);
+            }
+            finally
+            {
+                LocalStorage.NotifyAdded = null;
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Renders.Models.Tasks;
+using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Renders.Services.Tasks;
 using GARLEZO.Renders.WebItems.Tasks;
 using System;
@@ -123,6 +124,23 @@ namespace GARLEZO.Tests
             // A stop of a task without transfers holds nothing.
             TransferProcessService.AddStopTaskId(900000000004);
             Assert.False(TransferProcessService.TaskInPaused(900000000004));
+        }
+
+        [Fact]
+        public void CustomAddressOfTheAdvancedSettingsTakesTheDataCentersPlace()
+        {
+            // As HighOptionalWnd saves them.
+            IpLocker.Ip = "10.9.8.7";
+            IpLocker.Port = "6553";
+            try
+            {
+                Assert.Equal("http://10.9.8.7:6553/", new UploadTask2Item().GetIpHost(1, 0, true, true));
+            }
+            finally
+            {
+                IpLocker.Ip = null;
+                IpLocker.Port = null;
+            }
         }
     }
 }

@@ -120,6 +120,20 @@ namespace GARLEZO.Tests
         }
 
         [Fact]
+        public void PluginTaskFileNotYetWrittenIsLeftForItsNextChange()
+        {
+            var addTaskDir = NewFolder();
+            var file = Path.Combine(addTaskDir, "hall.json");
+            // The watcher's Created event: the plugin has made the file, not yet written it.
+            File.WriteAllText(file, "");
+            Assert.Empty(CreateTaskService.ReadAddTaskDir(addTaskDir));
+            Assert.True(File.Exists(file));
+
+            File.WriteAllText(file, JsonConvert.SerializeObject(new[] { new { Name = "hall Cam01" } }));
+            Assert.Equal(new[] { "hall Cam01" }, CreateTaskService.ReadAddTaskDir(addTaskDir).Select(m => m.Name));
+        }
+
+        [Fact]
         public async Task PluginTaskFileBecomesTasksWhosePackageUploadReachesTheService()
         {
             await service.SignIn("vid_create");

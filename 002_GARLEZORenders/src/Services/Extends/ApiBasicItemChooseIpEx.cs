@@ -84,10 +84,14 @@ namespace GARLEZO.Renders.Services.Extends
         /// <summary>
         /// "http://ip:port/" of the data center for the call, or "" when it has no usable address.
         /// The address is on the chosen ISP line if it has one, and the least loaded one for the
-        /// direction (isUpload; null: either).
+        /// direction (isUpload; null: either). The custom address of IpLocker, when set, takes its place.
         /// </summary>
         public static string GetIpHost(this ApiBasic api, int dc, int server, bool? isUpload, bool isTransfer)
         {
+            if (!string.IsNullOrEmpty(IpLocker.Ip))
+            {
+                return $"http://{IpLocker.Ip}:{IpLocker.Port ?? DataCenters.FirstOrDefault(m => m.Id == dc)?.Port.ToString()}/";
+            }
             var model = DataCenters.FirstOrDefault(m => m.Id == dc);
             if (model == null || model.NotAvailable || model.Deleted || model.Interfaces == null || model.Interfaces.Count == 0)
             {

@@ -116,8 +116,8 @@ namespace GARLEZO.Renders.Services.Tasks
 
         /// <summary>
         /// Reads the tasks the plugins have left in the folder (LocalAppData\AddTask): each
-        /// *.json file holds a list of tasks and is removed once read. A file still being written
-        /// stays for the next time.
+        /// *.json file holds a list of tasks and is removed once read. A file still being written,
+        /// or made and not yet written (its JSON reads as null), stays for the next time.
         /// </summary>
         public static List<PluginAddTaskModel> ReadAddTaskDir(string dir)
         {
@@ -131,11 +131,12 @@ namespace GARLEZO.Renders.Services.Tasks
                 try
                 {
                     var tasks = JsonConvert.DeserializeObject<List<PluginAddTaskModel>>(File.ReadAllText(file));
-                    File.Delete(file);
-                    if (tasks != null)
+                    if (tasks == null)
                     {
-                        list.AddRange(tasks.Where(m => m != null));
+                        continue;
                     }
+                    File.Delete(file);
+                    list.AddRange(tasks.Where(m => m != null));
                 }
                 catch (IOException e)
                 {

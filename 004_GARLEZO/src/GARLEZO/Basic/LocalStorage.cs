@@ -181,7 +181,13 @@ namespace GARLEZO.Basic
         #region 通知
 
         /// <summary>
-        /// Keeps the notification under the next free Id.
+        /// Told of each notification AddNotify keeps; the clients set it to refresh an open
+        /// notification list.
+        /// </summary>
+        public static Action<NotifyModel> NotifyAdded { get; set; }
+
+        /// <summary>
+        /// Keeps the notification under the next free Id, then hands it to NotifyAdded.
         /// </summary>
         public static void AddNotify(NotifyModel notify)
         {
@@ -192,6 +198,7 @@ namespace GARLEZO.Basic
                 list.Add(notify);
                 Write(NotifyFile, list);
             }
+            NotifyAdded?.Invoke(notify);
         }
 
         /// <summary>

@@ -64,6 +64,8 @@ namespace GARLEZO.Client.Services
         public static void InitUIConfigs(this Application app)
         {
             var file = Path.Combine(app.GetIApp().LocalAppData, UIConfigsFileName);
+            // The system proxy choice: App.LoginComplated leaves this empty file while it is in use.
+            GARLEZO.Basic.Services.WebApis.ApiBasic.UsedSystemProxy = File.Exists(Path.Combine(app.GetIApp().LocalAppData, "usedproxy"));
             try
             {
                 if (File.Exists(file))

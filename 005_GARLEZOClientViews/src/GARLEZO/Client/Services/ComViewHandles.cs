@@ -57,6 +57,8 @@ namespace GARLEZO.Client.Services
             AppCurrent = application;
             MsgBoxEx.MsgShowAction = MsgShowActionProc;
             MsgBoxEx.NotifyShowAction = NotifyShowActionProc;
+            //新通知刷新打开的通知列表
+            GARLEZO.Basic.LocalStorage.NotifyAdded = notify => DispatcherInvoke(m => NotifiesWnd.NotifyWndCurrent?.NewNotifyArrive(), notify);
             //重复登录退出处理
             KillController.OtherLoginKilledThis += DefaultFuncs.OnOtherLoginKillThis;
             //默认Query参数构造函数

@@ -272,6 +272,7 @@ namespace GARLEZO.Video.Views.Wnds
 
             //改变线路分类
             CreateTaskService.LineCate = CurrentObject.NormalOptionalItem.Line;
+            GARLEZO.Basic.Services.Zip.SeventZipExeFile.SevenZipThread = CurrentObject.NormalOptionalItem.SevenZipThread;
 
             // All edits so far went only to the copy. This call applies them; closing the window
             // any other way discards them. Setting DialogResult closes the dialog.
