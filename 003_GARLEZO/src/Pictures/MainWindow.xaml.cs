@@ -4,6 +4,7 @@ using GARLEZO.Pictures.Views.Wnds;
 using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Renders.WebItems.Profiles;
 using GARLEZO.Client.Models.MenuGroups;
+using GARLEZO.Client.Services.WebSockets;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -30,9 +31,62 @@ namespace GARLEZO.Pictures
             this.titleBar.OptionalBtnClick += (s, e) => this.OptionalShow();
             this.Loaded += MainWindow_Loaded;
             this.Closing += MainWindow_Closing;
+            this.Closed += MainWindow_Closed;
             // The process ends with the main window; a logout makes the login window the main
             // window before this one closes.
             Application.Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
+            // Static events: MainWindow_Closed removes them.
+            NotifyController.PictureBalanceChanged += NotifyController_PictureBalanceChanged;
+            NotifyController.PictureQuotaChanged += NotifyController_PictureQuotaChanged;
+            NotifyController.PictureLevel2Changed += NotifyController_PictureLevel2Changed;
+            NotifyController.PictureLevelChanged += NotifyController_PictureLevelChanged;
+        }
+
+        private void NotifyController_PictureLevelChanged(object sender, IPLevelChanged e)
+        {
+            Application.Current.GetApp().CurrentUser.picturelevel = e.PictureLevel;
+            this.Dispatcher.Invoke(RefreshMainWnd);
+        }
+
+        private void NotifyController_PictureLevel2Changed(object sender, IPLevel2Changed e)
+        {
+            Application.Current.GetApp().CurrentUser.picturelevel2 = e.PictureLevel2;
+            Application.Current.GetApp().CurrentUser.picturelevel2type = e.PictureLevel2Type;
+            Application.Current.GetApp().CurrentUser.picturelevel2begintime = e.PictureLevel2BeginTime;
+            Application.Current.GetApp().CurrentUser.picturelevel2endtime = e.PictureLevel2EndTime;
+            this.Dispatcher.Invoke(RefreshMainWnd);
+        }
+
+        private void NotifyController_PictureBalanceChanged(object sender, long e)
+        {
+            Application.Current.GetApp().CurrentUser.balancepicture = e;
+            this.Dispatcher.Invoke(RefreshMainWnd);
+        }
+
+        private void NotifyController_PictureQuotaChanged(object sender, QuotaChangedModel e)
+        {
+            // As in the video client: a missing quota or parent balance skips the refresh.
+            try
+            {
+                var user = Application.Current.GetApp().CurrentUser;
+                user.PictureQuota = e.PictureQuota.Value;
+                if (user.Parent != null)
+                {
+                    user.Parent.BalancePicture = e.ParentPictureBalance.Value;
+                }
+                this.Dispatcher.Invoke(RefreshMainWnd);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void MainWindow_Closed(object sender, EventArgs e)
+        {
+            NotifyController.PictureBalanceChanged -= NotifyController_PictureBalanceChanged;
+            NotifyController.PictureQuotaChanged -= NotifyController_PictureQuotaChanged;
+            NotifyController.PictureLevel2Changed -= NotifyController_PictureLevel2Changed;
+            NotifyController.PictureLevelChanged -= NotifyController_PictureLevelChanged;
         }
 
         private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
