@@ -1,6 +1,8 @@
+using GARLEZO.Basic.Models.LocalStorage;
 using GARLEZO.Basic.Models.ShowMsg;
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Basic.Services.Languages;
+using GARLEZO.Basic.Services.Optional;
 using GARLEZO.Basic.Services.WebApis;
 using GARLEZO.Client.Views.Wnds;
 using GARLEZO.Renders.Models.Commons;
@@ -121,6 +123,10 @@ namespace GARLEZO.Video.Views.UCs
         /// </summary>
         private void NotifyController_TaskChanged(object sender, TaskBasicModel e)
         {
+            if ((e as NotifyTaskStatusModel)?.Status == 2)
+            {
+                TaskComplated(e.ID);
+            }
             this.Dispatcher.Invoke(() =>
             {
                 if (ListVM.Exists(m => m.Id == e.ID))
@@ -128,6 +134,69 @@ namespace GARLEZO.Video.Views.UCs
                     RefreshTaskList();
                 }
             });
+        }
+
+        /// <summary>
+        /// A task completed by push: its completion notice and the download of its frames, as the
+        /// settings ask (as the picture client's task list does on completion).
+        /// </summary>
+        private async void TaskComplated(long id)
+        {
+            var op = Optional<VideoOptional>.Current.NormalOptionalItem;
+            var get = new GetSimpleTaskListItem() { SendData = new List<long>() { id }, IsGnoreWebException = true };
+            get.Errored += (s, ee) => { };
+            var task = (await get.StartAsync())?.Data?.Find(m => m.ID == id && m.Status == 2);
+            if (task == null)
+            {
+                return;
+            }
+            if (op.IsRenderComplatedDoNotify)
+            {
+                GARLEZO.Basic.LocalStorage.AddNotify(new NotifyModel()
+                {
+                    Type = 1,
+                    Content = string.Format(LanguageS.GetConstText("NotifyList.TaskCompleteFormat"), task.ShowId),
+                    AddTime = DateTime.Now.GetServerTime(),
+                });
+            }
+            // Skipped as in the picture client: no output, autodownload off at the service, too old,
+            // already downloaded (2), or a data center that cannot be reached.
+            if (!op.IsAutoDownload || (task.RenderOutputFiles == null && task.renderoutputzipfile == null) || task.autodownload == false
+                || !DownloadTaskService.CheckTaskCanDownload(task.CreateTime) || task.Downloaded == 2)
+            {
+                return;
+            }
+            if (!ApiBasicItemChooseIpEx.CanDataCenter(task.DataCenter))
+            {
+                MsgBoxEx.ShowNotify(this, LanguageS.GetConstText("DownloadDataCenterDisabledErrorTitle"), LanguageS.GetConstText("DownloadFrameDataCenterDisabledError"), BoxCategory.Warning, uniqueId: "download frame datacenter disabled");
+                return;
+            }
+            if (!IRenderAppEx.BalanceCheck_CompanySubUserCheckMain(Application.Current))
+            {
+                MsgBoxEx.ShowMsg(this, LanguageS.GetConstText("BalanceLess0CannotDownloadMain"));
+                return;
+            }
+            // A recharge just made reaches the service's balance within the wait.
+            await System.Threading.Tasks.Task.Delay(2000);
+            // The task's frames, as its detail window lists them (a sub-account's through its own
+            // request); each done frame with files is downloaded as its download button does.
+            var frames = Application.Current.GetApp().CurrentUser.Id == task.owner ? new GetFrameListItem() : new GetSubuserFrameListItem();
+            frames.TaskId = id;
+            frames.SendData = new DatatablesSenderModel()
+            {
+                Start = 0,
+                Length = Math.Max(task.FrameCount, 1),
+                Columns = new List<ColumnModel>() { new ColumnModel() { Data = "rendertaskid", Search = new SearchModel(id.ToString()) } },
+            };
+            var list = (await frames.StartAsync())?.Data;
+            var simple = await DownloadMgr.GetTaskSimpleInfo(id);
+            foreach (var f in list ?? new List<FrameListModel>())
+            {
+                if (f.Status == 5 && f.Files != null && f.Files.Count != 0 && simple != null)
+                {
+                    DownloadMgr.DoDownloadFrame(new FrameVM() { Id = f.ID, TaskId = id, FrameIndex = f.FrameIndex, DataCenter = f.DataCenter, Server = f.Server, FileList = f.Files }, simple, task.owner);
+                }
+            }
         }
 
         #region task list
