@@ -44,20 +44,32 @@ namespace GARLEZO.Renders.WebItems.Profiles
         Pds,
         NonUploadBandwidth,
         D9_Video,
-        // Names the screens use for the types above.
-        User = Normal,
-        Primary = Normal,
+        // Names the screens use for the types above, joined by what each use of them means.
+        // Plain members get the balance reminders (TitleBar Member).
         Member = Normal,
+        // The company account: it gives its sub-accounts quotas (SubuserDetailsRightUC Corp,
+        // SubuserListUC Company), has no recharge (UserCenterUC Corp/SubUser, the video menu's
+        // Corporation, the picture menu's User), lists its sub-accounts' tasks and is the main
+        // account whose arrears stop its sub-accounts (TaskListUC Primary); both menus show it
+        // the sub-account page (User in the video one, SubUser in the picture one).
+        Primary = CompanyMain,
+        User = CompanyMain,
+        SubUser = CompanyMain,
         Corp = CompanyMain,
         Corporation = CompanyMain,
         Company = CompanyMain,
-        Sub = CompanySub,
-        SubUser = CompanySub,
+        // The company's sub-account, stopped by its main account's arrears (TaskListUC).
         Subuser = CompanySub,
-        Partner = AgentMain,
+        // The agent account: it funds its sub-accounts (SubuserListUC Agent), gets the balance
+        // reminders (TitleBar Agent_Lvl1), so keeps recharge; both menus show it the sub-account
+        // page (Sub in the video one, Channel in the picture one).
+        Sub = AgentMain,
+        Channel = AgentMain,
         Agent = AgentMain,
         Agent_Lvl1 = AgentMain,
-        Channel = Agency,
+        // The two types the title bar keeps from recharge: the video menu names one, the
+        // picture menu the other.
+        Partner = Partner_SendP,
         VIP = Vip,
         vip = Vip,
     }
