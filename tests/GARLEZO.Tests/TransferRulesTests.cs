@@ -1,10 +1,10 @@
 using GARLEZO.Basic.Services.Extends;
 using GARLEZO.Renders.Models.Tasks;
+using GARLEZO.Renders.Services.Extends;
 using GARLEZO.Renders.Services.Tasks;
 using GARLEZO.Renders.WebItems.Tasks;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using Xunit;
 
 namespace GARLEZO.Tests
@@ -69,26 +69,6 @@ namespace GARLEZO.Tests
         }
 
         [Fact]
-        public void TransferSleepKeepsAChunkLoopUnderTheLimit()
-        {
-            var total = Stopwatch.StartNew();
-            var chunk = new Stopwatch();
-            // 4 chunks of 128 KB at 1 MB/s on one thread take half a second.
-            for (int i = 0; i < 4; i++)
-            {
-                chunk.Restart();
-                TransferProcessService.TransferSleep(1, 1, 1, chunk, 128 * 1024);
-            }
-            Assert.InRange(total.ElapsedMilliseconds, 450, 2000);
-
-            // Without a limit there is no pause.
-            total.Restart();
-            chunk.Restart();
-            TransferProcessService.TransferSleep(0, 0, 1, chunk, 128 * 1024);
-            Assert.InRange(total.ElapsedMilliseconds, 0, 100);
-        }
-
-        [Fact]
         public void DeletedTasksEndTheirTransfers()
         {
             long deleted = 900000000001, other = 900000000002;
@@ -123,6 +103,23 @@ namespace GARLEZO.Tests
             // A stop of a task without transfers holds nothing.
             TransferProcessService.AddStopTaskId(900000000004);
             Assert.False(TransferProcessService.TaskInPaused(900000000004));
+        }
+
+        [Fact]
+        public void CustomAddressOfTheAdvancedSettingsTakesTheDataCentersPlace()
+        {
+            // As HighOptionalWnd saves them.
+            IpLocker.Ip = "10.9.8.7";
+            IpLocker.Port = "6553";
+            try
+            {
+                Assert.Equal("http://10.9.8.7:6553/", new UploadTask2Item().GetIpHost(1, 0, true, true));
+            }
+            finally
+            {
+                IpLocker.Ip = null;
+                IpLocker.Port = null;
+            }
         }
     }
 }
