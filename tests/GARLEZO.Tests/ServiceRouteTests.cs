@@ -281,21 +281,23 @@ namespace GARLEZO.Tests
             Environment.SetEnvironmentVariable("USERPROFILE", VideoTests.NewFolder());
 
             EmojiService.InitUpdate();
-            List<EmojiPacketModel> packs = null;
-            for (int i = 0; i < 100 && packs == null; i++)
+            List<EmojiItemModel> emojis = null;
+            for (int i = 0; i < 100 && emojis == null; i++)
             {
                 await Task.Delay(100);
                 try
                 {
-                    packs = EmojiService.EmojiPacketList;
+                    emojis = EmojiService.GetEmojiList(EmojiService.EmojiPacketList.Single().Key);
                 }
                 catch (Exception e) when (e is IOException || e is Newtonsoft.Json.JsonException)
                 {
                 }
             }
 
-            Assert.Equal("kx", packs.Single().Key);
-            Assert.Equal("默认", packs.Single().Name);
+            // What the mail window shows: the pack's tab and its pictures.
+            Assert.Equal("默认", EmojiService.EmojiPacketList.Single().Name);
+            Assert.Equal(new[] { "1", "2", "3" }, emojis.Select(m => m.Key));
+            Assert.True(File.Exists(EmojiService.GetEmojiFilename("kx", emojis[0])));
         }
 
         [Fact]
