@@ -25,15 +25,6 @@ namespace GARLEZO.Tests
         }
 
         /// <summary>
-        /// Puts a user with the given fields in the stand-in and signs in as that user.
-        /// </summary>
-        private async Task SignIn(string username, object info)
-        {
-            service.Stub("stub/user", new { username, password = Password, info });
-            Assert.Equal(0, (await new LoginItem { SendData = new LoginModel { Username = username, Password = Password } }.StartAsync()).Code);
-        }
-
-        /// <summary>
         /// Adds a sub-account as AddSubuserWnd does: captcha, SMS code to its phone, then the form.
         /// </summary>
         private async Task<long> AddSubuser(string name, string phone)
@@ -52,7 +43,7 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task MailsAreCountedListedReadAnsweredAndDeleted()
         {
-            await SignIn("mail_user", null);
+            await service.SignIn("mail_user");
             var first = (long)service.Stub("stub/mail", new { username = "mail_user", title = "发票", content = "请提供发票抬头" });
             var second = (long)service.Stub("stub/mail", new { username = "mail_user", title = "渲染失败", content = "已为您重新渲染" });
 
@@ -84,7 +75,7 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task SubAccountIsAddedEditedFrozenAndItsRightsSet()
         {
-            await SignIn("company_main", new { Type = (int)UserType.CompanyMain });
+            await service.SignIn("company_main", new { Type = (int)UserType.CompanyMain });
             var id = await AddSubuser("designer_01", "13800000011");
             var added = Assert.Single((await new GetSubuserListItem().StartAsync()).Data);
 
@@ -116,7 +107,7 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task FundingMovesBalanceToTheSubAccountAndWithdrawingBack()
         {
-            await SignIn("agent_main", new { Type = (int)UserType.AgentMain, balancepicture = 10000, balancevideo = 500 });
+            await service.SignIn("agent_main", new { Type = (int)UserType.AgentMain, balancepicture = 10000, balancevideo = 500 });
             var id = await AddSubuser("agent_sub01", "13800000021");
 
             var funded = await new AgentMoneyAddItem { SendData = new MoneyHandleModel { SubAccountID = id, BalancePicture = 3000, BalanceVideo = 200, Note = "月度" } }.StartAsync();

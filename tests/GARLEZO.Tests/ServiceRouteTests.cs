@@ -81,8 +81,7 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task VipDayIsKeptWithItsChangeTime()
         {
-            service.Stub("stub/user", new { username = "svc_vipday", password = StandInService.Password, info = new { picturelevel2 = 2 } });
-            Assert.Equal(0, (await new LoginItem { SendData = new LoginModel { Username = "svc_vipday", Password = StandInService.Password } }.StartAsync()).Code);
+            await service.SignIn("svc_vipday", new { picturelevel2 = 2 });
 
             var first = await new SetVipDayItem { SendData = new VipDayModel { Day = 0 } }.StartAsync();
             var user = (await new GetUserInfoItem().StartAsync()).Data;
@@ -245,9 +244,7 @@ namespace GARLEZO.Tests
         [Fact]
         public async Task ConsumptionListHoldsTheRenderAndSourceDownloadCharges()
         {
-            service.Stub("stub/user", new { username = "svc_consume", password = StandInService.Password, info = new { balancevideo = 1000 } });
-            Assert.Equal(0, (await new LoginItem { SendData = new LoginModel { Username = "svc_consume", Password = StandInService.Password } }.StartAsync()).Code);
-            var owner = (await new GetUserInfoItem().StartAsync()).Data.Id;
+            var owner = await service.SignIn("svc_consume", new { balancevideo = 1000 });
             var id = RenderedTask(owner, new { name = "hall", status = 1, gross = 250, apptype = 0 });
             Assert.Equal(0, (await new DownloadPayItem { SendData = new DownloadPayModel { TaskId = id } }.StartAsync()).Code);
 

@@ -84,11 +84,11 @@ namespace GARLEZO.Tests
         }
 
         /// <summary>
-        /// A new user, signed in; returns its id.
+        /// A new user with the given fields, signed in; returns its id.
         /// </summary>
-        public async Task<long> SignIn(string username)
+        public async Task<long> SignIn(string username, object info = null)
         {
-            var id = (long)Stub("stub/user", new { username, password = Password });
+            var id = (long)Stub("stub/user", new { username, password = Password, info });
             Assert.Equal(0, (await new LoginItem { SendData = new LoginModel { Username = username, Password = Password } }.StartAsync()).Code);
             return id;
         }
