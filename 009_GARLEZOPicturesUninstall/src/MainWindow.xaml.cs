@@ -37,8 +37,8 @@ namespace GARLEZO.Pictures.Uninstall
     public partial class MainWindow : Window
     {
         private const string Host = "picture-service.example";
-        // The setting GARLEZO_API_HOST (an address such as http://127.0.0.1:5080/), when set, takes the place of Host.
-        private static readonly string ServiceHost = Environment.GetEnvironmentVariable("GARLEZO_API_HOST") is string setting ? new Uri(setting).Authority : Host;
+        // The setting GARLEZO_API_HOST (an address such as http://127.0.0.1:5080/), when set and not empty, takes the place of Host.
+        private static readonly string ServiceHost = Environment.GetEnvironmentVariable("GARLEZO_API_HOST") is string setting && setting != "" ? new Uri(setting).Authority : Host;
 
         private DateTime CurrentTime;
         private long userid;

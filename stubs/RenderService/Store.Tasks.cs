@@ -144,12 +144,15 @@ namespace RenderService
             }
         }
 
+        /// <summary>
+        /// The tasks of a list of ids that the user or one of its sub-accounts owns.
+        /// </summary>
         public List<JsonObject> TasksOf(UserRecord user, IEnumerable<long> ids)
         {
             lock (sync)
             {
                 var set = new HashSet<long>(ids);
-                return tasks.Where(m => m.Owner == user.Id && set.Contains(m.Id)).Select(m => (JsonObject)m.Data.DeepClone()).ToList();
+                return tasks.Where(m => (m.Owner == user.Id || Num(GetUser(m.Owner)?.Info["ParentId"]) == user.Id) && set.Contains(m.Id)).Select(m => (JsonObject)m.Data.DeepClone()).ToList();
             }
         }
 

@@ -52,10 +52,10 @@ namespace GARLEZO.Client.Views.UCs
             await this.pageSelector.WaitPageSize();
 
             var item = new GetRefereeListItem();
-            // Start takes the page index as given, and the list is sorted by the "id" column.
+            // Start is the row offset of the page, and the list is sorted by the "id" column.
             item.SendData = new DatatablesSenderModel
             {
-                Start = (int)this.pageSelector.PageIndex,
+                Start = (int)(this.pageSelector.PageIndex * this.pageSelector.PageSize),
                 Length = (int)this.pageSelector.PageSize,
                 Columns = new List<ColumnModel>
                 {

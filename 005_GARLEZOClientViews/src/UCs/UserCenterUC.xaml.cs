@@ -110,7 +110,7 @@ namespace GARLEZO.Client.Views.UCs
 
 			// Corp and sub-user accounts lose the packet, wait, redeem, recharge, points and VIP
 			// entries. The early return skips loading their coupon list here.
-			if (ui.Type == UserType.Corp || ui.Type == UserType.SubUser)
+			if (ui.Type == UserType.Corp || ui.Type == UserType.Subuser)
 			{
 				rPacket.Visibility = Visibility.Collapsed;
 				rWait.Visibility = Visibility.Collapsed;

@@ -215,7 +215,7 @@ namespace RenderService
                 return DataTable(rows, body ?? new JsonObject());
             });
 
-            // The user's tasks of a list of ids; none of them: code 8.
+            // The tasks of a list of ids that the user or its sub-accounts own; none of them: code 8.
             app.MapPost("/api/v1/quavera/task/get", (List<long> ids, HttpRequest req) =>
             {
                 var user = store.SessionUser(req);

@@ -91,7 +91,7 @@ namespace GARLEZO.Client.Services
                 return api.GetIpHost(dc, server, up, isTransfer);
             };
             //api headers 重写
-            ApiBasic.BuilderDefaultHeadersFunc = () => { return new Dictionary<string, string>() { { "x-client-type", "0" } }; };
+            ApiBasic.BuilderDefaultHeadersFunc = () => { return new Dictionary<string, string>() { { "x-client-type", application.GetApp().GetClientType().ToString() } }; };
 
             //登录过期处理
             SesstionServices.InitSesstion(DefaultFuncs.Relogin);

@@ -20,7 +20,7 @@ namespace GARLEZO.Client.Services
         }
 
         /// <summary>
-        /// The service's host (ConstText.DefaultAliyunHost, from the setting GARLEZO_API_HOST).
+        /// The service's host: ConstText.DefaultAliyunHost, which the setting GARLEZO_API_HOST replaces when set.
         /// </summary>
         public static string BuilderDefaultHost()
         {
