@@ -348,6 +348,7 @@ namespace GARLEZO
         /// </summary>
         public static bool InstallPlugin(List<int> installArr)
         {
+            bool allOk = true;
             try
             {
                 foreach (int id in installArr)
@@ -355,9 +356,10 @@ namespace GARLEZO
                     var config = RenderSoftList.Find(m => m.Id == id);
                     if (config != null)
                     {
-                        // Each result is discarded here: a failed install is reported only through
-                        // InstallPluginForError, and this method still returns true.
-                        InstallPlugin(config);
+                        if (!InstallPlugin(config))
+                        {
+                            allOk = false;
+                        }
                     }
                 }
                 WriteMaxConfig();
@@ -367,7 +369,7 @@ namespace GARLEZO
                 Console.WriteLine("异常" + x.ToString());
                 return false;
             }
-            return true;
+            return allOk;
         }
 
         private static void WriteMaxConfig()
@@ -434,6 +436,7 @@ namespace GARLEZO
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
                 var destOptimizerPath = Path.Combine(dir, "Optimizers");
                 Console.WriteLine(destOptimizerPath);
@@ -498,10 +501,9 @@ namespace GARLEZO
             foreach (var fn in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins", config.PluginFolder)))
             {
                 string fileName = Path.GetFileName(fn);
-                // This keeps only the last file enumerated. Maya's autoload line below is built
-                // from it, so the plugin folder is expected to hold a single script named for its
-                // module.
-                fileName2 = Path.GetFileNameWithoutExtension(fn);
+                // Maya's autoload line below is built from the .py script's name.
+                if (fn.EndsWith(".py", StringComparison.OrdinalIgnoreCase))
+                    fileName2 = Path.GetFileNameWithoutExtension(fn);
                 var dstfn = Path.Combine(destPath, fileName);
                 if (dstfn != null)
                 {
@@ -604,7 +606,7 @@ namespace GARLEZO
 
         private static void Uninstall(RenderSoftConfig config)
         {
-            // hasType defaults to true, so for Max this targets the Type subfolder. For Max and
+            // hasType defaults to true, so for Max and C4D this targets the Type subfolder. For Max and
             // C4D every file in the directory is deleted, including files that did not come from
             // this installer.
             var dir = GetScriptInstallDir(config.Path, config.SoftType);
@@ -612,7 +614,7 @@ namespace GARLEZO
             switch (config.SoftType)
             {
                 case RenderSoftType.Max:
-                    list = Directory.GetFiles(dir).ToList();
+                    list = Directory.Exists(dir) ? Directory.GetFiles(dir).ToList() : new List<string>();
                     break;
                 case RenderSoftType.Maya:
                     // For Maya only files whose names match the bundled plugin folder are deleted,
@@ -625,14 +627,15 @@ namespace GARLEZO
                     }
                     break;
                 case RenderSoftType.C4D:
-                    list = Directory.GetFiles(dir).ToList();
+                    list = Directory.Exists(dir) ? Directory.GetFiles(dir).ToList() : new List<string>();
                     break;
             }
             foreach (string f in list)
             {
                 File.Delete(f);
             }
-            File.Delete(Path.Combine(dir, AppName + plugin_tt));
+            if (Directory.Exists(dir))
+                File.Delete(Path.Combine(dir, AppName + plugin_tt));
         }
         /// <summary>
         /// Returns 0 when not installed or when the marker cannot be read, 1 when the installed
@@ -1060,7 +1063,7 @@ namespace GARLEZO
         }
 
         /// <summary>
-        /// Returns null for an unknown soft type. hasType adds the Type subfolder only for Max.
+        /// Returns null for an unknown soft type. hasType adds the Type subfolder for Max and C4D.
         /// </summary>
         static string GetScriptInstallDir(string path, RenderSoftType soft_type, bool hasType = true)
         {
@@ -1074,7 +1077,8 @@ namespace GARLEZO
                 case RenderSoftType.Maya:
                     return Path.Combine(path, @"bin\plug-ins");
                 case RenderSoftType.C4D:
-                    return Path.Combine(path, @"plugins", AppName);
+                    var c4dDir = Path.Combine(path, @"plugins", AppName);
+                    return hasType ? Path.Combine(c4dDir, Type) : c4dDir;
             }
             return null;
         }

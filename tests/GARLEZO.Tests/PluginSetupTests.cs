@@ -311,6 +311,15 @@ namespace GARLEZO.Tests
             var autoload = "evalDeferred(\"autoLoadPlugin(\\\"\\\", \\\"quaveraMaya.py\\\", \\\"quaveraMaya\\\")\");";
             Assert.Equal(new[] { "// prefs", autoload }, File.ReadAllLines(MayaPrefs));
             Assert.All(ByName(answer["after"]).Values, m => Assert.Equal(1, m.Status));
+
+            // A plugin folder missing from the package copies nothing: the install fails.
+            var failed = Call(() =>
+            {
+                var config = Scan().First(m => m.Name == "3ds Max 2020");
+                config.PluginFolder = "missing";
+                Answer(new { installed = PluginMgr.InstallPlugin(new List<int> { config.Id }) });
+            });
+            Assert.False((bool)failed["installed"]);
         }
 
         [Fact]
@@ -334,6 +343,11 @@ namespace GARLEZO.Tests
             Assert.Empty(Directory.GetFiles(MaxPluginDir(max)));
             Assert.Equal(new[] { "other.py" }, Directory.GetFiles(MayaPluginDir(maya)).Select(Path.GetFileName));
             Assert.All(ByName(answer["after"]).Values, m => Assert.Equal(0, m.Status));
+
+            // A 3ds Max that never had the plugin has no plugin folder; uninstalling all goes past it.
+            AddMax("23.0", "3ds Max 2021");
+            var again = Call(() => Answer(new { uninstalled = PluginMgr.UninstallPlugin(Scan().Select(m => m.Id).ToList()) }));
+            Assert.True((bool)again["uninstalled"]);
         }
 
         [Fact]
