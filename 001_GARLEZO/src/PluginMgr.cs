@@ -252,6 +252,7 @@ namespace GARLEZO {
         /// <returns>是否成功</returns>
         public static bool InstallPlugin(List<int> installArr)
         {
+            bool allOk = true;
             try
             {
                 foreach (int id in installArr)
@@ -259,7 +260,10 @@ namespace GARLEZO {
                     var config = RenderSoftList.Find(m => m.Id == id);
                     if (config != null)
                     {
-                        InstallPlugin(config);
+                        if (!InstallPlugin(config))
+                        {
+                            allOk = false;
+                        }
                     }
                 }
                 // This runs once after the loop even if no Max entry was installed. Running it
@@ -272,7 +276,7 @@ namespace GARLEZO {
                 Logger.Info.Log("异常"+e.ToString());
                 return false;
             }
-            return true;
+            return allOk;
         }
         private static void WriteMaxConfig()
         {
@@ -342,6 +346,7 @@ namespace GARLEZO {
                     // normal return means only that the copy was launched.
                     WriteRunasTemp(copyPath,config, WritePluginFile);
                 }catch(Exception){
+                    throw;
                 }
               
                 string optimizerpath = System.IO.Path.Combine(baseDir, "Optimizers");
@@ -411,10 +416,9 @@ namespace GARLEZO {
             foreach (var item in Directory.GetFiles(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins", config.PluginFolder)))
             {
                 string name = System.IO.Path.GetFileName(item);
-                // This keeps only the name of the last file enumerated, and the Maya autoload line
-                // below uses it. The Maya package folder is therefore expected to hold the .py
-                // plugin as its only file, since GetFiles gives no fixed order.
-                fileToCopyName = System.IO.Path.GetFileNameWithoutExtension(item);
+                // The Maya autoload line below uses the .py plugin's name.
+                if (item.EndsWith(".py", StringComparison.OrdinalIgnoreCase))
+                    fileToCopyName = System.IO.Path.GetFileNameWithoutExtension(item);
                 var dest = System.IO.Path.Combine(destPath, name);
                 if (dest != null)
                 {
@@ -517,9 +521,17 @@ namespace GARLEZO {
         static void Uninstall(RenderSoftConfig config)
         {
             // hasType is true, so for Max only the current Type subfolder is cleared. Only
-            // top-level files are removed, subfolders are kept, and GetFiles throws if the folder
+            // top-level files are removed, subfolders are kept, and nothing is done if the folder
             // does not exist.
             string dir = GetScriptInstallDir(config.Path, config.SoftType, true);
+            if (config.SoftType == RenderSoftType.C4D)
+            {
+                dir = System.IO.Path.Combine(dir, GetPluginFolder());
+            }
+            if (!Directory.Exists(dir))
+            {
+                return;
+            }
             List<string> files = null;
             switch (config.SoftType)
             {

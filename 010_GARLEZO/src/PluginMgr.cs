@@ -369,6 +369,7 @@ namespace GARLEZO
         /// </summary>
         public static bool InstallPlugin(List<int> installArr)
         {
+            bool allOk = true;
             try
             {
                 foreach (int item in installArr)
@@ -376,12 +377,13 @@ namespace GARLEZO
                     RenderSoftConfig config = RenderSoftList.Find(m => m.Id == item);
                     if (config != null)
                     {
-                        InstallPlugin(config);
+                        if (!InstallPlugin(config))
+                        {
+                            allOk = false;
+                        }
                     }
                 }
                 // This runs after every selected install even if none was for 3ds Max.
-                // InstallPlugin(config) discards its result, so one failed item still yields true
-                // overall.
                 WriteMaxConfig();
             }
             catch (Exception ex)
@@ -389,7 +391,7 @@ namespace GARLEZO
                 Console.WriteLine("异常" + ex.ToString());
                 return false;
             }
-            return true;
+            return allOk;
         }
 
         /// <summary>
