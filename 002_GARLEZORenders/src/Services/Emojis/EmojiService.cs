@@ -58,6 +58,8 @@ namespace GARLEZO.Renders.Services.Emojis
             item.Start();
         }
 
+        private static int pendingEmojiVersion;
+
         private static void GetEmojiVersionItem_Complated(object sender, ApiEventArgs<ApiResultBasic<int>> e)
         {
             var filename = Path.Combine(EmojiFolderPath, "version.txt");
@@ -71,11 +73,11 @@ namespace GARLEZO.Renders.Services.Emojis
                 }
             }
 
-            // The version is written before the config download succeeds. If that download fails,
-            // the same version will not trigger a retry later.
+            // The version is written only after the config and packs have been downloaded, so a
+            // failed download is tried again later.
             if (e.ResultData.Data > currentVersion)
             {
-                File.WriteAllText(filename, e.ResultData.Data.ToString());
+                pendingEmojiVersion = e.ResultData.Data;
 
                 ApiBasicItemResultData<string> item = new ApiBasicItemResultData<string>
                 {
@@ -130,6 +132,7 @@ namespace GARLEZO.Renders.Services.Emojis
                         }
                     }
                 }
+                File.WriteAllText(Path.Combine(EmojiFolderPath, "version.txt"), pendingEmojiVersion.ToString());
             }
             catch (Exception)
             {
@@ -193,9 +196,8 @@ namespace GARLEZO.Renders.Services.Emojis
                 return null;
             }
             var data = content.Split(new char[] { '/' });
-            // Uses the field, not EmojiPacketList, so it throws if no packet list has been loaded
-            // yet.
-            foreach (EmojiPacketModel item in emojiPacketList)
+            // Uses EmojiPacketList, which loads the packet list from disk on first use.
+            foreach (EmojiPacketModel item in EmojiPacketList)
             {
                 if (item.Key == data[0])
                 {
