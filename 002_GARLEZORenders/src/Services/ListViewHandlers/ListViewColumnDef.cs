@@ -134,6 +134,7 @@ namespace GARLEZO.Renders.Services.ListViewHandlers
             }
             if (!dataTableViews.Contains(view))
             {
+                dataTableViews.RemoveWhere(v => v.Name == view.Name);
                 dataTableViews.Add(view);
             }
         }
@@ -249,6 +250,12 @@ namespace GARLEZO.Renders.Services.ListViewHandlers
                             }
                         }
                     }
+                }
+                foreach (var stale in ListViewAllHeaderMap.Keys.Where(k => k.Name == listView.Name).ToList())
+                {
+                    ListViewHeaderMap.Remove(stale);
+                    ListViewAllHeaderMap.Remove(stale);
+                    ListViewHeaderPaireMap.Remove(stale);
                 }
                 ListViewHeaderMap[listView] = CH;
                 ListViewAllHeaderMap[listView] = CH2;
