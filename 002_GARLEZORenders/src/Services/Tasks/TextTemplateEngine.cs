@@ -129,12 +129,13 @@ namespace GARLEZO.Renders.Services.Tasks
 
         #region 特别的属性处理
         /// <summary>
-        /// Only '?' and '=' are dispatched here; any other first character, '*' included, falls
+        /// Only '?', '*' and '=' are dispatched here; any other first character falls
         /// through to plain replacement.
         /// </summary>
         private static Dictionary<char, Transfer2SignFunction> SignChar2Handler = new Dictionary<char, Transfer2SignFunction>()
             {
                 {BeginSign_Boolean,TransferToSign_Boolean },
+                {BeginSign_Foreach,TransferToSign_Foreach },
                 {BeginSign_Replace ,TransferToSign_Replace },
             };
         private delegate int Transfer2SignFunction(TextTemplateRender tthis, Dictionary<string, object> data, List<Dictionary<string, object>> parentList, StringBuilder sb, string sign, string template, int offset);
@@ -317,8 +318,8 @@ namespace GARLEZO.Renders.Services.Tasks
 
         /// <summary>
         /// The end tag is "&lt;/name&gt;" built from the begin and end markers. Last is the index
-        /// of that end tag, and is -1 when none is found; the body then runs to the end of the
-        /// template.
+        /// of that end tag, and is the template length when none is found; the body then runs to
+        /// the end of the template.
         /// </summary>
         private SignContent GetSignContent(string sign, string content, int last, int subindex = 1)
         {
@@ -343,7 +344,7 @@ namespace GARLEZO.Renders.Services.Tasks
             {
                 Sign = cd,
                 Content = val,
-                Last = inner
+                Last = inner == -1 ? content.Length : inner
             };
         }
 
