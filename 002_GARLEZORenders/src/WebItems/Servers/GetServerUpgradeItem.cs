@@ -93,11 +93,11 @@ namespace GARLEZO.Renders.WebItems.Servers
                 if (timeNow <= timeFinish && timeNow >= timeBeginTip)
                 {
                     // If the repair is already under way, start is raised here, but only when no
-                    // tip thread exists, because that thread raises it itself.
+                    // tip thread is running, because that thread raises it itself.
                     if (timeNow > e.ResultData.Data.RepairTime)
                     {
                         CurrentUpgrade = e.ResultData.Data;
-                        if (TipThread == null)
+                        if (TipThread == null || !TipThread.IsAlive)
                         {
                             RepairStart?.Invoke(this, EventArgs.Empty);
                             CurrentUpgrade.IsStarted = true;
@@ -106,7 +106,7 @@ namespace GARLEZO.Renders.WebItems.Servers
                     else
                     {
                         CurrentUpgrade = e.ResultData.Data;
-                        if (TipThread == null)
+                        if (TipThread == null || !TipThread.IsAlive)
                         {
                             // Only one tip thread is started. It returns once the repair starts or
                             // CurrentUpgrade is cleared.
@@ -136,17 +136,18 @@ namespace GARLEZO.Renders.WebItems.Servers
             while (true)
             {
                 double sleepMins = 0;
-                if (CurrentUpgrade != null)
+                var upgrade = CurrentUpgrade;
+                if (upgrade != null)
                 {
                     long timeNow = GetServerTimeItem.TimeEqua + DateTime.Now.GetServerTime();
-                    long timeBeginTip = CurrentUpgrade.RepairTime - (CurrentUpgrade.AdvanceTip * 60);
-                    long timeBeginRepair = CurrentUpgrade.RepairTime;
+                    long timeBeginTip = upgrade.RepairTime - (upgrade.AdvanceTip * 60);
+                    long timeBeginRepair = upgrade.RepairTime;
 
                     // Raising RepairStart ends the thread.
                     if (timeNow > timeBeginRepair)
                     {
                         RepairStart?.Invoke(this, EventArgs.Empty);
-                        CurrentUpgrade.IsStarted = true;
+                        upgrade.IsStarted = true;
                         return;
                     }
                     else if (timeNow > timeBeginTip)
