@@ -266,6 +266,14 @@ namespace GARLEZO.Tests
 
                 Assert.True(await done.Task);
                 Assert.Equal(image, File.ReadAllBytes(save + ".dl"));
+
+                // A block whose data centre cannot be reached has written nothing: it fails.
+                var refused = new DownloadFrame2Item { TransferItemBase = download, DataCenter = 1, StartPosition = 0, BlockSize = image.Length, Url = block.Url, Host = "http://127.0.0.1:1/" };
+                var refusedDone = new TaskCompletionSource<bool>();
+                refused.TransferCompleted += (s, e) => refusedDone.TrySetResult(true);
+                refused.TransferErrored += (s, e) => refusedDone.TrySetResult(false);
+                refused.Start();
+                Assert.False(await refusedDone.Task);
             }
             finally
             {

@@ -71,8 +71,8 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				}
 			}
 			// Every other exception, including web failures that are not timeouts, raises
-			// TransferCompleted and is then logged with the url and the elapsed time.
-			TransferCompleted?.Invoke(this, EventArgs.Empty);
+			// TransferErrored and is then logged with the url and the elapsed time.
+			TransferErrored?.Invoke(this, EventArgs.Empty);
 
 			Logger.Error.LogModelList(new List<LogBodyModel>
 			{
