@@ -177,7 +177,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 					return;
 				}
 				// Below the threshold, connection and name lookup failures fall through to
-				// TransferCompleted and logging, like other exceptions.
+				// TransferErrored and logging, like other exceptions.
 				if (webexp.Status == WebExceptionStatus.ConnectFailure ||
 						  webexp.Status == WebExceptionStatus.NameResolutionFailure)
 				{
@@ -189,7 +189,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 					}
 				}
 			}
-			TransferCompleted?.Invoke(this, EventArgs.Empty);
+			TransferErrored?.Invoke(this, EventArgs.Empty);
 
 			Logger.Error.LogModelList(new List<LogBodyModel>
 			{
