@@ -56,6 +56,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                     Url = this.myUrl + ".kxhash.json"
                 };
                 t.Errored += GetDownloadHashJsonItem_Errored;
+                t.Exception += (s, ev) => DoError("下载出错", "校验文件获取失败", "hasherror" + string.Join(",", TaskIdList));
                 t.Complated += GetDownloadHashJsonItem_Complated;
                 t.Start();
                 // Completion is deferred here; it goes on only through the hash file callbacks.
@@ -73,6 +74,10 @@ namespace GARLEZO.Renders.WebItems.Tasks
             {
                 HashMap = null;
                 DoThisCompleted();
+            }
+            else
+            {
+                DoError($"下载出错{e.ResultData.Code}", "校验文件获取失败", "hasherror" + string.Join(",", TaskIdList));
             }
         }
 
