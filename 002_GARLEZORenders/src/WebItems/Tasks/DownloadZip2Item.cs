@@ -34,8 +34,26 @@ namespace GARLEZO.Renders.WebItems.Tasks
         }
         public string ZipId { get; set; }
 
-        public long UserId { get; set; }
-        public string Username { get; set; }
+        private long _userId;
+        public long UserId
+        {
+            get => _userId;
+            set
+            {
+                _userId = value;
+                QueryParamters["userid"] = value.ToString();
+            }
+        }
+        private string _username;
+        public string Username
+        {
+            get => _username;
+            set
+            {
+                _username = value;
+                QueryParamters["username"] = value;
+            }
+        }
 
         public string RangeKey { get; set; }
         public string HashValue { get; set; }
@@ -47,7 +65,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
         public DownloadZip2Item() : base()
         {
             // Runs in the constructor while UserId is still 0 and Username null; values set later
-            // are not copied into the query.
+            // are copied into the query by the property setters.
             QueryParamters["userid"] = UserId.ToString();
             QueryParamters["username"] = Username;
             Exception += DownloadZip2Item_Exception;
