@@ -69,6 +69,24 @@ namespace GARLEZO.Tests
         }
 
         [Fact]
+        public void UploadsGoFirstInTheDefaultOrder()
+        {
+            TransferItemBase.ChangeTransferOrderCate(0);
+            var download = new DownloadFrame();
+            var upload = new UploadTask();
+            try
+            {
+                Assert.Equal(TransferOrderCategory.UploadFirst, TransferItemBase.TransferOrderCategory);
+                Assert.True(new TransferBaseComparer().Compare(upload, download) < 0);
+            }
+            finally
+            {
+                TransferItemBase.RemoveThis(download);
+                TransferItemBase.RemoveThis(upload);
+            }
+        }
+
+        [Fact]
         public void DeletedTasksEndTheirTransfers()
         {
             long deleted = 900000000001, other = 900000000002;

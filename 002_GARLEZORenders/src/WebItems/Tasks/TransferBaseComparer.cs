@@ -34,7 +34,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
             // When both items share a category, or neither is in the preferred category, fall back
             // to main image first and then Priority; otherwise the item in the preferred category
             // sorts first.
-            if (x.Cate == y.Cate || (x.Cate != cate && y.Cate != cate))
+            if (x.Cate == y.Cate || ((x.Cate & cate) == 0 && (y.Cate & cate) == 0))
             {
                 // Among downloads, a main image always goes ahead of a non-main one, whatever
                 // their Priority.
@@ -230,6 +230,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                         Url = myUrl + ".kxhash.json"
                     };
                     item.Errored += GetDownloadHashJsonItem_Errored;
+                    item.Exception += (s, ev) => DoError("校验文件获取失败", "下载出错", "hashjson");
                     item.Complated += GetDownloadHashJsonItem_Complated;
                     item.Start();
                     return;
@@ -237,6 +238,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
             }
             // Replace the target with the finished ".dl" file, tried at most twice. If deleting
             // the old file fails, it is renamed to ".del.err" so the move can still take its name.
+            bool moved = false;
             for (int i = 0; i < 2; i++)
             {
                 try
@@ -277,6 +279,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                         }
                     }
                     System.IO.File.Move(Filename + ".dl", Filename);
+                    moved = true;
                     break;
                 }
                 catch (System.Exception ex)
@@ -286,6 +289,11 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 }
             }
             
+            if (!moved)
+            {
+                DoError("下载文件移动失败", "下载出错", "movefailed");
+                return;
+            }
             base.DoThisCompleted();
             // The count goes to whichever task is first in TaskIdList.
             long taskid = TaskIdList.First();
@@ -314,6 +322,10 @@ namespace GARLEZO.Renders.WebItems.Tasks
             {
                 HashMap = null;
                 DoThisCompleted();
+            }
+            else
+            {
+                DoError("校验文件获取失败", "下载出错", "hashjson");
             }
         }
         private void GetDownloadHashJsonItem_Complated(object sender, ApiEventArgs<ApiResultBasic<object>> e)
@@ -785,6 +797,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 UploadTimespan = UsedTimespan.ToString()
             };
             uploadFileFinishedItem.Complated += UploadFileFinishedItem_Complated;
+            uploadFileFinishedItem.Errored += (s, ev) => DoError("上传完成通知失败", "上传出错", "uploadfinish");
             uploadFileFinishedItem.Start();
         }
 
