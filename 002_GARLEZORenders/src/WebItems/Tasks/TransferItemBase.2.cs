@@ -238,10 +238,11 @@ namespace GARLEZO.Renders.WebItems.Tasks
 
         public virtual void Start()
         {
-            // With no task ids the item is stopped, and NewTaskCreated still runs afterwards.
+            // With no task ids the item is stopped and nothing else runs.
             if (this.TaskIdList.Count == 0)
             {
                 this.Stop();
+                return;
             }
             if (NewTaskCreated())
             {
@@ -845,6 +846,10 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 catch (IOException)
                 {
                     // A locked file is retried every 30 ms, with no limit on attempts.
+                    if (!File.Exists(config))
+                    {
+                        return null;
+                    }
                     Thread.Sleep(30);
                     continue;
                 }
