@@ -578,6 +578,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			if (this.TaskIdList.Count == 0)
 			{
 				this.Stop();
+				return;
 			}
 			if (this.NewTaskCreated())
 			{
@@ -1070,6 +1071,10 @@ namespace GARLEZO.Renders.WebItems.Tasks
 							}
 						}
 					}
+				}
+				catch (FileNotFoundException)
+				{
+					return null;
 				}
 				catch (IOException)
 				{
