@@ -144,6 +144,13 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 };
 
                 _process.Start();
+                _process.BeginErrorReadLine();
+
+                // Stop may have run before _process was assigned and found nothing to kill.
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    KillUploaderProcess();
+                }
 
                 // Stdout is drained to the end before WaitForExit. Waiting first could block for
                 // good once the child fills the output pipe.
