@@ -38,9 +38,9 @@ namespace GARLEZO.Renders.WebItems.Tasks
                     {
                         using (System.IO.BinaryReader br = new System.IO.BinaryReader(fs))
                         {
-                            // The whole file is read into memory in one go, and the cast to int
-                            // limits it to about 2 GB.
-                            bw.Write(br.ReadBytes((int)fs.Length));
+                            // The file is copied to the request stream in chunks,
+                            // so its size is not limited to about 2 GB.
+                            fs.CopyTo(bw.BaseStream);
                         }
                     }
                 }
