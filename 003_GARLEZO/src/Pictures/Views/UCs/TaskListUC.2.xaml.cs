@@ -88,8 +88,8 @@ namespace GARLEZO.Pictures.Views.UCs
       public object Convert(object[] values,Type targetType,object parameter,CultureInfo culture)
       {
          var v = false;
-         TaskVM item = values[0] as TaskVM;
-         if (item.IsMini && item.Status == 2)
+         TaskVM item = values != null && values.Length > 0 ? values[0] as TaskVM : null;
+         if (item != null && item.IsMini && item.Status == 2)
             v = true;
          if (t)
             v = !v;
