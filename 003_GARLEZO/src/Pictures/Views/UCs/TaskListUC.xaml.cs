@@ -207,6 +207,7 @@ namespace GARLEZO.Pictures.Views.UCs
             NotifyController.TaskLightJobChanged -= NotifyController_TaskLightJobChanged;
             NotifyController.TaskStopped -= NotifyController_TaskStopped;
             NotifyController.TaskSwitchModelChanged -= NotifyController_TaskSwitchModelChanged;
+            CreateTaskService.TaskZippedProcessChanged -= TaskZippedProcessChanged;
             // 取消96速渲包余额更新通知订阅
             GARLEZO.Client.Services.WebSockets.NotifyController.Render96TimeChanged -= NotifyController_Render96TimeChanged;
         }
@@ -217,6 +218,7 @@ namespace GARLEZO.Pictures.Views.UCs
         private void TaskListUC_Loaded(object sender, RoutedEventArgs e)
         {
             ftsTimeBlock.InitRefresh(pageSelector.ResetFirstPage);
+            dvtMain.ItemMouseEvent -= DvtMain_ItemMouseEvent;
             dvtMain.ItemMouseEvent += DvtMain_ItemMouseEvent;
 
             ////加载本地配置到列表列状态
@@ -428,8 +430,8 @@ namespace GARLEZO.Pictures.Views.UCs
 
             // Several properties are read with an indexer, so a task missing delete_other_channel,
             // the channel flags or __clonetaskcameras throws here. The clone button is shown only
-            // when __clonetaskcameras exists, through CanCloneTask. Renderer names outside the map
-            // also throw.
+            // when __clonetaskcameras exists, through CanCloneTask. A renderer name outside the map
+            // is passed on as given.
             win.TaskModel = new ToCloneTaskInfoModel()
             {
                 TaskName = currentModel.TaskName,
@@ -437,7 +439,7 @@ namespace GARLEZO.Pictures.Views.UCs
                 SoftVersion = currentModel.SoftVersion.ToString(),
                 RenderHeight = int.Parse(currentModel.RenderHeight),
                 RenderWidth = int.Parse(currentModel.RenderWidth),
-                RenderName = map[currentModel.RenderName],
+                RenderName = map.TryGetValue(currentModel.RenderName, out var rName) ? rName : currentModel.RenderName,
                 DataCenter = currentModel.DataCenter,
                 RenderVersion = renderVersion,
                 CompsitePsd = isCompsitePsd,
@@ -1604,6 +1606,7 @@ namespace GARLEZO.Pictures.Views.UCs
         private async void DelItems_Complated(object sender, ApiGroupResultModel<DelTaskItem, ApiResultBasic> e)
         {
             string errList = "";
+            bool removed = false;
             foreach (var item in e.Results)
             {
                 if (item.Result == null)
@@ -1613,6 +1616,7 @@ namespace GARLEZO.Pictures.Views.UCs
                 if (item.Result.ResultData.IsSuccess())
                 {
                     RemoveTaskItem(item.ApiItem);
+                    removed = true;
                 }
                 else
                 {
@@ -1626,10 +1630,10 @@ namespace GARLEZO.Pictures.Views.UCs
                 Debug.LogEx("删除任务失败", errList);
             }
 
-            // When the group did not fully complete, the list is reloaded after 2 s so that rows
-            // whose deletion state is unknown show their server state. Successful removals are not
+            // When the group did not fully complete or any row was deleted, the list is reloaded
+            // after 2 s so that rows show their server state. Successful removals are not
             // taken out of ListVM locally.
-            if (e.Status != GARLEZO.Basic.Services.WebApis.ApiGroupStatus.Complated)
+            if (e.Status != GARLEZO.Basic.Services.WebApis.ApiGroupStatus.Complated || removed)
             {
                 await Task.Delay(2000);
                 this.Dispatcher.Invoke(() =>
