@@ -136,8 +136,7 @@ namespace GARLEZO.Pictures.Views.UCs {
 				foreach(TransferVM a in this.ListVM) {
 					//ZIP下载不处理
 					if(item is DownloadZipItem) {
-						a.IsTransfing=true;
-						return;
+						break;
 					}
 
 					// Rows are keyed by task id plus display name, so one task can hold several
@@ -199,10 +198,10 @@ namespace GARLEZO.Pictures.Views.UCs {
 
 		private void DeleteBtn_Click(object sender,RoutedEventArgs e) {
 			foreach(TransferVM item in this.ListVM) {
-				if(item.Id==((sender as Button).DataContext as TransferVM).Id) {
+				if(item==((sender as Button).DataContext as TransferVM)) {
 					// The loop returns right after Remove, so the collection is never enumerated
-					// again after it changes. Matching is by id only, so the first row with that
-					// id is removed.
+					// again after it changes. Matching is by the clicked row itself, so only that
+					// row is removed.
 					this.ListVM.Remove(item);
 					item.Transfer.DelTask();
 					return;
