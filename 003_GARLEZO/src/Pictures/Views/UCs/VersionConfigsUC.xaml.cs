@@ -116,6 +116,8 @@ namespace GARLEZO.Pictures.Views.UCs
 	        
             // Set before the handlers are attached so that restoring the stored value does not
             // trigger a save.
+            ckDefaultUsed.Checked -= CkDefaultUsed_Checked;
+            ckDefaultUsed.Unchecked -= CkDefaultUsed_Checked;
             ckDefaultUsed.IsChecked = ClientVersionConfigModel.UsedConfig;
             ckDefaultUsed.Checked += CkDefaultUsed_Checked;
             ckDefaultUsed.Unchecked += CkDefaultUsed_Checked;
@@ -134,6 +136,7 @@ namespace GARLEZO.Pictures.Views.UCs
         /// </summary>
         private void InitVersionList(List<VersionConfigBaseVM> versionlist,  ObservableCollection<VersionConfigVM> listvm, ListBox listConfigs)
         {
+            listvm.Clear();
             foreach (var item in versionlist)
             {
                 listvm.Add(new VersionConfigVM
