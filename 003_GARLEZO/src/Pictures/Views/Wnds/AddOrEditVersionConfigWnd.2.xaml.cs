@@ -138,8 +138,9 @@ namespace GARLEZO.Pictures.Views.Wnds
         /// </summary>
         private void GetSoftTreeItem_Complated(object sender, ApiEventArgs<ApiResultBasic<Dictionary<string, List<TreeItemModel>>>> e)
         {
-            SoftVersionList = new List<SoftTreeItem>();
-            // This throws when the response data is empty, because First has no element to return.
+            var softVersionList = new List<SoftTreeItem>();
+            // Nothing is cached when the response carries no data, so the next open requests again.
+            if (e.ResultData?.Data == null || e.ResultData.Data.Count == 0 || e.ResultData.Data.Values.First() == null) return;
             var softList = e.ResultData.Data.Values.First();
             softList.Sort((l, r) => l.Value.CompareTo(r.Value));
             foreach (var item in softList)
@@ -182,11 +183,12 @@ namespace GARLEZO.Pictures.Views.Wnds
                             st.RenderList.Add(pti);
                         }
                     }
-                    SoftVersionList.Add(st);
+                    softVersionList.Add(st);
                 }
             }
             // The completion callback is not assumed to run on the UI thread, so the combos are
             // filled through the Dispatcher.
+            SoftVersionList = softVersionList;
             Dispatcher.Invoke(InitData);
         }
 
