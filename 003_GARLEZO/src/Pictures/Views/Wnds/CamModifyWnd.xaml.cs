@@ -285,7 +285,11 @@ namespace GARLEZO.Pictures.Views.Wnds
 
                 //设定是单个相机
                 Current.IsChangedResolution = isChangedRes;
-                // The time limit box is never written back to Current here.
+                // The time limit box is written back to Current only in fs mode.
+                if (isfs)
+                {
+                    Current.TimeLimit = (int)txtTimelimit.Value;
+                }
                 Current.LockProc = cbLocked.IsChecked.GetValueOrDefault();
                 Current.Note = note;
                 Current.Resolution = new Size(width, height);
