@@ -83,7 +83,7 @@ namespace GARLEZO.Pictures.Views.Wnds
             // Includes the leading dot. For example, "out.png" gives ".png".
             renderext.Content = Path.GetExtension(this.TaskModel.renderoutputfilename);
             camara.Content = string.IsNullOrEmpty(TaskModel.Camera) ? LanguageS.GetConstText("TaskDetail.NoCarmera") : TaskModel.Camera.ToLabelShow();
-            // The indexer lookup below needs RenderName to be one of these keys. An empty renderer
+            // A RenderName that is not one of these keys shows as given. An empty renderer
             // name shows as "unkown".
             var map = new Dictionary<string, string>()
             {
@@ -96,7 +96,7 @@ namespace GARLEZO.Pictures.Views.Wnds
             var pVersion =TaskModel.Plugins.ContainsKey(TaskModel.RenderName) ? TaskModel.Plugins[TaskModel.RenderName] : "";
             // For example, SoftVersion 2018, renderer "vray" and plugin version "5.0" give "3ds
             // Max 2018 VRay 5.0".
-            this.softconfig.Content = $"3ds Max {this.TaskModel.SoftVersion} {map[TaskModel.RenderName]} {pVersion}";
+            this.softconfig.Content = $"3ds Max {this.TaskModel.SoftVersion} {(map.TryGetValue(TaskModel.RenderName, out var rName) ? rName : TaskModel.RenderName)} {pVersion}";
             if (TaskModel.RenderHeight != null && TaskModel.RenderWidth != null)
                 this.rendersize.Content = TaskModel.RenderWidth + "*" + TaskModel.RenderHeight;
             else
