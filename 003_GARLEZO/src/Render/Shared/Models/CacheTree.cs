@@ -35,7 +35,20 @@ namespace GARLEZO.Render.Shared.Models
         {
             if (string.IsNullOrEmpty(text))
                 return string.Empty;
-            return text.Replace("\\r", "\r").Replace("\\n", "\n").Replace("\\\\", "\\");
+            var sb = new StringBuilder(text.Length);
+            for (int i = 0; i < text.Length; i++)
+            {
+                var c = text[i];
+                if (c == '\\' && i + 1 < text.Length)
+                {
+                    var n = text[i + 1];
+                    if (n == '\\') { sb.Append('\\'); i++; continue; }
+                    if (n == 'n') { sb.Append('\n'); i++; continue; }
+                    if (n == 'r') { sb.Append('\r'); i++; continue; }
+                }
+                sb.Append(c);
+            }
+            return sb.ToString();
         }
         /// <summary>
         /// Returns null if the file does not exist. Key lines that come before the first [section]
