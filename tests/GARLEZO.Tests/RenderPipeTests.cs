@@ -5,6 +5,8 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
 using System.IO.Pipes;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -51,6 +53,17 @@ namespace GARLEZO.Tests
                     Assert.Equal("basics", msg.EventName);
                     Assert.Equal("3ds Max 2020", msg.Arg.GetValue("main", "soft"));
                     Assert.Equal("PhysCamera001", msg.Arg.GetValue("cama", "0-name"));
+
+                    // A length prefix that arrives in two pieces still frames the message.
+                    var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { EventName = "split", CacheTreeJson = scene.ToJsonText() }));
+                    var length = BitConverter.GetBytes(body.Length);
+                    toApp.Write(length, 0, 2);
+                    toApp.Flush();
+                    Thread.Sleep(300);
+                    toApp.Write(length, 2, 2);
+                    toApp.Write(body, 0, body.Length);
+                    Assert.True(msgs.TryTake(out msg, 5000));
+                    Assert.Equal("split", msg.EventName);
 
                     RenderPipe.Current.SendTextMsg("node message", "Continue");
                     var read = Task.Run(() =>

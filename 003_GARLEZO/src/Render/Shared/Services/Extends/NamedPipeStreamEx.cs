@@ -22,7 +22,14 @@ namespace GARLEZO.Render.Shared.Services.Extends
             {
                 if(sizebuf == null)
                     sizebuf = new byte[4];
-                pipeStream.Read(sizebuf, 0, 4);
+                var got = 0;
+                while (got < 4)
+                {
+                    var n = pipeStream.Read(sizebuf, got, 4 - got);
+                    if (n <= 0)
+                        return "";
+                    got += n;
+                }
                 // BitConverter uses machine byte order, so both processes must have the same
                 // endianness. Here they are on the same host.
                 var size = BitConverter.ToInt32(sizebuf, 0);
