@@ -170,10 +170,11 @@ namespace GARLEZO.RenderConfig.Commons
             {
                 foreach (var cam in UnselectedCamList)
                 {
-                    SelectedCamList.Add(cam);
+                    if (!SelectedCamList.Contains(cam) && AddCam(cam))
+                        cam.IsSelected = true;
                 }
-                UnselectedCamList.Clear();
                 RefreshUnselectCamList();
+                RefreshCheckBoxStatus();
             }
         }
 
@@ -237,10 +238,11 @@ namespace GARLEZO.RenderConfig.Commons
         {
             foreach (var cam in SelectedCamList)
             {
-                UnselectedCamList.Add(cam);
+                cam.IsSelected = false;
             }
             SelectedCamList.Clear();
             RefreshUnselectCamList();
+            RefreshCheckBoxStatus();
 
         }
 
@@ -281,10 +283,12 @@ namespace GARLEZO.RenderConfig.Commons
                 var cam = cb.DataContext as CamVM;
                 if (cb.IsChecked == true)
                 {
-                    // If the name is rejected, the method returns early, so the header state and
-                    // count are not refreshed.
+                    // If the name is rejected, the camera is unticked again.
                     if (!AddCam(cam))
-                        return;
+                    {
+                        cb.IsChecked = false;
+                        cam.IsSelected = false;
+                    }
                 }
                 else
                 {
@@ -334,11 +338,11 @@ namespace GARLEZO.RenderConfig.Commons
                 // Only cameras not already flagged as selected are handled.
                 if (!cam.IsSelected)
                 {
-                    cam.IsSelected = true;
-                    if (!SelectedCamList.Contains(cam))
-                        AddCam(cam);
+                    if (SelectedCamList.Contains(cam) || AddCam(cam))
+                        cam.IsSelected = true;
                 }
             }
+            RefreshCheckBoxStatus();
         }
 
         private void lstCams_SelectionChanged(object sender, SelectionChangedEventArgs e)
