@@ -96,11 +96,14 @@ namespace GARLEZO.RenderConfig.Commons
         private void DebugWnd_Loaded(object sender, RoutedEventArgs e)
         {
             //历史记录
-            foreach (var item in lstHis)
+            lock (lstHis)
             {
-                // Replays everything logged before this window existed, including entries from
-                // earlier windows.
-                LogShowModel(item);
+                foreach (var item in lstHis)
+                {
+                    // Replays everything logged before this window existed, including entries from
+                    // earlier windows.
+                    LogShowModel(item);
+                }
             }
 
             #region 展示收发发送过的消息
@@ -351,14 +354,18 @@ namespace GARLEZO.RenderConfig.Commons
                 Content = content,
                 Time = DateTime.Now,
             };
-            lstHis.Add(log);
+            lock (lstHis)
+            {
+                lstHis.Add(log);
+            }
             // When no window is open the entry is only kept in lstHis, and Loaded replays it
             // later.
-            if (_cur != null)
+            var cur = _cur;
+            if (cur != null)
             {
-                _cur.Dispatcher.InvokeAsync(() =>
+                cur.Dispatcher.InvokeAsync(() =>
                 {
-                    _cur.LogShowModel(log);
+                    cur.LogShowModel(log);
                 });
             }
         }
