@@ -37,8 +37,13 @@ namespace GARLEZO.Basic.Services.Languages
 
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
-            // The keys are inserted as given, not looked up; unused slots format as empty text.
-            return string.Format(StringFormat,LangKey0,LangKey1,LangKey2,LangKey3, LangKey4, LangKey5, LangKey6, LangKey7);
+            // Each key is looked up as a language text; unused slots format as empty text.
+            return string.Format(StringFormat, Text(LangKey0), Text(LangKey1), Text(LangKey2), Text(LangKey3), Text(LangKey4), Text(LangKey5), Text(LangKey6), Text(LangKey7));
+        }
+
+        private static string Text(string key)
+        {
+            return key == null ? null : LanguageS.GetConstText(key);
         }
     }
 
