@@ -156,9 +156,8 @@ namespace GARLEZO.Basic.Services.Optional
             if (this.Equals(_current))
                 return;
             SaveToCurrent(_current, this);
-            // The edit copy is saved, so values vetoed in the events are still written to the
-            // file.
-            this.Save();
+            // Current is saved, so values vetoed in the events are not written to the file.
+            ((object)_current as Optional<TOptional>)?.Save();
         }
 
         private void SaveToCurrent(IOptionalItem to, IOptionalItem from)
@@ -167,8 +166,9 @@ namespace GARLEZO.Basic.Services.Optional
             {
                 if (item.Value is IOptionalItem)
                 {
-                    // Assumes Current already holds a group under the same key; otherwise the
-                    // recursive call gets null.
+                    // Current gets a fresh group of the same type when it has none under this key.
+                    if (!to.GetBodyData().ContainsKey(item.Key))
+                        to.GetBodyData()[item.Key] = Activator.CreateInstance(item.Value.GetType());
                     SaveToCurrent(to.GetBodyData()[item.Key] as IOptionalItem, item.Value as IOptionalItem);
                     continue;
                 }
