@@ -373,7 +373,7 @@ namespace GARLEZO.Basic.Services.Third
             }
             else
             {
-                Array.Copy(memBuf, 0, cacheBuf, cacheCount, rLen);
+                Array.Copy(memBuf, 0, cacheBuf, cacheCount, rLen - cacheCount);
 
                 cacheCount = rLen;
             }
