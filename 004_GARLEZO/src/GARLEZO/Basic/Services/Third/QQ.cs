@@ -49,6 +49,7 @@ namespace GARLEZO.Basic.Services.Third
             System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.AppStarting;
             string txt = "";
             int line = 0;
+            QQR obj = null;
             try
             {
                 string url = "https://admin.qidian.qq.com/tp/wpaCall/getProtocol?kfuin=" + uin + "&kfext=" + uin + "&visitorId=" + guid + "&visitorid=" + guid + "&fid=297&key=" + key + "&cate=1&type=3&ftype=&tptype=1&tpForm=1&roleKey=roleQQ&roleValue=1&roleUin=176184&pid=piyu5u.bnetw.k4kyy51v&clickid=sqqfr1.xymfjg.k4kyypl7&qid=w2cwwk.q2af5i.k4kmc48s&env=production&eptype=1&clickType=1&roleData=176184&isKfuin=1&callback=JSONP_CB_2_1577258461238_353&cb=JSONP_CB_2_1577258461238_353";
@@ -62,6 +63,7 @@ namespace GARLEZO.Basic.Services.Third
                 // character, assumed to be ')'.
                 int p = res.IndexOf("(");
                 txt = res.Substring(p + 1, res.Length - p - 2);
+                obj = Newtonsoft.Json.JsonConvert.DeserializeObject<QQR>((txt));
             }
             catch (Exception ex)
             {
@@ -69,10 +71,13 @@ namespace GARLEZO.Basic.Services.Third
                 System.Windows.MessageBox.Show(line + ex.ToString() + "\n" + ServicePointManager.SecurityProtocol);
                 return;
             }
-            // Outside the try: malformed JSON or a null result throws here with the wait cursor
-            // still set.
-            var obj = Newtonsoft.Json.JsonConvert.DeserializeObject<QQR>((txt));
+            // Malformed JSON is handled by the catch above; an empty result is reported here.
             System.Windows.Input.Mouse.OverrideCursor = null;
+            if (obj == null)
+            {
+                System.Windows.MessageBox.Show(txt);
+                return;
+            }
             // Only tencent: scheme URIs are launched, so the server-provided string is never run
             // as an arbitrary file or URL.
             if (obj.r == 0 && !IsTencentProtocol(obj.data?.sign))
