@@ -264,6 +264,11 @@ namespace GARLEZO.Basic.Services.Upgrade
 			{
 				//过滤掉测试版本
 				e.ResultData.Data.RemoveAll(m => m.TestMode);
+				if (e.ResultData.Data.Count == 0)
+				{
+					FirstMustUpgrade = false;
+					return;
+				}
 				var isMust = false;
 				var Logs = "";
 				// Version.CompareTo treats null as smaller, but a null on the left side of the
