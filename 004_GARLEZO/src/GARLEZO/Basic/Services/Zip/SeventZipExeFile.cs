@@ -37,7 +37,8 @@ namespace GARLEZO.Basic.Services.Zip
             var lastChecked = DateTime.MinValue;
             // GetTempFileName creates an empty file. The list is written to that name plus ".txt",
             // which is a separate path.
-            var pathName = Path.GetTempFileName() + ".txt"; // 创建文件列表
+            var tempName = Path.GetTempFileName();
+            var pathName = tempName + ".txt"; // 创建文件列表
             var mmt = "";
             // The processor count is read once and cached for later calls.
             if (CpuCount == 0) CpuCount = Environment.ProcessorCount;
@@ -106,6 +107,7 @@ namespace GARLEZO.Basic.Services.Zip
             if (!File.Exists(pathName))
             {
                 MsgBoxEx.ShowMsg(0, "临时文件无法写入");
+                try { File.Delete(tempName); } catch (Exception) { }
                 return false;
             }
             Logger.Info.LogFast("【7z压缩】临时文件列表已创建", new LoggerArgs(
@@ -144,6 +146,9 @@ namespace GARLEZO.Basic.Services.Zip
                 Logger.Info.Log("【7z压缩】7z进程已启动，开始压缩操作");
 
                 var sbError = new StringBuilder();
+                var sbStdErr = new StringBuilder();
+                process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (sbStdErr) sbStdErr.AppendLine(e.Data); };
+                process.BeginErrorReadLine();
                 while (!process.StandardOutput.EndOfStream)
                 {
                     var line = process.StandardOutput.ReadLine();
@@ -179,6 +184,8 @@ namespace GARLEZO.Basic.Services.Zip
                         sbError.AppendLine(line);
                     }
                 }
+                process.WaitForExit();
+                lock (sbStdErr) sbError.Append(sbStdErr.ToString());
                 var error = sbError.ToString();
                 exitCode = process.ExitCode;
                 // Success is judged by this text in the collected output, not by the exit code. A
@@ -275,6 +282,8 @@ namespace GARLEZO.Basic.Services.Zip
                 $"退出代码:{exitCode}",
                 "操作结果:" + (status == 1 ? "成功" : "失败"),
                 "目标文件:" + fileName));
+            try { File.Delete(pathName); } catch (Exception) { }
+            try { File.Delete(tempName); } catch (Exception) { }
             // Only status 1 counts as success, whatever the exit code.
             return status == 1;
         }
