@@ -41,9 +41,10 @@ namespace GARLEZO.Basic.Views
             }
             else
             {
-                // Reached after the release handler or a newer press; the newer press's pending
-                // wait sees this reset and will not fire either.
-                IsRightMouseDown = false;
+                // Reached after the release handler or a newer press; a newer press keeps its
+                // pressed flag so its own pending wait can still fire.
+                if (tempTouchIndex == touchIndex)
+                    IsRightMouseDown = false;
             }
         }
 
