@@ -166,10 +166,13 @@ namespace GARLEZO.Basic.Views
             var ctrl = d as DataTableView;
             var newvalue = e.NewValue as IEnumerable;
             // Old rows are removed for any change, including a change to null.
-            ctrl.Clear();
-            // When ItemsSource is bound, rows are not built here; the Loaded/ResetLayout path
-            // builds them instead. Direct assignment builds them at once.
-            if (BindingOperations.GetBindingExpressionBase(d, ItemsSourceProperty) == null && newvalue != null)
+            if (ctrl.spBackground != null)
+            {
+                ctrl.Clear();
+            }
+            // When ItemsSource is bound, rows are not built here until the Loaded/ResetLayout path
+            // has built the columns. Direct assignment builds them at once.
+            if ((BindingOperations.GetBindingExpressionBase(d, ItemsSourceProperty) == null || ctrl.isInitColumns) && newvalue != null)
             {
                 ctrl.UpdateColumns(newvalue);
             }
@@ -213,14 +216,14 @@ namespace GARLEZO.Basic.Views
             // assignment despite the null check.
             if (newValue >= 0)
             {
-                foreach (IDataTableItem item in ItemsSource)
+                foreach (IDataTableItem item in (ItemsSource ?? Enumerable.Empty<IDataTableItem>()))
                 {
                     item.IsLineSelected = item != null && item.RowIndex == newValue;
                 }
             }
             else if (newValue == -1)
             {
-                foreach (IDataTableItem tableItem in ItemsSource)
+                foreach (IDataTableItem tableItem in (ItemsSource ?? Enumerable.Empty<IDataTableItem>()))
                 {
                     if (tableItem != null)
                     {
@@ -365,6 +368,7 @@ namespace GARLEZO.Basic.Views
                     break;
                 }
             }
+            loadVersion++;
             spHeaderFixLeft.Children.Clear();
             spHeaderMiddle.Children.Clear();
             spHeaderFixRight.Children.Clear();
@@ -615,6 +619,7 @@ namespace GARLEZO.Basic.Views
 
         double startPoint = 0;
         private bool isInitColumns = false;
+        private int loadVersion;
 
         private void T_DragDelta(object sender, System.Windows.Controls.Primitives.DragDeltaEventArgs e)
         {
@@ -685,6 +690,7 @@ namespace GARLEZO.Basic.Views
                 return;
             }
             var list = source as IList;
+            var version = loadVersion;
             // Virtualized-looking path, taken only when the source is an IList, rows × columns
             // exceeds CellMaxAsync and the rows minus ten overflow the body height. Example: 100
             // rows × 10 columns = 1000 > 800, and (100 - 10) × 30 = 2700 must exceed the body
@@ -705,10 +711,14 @@ namespace GARLEZO.Basic.Views
                 }
                 for (int i = d2; i < list.Count; i++)
                 {
+                    if (version != loadVersion)
+                    {
+                        return;
+                    }
                     BuildDataTableItem(list[i], i);
                     // Yields to the dispatcher between rows so the UI stays responsive; with 3 ms
-                    // per row, 1000 rows take a few seconds to finish. A reset during this loop
-                    // clears the panels while the loop keeps adding rows.
+                    // per row, 1000 rows take a few seconds to finish. A reset or a new source
+                    // during this loop stops it.
                     await Task.Delay(3);
                 }
             }
@@ -816,6 +826,7 @@ namespace GARLEZO.Basic.Views
         }
         private void Clear()
         {
+            loadVersion++;
             ClearStackPanelChildren(spBodyFixLeft);
             ClearStackPanelChildren(spBodyMiddle);
             ClearStackPanelChildren(spBodyFixRight);
@@ -838,6 +849,7 @@ namespace GARLEZO.Basic.Views
                 return;
             }
             var isSelected = sender.IsLineSelected;
+            var indexBefore = SelectedIndex;
             switch (SelectionMode)
             {
                 case SelectionMode.Single:
@@ -921,15 +933,22 @@ namespace GARLEZO.Basic.Views
                             }
                         }
                     }
-                    OnSelectionChanged();
+                    if (SelectedIndex == indexBefore)
+                    {
+                        SelectionChanged?.Invoke(this, EventArgs.Empty);
+                    }
+                    else
+                    {
+                        OnSelectionChanged();
+                    }
                     break;
                 case SelectionMode.Extended:
                     if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
                     {
                         // Shift extends from the anchor at SelectedIndex to the clicked row,
                         // inclusive, by enumeration position. Clicking the anchor itself clears
-                        // the selection. SelectedIndex keeps the anchor, so the event may not
-                        // fire.
+                        // the selection. SelectedIndex keeps the anchor, so the event is then
+                        // raised directly.
                         if (SelectedIndex >= 0)
                         {
                             if (sender.RowIndex == SelectedIndex)
@@ -978,7 +997,14 @@ namespace GARLEZO.Basic.Views
                             SelectedItems = new ObservableCollection<object> { sender };
                             SelectedIndex = sender.RowIndex;
                         }
-                        OnSelectionChanged();
+                        if (SelectedIndex == indexBefore)
+                        {
+                            SelectionChanged?.Invoke(this, EventArgs.Empty);
+                        }
+                        else
+                        {
+                            OnSelectionChanged();
+                        }
                     }
                     else
                     {
@@ -1023,8 +1049,8 @@ namespace GARLEZO.Basic.Views
 
         private void OnSelectionChanged()
         {
-            // The event fires only when the index changes. In multiple mode a second added item
-            // sets -2, so further additions that keep -2 raise nothing.
+            // The event fires here only when the index changes. Selections that keep the index,
+            // such as further multiple additions at -2, raise it in MouseClick.
             if (SelectedIndex != oldSelectedIndex)
             {
                 oldSelectedIndex = SelectedIndex;
