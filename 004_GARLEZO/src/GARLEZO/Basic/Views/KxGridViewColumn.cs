@@ -92,7 +92,7 @@ namespace GARLEZO.Basic.Views
 				{
 					Width = MinWidth;
 				}
-				if (!double.IsNaN(MaxWidth) && Width > MaxWidth)
+				if (!double.IsNaN(MaxWidth) && !(MaxWidth < MinWidth) && Width > MaxWidth)
 				{
 					Width = MaxWidth;
 				}
