@@ -121,10 +121,11 @@ namespace SolreRa.Shared.Recorder
                     Directory.CreateDirectory(bakPath);
 
                     var str = string.Format(LogNameFormat, LogName, index);
-                    if (File.Exists(Path.Combine(LogPath, str)))
+                    while (File.Exists(Path.Combine(LogPath, str)))
                     {
                         File.Move(Path.Combine(LogPath, str), Path.Combine(bakPath, str));
                         index++;
+                        str = string.Format(LogNameFormat, LogName, index);
                     }
                     str = LogName + ".kdic";
                     File.Move(Path.Combine(LogPath, str), Path.Combine(bakPath, str));
