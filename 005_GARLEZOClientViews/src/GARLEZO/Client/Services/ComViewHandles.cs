@@ -168,7 +168,7 @@ namespace GARLEZO.Client.Services
             {
                 MsgBoxModel = msg
             };
-            if (msg.UniqueId != null)
+            if (!string.IsNullOrEmpty(msg.UniqueId))
             {
                 MsgShowingDic.Add(msg.UniqueId, msgbox);
             }
