@@ -62,7 +62,7 @@ namespace GARLEZO.Client.Services
                         var index = str.IndexOf("\n");
                         if (index != -1)
                         {
-                            var partUsername = str.Substring(0, index);
+                            var partUsername = str.Substring(0, index).TrimEnd('\r');
                             var partPassword = str.Substring(index + 1);
                             if (partUsername.Length > 1 && partPassword.Length > 1 && partUsername[0] == 'u' && partPassword[0] == 'p')
                             {
