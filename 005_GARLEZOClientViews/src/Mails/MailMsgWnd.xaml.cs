@@ -35,7 +35,7 @@ namespace GARLEZO.Client.Views.Mails
         /// <summary>
         /// 子条目集合
         /// </summary>
-        private ObservableCollection<MsgItemVMBase> MsgListVM { get; set; }
+        private ObservableCollection<MsgItemVMBase> MsgListVM { get; set; } = new ObservableCollection<MsgItemVMBase>();
 
         /// <summary>
         /// 所有本地临时生成的消息ID，都是负数递进，以区分服务器传来的ID
@@ -230,7 +230,7 @@ namespace GARLEZO.Client.Views.Mails
         /// <param name="e"></param>
         private async void GetMailMsgListItem_Complated(object sender, ApiEventArgs<ApiResultBasic<MailItemPageModel<MsgItemModel>>> e)
         {
-            MsgListVM = new ObservableCollection<MsgItemVMBase>();
+            int insertAt = 0;
             // The server list is walked from its end, so its first entry ends up at the bottom of
             // the window. Each await finishes before the next item is added, which keeps that
             // order.
@@ -238,7 +238,7 @@ namespace GARLEZO.Client.Views.Mails
             {
                 MsgItemModel msg = e.ResultData.Data.List[i];
 
-                MsgListVM.Add(new MsgItemVM
+                MsgListVM.Insert(insertAt++, new MsgItemVM
                 {
                     LeftOrRight = msg.Direction == (int)MsgDirection.customer,
                     Time = msg.CreateTime,
