@@ -186,17 +186,20 @@ namespace GARLEZO.Client.Views.UCs
                 }
                 // Removal happens after the loop because a list cannot change while it is being
                 // enumerated.
+                var all = virusList.ItemsSource as List<VirusVM>;
                 foreach (var item in fs)
                 {
                     files.Remove(item);
+                    all.Remove(item);
                 }
-                if (files.Count == 0)
+                if (all.Count == 0)
                 {
                     resulted_no.Visibility = System.Windows.Visibility.Visible;
                     resulted_list.Visibility = System.Windows.Visibility.Collapsed;
                     return;
                 }
-                virusList.ItemsSource = files;
+                virusList.ItemsSource = null;
+                virusList.ItemsSource = all;
             };
             // While any 3dsmax process runs, deletion waits for the user's answer. OK kills them
             // all first, and Cancel leaves the files untouched. The return keeps hd from also
