@@ -21,7 +21,9 @@ namespace GARLEZO.Client.Views.UCs
         protected override void LayoutContentToGrid(Grid grid, int column, int row, int columnSpan)
         {
             base.LayoutContentToGrid(grid, column, row, columnSpan);
+            show.Click -= Show_Click;
             show.Click += Show_Click;
+            (show.Parent as Panel)?.Children.Remove(show);
             grid.Children.Add(show);
             Grid.SetColumn(show, column);
             // Span grows as columnSpan * 3 - 2: 1 gives 1, 2 gives 4, 3 gives 7.
