@@ -28,6 +28,7 @@ namespace GARLEZO.Client.Views.UCs
             sp.Children.Add(label);
             sp.HorizontalAlignment = HorizontalAlignment.Left;
             sp.VerticalAlignment = VerticalAlignment.Center;
+            sp.Visibility = Visibility;
             // A zero Offset leaves the panel's margin at its default.
             if (Offset != 0)
             {
