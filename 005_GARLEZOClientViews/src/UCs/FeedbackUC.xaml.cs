@@ -342,9 +342,26 @@ namespace GARLEZO.Client.Views.UCs
                 }
 
                 request.Content = multipartFormDataContent;
-                var response = await client.SendAsync(request);
-                var content2 = await response.Content.ReadAsStringAsync();
-                var result = JsonConvert.DeserializeObject<ApiResultBasic<List<ResultModel>>>(content2);
+                ApiResultBasic<List<ResultModel>> result = null;
+                try
+                {
+                    var response = await client.SendAsync(request);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var content2 = await response.Content.ReadAsStringAsync();
+                        result = JsonConvert.DeserializeObject<ApiResultBasic<List<ResultModel>>>(content2);
+                    }
+                }
+                catch (Exception)
+                {
+                    result = null;
+                }
+                if (result?.Data == null)
+                {
+                    loading.Visibility = Visibility.Collapsed;
+                    this.ShowMsg(typearr[type] + "失败");
+                    return;
+                }
                 fb.img_ids = result.Data.Select(m => m.Id).ToList();
             }
 
@@ -356,12 +373,16 @@ namespace GARLEZO.Client.Views.UCs
             IRecorderHasCallerEx.LogFast(Logger.Info, "feedback commit:", new LoggerArgs(new object[] { JsonConvert.SerializeObject(fb) }));
 
             var r = await msg.StartAsync();
+            var ok = r != null && r.IsSuccess();
 
             //更改状态
-            feedchangedarr[type] = false;
+            if (ok)
+            {
+                feedchangedarr[type] = false;
+            }
             loading.Visibility = Visibility.Collapsed;
 
-            var str = typearr[type] + (r.IsSuccess() ? $"成功" : $"失败");
+            var str = typearr[type] + (ok ? $"成功" : $"失败");
             this.ShowMsg(str);
         }
 
