@@ -213,7 +213,7 @@ namespace GARLEZO.Client.Views.UCs
             for (var start = 0; start < text.Length;)
             {
                 var next = search(start);
-                if (next.SearchIndex == -1)
+                if (next.SearchIndex == -1 || next.Length == 0)
                 {
                     list.Add(text.Substring(start));
                     break;
