@@ -79,7 +79,7 @@ namespace GARLEZO.Client.Views.UCs
             var pageCount = (total / this.PageSize + rest);
 
             PageIndex = (uint)pageCount - 1;
-            Refresh(this.Total);
+            Refresh(total);
             PageSelectionChanged?.Invoke(this, EventArgs.Empty);
         }
 
