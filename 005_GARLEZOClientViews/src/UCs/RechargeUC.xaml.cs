@@ -167,12 +167,19 @@ namespace GARLEZO.Client.Views.UCs
             // promotions, gifts and the recharge day are reloaded.
             activityTimer.Interval = TimeSpan.FromSeconds(5);
             activityTimer.Start();
+            rbMoney0.Checked -= RbMoney_Checked;
             rbMoney0.Checked += RbMoney_Checked;
+            rbMoney1.Checked -= RbMoney_Checked;
             rbMoney1.Checked += RbMoney_Checked;
+            rbMoney2.Checked -= RbMoney_Checked;
             rbMoney2.Checked += RbMoney_Checked;
+            rbMoney3.Checked -= RbMoney_Checked;
             rbMoney3.Checked += RbMoney_Checked;
+            rbMoney4.Checked -= RbMoney_Checked;
             rbMoney4.Checked += RbMoney_Checked;
+            rbMoney5.Checked -= RbMoney_Checked;
             rbMoney5.Checked += RbMoney_Checked;
+            rbMoney6.Checked -= RbMoney_Checked;
             rbMoney6.Checked += RbMoney_Checked;
             // The Checked handlers are attached first so that this default selection already runs
             // RefreshCouponVMList.
@@ -215,10 +222,14 @@ namespace GARLEZO.Client.Views.UCs
             }
             // Only Checked is handled. The two radios share a group, so every switch checks one of
             // them and fires exactly one event.
+            rbRechargeAlipay.Checked -= RbRecharge_Changed;
             rbRechargeAlipay.Checked += RbRecharge_Changed;
+            rbRechargeWxpay.Checked -= RbRecharge_Changed;
             rbRechargeWxpay.Checked += RbRecharge_Changed;
             // Multicast handlers run in subscription order. This handler refreshes the state
             // before RechargeUC_RechargeSuccess1, added below, shows its dialog.
+            RechargeSuccess -= RechargeUC_RechargeSuccess;
+            RechargeSuccess -= RechargeUC_RechargeSuccess1;
             RechargeSuccess += RechargeUC_RechargeSuccess;
             // The activity success dialog and the first gift load are wired only for client type
             // 1, and only while the current time lies between SBeginTime and SEndTime.
