@@ -79,6 +79,8 @@ namespace GARLEZO.Client.Views.UCs
         }
         private void ShowTeachingUC_Loaded(object sender, RoutedEventArgs e)
         {
+            btnLast.Click -= btnLast_Click;
+            btnNext.Click -= btnNext_Click;
             btnLast.Click += btnLast_Click;
             btnNext.Click += btnNext_Click;
         }
