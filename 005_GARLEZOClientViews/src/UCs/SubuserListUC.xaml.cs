@@ -86,7 +86,7 @@ namespace GARLEZO.Client.Views.UCs
                 TaskPriority = m.TaskPriority,
                 BalancePicture = m.BalancePicture,
                 BalanceVideo = m.BalanceVideo
-            }).ToList();
+            }).ToList() ?? new List<SubuserVM>();
 
 
             SubuserList = new List<NameIdModel>();
@@ -247,6 +247,8 @@ namespace GARLEZO.Client.Views.UCs
 
         private static void GetSubuserListItem_ComplatedStatic(object sender, ApiEventArgs<ApiResultBasic<List<SubuserModel>>> e)
         {
+            if (e.ResultData.Data == null)
+                return;
             SubuserList = new List<NameIdModel>();
             foreach (var item in e.ResultData.Data)
             {
