@@ -147,7 +147,6 @@ namespace GARLEZO.Client.Views.UCs
 				// HasCouponIds is rebuilt from the owned list before the claimable list is
 				// requested. NewMethod relies on it to hide coupons the user already holds.
 				HasCouponIds.Clear();
-			}
 			if (e.ResultData.Data != null)
 			{
 				foreach (var item in e.ResultData.Data)
@@ -174,6 +173,7 @@ namespace GARLEZO.Client.Views.UCs
 						HasCouponIds.Add(item.CoupondbId + "");
 					}
 				}
+			}
 			}
 
 			var myItlist = new GetCanCouponListItem();
@@ -321,7 +321,8 @@ namespace GARLEZO.Client.Views.UCs
 							{
 								ids.Add(item.Id);
 								if (item.Type == 1)
-									AutoUsedCouponIdList.Add(item.Id);
+									lock (HasCouponIds)
+										AutoUsedCouponIdList.Add(item.Id);
 							}
 							else
 							{
@@ -1006,11 +1007,8 @@ namespace GARLEZO.Client.Views.UCs
 				}
 			}
 
-			// Every packet page load also reloads the claimable list, so the wait tab follows the
-			// packet tab.
-			GetCanCouponListItem myItem = new GetCanCouponListItem();
-			myItem.Complated += GetCanCouponListItem_Complated;
-			myItem.Start();
+			// The owned-list request that accompanies every packet page load reloads the claimable
+			// list, so the wait tab follows the packet tab.
 
 			this.Dispatcher.Invoke(() =>
 			{
