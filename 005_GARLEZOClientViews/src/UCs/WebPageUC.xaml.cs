@@ -32,6 +32,14 @@ namespace GARLEZO.Client.Views.UCs
                 Application.Current.InitCef();
                 await Task.Delay(300);
             }
+            if (cef != null)
+            {
+                cef.LoadError -= cef_LoadError;
+                cef.FrameLoadEnd -= cef_FrameLoadEnd;
+                cef.ConsoleMessage -= cef_ConsoleMessage;
+                border.Child = null;
+                cef.Dispose();
+            }
             cef = new ChromiumWebBrowser();
             cef.LoadError += cef_LoadError;
             cef.FrameLoadEnd += cef_FrameLoadEnd;
