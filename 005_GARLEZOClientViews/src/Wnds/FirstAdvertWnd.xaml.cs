@@ -118,6 +118,7 @@ namespace GARLEZO.Client.Views.Wnds
             window.AdvertGrid = LastGrid;
             window.Title = LastTitle;
             window.AutoCloseTime = autoCloseTime;
+            Showing = true;
             window.Show();
         }
         public async static void ShowMe(GARLEZO.Renders.WebItems.Kx.AdvertModel obj)
