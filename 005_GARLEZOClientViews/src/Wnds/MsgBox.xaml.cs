@@ -297,12 +297,12 @@ namespace GARLEZO.Client.Views.Wnds
 
 		private void Line_MouseLeave(object sender, MouseEventArgs e)
 		{
-			(sender as Span).Foreground = ((sender as Span).Tag as Brush[])[0];
+			(sender as Inline).Foreground = ((sender as Inline).Tag as Brush[])[0];
 		}
 
 		private void Line_MouseEnter(object sender, MouseEventArgs e)
 		{
-			(sender as Span).Foreground = ((sender as Span).Tag as Brush[])[1];
+			(sender as Inline).Foreground = ((sender as Inline).Tag as Brush[])[1];
 		}
 
 		private void Link_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
