@@ -92,7 +92,7 @@ namespace GARLEZO.Client.Views.Wnds
                     DelayIndex = 0;
                     // Elapsed fires on a thread-pool thread, which is why Timer_Elapsed marshals
                     // its UI work through the Dispatcher.
-                    var timer = new System.Timers.Timer();
+                    var timer = DelayTimer = new System.Timers.Timer();
                     timer.Elapsed += Timer_Elapsed;
                     timer.Interval = 1000;
                     autoClose = true;
@@ -101,8 +101,7 @@ namespace GARLEZO.Client.Views.Wnds
                 else
                 {
                     //两秒内直接关闭
-                    await Task.Delay(Model.Delay);
-                    EndNotify();
+                    _ = Task.Delay(Model.Delay).ContinueWith(_ => { if (Notifies.Contains(this)) EndNotify(); }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
             }
             if (Model.HandlerList == null || Model.HandlerList.Count == 0)
@@ -173,6 +172,7 @@ namespace GARLEZO.Client.Views.Wnds
             txtNCount.Text = $"({NCount})";
         }
         private int DelayIndex = 0;
+        private System.Timers.Timer DelayTimer;
         private string DefaultButtonTitle = "";
         private Button DefaultButton;
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
@@ -189,6 +189,8 @@ namespace GARLEZO.Client.Views.Wnds
                 {
                     if (DefaultButton != null)
                         Button_Click(DefaultButton, null);
+                    else
+                        EndNotify();
                     (sender as System.Timers.Timer).Stop();
                 }
             });
@@ -207,11 +209,14 @@ namespace GARLEZO.Client.Views.Wnds
         private void DaLeftInto_Completed(object sender, EventArgs e)
         {
             //置空动画，保证可拉动窗口
+            double finalLeft = Left;
             BeginAnimation(LeftProperty, null);
+            Left = finalLeft;
         }
 
         public void EndNotify()
         {
+            DelayTimer?.Stop();
             //添加通知框的“拨出”效果
             DoubleAnimation da = new DoubleAnimation();
             da.To = SystemParameters.PrimaryScreenWidth;
@@ -242,7 +247,9 @@ namespace GARLEZO.Client.Views.Wnds
             da.To = WantTopOffset;
             da.Completed += (s, e) =>
             {
+                double finalTop = Top;
                 BeginAnimation(TopProperty, null);//置空动画，避免影响用户对窗体的拖拽操作
+                Top = finalTop;
             };
             da.Duration = new Duration(TimeSpan.FromMilliseconds(500));
             this.BeginAnimation(TopProperty, da);
