@@ -52,7 +52,9 @@ namespace GARLEZO.Client.Views.Wnds
         private void DaLeftInto_Completed(object sender, EventArgs e)
         {
             //置空动画，保证可拉动窗口
+            double finalTop = Top;
             BeginAnimation(TopProperty, null);
+            Top = finalTop;
         }
         /// <summary>
         /// 添加新通知
