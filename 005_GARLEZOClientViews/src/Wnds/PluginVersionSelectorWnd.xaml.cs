@@ -161,7 +161,7 @@ namespace GARLEZO.Client.Views.Wnds
                         version = version.Substring(0, version.Length - 1);
                     }
                 }
-                else if (version.EndsWith("a") || version.EndsWith("b") || version.EndsWith("c"))
+                else if ((version.EndsWith("a") && !version.EndsWith("ga")) || version.EndsWith("b") || version.EndsWith("c"))
                 {
                     version = version.Substring(0, version.Length - 1);
                 }
