@@ -198,6 +198,18 @@ namespace GARLEZO.Client.Views.Wnds
                 MsgBoxEx.ShowMsg(this, "邮箱是必须项");
                 return;
             }
+
+            var pwdValue = TextBoxEx.GetPasswrod(txtPwd);
+            if (string.IsNullOrEmpty(pwdValue))
+            {
+                MsgBoxEx.ShowMsg(this, LanguageS.GetConstText("Password.MinLength"));
+                return;
+            }
+            if (pwdValue != TextBoxEx.GetPasswrod(txtPwd2))
+            {
+                MsgBoxEx.ShowMsg(this, LanguageS.GetConstText("Password.Pwd2Error"));
+                return;
+            }
             #endregion
 
             var apiBasicItem = new RegisterAccountItem()
