@@ -125,6 +125,7 @@ namespace GARLEZO.Client.Views.Wnds
             File.WriteAllText(Path.Combine(Application.Current.GetApp().LocalAppData, mailjsonname), JsonConvert.SerializeObject(MailList));
 
             EMail = mail;
+            btnToSend.IsEnabled = false;
             foreach (var render in TaskIds)
             {
                 RenderResultSavedItem savedItem = new RenderResultSavedItem
@@ -157,11 +158,13 @@ namespace GARLEZO.Client.Views.Wnds
         private void RefreshItems(RenderResultSavedItem savedItem, int code)
         {
             int sucCount;
+            bool allDone;
             lock (this)
             {
                 complatedList.Add(savedItem.SendData.Id, code);
+                allDone = complatedList.Count == TaskIds.Count;
             }
-            if (complatedList.Count == TaskIds.Count)
+            if (allDone)
             {
                 sucCount = complatedList.Where(m => m.Value == 0).Count();
                 Dispatcher.Invoke(() =>
