@@ -118,6 +118,12 @@ namespace GARLEZO.Client.Views.Wnds
                 {
                     btnNoSetup.Visibility = Visibility.Visible;
                 }
+                if (e.Error != null || e.Cancelled)
+                {
+                    try { File.Delete(InstallPkgFilename); } catch (Exception) { }
+                    btnUpgrade.Visibility = Visibility.Visible;
+                    return;
+                }
                 InstallBtn_Click();
             }));
         }
