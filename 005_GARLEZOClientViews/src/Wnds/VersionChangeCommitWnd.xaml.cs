@@ -98,10 +98,18 @@ namespace GARLEZO.Client.Views.Wnds
 
             this.CurrentFilename = filename;
 
-            var maxInfo = await Task.Run(() =>
+            MaxInfoModel maxInfo;
+            try
             {
-                return ParseDocInfo(filename);
-            });
+                maxInfo = await Task.Run(() =>
+                {
+                    return ParseDocInfo(filename);
+                });
+            }
+            catch (Exception)
+            {
+                maxInfo = new MaxInfoModel() { PropertyGroupList = new List<PropGroupModel>() };
+            }
 
             // Results for a file that is no longer the latest are dropped, so a slow earlier parse
             // never overwrites the display of a newer one.
@@ -349,7 +357,7 @@ namespace GARLEZO.Client.Views.Wnds
                         int len = BitConverter.ToInt32(byteNames, pointer);
                         if (len % 4 != 0)
                         {
-                            len += len % 4;
+                            len += 4 - len % 4;
                         }
                         pointer += 4;
                         var name = encoding.GetString(byteNames, pointer, len).TrimEnd('\0');
@@ -383,7 +391,7 @@ namespace GARLEZO.Client.Views.Wnds
                         int propLen2 = BitConverter.ToInt32(propTypeAndNameBytes, pointer);
                         if (propLen2 % 4 != 0)
                         {
-                            propLen2 += propLen2 % 4;
+                            propLen2 += 4 - propLen2 % 4;
                         }
                         pointer += 4;
                         string name = encoding.GetString(propTypeAndNameBytes, pointer, propLen2).TrimEnd('\0');
@@ -394,6 +402,7 @@ namespace GARLEZO.Client.Views.Wnds
                 catch (Exception e)
                 {
                     Console.WriteLine(e.ToString());
+                    info.PropertyGroupList.Clear();
                 }
             }
 
