@@ -66,7 +66,10 @@ namespace GARLEZO.Client.Views.Wnds
 					// The QR code is hidden first, and the window closes 1 second later.
 					imgQrCode.Visibility = Visibility.Collapsed;
 					await Task.Delay(1000);
-					DialogResult = true;
+					if (!closed)
+					{
+						DialogResult = true;
+					}
 				});
 			}
 			else
