@@ -3,6 +3,7 @@ using GARLEZO.Render.Shared.Services.Configs;
 using GARLEZO.Render.Shared.Models;
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 
 namespace GARLEZO.Render.Shared.Services.Extends
 {
@@ -20,12 +21,12 @@ namespace GARLEZO.Render.Shared.Services.Extends
         }
 
         /// <summary>
-        /// double.Parse uses the current culture, so "1.5" may fail or misread where the decimal
-        /// separator is a comma.
+        /// double.Parse uses the invariant culture, so "1.5" reads the same whatever the
+        /// machine's decimal separator.
         /// </summary>
         public static double GetDoubleFromDefaultSection(this ICacheTree tree, string key)
         {
-            return double.Parse(tree.GetValueFromDefaultSection(key));
+            return double.Parse(tree.GetValueFromDefaultSection(key), CultureInfo.InvariantCulture);
         }
 
         /// <summary>
