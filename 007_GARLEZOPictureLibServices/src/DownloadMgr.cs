@@ -161,7 +161,7 @@ namespace GARLEZO.Picture.Lib.Services
             // 260 is the Windows MAX_PATH limit. Above it, the part of the path between the
             // containing directory and the last occurrence of the camera name is cut out. If the
             // camera name is not in the path, LastIndexOf gives -1 and Substring throws
-            // ArgumentOutOfRangeException, which is not caught here.
+            // ArgumentOutOfRangeException, which the catch below reports as a path too long.
             if (plength.Length >= 260 && !string.IsNullOrEmpty(camera))
             {
                 var camerapos = plength.LastIndexOf(camera);
@@ -172,7 +172,7 @@ namespace GARLEZO.Picture.Lib.Services
                     var dirlen = Path.GetDirectoryName(plength).Length + 1;
                     plength = plength.Substring(0, dirlen) + plength.Substring(camerapos);
                 }
-                catch (PathTooLongException)
+                catch (Exception ex) when (ex is PathTooLongException || ex is ArgumentOutOfRangeException)
                 {
                     LoggerS.Info("路径过长：", plength);
                     if (!onlyCalc)
@@ -266,7 +266,7 @@ namespace GARLEZO.Picture.Lib.Services
                     var dirlen = Path.GetDirectoryName(plength).Length + 1;
                     plength = plength.Substring(0, dirlen) + plength.Substring(camerapos);
                 }
-                catch (PathTooLongException)
+                catch (Exception ex) when (ex is PathTooLongException || ex is ArgumentOutOfRangeException)
                 {
                     LoggerS.Info("路径过长：", plength);
                     if (!onlyCalc)
@@ -320,13 +320,14 @@ namespace GARLEZO.Picture.Lib.Services
         }
 
         /// <summary>
-        /// MinDbHas starts at start-up time, so any task created before then triggers a load. Every
+        /// MinDbHas starts at start-up time and stays above MinValue until the map is loaded, so
+        /// the first call triggers a load. Every
         /// load sets it to MinValue, so the loop runs at most once per process and the argument
         /// itself is not used to narrow what is read.
         /// </summary>
         public static void LetHasTimeBlock(DateTime dt)
         {
-            while (MinDbHas > dt)
+            while (MinDbHas != DateTime.MinValue)
             {
                 lock (Locker)
                 {
@@ -612,13 +613,13 @@ namespace GARLEZO.Picture.Lib.Services
                                         // and later files fail without asking again.
                                         while (true)
                                         {
-                                            var framepath = Path.GetDirectoryName(frame.SavePath);
-                                            if (!Directory.Exists(framepath))
-                                            {
-                                                Directory.CreateDirectory(framepath);
-                                            }
                                             try
                                             {
+                                                var framepath = Path.GetDirectoryName(frame.SavePath);
+                                                if (!Directory.Exists(framepath))
+                                                {
+                                                    Directory.CreateDirectory(framepath);
+                                                }
                                                 File.Move(path, frame.SavePath);
                                                 break;
                                             }
@@ -638,13 +639,12 @@ namespace GARLEZO.Picture.Lib.Services
                                                 }
                                                 break;
                                             }
-                                            catch (Exception)
+                                            catch (Exception ex)
                                             {
-                                                // Non-IO exceptions propagate out of the background
-                                                // thread, which ends the extraction without raising
-                                                // the "not extracting" event or deleting the
-                                                // archive.
-                                                throw;
+                                                // Non-IO exceptions are logged and end the attempt
+                                                // for this file.
+                                                LoggerS.LogFastV(Logger.Info, "unzip move file ex:", ex.ToString());
+                                                break;
                                             }
                                         }
                                     }
