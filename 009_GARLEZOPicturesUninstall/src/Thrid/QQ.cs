@@ -46,9 +46,16 @@ namespace GARLEZO.Pictures.Uninstall.Thrid
                 return;
             }
 
-            QQR r = JsonConvert.DeserializeObject<QQR>(json);
+            QQR r = null;
+            try
+            {
+                r = JsonConvert.DeserializeObject<QQR>(json);
+            }
+            catch (Exception)
+            {
+            }
             Mouse.OverrideCursor = null;
-            if (r.r == 0)
+            if (r != null && r.r == 0)
             {
                 try
                 {
