@@ -477,7 +477,7 @@ namespace GARLEZO
                 }
                 catch(Exception)
                 {
-
+                    throw;
                 }
             }
             catch (Exception ex)
@@ -494,6 +494,7 @@ namespace GARLEZO
             var ttFile = Path.Combine(destPath, AppName + plugin_tt);
 
             string fileName = "";
+            string pluginName = "";
             var pluginclient2 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pluginclient2.tt");
             var pluginclient3 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pluginclient3.tt");
             var jy = File.Exists(pluginclient2);
@@ -503,6 +504,8 @@ namespace GARLEZO
             {
                 var fName = Path.GetFileName(file);
                 fileName = Path.GetFileNameWithoutExtension(file);
+                if (fName.EndsWith(".py", StringComparison.OrdinalIgnoreCase))
+                    pluginName = fileName;
                 var desFile = Path.Combine(destPath, fName);
                 if (config.SoftType == RenderSoftType.Max)
                 {
@@ -561,11 +564,11 @@ namespace GARLEZO
 
                         if (File.Exists(scriptFile))
                         {
-                            // fileName still holds the base name of the last file enumerated from
-                            // the plugin folder, so the Maya auto-load line names that script. The
+                            // pluginName holds the base name of the .py file enumerated from the
+                            // plugin folder, so the Maya auto-load line names that script. The
                             // Contains check keeps repeated installs from appending the same line
                             // twice.
-                            string appendContent = "evalDeferred(\"autoLoadPlugin(\\\"\\\", \\\"" + fileName + ".py\\\", \\\"" + fileName + "\\\")\");";
+                            string appendContent = "evalDeferred(\"autoLoadPlugin(\\\"\\\", \\\"" + pluginName + ".py\\\", \\\"" + pluginName + "\\\")\");";
                             if (!File.ReadAllText(scriptFile).Contains(appendContent))
                                 File.AppendAllLines(scriptFile, new List<string>() { appendContent });
                         }
@@ -620,9 +623,11 @@ namespace GARLEZO
         {
             // For 3ds Max and Cinema 4D every file in the application's plugin folder is deleted.
             // For Maya only names shipped in the plugin folder are removed, because the Maya
-            // plug-ins folder is shared. Deleting a name that is not present does not throw, but a
-            // missing directory does.
+            // plug-ins folder is shared. Deleting a name that is not present does not throw, and a
+            // missing directory leaves nothing to delete.
             string dest = GetScriptInstallDir(config.Path, config.SoftType);
+            if (!Directory.Exists(dest))
+                return;
             List<string> files = null;
             switch (config.SoftType)
             {
