@@ -4,6 +4,7 @@ using GARLEZO.Renders.WebItems.Tasks;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -31,8 +32,8 @@ namespace GARLEZO.Video.Views.UCs
 
         /// <summary>
         /// Loaded can fire more than once. Removing a handler before adding it keeps each handler
-        /// attached only once. The list is still rebuilt from TransferItemList each time without
-        /// being cleared first.
+        /// attached only once. The list is rebuilt from TransferItemList each time, skipping tasks
+        /// already shown.
         /// </summary>
         private void UploadListUC_Loaded(object sender, RoutedEventArgs e)
         {
@@ -56,6 +57,11 @@ namespace GARLEZO.Video.Views.UCs
                         newupload.ProcessChanged += Item_ProcessChanged;
                         newupload.Complated -= Item_Complated;
                         newupload.Complated += Item_Complated;
+
+                        if (this.ListVM.Any(v => v.Id == newupload.TaskId))
+                        {
+                            continue;
+                        }
 
                         // Progress starts at 0 and is only filled in by the next ProcessChanged
                         // event.
