@@ -340,7 +340,12 @@ namespace GARLEZO.Video.Views.Wnds
                     foreach (DriveInfo di in allDrives)
                     {
                         // Reading DriveFormat or TotalSize on a drive that is not ready throws,
-                        // which ends the whole scan with an exception.
+                        // so such a drive is listed without them and not scanned.
+                        if (!di.IsReady)
+                        {
+                            sw.WriteLine(string.Format("盘符 {0}, type {1}, ready {2}", di.Name, di.DriveType, di.IsReady));
+                            continue;
+                        }
                         sw.WriteLine(string.Format("盘符 {0}, format {1}, type {2}, ready {3},total size {4}", di.Name, di.DriveFormat, di.DriveType, di.IsReady, di.TotalSize.ToShowSizeText()));
                         this.Dispatcher.Invoke(() =>
                         {
