@@ -100,8 +100,9 @@ namespace GARLEZO.Video.Views.Wnds
                     await System.Threading.Tasks.Task.Delay(120);
                     if (isinitedsize)
                     {
-                        // ChangeCurrentPreview reads the path from imgPreview.Tag, which is still
-                        // the previous file at this point; Tag is only updated below.
+                        // ChangeCurrentPreview reads the path from imgPreview.Tag, so Tag is set
+                        // to the new file first.
+                        imgPreview.Tag = filename;
                         ChangeCurrentPreview();
                     }
                     else
@@ -253,7 +254,7 @@ namespace GARLEZO.Video.Views.Wnds
                 imgPreview.Visibility = System.Windows.Visibility.Hidden;
                 imgPreviewText.Visibility = System.Windows.Visibility.Visible;
                 imgPreviewText.Text = LanguageS.GetConstText("TaskDetail.BuildLightPreview");
-                var item = new GetPreviewImageItem();
+                var item = new GetPreviewImageItem() { FrameId = (long)currentPreviewFrameId };
 
                 item.SendData = new PreviewModel()
                 {
@@ -276,9 +277,7 @@ namespace GARLEZO.Video.Views.Wnds
                 imgPreview.Visibility = System.Windows.Visibility.Hidden;
                 imgPreviewText.Visibility = System.Windows.Visibility.Visible;
                 imgPreviewText.Text = LanguageS.GetConstText("TaskDetail.BuildPreview");
-                // Cast is valid because currentPreviewFrameId was set from vm.Id above. The
-                // light-job branch sets no FrameId, so its replies pass the id check only while
-                // currentPreviewFrameId equals the item's default FrameId.
+                // Cast is valid because currentPreviewFrameId was set from vm.Id above.
                 var item = new GetPreviewImageItem() { FrameId = (long)currentPreviewFrameId };
                 item.SendData = new PreviewModel()
                 {
