@@ -262,7 +262,7 @@ namespace GARLEZO.Video.Lib.Services
                                 savefname = savefname.Substring(1);
                             }
                         }
-                        savedir = System.IO.Path.Combine(savedir, savefname.Substring(0, savefname.Length - 4 - 4));///4为占位长度
+                        savedir = System.IO.Path.Combine(savedir, savefname.Substring(0, Math.Max(0, savefname.Length - 4 - 4)));///4为占位长度
                         while (System.IO.Path.GetFileName(savedir) == ".")
                         {
                             savedir = System.IO.Path.GetDirectoryName(savedir);
@@ -343,7 +343,8 @@ namespace GARLEZO.Video.Lib.Services
             var d = (DownloadFrame)sender;
             if (d.Status == TransferStatus.Complated || d.Status == TransferStatus.Errored || d.Status == TransferStatus.Paused)
             {
-                DoDownloadComplate(d.FrameId, d.ServerFilename, d.SetDownload, d.TaskShowId);
+                bool done = d.Status == TransferStatus.Complated;
+                DoDownloadComplate(d.FrameId, d.ServerFilename, done && d.SetDownload, d.TaskShowId, done);
             }
         }
         private static void FrameItem_Complated(object sender, ApiEventArgs<ApiResultBasic> e)
