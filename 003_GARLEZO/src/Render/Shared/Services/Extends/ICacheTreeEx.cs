@@ -18,9 +18,8 @@ namespace GARLEZO.Render.Shared.Services.Extends
         }
         public static double GetDoubleFromDefaultSection(this Models.ICacheTree tree, string key)
         {
-            // Double.Parse uses the current culture, so the decimal separator in the stored text
-            // must match it.
-            return Double.Parse(tree.GetValueFromDefaultSection(key));
+            // The invariant culture reads "1.5" the same whatever the machine's decimal separator.
+            return Double.Parse(tree.GetValueFromDefaultSection(key), System.Globalization.CultureInfo.InvariantCulture);
         }
         /// <summary>
         /// Any parse failure is passed on unchanged to the caller; no default value is supplied.
