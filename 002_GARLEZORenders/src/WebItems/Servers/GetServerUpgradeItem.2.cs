@@ -140,9 +140,9 @@ namespace GARLEZO.Renders.WebItems.Servers
                     if (nowServerTime > e.ResultData.Data.RepairTime)
                     {
                         CurrentUpgrade = e.ResultData.Data;
-                        // RepairStart fires here only when no tip thread exists. Otherwise the tip
-                        // thread raises it when RepairTime passes.
-                        if (TipThread == null)
+                        // RepairStart fires here only when no tip thread is running. Otherwise the
+                        // tip thread raises it when RepairTime passes.
+                        if (TipThread == null || !TipThread.IsAlive)
                         {
                             RepairStart?.Invoke(this, EventArgs.Empty);
                             CurrentUpgrade.IsStarted = true;
@@ -151,10 +151,9 @@ namespace GARLEZO.Renders.WebItems.Servers
                     else
                     {
                         CurrentUpgrade = e.ResultData.Data;
-                        if (TipThread == null)
+                        if (TipThread == null || !TipThread.IsAlive)
                         { 
-                            // Only one tip thread is ever created, because TipThread is never
-                            // reset to null.
+                            // Only one tip thread runs at a time; a finished one is replaced.
                             TipThread = new Thread(new ThreadStart(TipThreadProc));
                             TipThread.Start();
                         }
@@ -176,17 +175,18 @@ namespace GARLEZO.Renders.WebItems.Servers
             while (true)
             {
                 double sleepTime = 0d;
-                if (CurrentUpgrade != null)
+                var upgrade = CurrentUpgrade;
+                if (upgrade != null)
                 {
                     long nowServerTime = GetServerTimeItem.TimeEqua+DateTime.Now.GetServerTime();
-                    long advanceTime = CurrentUpgrade.RepairTime - CurrentUpgrade.AdvanceTip * 60;
-                    long startTime = CurrentUpgrade.RepairTime;
+                    long advanceTime = upgrade.RepairTime - upgrade.AdvanceTip * 60;
+                    long startTime = upgrade.RepairTime;
                     // When RepairTime has passed, RepairStart is raised, IsStarted is set, and the
                     // thread exits.
                     if (nowServerTime > startTime)
                     {
                         RepairStart?.Invoke(this, EventArgs.Empty);
-                        CurrentUpgrade.IsStarted = true;
+                        upgrade.IsStarted = true;
                         //维护开始了 没有任何下一步了  直接退出线程
                         return;
                     }
