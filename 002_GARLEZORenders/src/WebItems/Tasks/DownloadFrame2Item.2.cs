@@ -84,9 +84,8 @@ namespace GARLEZO.Renders.WebItems.Tasks
                     return;
                 }
             }
-            // Any other exception is reported as completed after logging, so the caller decides
-            // from HashValue or size whether to retry.
-            TransferCompleted?.Invoke(this, EventArgs.Empty);
+            // Any other exception is reported as an error, then logged.
+            TransferErrored?.Invoke(this, EventArgs.Empty);
             SolreRa.Shared.Recorder.Logger.Error.LogModelList(new List<LogBodyModel>()
             {
                 new LogBodyModel("downloadFrame2Item:"),
