@@ -93,6 +93,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                     Url = myUrl + ".kxhash.json"
                 };
                 item.Errored += Item_Errored;
+                item.Exception += (s, ev) => DoError("下载出错", "校验文件获取失败", "hasherror" + string.Join(",", TaskIdList));
                 item.Complated += Item_Complated;
                 item.Start();
             }
@@ -106,11 +107,15 @@ namespace GARLEZO.Renders.WebItems.Tasks
         private void Item_Errored(object sender, ApiEventArgs<ApiResultBasic<object>> e)
         {
             // Only code 2 drops the hash check. HashMap becomes null, and the rerun goes straight
-            // to base completion. Other error codes do nothing here.
+            // to base completion. Other error codes end the download with an error.
             if (e.ResultData.Code == 2)
             {
                 HashMap = null;
                 DoThisCompleted();
+            }
+            else
+            {
+                DoError($"下载出错{e.ResultData.Code}", "校验文件获取失败", "hasherror" + string.Join(",", TaskIdList));
             }
         }
 
