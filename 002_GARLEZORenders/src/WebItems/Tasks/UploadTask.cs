@@ -272,6 +272,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 UploadTimespan = this.UsedTimespan.ToString()
             };
             api.Complated += new EventHandler<ApiEventArgs<ApiResultBasic>>(this.UploadFileFinishedItem_Complated);
+            api.Errored += (s, ev) => DoError("上传完成通知失败", "上传出错", "uploadfinish");
             api.Start();
         }
 
