@@ -36,9 +36,9 @@ namespace GARLEZO.Renders.WebItems.Tasks
                     {
                         using (BinaryReader br = new BinaryReader(fs))
                         {
-                            // The whole file is buffered in memory, and the int cast only holds
-                            // for files under 2 GB.
-                            bw.Write(br.ReadBytes((int)fs.Length));
+                            // The file is copied to the request stream in chunks, so its size is
+                            // not limited to about 2 GB.
+                            fs.CopyTo(bw.BaseStream);
                         }
                     }
                 }
