@@ -764,8 +764,9 @@ namespace GARLEZO
                 extractProcess.StartInfo.RedirectStandardError = true;
 
                 extractProcess.Start();
+                var errorTask = extractProcess.StandardError.ReadToEndAsync();
                 var output = extractProcess.StandardOutput.ReadToEnd();
-                var error = extractProcess.StandardError.ReadToEnd();
+                var error = errorTask.Result;
                 extractProcess.WaitForExit();
 
                 return new ExtractResult
