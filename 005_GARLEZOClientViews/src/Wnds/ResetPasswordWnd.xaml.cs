@@ -118,6 +118,16 @@ namespace GARLEZO.Client.Views.Wnds
             {
                 return;
             }
+            if (string.IsNullOrEmpty(pwd))
+            {
+                this.ShowMsg(LanguageS.GetConstText("Password.MinLength"));
+                return;
+            }
+            if (pwd != this.pwd2.GetPasswrod())
+            {
+                this.ShowMsg(LanguageS.GetConstText("Password.Pwd2Error"));
+                return;
+            }
 
             var item = new ResetPwdItem()
             {
