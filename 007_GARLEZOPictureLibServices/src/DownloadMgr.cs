@@ -285,10 +285,10 @@ namespace GARLEZO.Picture.Lib.Services
             return plength;
         }
 
-        const string fffOnline = "downloadpath.db";
-        const string fffSandbox = "downloadpath_s.db";
+        const string DownloadPathFileOnline = "downloadpath.db";
+        const string DownloadPathFileSandbox = "downloadpath_s.db";
 
-        static string fff
+        static string DownloadPathFile
         {
             get
             {
@@ -296,11 +296,11 @@ namespace GARLEZO.Picture.Lib.Services
                 // environments never mix.
                 if (GetApp(Application.Current).IsSandBox)
                 {
-                    return fffSandbox;
+                    return DownloadPathFileSandbox;
                 }
                 else
                 {
-                    return fffOnline;
+                    return DownloadPathFileOnline;
                 }
             }
         }
@@ -313,7 +313,7 @@ namespace GARLEZO.Picture.Lib.Services
         /// </summary>
         private static void SaveDownloadPath()
         {
-            using (var stream = new StreamWriter(Path.Combine(GetApp(Application.Current).LocalAppData, fff)))
+            using (var stream = new StreamWriter(Path.Combine(GetApp(Application.Current).LocalAppData, DownloadPathFile)))
             {
                 stream.Write(JsonConvert.SerializeObject(new DownloadPathModel() { r1 = DownloadDirId2DirPath, r2 = TaskId2DownloadDirId }));
             }
@@ -356,7 +356,7 @@ namespace GARLEZO.Picture.Lib.Services
 
         private static void LoadMore(DateTime dt)
         {
-            var pathfile = Path.Combine(GetApp(Application.Current).LocalAppData, fff);
+            var pathfile = Path.Combine(GetApp(Application.Current).LocalAppData, DownloadPathFile);
             if (File.Exists(pathfile))
             {
                 using (var stream = new StreamReader(pathfile))
