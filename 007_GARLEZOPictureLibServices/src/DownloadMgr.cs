@@ -29,7 +29,7 @@ namespace GARLEZO.Picture.Lib.Services
         private static DateTime MinDbHas { get; set; } = DateTime.Now;
         private static Dictionary<long, long> TaskId2DownloadDirId { get; set; } = new Dictionary<long, long>();
         private static Dictionary<string, long> DownloadDirId2DirPath { get; set; } = new Dictionary<string, long>();
-        static char[] LastV = new char[] { '\\', '/' };
+        static char[] PathSeparators = new char[] { '\\', '/' };
 
         /// <summary>
         /// The running client, called here in the plain form (using static does not bring in
@@ -126,14 +126,14 @@ namespace GARLEZO.Picture.Lib.Services
 
             if (DownloadDirId2DirPath.ContainsKey(ddir))
             {
-                var ssdid = DownloadDirId2DirPath[ddir];
+                var dirId = DownloadDirId2DirPath[ddir];
                 // Writes to disk only when the task's mapping actually changes, so repeated calls
                 // for the same task do not rewrite the file for every frame.
-                if (!TaskId2DownloadDirId.ContainsKey(vm.Id) || TaskId2DownloadDirId[vm.Id] != ssdid)
+                if (!TaskId2DownloadDirId.ContainsKey(vm.Id) || TaskId2DownloadDirId[vm.Id] != dirId)
                 {
                     lock (Locker)
                     {
-                        TaskId2DownloadDirId[vm.Id] = ssdid;
+                        TaskId2DownloadDirId[vm.Id] = dirId;
                         SaveDownloadPath();
                     }
                 }
@@ -157,24 +157,24 @@ namespace GARLEZO.Picture.Lib.Services
             var folder = DownloadTaskService.CalcFilenameFormat2(Optional<PictureOptional>.Current.NormalOptional.DownloadOutputTemplate_Folder
                 , true, frame.Name, out framename, m: vm, samerenamemap: samerenamemap);
 
-            var plength = Path.Combine(ddir, folder, filename);
+            var savePath = Path.Combine(ddir, folder, filename);
             // 260 is the Windows MAX_PATH limit. Above it, the part of the path between the
             // containing directory and the last occurrence of the camera name is cut out. If the
             // camera name is not in the path, LastIndexOf gives -1 and Substring throws
             // ArgumentOutOfRangeException, which the catch below reports as a path too long.
-            if (plength.Length >= 260 && !string.IsNullOrEmpty(camera))
+            if (savePath.Length >= 260 && !string.IsNullOrEmpty(camera))
             {
-                var camerapos = plength.LastIndexOf(camera);
+                var camerapos = savePath.LastIndexOf(camera);
                 try
                 {
                     // Path.GetDirectoryName itself throws PathTooLongException on an over-long
                     // path, so in that case the catch below reports the failure instead.
-                    var dirlen = Path.GetDirectoryName(plength).Length + 1;
-                    plength = plength.Substring(0, dirlen) + plength.Substring(camerapos);
+                    var dirlen = Path.GetDirectoryName(savePath).Length + 1;
+                    savePath = savePath.Substring(0, dirlen) + savePath.Substring(camerapos);
                 }
                 catch (Exception ex) when (ex is PathTooLongException || ex is ArgumentOutOfRangeException)
                 {
-                    LoggerS.Info("路径过长：", plength);
+                    LoggerS.Info("路径过长：", savePath);
                     if (!onlyCalc)
                     {
                         MsgBoxEx.ShowNotify(GetCurrentMainWindow(), "警告-下载失败", DownloadFrame.pathtoolongtips[1]
@@ -185,12 +185,12 @@ namespace GARLEZO.Picture.Lib.Services
             }
             // Rejects paths that a filename or folder template has pushed outside the download
             // folder.
-            if (!IsUnderDir(plength, ddir))
+            if (!IsUnderDir(savePath, ddir))
             {
-                LoggerS.Info("下载路径超出下载目录：", plength);
+                LoggerS.Info("下载路径超出下载目录：", savePath);
                 return null;
             }
-            return plength;
+            return savePath;
         }
 
         /// <summary>
@@ -223,12 +223,12 @@ namespace GARLEZO.Picture.Lib.Services
 
                 if (DownloadDirId2DirPath.ContainsKey(ddir))
                 {
-                    var ssdid = DownloadDirId2DirPath[ddir];
-                    if (!TaskId2DownloadDirId.ContainsKey(vm.Id) || TaskId2DownloadDirId[vm.Id] != ssdid)
+                    var dirId = DownloadDirId2DirPath[ddir];
+                    if (!TaskId2DownloadDirId.ContainsKey(vm.Id) || TaskId2DownloadDirId[vm.Id] != dirId)
                     {
                         lock (Locker)
                         {
-                            TaskId2DownloadDirId[vm.Id] = ssdid;
+                            TaskId2DownloadDirId[vm.Id] = dirId;
                             SaveDownloadPath();
                         }
                     }
@@ -257,18 +257,18 @@ namespace GARLEZO.Picture.Lib.Services
             }
 
 
-            var plength = Path.Combine(dir, folder, filename);
-            if (plength.Length >= 260 && !string.IsNullOrEmpty(camera))
+            var savePath = Path.Combine(dir, folder, filename);
+            if (savePath.Length >= 260 && !string.IsNullOrEmpty(camera))
             {
-                var camerapos = plength.LastIndexOf(camera);
+                var camerapos = savePath.LastIndexOf(camera);
                 try
                 {
-                    var dirlen = Path.GetDirectoryName(plength).Length + 1;
-                    plength = plength.Substring(0, dirlen) + plength.Substring(camerapos);
+                    var dirlen = Path.GetDirectoryName(savePath).Length + 1;
+                    savePath = savePath.Substring(0, dirlen) + savePath.Substring(camerapos);
                 }
                 catch (Exception ex) when (ex is PathTooLongException || ex is ArgumentOutOfRangeException)
                 {
-                    LoggerS.Info("路径过长：", plength);
+                    LoggerS.Info("路径过长：", savePath);
                     if (!onlyCalc)
                     {
                         MsgBoxEx.ShowNotify(GetCurrentMainWindow(), "警告-下载失败", DownloadFrame.pathtoolongtips[1]
@@ -277,12 +277,12 @@ namespace GARLEZO.Picture.Lib.Services
                     return null;
                 }
             }
-            if (!IsUnderDir(plength, dir))
+            if (!IsUnderDir(savePath, dir))
             {
-                LoggerS.Info("下载路径超出下载目录：", plength);
+                LoggerS.Info("下载路径超出下载目录：", savePath);
                 return null;
             }
-            return plength;
+            return savePath;
         }
 
         const string DownloadPathFileOnline = "downloadpath.db";
@@ -682,10 +682,10 @@ namespace GARLEZO.Picture.Lib.Services
                 }
                 // Drops the last three characters, turning "...\{ShowId}_{date}.7z" into the
                 // extraction folder "{ShowId}_{date}".
-                var start = filename.Substring(0, filename.Length - 3);
-                if (Directory.Exists(start))
+                var unzipDir = filename.Substring(0, filename.Length - 3);
+                if (Directory.Exists(unzipDir))
                 {
-                    Directory.Delete(start, true);
+                    Directory.Delete(unzipDir, true);
                 }
             }
             catch (Exception)
@@ -701,7 +701,7 @@ namespace GARLEZO.Picture.Lib.Services
                 // Trailing separators are trimmed and exactly one is added, so "C:\out" does not
                 // match a sibling such as "C:\output". An empty dir is treated as the current
                 // directory.
-                var root = Path.GetFullPath(string.IsNullOrEmpty(dir) ? "." : dir).TrimEnd(LastV) + Path.DirectorySeparatorChar;
+                var root = Path.GetFullPath(string.IsNullOrEmpty(dir) ? "." : dir).TrimEnd(PathSeparators) + Path.DirectorySeparatorChar;
                 // The comparison ignores case because Windows paths are case-insensitive;
                 // GetFullPath also resolves ".." segments, so a template that climbs out of the
                 // folder is caught here.
@@ -721,7 +721,7 @@ namespace GARLEZO.Picture.Lib.Services
                 var fileName = output;
                 // Both '\' and '/' count as separators, so only the last path segment of the
                 // server name is kept.
-                var start = output.LastIndexOfAny(LastV);
+                var start = output.LastIndexOfAny(PathSeparators);
                 if (start != -1)
                 {
                     fileName = output.Substring(start + 1);
