@@ -129,7 +129,7 @@ namespace GARLEZO.Video.Lib.Services
                 GetSimpleTaskListItem item = new GetSimpleTaskListItem();
                 item.SendData = new List<long>() { taskId };
                 bool deleted = false;
-                item.Errored += (object s, ApiEventArgs<ApiResultBasic<List<RenderTaskModel>>> e) => 
+                item.Errored += (s, e) =>
                 {
                     if (e.ResultData.Code == 8)
                     {
@@ -327,7 +327,7 @@ namespace GARLEZO.Video.Lib.Services
             frameItem.StatusChanged += DownloadFrame_StatusChanged;
             if (completeCallback != null)
             {
-                frameItem.StatusChanged += (object ss, EventArgs ee) =>
+                frameItem.StatusChanged += (ss, ee) =>
                 {
                     if (frameItem.Status == TransferStatus.Complated)
                     {
