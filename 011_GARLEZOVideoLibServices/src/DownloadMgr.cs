@@ -136,14 +136,14 @@ namespace GARLEZO.Video.Lib.Services
                         deleted = true;
                     }
                 };
-                ApiResultBasic<List<RenderTaskModel>> x = await item.StartAsync();
+                ApiResultBasic<List<RenderTaskModel>> result = await item.StartAsync();
                 if (deleted)
                 {
                     return simple;
                 }
-                if (x.Code == 0 && x.Data.Count > 0)
+                if (result.Code == 0 && result.Data.Count > 0)
                 {
-                    var m = x.Data[0];
+                    var m = result.Data[0];
                     simple = Make(m.ID, m.Properties, m.CreateTime, m.CreateDayIndex, m.OwnerName, m.owner, m.Name, m.Camera, m.Take, m.Layer, m.ShowId);
                     lock (TaskOutputFileNameMap)
                     {
@@ -160,12 +160,12 @@ namespace GARLEZO.Video.Lib.Services
 
         public static async Task<string> GetShowId(long taskId)
         {
-            var t = await GetTaskSimpleInfo(taskId);
-            if (t == null)
+            var simple = await GetTaskSimpleInfo(taskId);
+            if (simple == null)
             {
                 return null;
             }
-            return t.ShowId;
+            return simple.ShowId;
         }
 
         public static string MakeSaveDir(TaskSimpleInfoModel simple, bool appendTaskName = true)
@@ -379,16 +379,16 @@ namespace GARLEZO.Video.Lib.Services
 
         public static async Task<int> GetMainFileName(long taskId, IFrameVM vm)
         {
-            var s = await GetTaskSimpleInfo(taskId);
-            if (s == null || s.OutputFileExt == null || s.OutputFilename == null)
+            var simple = await GetTaskSimpleInfo(taskId);
+            if (simple == null || simple.OutputFileExt == null || simple.OutputFilename == null)
             {
                 return -1;
             }
             for (var i = 0; i < vm.FileList.Count; i++)
             {
                 string fname = System.IO.Path.GetFileName(vm.FileList[i].Name);
-                if (fname.Length == (s.OutputFileExt.Length + 4 + s.OutputFilename.Length) 
-                    && fname.StartsWith(s.OutputFilename) && fname.EndsWith(s.OutputFileExt))
+                if (fname.Length == (simple.OutputFileExt.Length + 4 + simple.OutputFilename.Length) 
+                    && fname.StartsWith(simple.OutputFilename) && fname.EndsWith(simple.OutputFileExt))
                 {
                     return i;
                 }
