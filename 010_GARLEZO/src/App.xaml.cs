@@ -135,7 +135,7 @@ namespace GARLEZO
         {
             // Reports client type 0, separate from the UpgradeService.ClientCategory value set in
             // the constructor.
-            return 0;
+            return GARLEZO.Basic.Models.ClientType.Video;
         }
 
         public void CheckUpgrade(bool isNoTipIgnore)
