@@ -35,11 +35,11 @@ namespace GARLEZO.Video.Views.Wnds
             MsgBoxEx.ShowMsg(this, "任务内置Id：" + RenderModel.Id, "提示",
                 new List<MsgHandler>
                 {
-                    new MsgHandler("复制", new Action(() =>
+                    new MsgHandler("复制", () =>
                     {
                         GARLEZO.Basic.Services.Shell.Clipboard.Copy(RenderModel.Id.ToString());
 
-                    })),
+                    }),
                     new MsgHandler("关闭")
                 }
             );
