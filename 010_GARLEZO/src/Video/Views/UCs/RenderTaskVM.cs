@@ -469,7 +469,7 @@ namespace GARLEZO.Video.Views.UCs
                         else if (total >= 100)
                         {
                             var str = LanguageS.GetConstText("TaskList.StatusFormat");
-                            var vpercent = ((double)com * 100) / (double)total;
+                            var vpercent = ((double)com * 100) / total;
                             return string.Format(str, (vpercent.ToString("0.##") + "%"));
                         }
                         else
