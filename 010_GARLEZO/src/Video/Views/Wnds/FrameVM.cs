@@ -133,22 +133,21 @@ namespace GARLEZO.Video.Views.Wnds
 
 
         /// <summary>
-        /// The backing field is named after IsDownloaded, but it holds this text, and notifications
-        /// are raised under "DownloadStatus". IsDownloaded is a separate auto-property that raises
-        /// no notification.
+        /// Notifications are raised under "DownloadStatus". IsDownloaded is a separate
+        /// auto-property that raises no notification.
         /// </summary>
         public string DownloadStatus
         {
             get
             {
-                return _IsDownloaded_private;
+                return _DownloadStatus_private;
             }
             set
             {
-                Set(ref _IsDownloaded_private, value, "DownloadStatus");
+                Set(ref _DownloadStatus_private, value, "DownloadStatus");
             }
         }
-        private string _IsDownloaded_private;
+        private string _DownloadStatus_private;
 
 
         public bool IsDownloaded { get; set; }
