@@ -365,23 +365,23 @@ namespace GARLEZO.Video.Views.Wnds
         /// Recursion stops below depth 5, counting the root as 0. Each level is indented by 4
         /// spaces per level.
         /// </summary>
-        private static void ShowDirContent(StreamWriter sw, DirectoryInfo dir, int index)
+        private static void ShowDirContent(StreamWriter sw, DirectoryInfo dir, int depth)
         {
-            if (index > 5) return;
+            if (depth > 5) return;
             try
             {
-                var fi = 0;
+                var fileCount = 0;
                 // The check runs before each write, so up to 51 entries are listed before the
                 // note.
                 foreach (FileInfo fileInfo in dir.EnumerateFiles())
                 {
-                    if (fi > 50)
+                    if (fileCount > 50)
                     {
                         sw.WriteLine("show: 多于50个文件，不再显示");
                         break;
                     }
-                    sw.WriteLine(string.Format("file: {0}{1}  |  {2}", "".PadLeft(index * 4), fileInfo.FullName, fileInfo.Exists));
-                    fi++;
+                    sw.WriteLine(string.Format("file: {0}{1}  |  {2}", "".PadLeft(depth * 4), fileInfo.FullName, fileInfo.Exists));
+                    fileCount++;
                 }
             }
             catch (Exception)
@@ -399,11 +399,11 @@ namespace GARLEZO.Video.Views.Wnds
                         sw.WriteLine("show: 多于50个文件，不再显示");
                         break;
                     }
-                    sw.WriteLine(string.Format("dir--:{0}{1}  |  {2}", "".PadLeft(index * 4), dirInfo.FullName, dirInfo.Exists));
+                    sw.WriteLine(string.Format("dir--:{0}{1}  |  {2}", "".PadLeft(depth * 4), dirInfo.FullName, dirInfo.Exists));
                     i++;
                     // The child is recursed only after its own line is written, which keeps the
                     // output in tree order.
-                    ShowDirContent(sw, dirInfo, index + 1);
+                    ShowDirContent(sw, dirInfo, depth + 1);
                 }
             }
             catch (Exception ex)
@@ -412,7 +412,7 @@ namespace GARLEZO.Video.Views.Wnds
                 // recursion.
                 try
                 {
-                    sw.WriteLine("ex:  " + "".PadLeft(index * 4) + ex.Message);
+                    sw.WriteLine("ex:  " + "".PadLeft(depth * 4) + ex.Message);
                 }
                 catch (Exception)
                 {
