@@ -339,7 +339,7 @@ namespace GARLEZO.Video.Views.Wnds
             loading.Show();
             GetFrameListItem item = null;
 
-            var level = Renders.Services.Extends.IRenderAppEx.GetApp(SW.Application.Current).CurrentUser.Id;
+            var userId = Renders.Services.Extends.IRenderAppEx.GetApp(SW.Application.Current).CurrentUser.Id;
             var datatablemodel = new DatatablesSenderModel()
             {
                 Order = new List<OrderModel>()
@@ -355,7 +355,7 @@ namespace GARLEZO.Video.Views.Wnds
                             }
             };
             // The owner's own frame list is used; other users go through the subuser request.
-            if (level == RenderModel.Owner)
+            if (userId == RenderModel.Owner)
             {
                 item = new GetFrameListItem();
             }
@@ -392,9 +392,9 @@ namespace GARLEZO.Video.Views.Wnds
                 {
                     var isDownload = true;
                     var hasSameFilename = DownloadMgr.HasMultiSameFilename(item.Files);
-                    foreach (var i in item.Files)
+                    foreach (var file in item.Files)
                     {
-                        var filepath = await DownloadMgr.MakeSavePath(RenderModel.Id, item.FrameIndex, i.Name, hasSameFilename);
+                        var filepath = await DownloadMgr.MakeSavePath(RenderModel.Id, item.FrameIndex, file.Name, hasSameFilename);
                         bool isfileExists = File.Exists(filepath);
                         bool isfileDownloading = File.Exists(filepath + ".dl");
                         // A frame counts as downloaded only if every file exists and none has a
@@ -411,10 +411,10 @@ namespace GARLEZO.Video.Views.Wnds
                         // is checked last, so it wins over waiting.
                         lock (DownloadBasicItem.downloadLocker)
                         {
-                            var list1 = DownloadBasicItem.WaitingDownloadItemList;
-                            foreach (var ii in list1)
+                            var waitingList = DownloadBasicItem.WaitingDownloadItemList;
+                            foreach (var waiting in waitingList)
                             {
-                                if (ii is DownloadFrameItem frameItem)
+                                if (waiting is DownloadFrameItem frameItem)
                                 {
                                     if (frameItem.FrameId == item.ID)
                                     {
@@ -422,10 +422,10 @@ namespace GARLEZO.Video.Views.Wnds
                                     }
                                 }
                             }
-                            var list2 = DownloadBasicItem.DownloadingItemList;
-                            foreach (var ii in list2)
+                            var downloadingList = DownloadBasicItem.DownloadingItemList;
+                            foreach (var downloading in downloadingList)
                             {
-                                if (ii is DownloadFrameItem frameItem)
+                                if (downloading is DownloadFrameItem frameItem)
                                 {
                                     if (frameItem.FrameId == item.ID)
                                     {
