@@ -143,14 +143,14 @@ namespace GARLEZO.Video.Views.Wnds
         /// <summary>
         /// An empty key means no selection, which shows the notip hint in place of preview text.
         /// </summary>
-        private void UnablePreviewFromLanguage(string lgs = "TaskDetail.Unable2Preview")
+        private void UnablePreviewFromLanguage(string languageKey = "TaskDetail.Unable2Preview")
         {
             imgPreview.Source = null;
             imgPreview.Visibility = Visibility.Hidden;
             imgPreviewText.Visibility = Visibility.Visible;
-            imgPreviewText.Text = LanguageS.GetConstText(lgs);
+            imgPreviewText.Text = LanguageS.GetConstText(languageKey);
             imgPreviewProgress.Visibility = Visibility.Hidden;
-            if (lgs == string.Empty)
+            if (languageKey == string.Empty)
             {
                 notip.Visibility = Visibility.Visible;
             }
@@ -210,18 +210,18 @@ namespace GARLEZO.Video.Views.Wnds
                 imgPreview.Visibility = System.Windows.Visibility.Hidden;
                 imgPreviewText.Text = LanguageS.GetConstText("LoadingText");
                 // A return of -1 means no main file could be chosen, and the loading text stays.
-                var mainfilename = await DownloadMgr.GetMainFileName(RenderModel.Id, vm);
-                if (mainfilename == -1)
+                var mainFileIndex = await DownloadMgr.GetMainFileName(RenderModel.Id, vm);
+                if (mainFileIndex == -1)
                 {
                     return;
                 }
-                var file1 = vm.FileList[mainfilename];
-                var prevImageFilename = Path.Combine(vm.DownloadDir, Path.GetFileName(file1.Name));
+                var mainFile = vm.FileList[mainFileIndex];
+                var prevImageFilename = Path.Combine(vm.DownloadDir, Path.GetFileName(mainFile.Name));
                 if (canpreviewextarr.Contains(Path.GetExtension(prevImageFilename).ToLower()))
                 {
                     // When the download finishes, the callback runs on another thread and previews
                     // only if the frame is still selected.
-                    DownloadMgr.NewDownload(file1.Name, vm.Id, vm.TaskId, prevImageFilename, file1.Size, RenderModel.Owner, RenderModel.ShowId, RenderModel.DataCenter, false, frameId =>
+                    DownloadMgr.NewDownload(mainFile.Name, vm.Id, vm.TaskId, prevImageFilename, mainFile.Size, RenderModel.Owner, RenderModel.ShowId, RenderModel.DataCenter, false, frameId =>
                     {
                         if (currentPreviewFrameId == frameId)
                         {
