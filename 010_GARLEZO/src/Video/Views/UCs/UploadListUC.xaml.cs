@@ -86,19 +86,19 @@ namespace GARLEZO.Video.Views.UCs
         {
             this.Dispatcher.Invoke(() =>
             {
-                var rm = new List<int>();
+                var rowIndexes = new List<int>();
                 var id = (sender as TransferItem).TaskId;
                 for (int i = 0; i < this.ListVM.Count; i++)
                 {
                     if (this.ListVM[i].Id == id)
                     {
-                        rm.Add(i);
+                        rowIndexes.Add(i);
                     }
                 }
                 // Removes in reverse index order so earlier removals do not shift later indexes.
-                for (int i = rm.Count - 1; i >= 0; i--)
+                for (int i = rowIndexes.Count - 1; i >= 0; i--)
                 {
-                    this.ListVM.RemoveAt(rm[i]);
+                    this.ListVM.RemoveAt(rowIndexes[i]);
                 }
             });
         }
@@ -107,12 +107,12 @@ namespace GARLEZO.Video.Views.UCs
         {
             this.Dispatcher.Invoke(() =>
             {
-                var s = sender as TransferItem;
+                var transfer = sender as TransferItem;
                 foreach (var l in this.ListVM)
                 {
-                    if (l.Id == s.TaskId)
+                    if (l.Id == transfer.TaskId)
                     {
-                        l.SpeedValue = s.Speed;
+                        l.SpeedValue = transfer.Speed;
                         // e is a 0–1 fraction scaled to the 0–100 range of the ProgressBar, e.g.
                         // 0.42 becomes 42.
                         l.Process = (e) * 100; ;
