@@ -527,15 +527,15 @@ namespace GARLEZO.Picture.Lib.Services
                 {
                     LoggerS.LogFastV(Logger.Info, "task do download zip begin:", item.ShowId, JsonConvert.SerializeObject(toDownloadList));
 
-                    var d = Path.Combine(GetApp(Application.Current).LocalAppData, "ZipOutDownload");
-                    if (!Directory.Exists(d))
+                    var zipDir = Path.Combine(GetApp(Application.Current).LocalAppData, "ZipOutDownload");
+                    if (!Directory.Exists(zipDir))
                     {
-                        Directory.CreateDirectory(d);
+                        Directory.CreateDirectory(zipDir);
                     }
                     // The millisecond timestamp keeps repeated archive downloads of the same task
                     // from sharing a file name.
                     var date = DateTime.Now.ToString("MMddHHmmssfff");
-                    var filename = Path.Combine(d, item.ShowId + "_" + date + ".7z");
+                    var filename = Path.Combine(zipDir, item.ShowId + "_" + date + ".7z");
                     CreateDownloadTaskImpl(item.TaskName, item.OutputZipFile.Name, item.OutputZipFile.Size, filename, item.Id, item.ShowId, subid
                         , item.DataCenter, (r) =>
                         {
@@ -551,21 +551,21 @@ namespace GARLEZO.Picture.Lib.Services
                             {
                                 LoggerS.LogFastV(Logger.Info, "task do download zip:", item.ShowId, JsonConvert.SerializeObject(toDownloadList));
                                 ExtractingStatusChanged?.Invoke(null, new ExtractingStatusChangedEventArgs { TaskId = item.Id, IsExtracting = true });
-                                var d2 = Path.Combine(d, item.ShowId + "_" + date);
+                                var unzipDir = Path.Combine(zipDir, item.ShowId + "_" + date);
                                 Process p = new Process();
                                 p.StartInfo.CreateNoWindow = true;
                                 p.StartInfo.UseShellExecute = false;
                                 p.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "7z", "7z.exe");
-                                // "x" extracts with full paths into d2, which is the archive name
+                                // "x" extracts with full paths into unzipDir, which is the archive name
                                 // without the ".7z" extension (ShowId_date), so FileDelete can
                                 // remove it by trimming the extension.
-                                p.StartInfo.Arguments = $"x \"{filename}\" -o\"{d2}\"";
+                                p.StartInfo.Arguments = $"x \"{filename}\" -o\"{unzipDir}\"";
                                 p.Start();
                                 p.WaitForExit();
                                 int start = -1;
-                                if (Directory.Exists(d2))
+                                if (Directory.Exists(unzipDir))
                                 {
-                                    LoggerS.LogFastV(Logger.Info, "task unzip complated:", item.ShowId, JsonConvert.SerializeObject(Directory.GetFiles(d2)));
+                                    LoggerS.LogFastV(Logger.Info, "task unzip complated:", item.ShowId, JsonConvert.SerializeObject(Directory.GetFiles(unzipDir)));
                                 }
                                 else
                                 {
@@ -586,11 +586,11 @@ namespace GARLEZO.Picture.Lib.Services
                                     // The archive is taken to hold the tree below that folder, so
                                     // the remaining server path, with '/' turned into '\', is
                                     // appended to the extraction folder to find the unpacked file.
-                                    var path = d2 + frame.Frame.Name.Substring(start).Replace('/', '\\');
+                                    var path = unzipDir + frame.Frame.Name.Substring(start).Replace('/', '\\');
                                     // Files whose computed path resolves outside the extraction
                                     // folder, or that are not present after extraction, are
                                     // skipped and left unmoved.
-                                    if (IsUnderDir(path, d2) && File.Exists(path))
+                                    if (IsUnderDir(path, unzipDir) && File.Exists(path))
                                     {
                                         if (File.Exists(frame.SavePath))
                                         {
