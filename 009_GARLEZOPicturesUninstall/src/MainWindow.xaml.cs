@@ -63,10 +63,10 @@ namespace GARLEZO.Pictures.Uninstall
         }
 
         #endregion
-        private int uninstallSelectedR = 0;
+        private int selectedReasonKey = 0;
         private int? lastkey = null;
-        private TimeSpan TS1 = TimeSpan.Zero;
-        private TimeSpan TS2 = TimeSpan.Zero;
+        private TimeSpan selectDuration = TimeSpan.Zero;
+        private TimeSpan reasonDuration = TimeSpan.Zero;
         /// <summary>
         /// 关闭类型
         /// </summary>
@@ -80,19 +80,19 @@ namespace GARLEZO.Pictures.Uninstall
         private string downloadUrl = "";
         private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            string file2 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"GARLEZO.Client.Pictures", "curlogin.json");
+            string curLoginFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"GARLEZO.Client.Pictures", "curlogin.json");
 
-            if (File.Exists(file2))
+            if (File.Exists(curLoginFile))
             {
-                string s = File.ReadAllText(file2);
-                int firstindex = s.IndexOf(',');
+                string curLogin = File.ReadAllText(curLoginFile);
+                int firstindex = curLogin.IndexOf(',');
                 if (firstindex != -1)
                 {
                     try
                     {
 
-                        this.username = s.Substring(firstindex + 1);
-                        this.userid = int.Parse(s.Substring(0, firstindex));
+                        this.username = curLogin.Substring(firstindex + 1);
+                        this.userid = int.Parse(curLogin.Substring(0, firstindex));
 
                     }
                     catch (Exception)
@@ -103,27 +103,27 @@ namespace GARLEZO.Pictures.Uninstall
 
             this.CurrentTime = DateTime.Now;
 
-            List<R> rs = new List<R>() {
+            List<R> reasons = new List<R>() {
                 new R() { Key = 1, Content = "我不再需要这项服务" },
                 new R() { Key = 2, Content = "我对产品价格不满意" },
                 new R() { Key = 3, Content = "产品功能不能满足需要" },
                 new R() { Key = 4, Content = "产品品质不佳，体验不好" },
                 new R() { Key = 5, Content = "我不满意客户服务的支持" }
             };
-            rs.Sort((R l, R r) => { return l.Random.CompareTo(r.Random); });
+            reasons.Sort((R l, R r) => { return l.Random.CompareTo(r.Random); });
 
             // 取上取整
-            int count = (int)Math.Ceiling(rs.Count * 1.0 / 2);
-            Style s1 = this.FindResource("RB2") as Style;
+            int count = (int)Math.Ceiling(reasons.Count * 1.0 / 2);
+            Style reasonStyle = this.FindResource("RB2") as Style;
             for (int i = 0; i < count; i++)
             {
-                RadioButton cb = new RadioButton() { Style = s1, GroupName = "uninstalls", Content = rs[i].Content, Tag = rs[i].Key };
+                RadioButton cb = new RadioButton() { Style = reasonStyle, GroupName = "uninstalls", Content = reasons[i].Content, Tag = reasons[i].Key };
                 cb.Checked += Cb_Checked;
                 spR1.Children.Add(cb);
             }
-            for (int i = count; i < rs.Count; i++)
+            for (int i = count; i < reasons.Count; i++)
             {
-                RadioButton cb = new RadioButton() { Style = s1, GroupName = "uninstalls", Content = rs[i].Content, Tag = rs[i].Key };
+                RadioButton cb = new RadioButton() { Style = reasonStyle, GroupName = "uninstalls", Content = reasons[i].Content, Tag = reasons[i].Key };
                 cb.Checked += Cb_Checked;
                 spR2.Children.Add(cb);
             }
@@ -135,7 +135,7 @@ namespace GARLEZO.Pictures.Uninstall
             // 查询客户端更新版本
             HttpClient client = new HttpClient();
             string version = await (await client.GetAsync("http://" + ServiceHost + "/api/v1/version/client/get?type=1&count=1&apptype=1")).Content.ReadAsStringAsync();
-            ApiResultCode rr = JsonConvert.DeserializeObject<ApiResultCode>(version);
+            ApiResultCode versionResult = JsonConvert.DeserializeObject<ApiResultCode>(version);
             string exefile = Path.Combine(Path.GetDirectoryName(App.UninstallExefilename), "GARLEZO.Pictures.exe");
             Version current = new Version(1, 0);
             if (File.Exists(exefile))
@@ -144,9 +144,9 @@ namespace GARLEZO.Pictures.Uninstall
                 clientVersion = current.ToString();
             }
 
-            if (rr.Data != null && rr.Data.Count > 0 && current < rr.Data[0].Version)
+            if (versionResult.Data != null && versionResult.Data.Count > 0 && current < versionResult.Data[0].Version)
             {
-                string path = rr.Data[0].File;
+                string path = versionResult.Data[0].File;
                 if (path.StartsWith("/"))
                 {
                     path = path.Substring(1);
@@ -163,7 +163,7 @@ namespace GARLEZO.Pictures.Uninstall
 
         private void Cb_Checked(object sender, RoutedEventArgs e)
         {
-            this.uninstallSelectedR = (int)(sender as RadioButton).Tag;
+            this.selectedReasonKey = (int)(sender as RadioButton).Tag;
         }
 
         private const int APP_CONTINUE = 1;
@@ -423,9 +423,9 @@ namespace GARLEZO.Pictures.Uninstall
                 Status = this.CloseType,
                 UserId = this.userid,
                 Username = this.username,
-                DurationOfReason = (int)this.TS2.TotalSeconds,
-                DurationOfSelect = (int)this.TS1.TotalSeconds,
-                Data = string.Format("{{\"selected\": {0}}}", this.uninstallSelectedR)
+                DurationOfReason = (int)this.reasonDuration.TotalSeconds,
+                DurationOfSelect = (int)this.selectDuration.TotalSeconds,
+                Data = string.Format("{{\"selected\": {0}}}", this.selectedReasonKey)
             };
 
             HttpClient client = new HttpClient() { DefaultRequestHeaders = { { "User-Agent", "uninstall" } } };
