@@ -110,7 +110,7 @@ namespace GARLEZO.Pictures.Uninstall
                 new R() { Key = 4, Content = "产品品质不佳，体验不好" },
                 new R() { Key = 5, Content = "我不满意客户服务的支持" }
             };
-            reasons.Sort((R l, R r) => { return l.Random.CompareTo(r.Random); });
+            reasons.Sort((l, r) => { return l.Random.CompareTo(r.Random); });
 
             // 取上取整
             int count = (int)Math.Ceiling(reasons.Count * 1.0 / 2);
