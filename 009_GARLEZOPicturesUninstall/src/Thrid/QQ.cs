@@ -46,21 +46,21 @@ namespace GARLEZO.Pictures.Uninstall.Thrid
                 return;
             }
 
-            QQR r = null;
+            QQR reply = null;
             try
             {
-                r = JsonConvert.DeserializeObject<QQR>(json);
+                reply = JsonConvert.DeserializeObject<QQR>(json);
             }
             catch (Exception)
             {
             }
             Mouse.OverrideCursor = null;
-            if (r != null && r.r == 0)
+            if (reply != null && reply.r == 0)
             {
                 try
                 {
                     Process p = new Process();
-                    p.StartInfo.FileName = r.data.sign;
+                    p.StartInfo.FileName = reply.data.sign;
                     p.StartInfo.UseShellExecute = true;
                     p.Start();
                 }
