@@ -497,13 +497,13 @@ namespace GARLEZO
             // The version marker file is named AppName plus "plugin.tt". GetPluginStatus and
             // Uninstall read and delete this same name.
             string destTXTPath = Path.Combine(destPath, AppName + plugin_tt);
-            var fileName2 = string.Empty;
+            var pyScriptName = string.Empty;
             foreach (var fn in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins", config.PluginFolder)))
             {
                 string fileName = Path.GetFileName(fn);
                 // Maya's autoload line below is built from the .py script's name.
                 if (fn.EndsWith(".py", StringComparison.OrdinalIgnoreCase))
-                    fileName2 = Path.GetFileNameWithoutExtension(fn);
+                    pyScriptName = Path.GetFileNameWithoutExtension(fn);
                 var dstfn = Path.Combine(destPath, fileName);
                 if (dstfn != null)
                 {
@@ -551,7 +551,7 @@ namespace GARLEZO
                         }
                         if (File.Exists(prepath))
                         {
-                            var context = "evalDeferred(\"autoLoadPlugin(\\\"\\\", \\\"" + fileName2 + ".py\\\", \\\"" + fileName2 + "\\\")\");";
+                            var context = "evalDeferred(\"autoLoadPlugin(\\\"\\\", \\\"" + pyScriptName + ".py\\\", \\\"" + pyScriptName + "\\\")\");";
                             // The containment check keeps repeated installs from appending the
                             // same autoload line twice.
                             if (!File.ReadAllText(prepath).Contains(context))
