@@ -799,12 +799,12 @@ namespace GARLEZO
 
         private static string GetAppName()
         {
-            var d = new Dictionary<string, string>();
-            d["kx"] = "quavera";
-            d["ysx"] = "seltelor";
-            d["ym"] = "tortetro";
-            var str = Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly().Location);
-            return d[str.Substring(0, str.IndexOf(".")).ToLower()];
+            var appNames = new Dictionary<string, string>();
+            appNames["kx"] = "quavera";
+            appNames["ysx"] = "seltelor";
+            appNames["ym"] = "tortetro";
+            var exeFileName = Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly().Location);
+            return appNames[exeFileName.Substring(0, exeFileName.IndexOf(".")).ToLower()];
         }
 
         private static string GetPluginType()
