@@ -833,7 +833,7 @@ namespace GARLEZO
         private static List<RenderSoftConfig> GetRenderSoftConfigList(ref string exLineNo)
         {
             var renderSoftConfigs = new List<RenderSoftConfig>();
-            var s = "grscl ";
+            var head = "grscl ";
             Console.WriteLine("loading render soft config list");
             exLineNo = "";
 
@@ -857,45 +857,45 @@ namespace GARLEZO
                     var autodeskKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView).OpenSubKey("SOFTWARE\\Autodesk");
                     if (autodeskKey != null)
                     {
-                        exLineNo = s = "max ";
+                        exLineNo = head = "max ";
                         var maxKey = autodeskKey.OpenSubKey("3dsmax");
                         if (maxKey != null)
                         {
                             foreach (var item in maxKey.GetSubKeyNames())
                             {
-                                exLineNo = s + 4;
+                                exLineNo = head + 4;
                                 int version;
                                 if (int.TryParse(item.Substring(0, 2), out version))
                                 {
-                                    exLineNo = s + 5;
+                                    exLineNo = head + 5;
                                     if (version <= 14)
                                     {
                                         var meKey = maxKey.OpenSubKey(item);
-                                        exLineNo = s + 81;
+                                        exLineNo = head + 81;
                                         foreach (var me in meKey.GetSubKeyNames())
                                         {
-                                            exLineNo = s + 811;
+                                            exLineNo = head + 811;
                                             var config = GetMaxPlugin(meKey, me, version);
-                                            exLineNo = s + 812;
+                                            exLineNo = head + 812;
                                             if (config != null)
                                             {
-                                                exLineNo = s + 8121;
+                                                exLineNo = head + 8121;
                                                 config.Id = renderSoftConfigs.Count;
                                                 renderSoftConfigs.Add(config);
-                                                exLineNo = s + 8122;
+                                                exLineNo = head + 8122;
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        exLineNo = s + 82;
+                                        exLineNo = head + 82;
                                         var config = GetMaxPlugin(maxKey, item, version);
-                                        exLineNo = s + 83;
+                                        exLineNo = head + 83;
                                         if (config != null)
                                         {
                                             config.Id = renderSoftConfigs.Count;
-                                            exLineNo = s + 831;
-                                            exLineNo = s + 832;
+                                            exLineNo = head + 831;
+                                            exLineNo = head + 832;
                                             renderSoftConfigs.Add(config);
                                         }
                                     }
