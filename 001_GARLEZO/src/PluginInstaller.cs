@@ -735,14 +735,12 @@ namespace GARLEZO
                 extractProcess.Start();
                 extractProcess.WaitForExit();
 
-                var result = new ExtractResult
+                return new ExtractResult
                 {
                     Success = extractProcess.ExitCode == 0,
                     Output = "",
                     Error = ""
                 };
-
-                return result;
             }
             catch (Exception ex)
             {
