@@ -67,12 +67,12 @@ namespace GARLEZO.Basic.Services.Third
                     var wm = walkModels.First();
                     walkModels.RemoveAt(0);
 
-                    ThreadPool.QueueUserWorkItem(Umy, wm);
+                    ThreadPool.QueueUserWorkItem(RunWalk, wm);
                 }
             }
         }
 
-        private void Umy(object p)
+        private void RunWalk(object p)
         {
             var wm = p as WalkModel;
             // Exceptions from actions are swallowed so the slot is always released.
