@@ -29,14 +29,14 @@ namespace GARLEZO.Basic.Views
         }
 
 
-        public static readonly DependencyProperty FixColumnLeftProperty = DependencyProperty.Register("FixColumnLeft", typeof(int), typeof(DataTableView), new PropertyMetadata((int)0, OnDTVPropertyChanged));
+        public static readonly DependencyProperty FixColumnLeftProperty = DependencyProperty.Register("FixColumnLeft", typeof(int), typeof(DataTableView), new PropertyMetadata(0, OnDTVPropertyChanged));
         public int FixColumnLeft
         {
             get { return (int)GetValue(FixColumnLeftProperty); }
             set { SetValue(FixColumnLeftProperty, value); }
         }
 
-        public static readonly DependencyProperty FixColumnRightProperty = DependencyProperty.Register("FixColumnRight", typeof(int), typeof(DataTableView), new PropertyMetadata((int)0, OnDTVPropertyChanged));
+        public static readonly DependencyProperty FixColumnRightProperty = DependencyProperty.Register("FixColumnRight", typeof(int), typeof(DataTableView), new PropertyMetadata(0, OnDTVPropertyChanged));
         public int FixColumnRight
         {
             get { return (int)GetValue(FixColumnRightProperty); }
@@ -95,7 +95,7 @@ namespace GARLEZO.Basic.Views
 
         public object SelectedItem
         {
-            get { return (object)GetValue(SelectedItemProperty); }
+            get { return GetValue(SelectedItemProperty); }
             private set { SetValue(SelectedItemProperty, value); }
         }
 
