@@ -44,7 +44,7 @@ namespace SolreRa.Shared.Events.WPF
 
         public static object GetData(DependencyObject obj)
         {
-            return (object)obj.GetValue(DataProperty);
+            return obj.GetValue(DataProperty);
         }
         public static void SetData(DependencyObject obj, object value)
         {
