@@ -108,7 +108,7 @@ namespace GARLEZO.Basic.Services.CrashDump
                         key.SetValue("DumpFolder", _dumpDirectory, Microsoft.Win32.RegistryValueKind.String);
                         // DumpType 2 asks error reporting for a full dump, and DumpCount 10 caps
                         // how many it keeps in DumpFolder.
-                        key.SetValue("DumpType", (int)2, Microsoft.Win32.RegistryValueKind.DWord); // Full dump
+                        key.SetValue("DumpType", 2, Microsoft.Win32.RegistryValueKind.DWord); // Full dump
                         key.SetValue("DumpCount", 10, Microsoft.Win32.RegistryValueKind.DWord);    // Keep 10 dumps
                         
                         SafeLog("【WER配置】Windows Error Reporting已配置", $"应用:{appName}, 路径:{_dumpDirectory}");
