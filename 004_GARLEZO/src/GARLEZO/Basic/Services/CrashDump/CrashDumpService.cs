@@ -254,10 +254,10 @@ namespace GARLEZO.Basic.Services.CrashDump
                 var dumpFilePath = Path.Combine(_dumpDirectory, dumpFileName);
 
                 // 使用PowerShell的Add-Type加载dbghelp.dll并创建dump
-                var success = CreateDumpUsingPowerShell(currentProcess.Id, dumpFilePath);
+                var output = CreateDumpUsingPowerShell(currentProcess.Id, dumpFilePath);
                 // The PowerShell output is only checked for being non-empty, so any text printed,
                 // including "False", counts as success.
-                if (!string.IsNullOrEmpty(success))
+                if (!string.IsNullOrEmpty(output))
                 {
                     SafeLog("【Dump生成】使用PowerShell生成dump成功", $"文件:{dumpFilePath}");
                     return dumpFilePath;
