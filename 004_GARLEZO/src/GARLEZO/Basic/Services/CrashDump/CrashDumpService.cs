@@ -358,8 +358,7 @@ namespace GARLEZO.Basic.Services.CrashDump
                     // If PowerShell is still running after 10 seconds, the read below blocks until
                     // it exits anyway.
                     process.WaitForExit(10000); // 10秒超时
-                    var output = process.StandardOutput.ReadToEnd();
-                    return output;
+                    return process.StandardOutput.ReadToEnd();
                 }
             }
             catch (Exception ex)
