@@ -354,15 +354,15 @@ namespace GARLEZO.Basic.Views
             {
                 return;
             }
-            var p = 0;
+            var retries = 0;
             // Template parts may not be applied yet, so this polls every 50 ms. After more than
             // ten retries (about 550 ms) it shows an error and falls through, and the Clear calls
             // below then throw on the null part.
             while (CheckControlNull(spHeaderFixLeft, spHeaderMiddle, spHeaderFixRight, spBodyFixLeft, spBodyMiddle, spBodyFixRight, spBackground, spBodyMiddelEmpty))
             {
                 await Task.Delay(50);
-                p++;
-                if (p > 10)
+                retries++;
+                if (retries > 10)
                 {
                     MessageBox.Show("出错，请收集日志回报");
                     break;
@@ -446,8 +446,8 @@ namespace GARLEZO.Basic.Views
         }
         private void ResizeHeight()
         {
-            var bodyW = bdBody.ActualHeight;
-            double num = DataTableView.CalcMaxnum(this.spBackground.ActualHeight, bodyW);
+            var bodyH = bdBody.ActualHeight;
+            double num = DataTableView.CalcMaxnum(this.spBackground.ActualHeight, bodyH);
             // Rounding avoids clamping over sub-pixel differences, although the value assigned is
             // unrounded.
             if (this.ScrollVerOffset > Math.Round(num, 2))
@@ -637,44 +637,44 @@ namespace GARLEZO.Basic.Views
                 // added to it.
                 dragElement.Width = dragElement.ActualWidth;
             }
-            var w1 = dragElement.Width + changeWidth;
-            if (w1 > dragElement.MaxWidth)
+            var newWidth = dragElement.Width + changeWidth;
+            if (newWidth > dragElement.MaxWidth)
             {
-                w1 = dragElement.MaxWidth;
+                newWidth = dragElement.MaxWidth;
             }
-            if (w1 < dragElement.MinWidth)
+            if (newWidth < dragElement.MinWidth)
             {
-                w1 = dragElement.MinWidth;
+                newWidth = dragElement.MinWidth;
             }
-            changeWidth = (w1 - dragElement.Width);
+            changeWidth = (newWidth - dragElement.Width);
             // Offset by 4 to centre the line on the 8 px splitter.
             ThumbPosition = (position + changeWidth - 4);
         }
         private delegate void ColumnHandler(DataTableColumn column, int index);
         private void ColumnHandles(ColumnHandler left, ColumnHandler mid, ColumnHandler right)
         {
-            var s = 0;
-            var e = 0;
+            var middleStart = 0;
+            var middleEnd = 0;
             //处理左右固定列
             if (FixColumnLeft + FixColumnRight < Columns.Count)
             {
-                s = FixColumnLeft;
-                e = Columns.Count - FixColumnRight;
+                middleStart = FixColumnLeft;
+                middleEnd = Columns.Count - FixColumnRight;
                 for (int i = 0; i < FixColumnLeft; i++)
                 {
                     left(Columns[i], i);
                 }
-                for (int i = e; i < Columns.Count; i++)
+                for (int i = middleEnd; i < Columns.Count; i++)
                 {
                     right(Columns[i], i);
                 }
             }
             else
             {
-                e = Columns.Count;
+                middleEnd = Columns.Count;
             }
             //处理中间的列
-            for (int i = s; i < e; i++)
+            for (int i = middleStart; i < middleEnd; i++)
             {
                 mid(Columns[i], i);
             }
@@ -701,15 +701,15 @@ namespace GARLEZO.Basic.Views
                 // filled at once. Example: body height 300 and ItemHeight 30 give 12 rows. If the
                 // list is shorter than this count, list[i] would run past its end, but the height
                 // test above keeps the list longer than ten rows beyond the view.
-                var d2 = (int)(bdBody.ActualHeight / ItemHeight) + 2;
+                var firstRowCount = (int)(bdBody.ActualHeight / ItemHeight) + 2;
                 // The background height is set up front to the full row count, so the wheel and
                 // scroll limits see the final height while rows are still being added.
                 spBackground.Height = list.Count * ItemHeight;
-                for (int i = 0; i < d2; i++)
+                for (int i = 0; i < firstRowCount; i++)
                 {
                     BuildDataTableItem(list[i], i);
                 }
-                for (int i = d2; i < list.Count; i++)
+                for (int i = firstRowCount; i < list.Count; i++)
                 {
                     if (version != loadVersion)
                     {
