@@ -60,7 +60,7 @@ namespace GARLEZO.Basic.Services.Upgrade
 			{
 				IsNoTipIgnore = isNoTipIgnore
 			};
-			item.Complated += UpgradeItem_Complated2;
+			item.Complated += UpgradeItem_Complated;
 			item.Errored += (ss, ee) =>
 			{
 				IRecorderHasCallerEx.LogRaw(Logger.Error, ee.RawData);
@@ -101,11 +101,11 @@ namespace GARLEZO.Basic.Services.Upgrade
 				else if (waitTimes > 3)
 					timeSpan = TimeSpan.FromMinutes(30);
 				await Task.Delay(timeSpan);
-				var item2 = new GetUpgradeItem(ClientCategory);
-				item2.Complated += UpgradeItem_Complated2;
+				var recheckItem = new GetUpgradeItem(ClientCategory);
+				recheckItem.Complated += UpgradeItem_Complated;
 				// Rechecks only prompt about mandatory upgrades and never replace the main window.
-				item2.Callback = UpgradeCallbackToTip;
-				item2.Start();
+				recheckItem.Callback = UpgradeCallbackToTip;
+				recheckItem.Start();
 			}
 		}
 
@@ -258,7 +258,7 @@ namespace GARLEZO.Basic.Services.Upgrade
 			}
 		}
 
-		private static void UpgradeItem_Complated2(object sender, ApiEventArgs<ApiResultBasic<List<UpgradeModel>>> e)
+		private static void UpgradeItem_Complated(object sender, ApiEventArgs<ApiResultBasic<List<UpgradeModel>>> e)
 		{
 			if (e.ResultData.Data.Count > 0)
 			{
