@@ -170,7 +170,7 @@ namespace GARLEZO.Basic.Services.Upgrade
 					Log = logs,
 					DownloadFile = filename
 				};
-				((IUpgradeWnd)currentUpgradeWnd).NoSetup += Wnd_NoSetup;
+				currentUpgradeWnd.NoSetup += Wnd_NoSetup;
 				currentUpgradeWnd.IsMust = isMustUpgrade;
 				currentUpgradeWnd.IsFromNotify = forceAsOptional;
 				currentUpgradeWnd.Closed += MustUpgradeWnd_Closed;
