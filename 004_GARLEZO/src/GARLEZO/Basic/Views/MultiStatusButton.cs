@@ -27,7 +27,7 @@ namespace GARLEZO.Basic.Views
 		private TEnumStatus WantGotoStatus;
 		public static readonly DependencyProperty StatusProperty =
 			DependencyProperty.Register("Status", typeof(TEnumStatus), typeof(MultiStatusButton<TEnumStatus>), 
-				new PropertyMetadata(default(TEnumStatus), new PropertyChangedCallback(ChangedCallback)));
+				new PropertyMetadata(default(TEnumStatus), ChangedCallback));
 		
 		/// <summary>
 		/// Any change of Status, including a direct set, ends the pending switch.
