@@ -60,7 +60,7 @@ namespace GARLEZO.Basic.Services.Shell
                 // copy the link instead.
                 MsgBoxEx.ShowMsg(0, string.Format(LanguageS.GetConstText("WebSite.NotStartToCopyTipFormat"), url2), null, new System.Collections.Generic.List<Models.ShowMsg.MsgHandler>()
                     {
-                        new Models.ShowMsg.MsgHandler(LanguageS.GetConstText("CopyTitle"), new Action(()=>{Clipboard.Copy(url2);})),
+                        new Models.ShowMsg.MsgHandler(LanguageS.GetConstText("CopyTitle"), ()=>{Clipboard.Copy(url2);}),
                         new Models.ShowMsg.MsgHandler(LanguageS.GetConstText("MsgBox.Close")),
                     });
             }
