@@ -30,7 +30,7 @@ namespace GARLEZO.Basic.Services.ExtFileHandlers
         public static void AddAndHandleFile(string file, Dictionary<string, DateTime> pairs, Dictionary<string, string> filelist)
         {
 
-            AppendFile PerformHandlerFile = (String currentFile) =>
+            AppendFile PerformHandlerFile = (currentFile) =>
             {
                 // Entries are keyed by bare file name, so copies in different folders compete.
                 var fbasename = Path.GetFileName(currentFile);
