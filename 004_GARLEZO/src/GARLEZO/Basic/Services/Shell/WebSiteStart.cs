@@ -42,10 +42,10 @@ namespace GARLEZO.Basic.Services.Shell
         }
 
         /// <summary>
-        /// url is what gets launched; url2 is what is shown and copied if no handler exists. Both
+        /// url is what gets launched; shownUrl is what is shown and copied if no handler exists. Both
         /// are the same except when the login callback supplies a different one.
         /// </summary>
-        private static void OpenWebSiteAction(string url, string url2)
+        private static void OpenWebSiteAction(string url, string shownUrl)
         {
             try
             {
@@ -58,9 +58,9 @@ namespace GARLEZO.Basic.Services.Shell
             {
                 // Win32Exception usually means no associated browser, so the user is offered to
                 // copy the link instead.
-                MsgBoxEx.ShowMsg(0, string.Format(LanguageS.GetConstText("WebSite.NotStartToCopyTipFormat"), url2), null, new System.Collections.Generic.List<Models.ShowMsg.MsgHandler>()
+                MsgBoxEx.ShowMsg(0, string.Format(LanguageS.GetConstText("WebSite.NotStartToCopyTipFormat"), shownUrl), null, new System.Collections.Generic.List<Models.ShowMsg.MsgHandler>()
                     {
-                        new Models.ShowMsg.MsgHandler(LanguageS.GetConstText("CopyTitle"), ()=>{Clipboard.Copy(url2);}),
+                        new Models.ShowMsg.MsgHandler(LanguageS.GetConstText("CopyTitle"), ()=>{Clipboard.Copy(shownUrl);}),
                         new Models.ShowMsg.MsgHandler(LanguageS.GetConstText("MsgBox.Close")),
                     });
             }
