@@ -95,8 +95,8 @@ namespace SolreRa.Shared.Recorder
             inited = true;
             // Runtime keys start at 128, above the fixed table. Loading the files raises them to
             // the highest stored key, and the increment below moves past that key.
-            lastMapKey = 128;
-            lastShortMapKey = 128;
+            lastMapKey = SolreRaConst.LastKeyDefault;
+            lastShortMapKey = SolreRaConst.LastKeyDefault;
             int exceptionTime = 0;
             while (true)
             {
