@@ -49,8 +49,7 @@ namespace SolreRa.Shared.Recorder
                 return (ushort)SolreRaConst.PrivateDicText2Num[key];
             if (_1Map.ContainsKey(key))
             {
-                var num = _1Map[key];
-                return num;
+                return _1Map[key];
             }
             else
             {
@@ -149,8 +148,7 @@ namespace SolreRa.Shared.Recorder
                 return (ushort)SolreRaConst.PrivateDicText2Num[key];
             if (_2Map.ContainsKey(key))
             {
-                var num = _2Map[key];
-                return num;
+                return _2Map[key];
             }
             else
             {
