@@ -99,8 +99,7 @@ namespace SolreRa.Shared.Models
             var num = stream.ReadUIntEx();
             byte[] bytes = new byte[num];
             stream.Read(bytes, 0, (int)num);
-            var text = System.Text.Encoding.UTF8.GetString(bytes);
-            return text;
+            return System.Text.Encoding.UTF8.GetString(bytes);
         }
     }
 }
