@@ -57,7 +57,7 @@ namespace SolreRa.Shared.Recorder
         {
             if (args == null)
                 return null;
-            List<string> keyValuePairs = new List<string>();
+            List<string> texts = new List<string>();
             foreach (var item in args)
             {
                 string text;
@@ -88,9 +88,9 @@ namespace SolreRa.Shared.Recorder
                     text = text.Substring(0, length) + SolreRaConst.TruncatedSuffix;
                 }
                 #endregion
-                keyValuePairs.Add(text);
+                texts.Add(text);
             }
-            return keyValuePairs.ToArray();
+            return texts.ToArray();
         }
     }
 }
