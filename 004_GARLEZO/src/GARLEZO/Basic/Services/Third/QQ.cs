@@ -49,7 +49,7 @@ namespace GARLEZO.Basic.Services.Third
             System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.AppStarting;
             string txt = "";
             int line = 0;
-            QQR obj = null;
+            QQR reply = null;
             try
             {
                 string url = "https://admin.qidian.qq.com/tp/wpaCall/getProtocol?kfuin=" + uin + "&kfext=" + uin + "&visitorId=" + guid + "&visitorid=" + guid + "&fid=297&key=" + key + "&cate=1&type=3&ftype=&tptype=1&tpForm=1&roleKey=roleQQ&roleValue=1&roleUin=176184&pid=piyu5u.bnetw.k4kyy51v&clickid=sqqfr1.xymfjg.k4kyypl7&qid=w2cwwk.q2af5i.k4kmc48s&env=production&eptype=1&clickType=1&roleData=176184&isKfuin=1&callback=JSONP_CB_2_1577258461238_353&cb=JSONP_CB_2_1577258461238_353";
@@ -63,7 +63,7 @@ namespace GARLEZO.Basic.Services.Third
                 // character, assumed to be ')'.
                 int p = res.IndexOf("(");
                 txt = res.Substring(p + 1, res.Length - p - 2);
-                obj = Newtonsoft.Json.JsonConvert.DeserializeObject<QQR>((txt));
+                reply = Newtonsoft.Json.JsonConvert.DeserializeObject<QQR>((txt));
             }
             catch (Exception ex)
             {
@@ -73,24 +73,24 @@ namespace GARLEZO.Basic.Services.Third
             }
             // Malformed JSON is handled by the catch above; an empty result is reported here.
             System.Windows.Input.Mouse.OverrideCursor = null;
-            if (obj == null)
+            if (reply == null)
             {
                 System.Windows.MessageBox.Show(txt);
                 return;
             }
             // Only tencent: scheme URIs are launched, so the server-provided string is never run
             // as an arbitrary file or URL.
-            if (obj.r == 0 && !IsTencentProtocol(obj.data?.sign))
+            if (reply.r == 0 && !IsTencentProtocol(reply.data?.sign))
             {
-                Logger.Error.LogRaw("callQQ: unexpected sign " + obj.data?.sign);
+                Logger.Error.LogRaw("callQQ: unexpected sign " + reply.data?.sign);
                 MsgBoxEx.ShowMsg(this, Languages.LanguageS.GetConstText("Error_Startup"));
             }
-            else if (obj.r == 0)
+            else if (reply.r == 0)
             {
                 try
                 {
                     System.Diagnostics.Process pr = new System.Diagnostics.Process();
-                    pr.StartInfo.FileName = obj.data.sign;
+                    pr.StartInfo.FileName = reply.data.sign;
                     pr.StartInfo.UseShellExecute = true;
                     pr.Start();
                 }
