@@ -102,9 +102,9 @@ namespace GARLEZO.Basic.Services.Optional
                 if (childJProp.Value.Type == JTokenType.Object)
                 {
                     var propInfo = optionalItem.GetType().GetProperty(childJProp.Name);
-                    var obj = propInfo.PropertyType.Assembly.CreateInstance(propInfo.PropertyType.FullName) as IOptionalItem;
-                    optionalItem.GetBodyData()[childJProp.Name] = obj;
-                    Init(obj, childJProp.Value as JObject);
+                    var childItem = propInfo.PropertyType.Assembly.CreateInstance(propInfo.PropertyType.FullName) as IOptionalItem;
+                    optionalItem.GetBodyData()[childJProp.Name] = childItem;
+                    Init(childItem, childJProp.Value as JObject);
                 }
                 else
                 {
