@@ -491,9 +491,9 @@ namespace Conditions.Model.Shared
         /// <returns></returns>
         protected bool CalcConditionValue(ValueModel left, ValueModel right, OperationCate cate)
         {
-            var v1 = ExtendValue(left);
-            var v2 = ExtendValue(right);
-            return CalcCondition2(v1, v2, cate);
+            var leftValue = ExtendValue(left);
+            var rightValue = ExtendValue(right);
+            return CalcCondition2(leftValue, rightValue, cate);
         }
 
         /// <summary>
