@@ -157,7 +157,7 @@ namespace GARLEZO.Basic.Services.Optional
                 return;
             SaveToCurrent(_current, this);
             // Current is saved, so values vetoed in the events are not written to the file.
-            ((object)_current as Optional<TOptional>)?.Save();
+            (_current as Optional<TOptional>)?.Save();
         }
 
         private void SaveToCurrent(IOptionalItem to, IOptionalItem from)
