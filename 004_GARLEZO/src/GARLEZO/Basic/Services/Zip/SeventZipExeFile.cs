@@ -56,37 +56,37 @@ namespace GARLEZO.Basic.Services.Zip
             HashSet<string> lows = new HashSet<string>();
             if (tolower)
             {
-                foreach (var i in filelist)
+                foreach (var file in filelist)
                 {
                     string toFileNameLower = null;
-                    if (changeNameMap.ContainsKey(i))
-                        toFileNameLower = filenamefunc(changeNameMap[i]);
+                    if (changeNameMap.ContainsKey(file))
+                        toFileNameLower = filenamefunc(changeNameMap[file]);
                     else
-                        toFileNameLower = filenamefunc(i);
+                        toFileNameLower = filenamefunc(file);
                     // Duplicate names are detected on the lowercased target. The first entry wins
                     // and later ones are skipped without notice. The written target name keeps its
                     // original case.
                     if (!lows.Contains(toFileNameLower.ToLower()))
                     {
-                        sb.Build(i, toFileNameLower);
+                        sb.Build(file, toFileNameLower);
                         lows.Add(toFileNameLower.ToLower());
                     }
                 }
             }
             else
             {
-                foreach (var i in filelist)
+                foreach (var file in filelist)
                 {
                     string toFileNameLower = null;
-                    if (changeNameMap.ContainsKey(i))
-                        toFileNameLower = filenamefunc(changeNameMap[i]);
+                    if (changeNameMap.ContainsKey(file))
+                        toFileNameLower = filenamefunc(changeNameMap[file]);
                     else
-                        toFileNameLower = filenamefunc(i);
+                        toFileNameLower = filenamefunc(file);
                     // Here duplicates are detected with exact, case-sensitive matching of the
                     // target name.
                     if (!lows.Contains(toFileNameLower))
                     {
-                        sb.Build(i, toFileNameLower);
+                        sb.Build(file, toFileNameLower);
                         lows.Add(toFileNameLower);
                     }
                 }
