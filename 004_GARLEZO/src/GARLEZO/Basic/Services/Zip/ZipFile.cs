@@ -47,12 +47,12 @@ namespace GARLEZO.Basic.Services.Zip
             if (changeNameMap == null) changeNameMap = new Dictionary<string, string>();
             var names = new HashSet<string>(tolower ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal);
             var entries = new List<KeyValuePair<string, string>>();
-            foreach (var i in filelist)
+            foreach (var file in filelist)
             {
-                var name = filenamefunc(changeNameMap.ContainsKey(i) ? changeNameMap[i] : i);
+                var name = filenamefunc(changeNameMap.ContainsKey(file) ? changeNameMap[file] : file);
                 if (names.Add(name))
                 {
-                    entries.Add(new KeyValuePair<string, string>(i, name));
+                    entries.Add(new KeyValuePair<string, string>(file, name));
                 }
             }
             if (folderFiles != null)
