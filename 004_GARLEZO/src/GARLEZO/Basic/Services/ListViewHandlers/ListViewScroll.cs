@@ -29,13 +29,13 @@ namespace GARLEZO.Basic.Services.ListViewHandlers
                 {
                     // Assumes the ScrollViewer is the first child of the ListView's first visual
                     // child, as in the default template; other templates are skipped.
-                    var row0 = VisualTreeHelper.GetChild(listView, 0);
-                    if (VisualTreeHelper.GetChildrenCount(row0) > 0)
+                    var templateRoot = VisualTreeHelper.GetChild(listView, 0);
+                    if (VisualTreeHelper.GetChildrenCount(templateRoot) > 0)
                     {
-                        var row1 = VisualTreeHelper.GetChild(row0, 0);
-                        if (row1 != null)
+                        var firstChild = VisualTreeHelper.GetChild(templateRoot, 0);
+                        if (firstChild != null)
                         {
-                            var sv = row1 as ScrollViewer;
+                            var sv = firstChild as ScrollViewer;
                             if (sv != null)
                             {
                                 sv.ScrollChanged += Sv_ScrollChanged;
