@@ -59,10 +59,10 @@ namespace SolreRa.Shared.Models
                 index++;
                 HandleStream(filename);
             }
-            var filename2 = Path.Combine(LogPath, LogName + "." + SolreRaConst.LogDictionaryExt);
-            if (File.Exists(filename2))
+            var currentFilename = Path.Combine(LogPath, LogName + "." + SolreRaConst.LogDictionaryExt);
+            if (File.Exists(currentFilename))
             {
-                HandleStream(filename2);
+                HandleStream(currentFilename);
             }
         }
     }
