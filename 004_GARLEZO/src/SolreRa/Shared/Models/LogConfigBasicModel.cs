@@ -59,10 +59,10 @@ namespace SolreRa.Shared.Models
                 index++;
                 HandleStream(filename);
             }
-            var filename2 = Path.Combine(LogPath, LogName + "." + SolreRaConst.LogDictionaryExt);
-            if (File.Exists(filename2))
+            var currentFilename = Path.Combine(LogPath, LogName + "." + SolreRaConst.LogDictionaryExt);
+            if (File.Exists(currentFilename))
             {
-                HandleStream(filename2);
+                HandleStream(currentFilename);
             }
         }
     }
@@ -99,8 +99,7 @@ namespace SolreRa.Shared.Models
             var num = stream.ReadUIntEx();
             byte[] bytes = new byte[num];
             stream.Read(bytes, 0, (int)num);
-            var text = System.Text.Encoding.UTF8.GetString(bytes);
-            return text;
+            return System.Text.Encoding.UTF8.GetString(bytes);
         }
     }
 }

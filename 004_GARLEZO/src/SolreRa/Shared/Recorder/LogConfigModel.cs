@@ -49,8 +49,7 @@ namespace SolreRa.Shared.Recorder
                 return (ushort)SolreRaConst.PrivateDicText2Num[key];
             if (_1Map.ContainsKey(key))
             {
-                var num = _1Map[key];
-                return num;
+                return _1Map[key];
             }
             else
             {
@@ -95,8 +94,8 @@ namespace SolreRa.Shared.Recorder
             inited = true;
             // Runtime keys start at 128, above the fixed table. Loading the files raises them to
             // the highest stored key, and the increment below moves past that key.
-            lastMapKey = 128;
-            lastShortMapKey = 128;
+            lastMapKey = SolreRaConst.LastKeyDefault;
+            lastShortMapKey = SolreRaConst.LastKeyDefault;
             int exceptionTime = 0;
             while (true)
             {
@@ -149,8 +148,7 @@ namespace SolreRa.Shared.Recorder
                 return (ushort)SolreRaConst.PrivateDicText2Num[key];
             if (_2Map.ContainsKey(key))
             {
-                var num = _2Map[key];
-                return num;
+                return _2Map[key];
             }
             else
             {

@@ -108,7 +108,7 @@ namespace GARLEZO.Basic.Services.CrashDump
                         key.SetValue("DumpFolder", _dumpDirectory, Microsoft.Win32.RegistryValueKind.String);
                         // DumpType 2 asks error reporting for a full dump, and DumpCount 10 caps
                         // how many it keeps in DumpFolder.
-                        key.SetValue("DumpType", (int)2, Microsoft.Win32.RegistryValueKind.DWord); // Full dump
+                        key.SetValue("DumpType", 2, Microsoft.Win32.RegistryValueKind.DWord); // Full dump
                         key.SetValue("DumpCount", 10, Microsoft.Win32.RegistryValueKind.DWord);    // Keep 10 dumps
                         
                         SafeLog("【WER配置】Windows Error Reporting已配置", $"应用:{appName}, 路径:{_dumpDirectory}");
@@ -254,10 +254,10 @@ namespace GARLEZO.Basic.Services.CrashDump
                 var dumpFilePath = Path.Combine(_dumpDirectory, dumpFileName);
 
                 // 使用PowerShell的Add-Type加载dbghelp.dll并创建dump
-                var success = CreateDumpUsingPowerShell(currentProcess.Id, dumpFilePath);
+                var output = CreateDumpUsingPowerShell(currentProcess.Id, dumpFilePath);
                 // The PowerShell output is only checked for being non-empty, so any text printed,
                 // including "False", counts as success.
-                if (!string.IsNullOrEmpty(success))
+                if (!string.IsNullOrEmpty(output))
                 {
                     SafeLog("【Dump生成】使用PowerShell生成dump成功", $"文件:{dumpFilePath}");
                     return dumpFilePath;
@@ -358,8 +358,7 @@ namespace GARLEZO.Basic.Services.CrashDump
                     // If PowerShell is still running after 10 seconds, the read below blocks until
                     // it exits anyway.
                     process.WaitForExit(10000); // 10秒超时
-                    var output = process.StandardOutput.ReadToEnd();
-                    return output;
+                    return process.StandardOutput.ReadToEnd();
                 }
             }
             catch (Exception ex)

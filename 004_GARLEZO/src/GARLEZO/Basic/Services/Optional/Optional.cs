@@ -102,9 +102,9 @@ namespace GARLEZO.Basic.Services.Optional
                 if (childJProp.Value.Type == JTokenType.Object)
                 {
                     var propInfo = optionalItem.GetType().GetProperty(childJProp.Name);
-                    var obj = propInfo.PropertyType.Assembly.CreateInstance(propInfo.PropertyType.FullName) as IOptionalItem;
-                    optionalItem.GetBodyData()[childJProp.Name] = obj;
-                    Init(obj, childJProp.Value as JObject);
+                    var childItem = propInfo.PropertyType.Assembly.CreateInstance(propInfo.PropertyType.FullName) as IOptionalItem;
+                    optionalItem.GetBodyData()[childJProp.Name] = childItem;
+                    Init(childItem, childJProp.Value as JObject);
                 }
                 else
                 {
@@ -157,7 +157,7 @@ namespace GARLEZO.Basic.Services.Optional
                 return;
             SaveToCurrent(_current, this);
             // Current is saved, so values vetoed in the events are not written to the file.
-            ((object)_current as Optional<TOptional>)?.Save();
+            (_current as Optional<TOptional>)?.Save();
         }
 
         private void SaveToCurrent(IOptionalItem to, IOptionalItem from)
