@@ -278,7 +278,7 @@ namespace GARLEZO.RenderConfig.Commons
 
         private void CheckBox_Click(object sender, RoutedEventArgs e)
         {
-            if ((sender as CheckBox) is CheckBox cb)
+            if (sender is CheckBox cb)
             {
                 var cam = cb.DataContext as CamVM;
                 if (cb.IsChecked == true)

@@ -13,7 +13,7 @@ namespace GARLEZO.RenderConfig.Commons
 
 		public object TailContent
 		{
-			get { return (object)GetValue(TailContentProperty); }
+			get { return GetValue(TailContentProperty); }
 			set { SetValue(TailContentProperty, value); }
 		}
 	}

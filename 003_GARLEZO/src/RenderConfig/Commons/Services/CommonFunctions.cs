@@ -119,16 +119,16 @@ namespace GARLEZO.RenderConfig.Commons.Services
                 {
                     // Example: width 1920, ratio 1.5 gives height 1280. A ratio of zero makes the
                     // division infinite before conversion.
-                    height = DoubleToInt((double)txtWidth.Value / pro);
-                    width = DoubleToInt((double)txtWidth.Value);
+                    height = DoubleToInt(txtWidth.Value / pro);
+                    width = DoubleToInt(txtWidth.Value);
 
                     txtHeight.ChangeValue(height);//因为是绑定，不用max，只用value即可
                 }
                 else if (txtChanged == txtHeight)
                 {
                     // Example: height 1080, ratio 1.5 gives width 1620.
-                    width = DoubleToInt((double)txtHeight.Value * pro);
-                    height = DoubleToInt((double)txtHeight.Value);//支持小数
+                    width = DoubleToInt(txtHeight.Value * pro);
+                    height = DoubleToInt(txtHeight.Value);//支持小数
 
                     txtWidth.ChangeValue(width);
                 }
@@ -138,7 +138,7 @@ namespace GARLEZO.RenderConfig.Commons.Services
                 if (txtChanged == txtPro)
                 {
                     //只用触发高度，宽度绑定
-                    height = DoubleToInt((double)txtWidth.Value / txtPro.Value);
+                    height = DoubleToInt(txtWidth.Value / txtPro.Value);
 
                     txtHeight.ChangeValue(height);
                 }
@@ -146,10 +146,10 @@ namespace GARLEZO.RenderConfig.Commons.Services
                 {
                     // Unlocked width or height edit recomputes the ratio instead; a height of zero
                     // makes the division infinite or not a number.
-                    txtPro.ChangeValue((double)txtWidth.Value / txtHeight.Value);
+                    txtPro.ChangeValue(txtWidth.Value / txtHeight.Value);
 
-                    width = DoubleToInt((double)txtWidth.Value);
-                    height = DoubleToInt((double)txtHeight.Value);
+                    width = DoubleToInt(txtWidth.Value);
+                    height = DoubleToInt(txtHeight.Value);
                 }
             }
 
