@@ -67,7 +67,7 @@ namespace GARLEZO.Pictures.Views.UCs {
 		}
 
 		private void TransferItem_JoinToWaittingList(object sender,EventArgs e) {
-			this.Dispatcher.Invoke(new Action(() => {
+			this.Dispatcher.Invoke(() => {
 				foreach(TransferVM item in this.ListVM) {
 					if(item.Transfer==sender) {
 						item.RefreshTransfing();
@@ -77,11 +77,11 @@ namespace GARLEZO.Pictures.Views.UCs {
 						return;
 					}
 				}
-			}));
+			});
 		}
 
 		private void TransferItem_StatusChanged(object sender,EventArgs e) {
-			this.Dispatcher.Invoke(new Action(() => {
+			this.Dispatcher.Invoke(() => {
 				foreach(TransferVM item in this.ListVM) {
 					if(item.Transfer==sender) {
 						//反转传输按钮显示
@@ -117,7 +117,7 @@ namespace GARLEZO.Pictures.Views.UCs {
 						return;
 					}
 				}
-			}));
+			});
 		}
 
 		private void TransferItem_NewTransferTask(object sender,EventArgs e) {
@@ -131,7 +131,7 @@ namespace GARLEZO.Pictures.Views.UCs {
 			item.Complated-=this.Item_Complated;
 			item.Complated+=this.Item_Complated;
 
-			this.Dispatcher.Invoke(new Action(() => {
+			this.Dispatcher.Invoke(() => {
 				//任务ID相同，传输项只增加一条
 				foreach(TransferVM a in this.ListVM) {
 					//ZIP下载不处理
@@ -154,11 +154,11 @@ namespace GARLEZO.Pictures.Views.UCs {
 					SpeedValue=item.Speed,
 					IsCanPause=!(sender is DownloadZipItem),
 				});
-			}));
+			});
 		}
 
 		private void Item_Complated(object sender,ApiEventArgs<ApiResultBasic> e) {
-			this.Dispatcher.Invoke(new Action(() => {
+			this.Dispatcher.Invoke(() => {
 				List<int> IDsRemove=new List<int>();
 				TransferItem item=sender as TransferItem;
 				for(int i=0;i<this.ListVM.Count;i++) {
@@ -170,11 +170,11 @@ namespace GARLEZO.Pictures.Views.UCs {
 					}
 				}
 				for(int i=IDsRemove.Count-1;i>=0;i--) this.ListVM.RemoveAt(IDsRemove[i]);
-			}));
+			});
 		}
 
 		private void Item_ProcessChanged(object sender,double e) {
-			this.Dispatcher.Invoke(new Action(() => {
+			this.Dispatcher.Invoke(() => {
 				TransferItem thisitem=sender as TransferItem;
 				foreach(TransferVM item in this.ListVM) {
 					// Upload rows match on task id alone, so every upload row of that task gets
@@ -193,7 +193,7 @@ namespace GARLEZO.Pictures.Views.UCs {
 						}
 					}
 				}
-			}));
+			});
 		}
 
 		private void DeleteBtn_Click(object sender,RoutedEventArgs e) {
@@ -211,7 +211,7 @@ namespace GARLEZO.Pictures.Views.UCs {
 
 		private void TransferItemBtn_StatusChanged(object sender,EventArgs e) {
 			TransferStatusBtn btn=(TransferStatusBtn)sender;
-			TransferVM item=(btn as FrameworkElement).DataContext as TransferVM;
+			TransferVM item=btn.DataContext as TransferVM;
 
 			// A paused button goes to Wait rather than straight to running; the transfer's own
 			// events update the row afterwards.
