@@ -160,7 +160,7 @@ namespace GARLEZO.Pictures.Views.UCs
 
         private void DownloadSetZippingChanged(object sender, long e)
         {
-            this.Dispatcher.Invoke(new Action(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 if (ListVM != null && ListVM.Count > 0)
                 {
@@ -173,12 +173,12 @@ namespace GARLEZO.Pictures.Views.UCs
                         }
                     }
                 }
-            }));
+            });
         }
 
         private void ExtractingStatusChanged(object sender, ExtractingStatusChangedEventArgs e)
         {
-            this.Dispatcher.Invoke(new Action(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 if (ListVM != null && ListVM.Count > 0)
                 {
@@ -192,7 +192,7 @@ namespace GARLEZO.Pictures.Views.UCs
                         }
                     }
                 }
-            }));
+            });
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace GARLEZO.Pictures.Views.UCs
             ZipEventArgs ze = e as ZipEventArgs;
             if (ze != null && ze.TaskIdList != null)
             {
-                this.Dispatcher.Invoke(new Action(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     foreach (var vm in ListVM)
                     {
@@ -292,7 +292,7 @@ namespace GARLEZO.Pictures.Views.UCs
                             }
                         }
                     }
-                }));
+                });
             }
         }
 
@@ -647,7 +647,7 @@ namespace GARLEZO.Pictures.Views.UCs
                 GetSimpleTaskListItem item = new GetSimpleTaskListItem();
                 item.SendData = new List<long>() { id };
                 item.IsGnoreWebException = true;
-                item.Errored += (object ss, ApiEventArgs<ApiResultBasic<List<RenderTaskModel>>> ee) =>
+                item.Errored += (ss, ee) =>
                 {
                 };
                 item.Complated += GetTask_Complated;
@@ -979,7 +979,7 @@ namespace GARLEZO.Pictures.Views.UCs
                     DoStopTaskItem_Ali item = new DoStopTaskItem_Ali();
                     item.SendData = new GARLEZO.Renders.Models.Commons.IdModel() { Id = vm.Id };
                     item.TaskId = vm.Id;
-                    item.Errored += (object ss, ApiEventArgs<ApiResultBasic> ee) =>
+                    item.Errored += (ss, ee) =>
                     {
                         LogS.Error("急停err：", $@"{(ss as DoStopTaskItem_Ali).SendData.Id}{ee.RawData}");
                     };
@@ -1002,7 +1002,7 @@ namespace GARLEZO.Pictures.Views.UCs
                         item.JobId = vm.JobId;
                     }
 
-                    item.Errored += (object ss, ApiEventArgs<ApiResultBasic> ee) =>
+                    item.Errored += (ss, ee) =>
                     {
                         LogS.Error("急停2err：", $@"{(ss as DoStopTaskItem).Id}{ee.RawData}");
                     };
@@ -1235,7 +1235,7 @@ namespace GARLEZO.Pictures.Views.UCs
                     item.SendData = new List<long>() { vm.Id };
                     item.IsGnoreWebException = true;
                     item.IsGnore404 = true;
-                    item.Errored += (object ss, ApiEventArgs<ApiResultBasic> ee) =>
+                    item.Errored += (ss, ee) =>
                     {
                     };
                     item.Start();
@@ -1656,7 +1656,7 @@ namespace GARLEZO.Pictures.Views.UCs
                 SetComplatedItem complItem = new SetComplatedItem();
                 complItem.SendData = new ComplateModel() { id = delTasksId, jobid = delTaskItem.JobId };
                 complItem.DataCenter = delTaskItem.DataCenter;
-                complItem.Errored += (object ss, ApiEventArgs<ApiResultBasic> ee) =>
+                complItem.Errored += (ss, ee) =>
                 {
                 };
                 complItem.Start();
@@ -2753,13 +2753,13 @@ namespace GARLEZO.Pictures.Views.UCs
         {
             // Opening the column menu also starts a background log collection covering 4 days, on
             // its own thread so the menu is not delayed.
-            new Thread(new ThreadStart(() =>
+            new Thread(() =>
             {
                 new ControlController().GetLogs(new LogGetterModel()
                 {
                     OffsetDay = 4
                 });
-            })).Start();
+            }).Start();
             var contextMenu = ListViewColumnDef.BuildDataTableColumnHandleContextMenu(dvtMain);
             var btn = sender as Button;
             btn.ContextMenu = contextMenu;

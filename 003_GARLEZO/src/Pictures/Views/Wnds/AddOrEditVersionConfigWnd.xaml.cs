@@ -149,32 +149,32 @@ namespace GARLEZO.Pictures.Views.Wnds
                 if (e.ResultData == null || !e.ResultData.IsSuccess())
                 {
                     SoftVersionList = new List<SoftTreeItem>();
-                    Dispatcher.Invoke(new Action(() =>
+                    Dispatcher.Invoke(() =>
                     {
                         this.ShowMsg(e.ResultData?.GetErrorMsg() ?? "获取渲染环境配置失败");
-                    }));
+                    });
                     return;
                 }
 
                 SoftVersionList = BuildSoftTreeItems(e.ResultData.Data);
                 if (SoftVersionList.Count == 0)
                 {
-                    Dispatcher.Invoke(new Action(() =>
+                    Dispatcher.Invoke(() =>
                     {
                         this.ShowMsg("渲染环境配置为空");
-                    }));
+                    });
                     return;
                 }
 
-                Dispatcher.Invoke(new Action(InitData));
+                Dispatcher.Invoke(InitData);
             }
             catch
             {
                 SoftVersionList = new List<SoftTreeItem>();
-                Dispatcher.Invoke(new Action(() =>
+                Dispatcher.Invoke(() =>
                 {
                     this.ShowMsg("解析渲染环境配置失败");
-                }));
+                });
             }
         }
 

@@ -428,14 +428,14 @@ namespace GARLEZO.Pictures.Views.Wnds
                     // overrides both the XAML height and any shrinking done by PlusOneRow. The
                     // background flag lets the process exit while the thread sleeps. Invoke blocks
                     // the worker until the UI thread has applied the height.
-                    new Thread(new ThreadStart(() =>
+                    new Thread(() =>
                     {
                         Thread.Sleep(100);
                         this.Dispatcher.Invoke(() =>
                         {
                             this.Height = 600;
                         });
-                    }))
+                    })
                     { IsBackground = true }.Start();
 
                     PlusOneRow();
