@@ -636,10 +636,10 @@ namespace GARLEZO.Pictures.Views.UCs
                   var re = CreateTaskService.GetTaskPreviewStatus(data.Id);
                   if (re != 0)
                   {
-                     if (re == 2)
+                     if (re == TaskPreviewStatus.Arranging)
                         return "资产整理";
 
-                     if (re == 3)
+                     if (re == TaskPreviewStatus.Zipping)
                         return "压缩中 " + data.ZippedProcessChanged.ToString("0.##") + "%";
                   }
 

@@ -413,7 +413,7 @@ namespace GARLEZO.Pictures.Views.UCs
             if (data.Status == TaskStatus.Preview) {
                 // Only a preview whose preview state is 3 shows the zip indicator; every other
                 // status is collapsed.
-                if (CreateTaskService.GetTaskPreviewStatus(data.Id) != 3) {
+                if (CreateTaskService.GetTaskPreviewStatus(data.Id) != TaskPreviewStatus.Zipping) {
                     return Visibility.Collapsed;
                 }
                 else {
