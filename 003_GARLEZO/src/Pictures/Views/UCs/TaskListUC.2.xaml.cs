@@ -36,8 +36,8 @@ namespace GARLEZO.Pictures.Views.UCs
    }
 
    /// <summary>
-   /// This takes five bound values in order: status, output folder size, downloaded flag, progress,
-   /// and a blocking flag. Fewer than five, or a non-int status, gives disabled.
+   /// This takes five bound values in order: status, rendering count, downloadable flag, user stop
+   /// value, and the sample (mini) flag. Fewer than five, or a non-int status, gives disabled.
    /// </summary>
    public class Status2PreviewImageBtnEnabledConverter : IMultiValueConverter
    {
@@ -52,21 +52,21 @@ namespace GARLEZO.Pictures.Views.UCs
          else
             return false;
 
-         var outputDirSize = (values[1] as int?).GetValueOrDefault();
+         var renderingCount = (values[1] as int?).GetValueOrDefault();
 
-         var isDownloaded = (values[2] as bool?).GetValueOrDefault();
+         var isCanDownloaded = (values[2] as bool?).GetValueOrDefault();
 
-         var progress = (values[3] as int?).GetValueOrDefault();
+         var userStopValue = (values[3] as int?).GetValueOrDefault();
 
-         var enable = (values[4] as bool?).GetValueOrDefault();
+         var isMini = (values[4] as bool?).GetValueOrDefault();
 
          // When the fifth value is true, the button is disabled whatever the status.
-         if (enable)
+         if (isMini)
             return false;
 
-         // Status 1 enables the button only when progress is still 0 and the output folder already
-         // holds data. Status 2 always enables it.
-         if (status == 1 && progress == 0 && outputDirSize > 0)
+         // Status 1 enables the button only when userStopValue is still 0 and renderingCount is
+         // above 0. Status 2 always enables it.
+         if (status == 1 && userStopValue == 0 && renderingCount > 0)
             return true;
          if (status == 2)
             return true;
@@ -555,7 +555,7 @@ namespace GARLEZO.Pictures.Views.UCs
 
    class CloneTaskConverter : GARLEZO.Basic.Converters.MConverterBasic<TaskVM, bool>
    {
-      private static TimeSpan _14Day = TimeSpan.FromDays(14);
+      private static TimeSpan FourteenDays = TimeSpan.FromDays(14);
 
       public override bool Convert(TaskVM data)
       {
@@ -564,7 +564,7 @@ namespace GARLEZO.Pictures.Views.UCs
 
          // Only tasks created in the last 14 days can be cloned, measured from the local clock.
          // Older tasks return false even when CanCloneTask is set.
-         if (data.CreateTime < DateTimeEx.GetServerTime(DateTime.Now - _14Day))
+         if (data.CreateTime < DateTimeEx.GetServerTime(DateTime.Now - FourteenDays))
             return false;
 
          if (data.Status == 5 || data.Status == 6
@@ -583,8 +583,8 @@ namespace GARLEZO.Pictures.Views.UCs
    /// </summary>
    class RenderStatus2ShowTextConverter2 : GARLEZO.Basic.Converters.MConverterBasic<TaskVM, string>
    {
-      private static TimeSpan _3 = TimeSpan.FromMinutes(3);
-      private static TimeSpan _1 = TimeSpan.FromMinutes(1);
+      private static TimeSpan ThreeMinutes = TimeSpan.FromMinutes(3);
+      private static TimeSpan OneMinute = TimeSpan.FromMinutes(1);
 
       public override string Convert(TaskVM data)
       {
@@ -633,13 +633,13 @@ namespace GARLEZO.Pictures.Views.UCs
          {
             case 0:
                {
-                  var re = CreateTaskService.GetTaskPreviewStatus(data.Id);
-                  if (re != 0)
+                  var previewStatus = CreateTaskService.GetTaskPreviewStatus(data.Id);
+                  if (previewStatus != 0)
                   {
-                     if (re == TaskPreviewStatus.Arranging)
+                     if (previewStatus == TaskPreviewStatus.Arranging)
                         return "资产整理";
 
-                     if (re == TaskPreviewStatus.Zipping)
+                     if (previewStatus == TaskPreviewStatus.Zipping)
                         return "压缩中 " + data.ZippedProcessChanged.ToString("0.##") + "%";
                   }
 
@@ -652,10 +652,10 @@ namespace GARLEZO.Pictures.Views.UCs
                      // Both branches under three minutes give "1", so only "older than three
                      // minutes" changes the text. Times come from the local clock against the
                      // converted CreateTime.
-                     var c = DateTimeEx.GetDateTime(data.CreateTime);
-                     if (DateTime.Now > c + _3)
+                     var createTime = DateTimeEx.GetDateTime(data.CreateTime);
+                     if (DateTime.Now > createTime + ThreeMinutes)
                         returnValue = "3";
-                     else if (DateTime.Now > c + _1)
+                     else if (DateTime.Now > createTime + OneMinute)
                         returnValue = "1";
                      else
                         returnValue = "1";
@@ -690,13 +690,13 @@ namespace GARLEZO.Pictures.Views.UCs
                      }
                      else if (data.Mode == 15)
                      {
-                        var v = DateTime.Now;
+                        var now = DateTime.Now;
 
-                        var t = DateTimeEx.GetDateTime(data.CreateTime).Date.AddDays(1);
+                        var deadline = DateTimeEx.GetDateTime(data.CreateTime).Date.AddDays(1);
                         // The wait text "6" shows only until midnight after the creation day, and
                         // never in mini mode. AddHours(0) leaves the time unchanged. After that
                         // point the suffix falls back to "3".
-                        if (v < t.AddHours(0) && !data.IsMini)
+                        if (now < deadline.AddHours(0) && !data.IsMini)
                         {
                             returnValue = "6";
                         }

@@ -209,8 +209,8 @@ namespace GARLEZO.Pictures.Views.UCs
     {
         #region Members
 
-        private static TimeSpan _3 = TimeSpan.FromMinutes(3);
-        private static TimeSpan _1 = TimeSpan.FromMinutes(1);
+        private static TimeSpan ThreeMinutes = TimeSpan.FromMinutes(3);
+        private static TimeSpan OneMinute = TimeSpan.FromMinutes(1);
 
         #endregion
 
@@ -236,10 +236,10 @@ namespace GARLEZO.Pictures.Views.UCs
                     // minutes red, over 1 minute amber, under 1 minute it falls through to white.
                     if (!data.IsUploadStatus && !data.IsTransferingItem) {
                         var createTime = data.CreateTime.GetDateTime();
-                        if (DateTime.Now > createTime + _3) {
+                        if (DateTime.Now > createTime + ThreeMinutes) {
                             return WebColor2SolidColorBrush.FromWebColorToBrush("#F4644D");
                         }
-                        else if (DateTime.Now > createTime + _1) {
+                        else if (DateTime.Now > createTime + OneMinute) {
                             return WebColor2SolidColorBrush.FromWebColorToBrush("#B88538");
                         }
                     }
