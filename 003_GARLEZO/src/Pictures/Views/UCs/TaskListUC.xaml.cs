@@ -47,7 +47,7 @@ namespace GARLEZO.Pictures.Views.UCs
         private const string TaskListViewType_My = "my";
         private const string TaskListViewType_SubUser = "su";
 
-        private Dictionary<int, string> omsg = new Dictionary<int, string>() {
+        private Dictionary<int, string> deleteErrorMessages = new Dictionary<int, string>() {
             { 1, "删除失败" },
         };
 
@@ -56,7 +56,7 @@ namespace GARLEZO.Pictures.Views.UCs
             public DateTime LastSaveTime { get; set; }
             public string SaveFilePath { get; set; }
         }
-        private static Dictionary<long, MImgModel> KMap = new Dictionary<long, MImgModel>();
+        private static Dictionary<long, MImgModel> TempSaveImageMap = new Dictionary<long, MImgModel>();
         const string TaskFileNameFormat = "{outputfilename}-{carmera}-{taskid}[-{chancel}]-{index}{ext}";
 
         int tasklistOfflineTimeoutCount = 0;
@@ -513,18 +513,18 @@ namespace GARLEZO.Pictures.Views.UCs
                 // TransferProcessService puts there.
                 if (vm.Speed == TransferProcessService.ConstUploadWaitingText)
                 {
-                    string tt = LanguageS.GetConstText("TaskList.QueueExplainUploadTitle");
+                    string title = LanguageS.GetConstText("TaskList.QueueExplainUploadTitle");
                     string text = LanguageS.GetConstText("TaskList.QueueExplainUpload");
-                    MsgBoxEx.ShowMsg(this, text, tt);
+                    MsgBoxEx.ShowMsg(this, text, title);
                     e.Handled = true;
                     return;
                 }
 
                 if (vm.Speed == TransferProcessService.ConstDownloadWaitingText)
                 {
-                    string tt = LanguageS.GetConstText("TaskList.QueueExplainDownloadTitle");
+                    string title = LanguageS.GetConstText("TaskList.QueueExplainDownloadTitle");
                     string text = LanguageS.GetConstText("TaskList.QueueExplainDownload");
-                    MsgBoxEx.ShowMsg(this, text, tt);
+                    MsgBoxEx.ShowMsg(this, text, title);
                     e.Handled = true;
                     return;
                 }
@@ -537,16 +537,16 @@ namespace GARLEZO.Pictures.Views.UCs
 
         private void btnStopDownload_Click(object sender, EventArgs e)
         {
-            List<long> ideList = new List<long>();
+            List<long> taskIds = new List<long>();
             foreach (var item in ListVM)
             {
                 if (item.IsSelected == false)
                 {
                     continue;
                 }
-                ideList.Add(item.Id);
+                taskIds.Add(item.Id);
             }
-            DoStopDownload(ideList);
+            DoStopDownload(taskIds);
         }
 
         private void btnMiniStart_Click(object sender, EventArgs e)
@@ -727,8 +727,8 @@ namespace GARLEZO.Pictures.Views.UCs
             // company accounts may do it.
             if (vm.Mode == 7 && vm.Status >= 5 && vm.Status <= 7)
             {
-                var canCahngePriority = IRenderAppEx.GetApp(Application.Current).CurrentUser.Type;
-                if (canCahngePriority == UserType.Primary || canCahngePriority == UserType.Company)
+                var userType = IRenderAppEx.GetApp(Application.Current).CurrentUser.Type;
+                if (userType == UserType.Primary || userType == UserType.Company)
                 {
                     contextMenu.AddItemLanguage("TaskList.LV_ChangeTaskPriority", ChangeTaskPriority_Click, vm);
                 }
@@ -817,14 +817,14 @@ namespace GARLEZO.Pictures.Views.UCs
         private void btnSendMail_Click(object sender, RoutedEventArgs e)
         {
             var ids = new List<long>();
-            int num = 0;
+            int selectedCount = 0;
             foreach (var item in ListVM)
             {
                 if (item.IsSelected == true)
                 {
-                    num++;
+                    selectedCount++;
                 }
-                // Stale or status-4 rows are filtered out, but num still counts every selected
+                // Stale or status-4 rows are filtered out, but selectedCount still counts every selected
                 // row. A confirmation appears only when none were dropped by this filter or by the
                 // window.
                 if (!((DateTime.Now - item.CreateTime.GetDateTime()) > TimeSpan.FromDays(14)) && item.Status != 4)
@@ -847,7 +847,7 @@ namespace GARLEZO.Pictures.Views.UCs
             bool? r = w.ShowDialog();
             if (r.GetValueOrDefault())
             {
-                if (w.TaskIds.Count > 0 && num == w.TaskIds.Count)
+                if (w.TaskIds.Count > 0 && selectedCount == w.TaskIds.Count)
                 {
                     MsgBoxEx.ShowMsg(this, "渲染完成后将发送至此邮箱，\n如未收到邮件请联系客服或使用客户端下载");
                 }
@@ -1310,9 +1310,9 @@ namespace GARLEZO.Pictures.Views.UCs
             if (!isFinded)
             {
                 MsgBoxEx.ShowMsg(this, $@"任务{showId}中途保存超时！");
-                // Only a timed-out save drops the task's KMap entry. A found file leaves the entry
+                // Only a timed-out save drops the task's TempSaveImageMap entry. A found file leaves the entry
                 // in place.
-                KMap.Remove(saveImgItem.TaskId);
+                TempSaveImageMap.Remove(saveImgItem.TaskId);
             }
         }
 
@@ -1448,10 +1448,10 @@ namespace GARLEZO.Pictures.Views.UCs
             // properties lack them throws in int.Parse. The product is computed in int:
             // 10000*10000 is 100,000,000, at the limit, and dimensions multiplying past
             // int.MaxValue would wrap.
-            var wh = int.Parse(vm.RenderWidth);
-            var hi = int.Parse(vm.RenderHeight);
+            var width = int.Parse(vm.RenderWidth);
+            var height = int.Parse(vm.RenderHeight);
 
-            if (wh * hi > 100000000)
+            if (width * height > 100000000)
             {
                 MsgBoxEx.ShowMsg(this, "任务像素大于100M，不支持AI扩图\n例：10000*10050=100500000=100.5M像素不支持AI扩图");
                 return;
@@ -1486,8 +1486,8 @@ namespace GARLEZO.Pictures.Views.UCs
                 Id = vm.Id,
                 Camera = vm.Camera,
                 Filename = vm.TaskName,
-                Width = wh,
-                Height = hi,
+                Width = width,
+                Height = height,
                 HasAO = hasAo == "true",
                 HasMtl = hasMtl == "true",
                 HasColor = hasColor == "true",
@@ -1620,7 +1620,7 @@ namespace GARLEZO.Pictures.Views.UCs
                 }
                 else
                 {
-                    errList += item.ApiItem.ShowId + "\t" + ErrorCodeMapToMsg.GetErrorMsg(item.Result.ResultData.Code, omsg) + "\n";
+                    errList += item.ApiItem.ShowId + "\t" + ErrorCodeMapToMsg.GetErrorMsg(item.Result.ResultData.Code, deleteErrorMessages) + "\n";
                 }
             }
 
@@ -1713,7 +1713,7 @@ namespace GARLEZO.Pictures.Views.UCs
 
         private void Item_Errored(object sender, ApiEventArgs<ApiResultBasic> e)
         {
-            MsgBoxEx.ShowMsg(this, ErrorCodeMapToMsg.GetErrorMsg(e.ResultData.Code, omsg));
+            MsgBoxEx.ShowMsg(this, ErrorCodeMapToMsg.GetErrorMsg(e.ResultData.Code, deleteErrorMessages));
         }
 
         /// <summary>
@@ -2025,7 +2025,7 @@ namespace GARLEZO.Pictures.Views.UCs
 
             var listvm = new List<TaskVM>();
             {
-                var users = ListItemSourceEx.BuildItem(listvm, e.ResultData.Data, (item, index) =>
+                var buildErrors = ListItemSourceEx.BuildItem(listvm, e.ResultData.Data, (item, index) =>
                 {
                     if (item.Properties == null)
                     {
@@ -2040,14 +2040,14 @@ namespace GARLEZO.Pictures.Views.UCs
                     string outputdir = "";
                     CalcOutput(item, ref outputfilename, ref outputdir);
 
-                    var m = item.IsGpuMode;
+                    var isGpu = item.IsGpuMode;
 
-                    var mName = item.OwnerName;
+                    var ownerName = item.OwnerName;
                     // When a sub-user filter is active and the row's owner name differs from the
                     // chosen username, both are shown, for example "alice(Alice01)".
                     if (item.owner == SubuserId && item.OwnerName != SubuserUsername)
                     {
-                        mName = $"{SubuserUsername}({item.OwnerName})";
+                        ownerName = $"{SubuserUsername}({item.OwnerName})";
                     }
 
                     var rendertime = "";
@@ -2064,7 +2064,7 @@ namespace GARLEZO.Pictures.Views.UCs
                     {
                         if (item.Mode != 15)
                         {
-                            if (m)
+                            if (isGpu)
                             {
                                 rendertime = item.rendertimemachinetotal.ToTimeSpanText_FromS(1);
                             }
@@ -2125,7 +2125,7 @@ namespace GARLEZO.Pictures.Views.UCs
                     newItem.Camera = item.Camera;
                     newItem.Note = item.Note;
                     newItem.ZipFileSize = item.renderzipfilesize;
-                    newItem.RenderMode = m ? "GPU" : "CPU";
+                    newItem.RenderMode = isGpu ? "GPU" : "CPU";
                     newItem.RenderTime = rendertime;
                     newItem.DbrGross = item.DbrGross / 100.0;
                     newItem.FileList = item.RenderOutputFiles;
@@ -2154,7 +2154,7 @@ namespace GARLEZO.Pictures.Views.UCs
                     newItem.Owner = item.owner;
                     newItem.CompanyId = item.companyid;
                     newItem.OutputFilename = outputfilename;
-                    newItem.OwnerName = mName;
+                    newItem.OwnerName = ownerName;
                     newItem.OutputDir = outputdir;
                     newItem.renderzipfile = item.RenderZipFile;
                     newItem.CompletedTime = item.CompletedTime <= 0 ? "-" : item.CompletedTime.GetDateTime().ToString("MM-dd HH:mm");
@@ -2236,20 +2236,20 @@ namespace GARLEZO.Pictures.Views.UCs
                                                 if (pdic != null)
                                                 {
                                                     newItem.NotOpenDired = pdic.NotInClientOpenned;
-                                                    var fListLost = true;
+                                                    var allFilesExist = true;
                                                     foreach (var file in pdic.FileList)
                                                     {
                                                         if (!File.Exists(file))
                                                         {
-                                                            // Despite its name, fListLost ends up true only when
+                                                            // allFilesExist ends up true only when
                                                             // every file recorded at download time still exists.
                                                             // One missing file sets it false, and that value
                                                             // becomes DownloadFileNotChanged.
-                                                            fListLost = false;
+                                                            allFilesExist = false;
                                                             break;
                                                         }
                                                     }
-                                                    newItem.DownloadFileNotChanged = fListLost;
+                                                    newItem.DownloadFileNotChanged = allFilesExist;
                                                 }
                                             }
                                             catch (Exception)
@@ -2321,9 +2321,9 @@ namespace GARLEZO.Pictures.Views.UCs
                 });
                 // BuildItem returns the entries it could not build. They are reported after the
                 // list is shown so the good rows still appear.
-                if (users.Count > 0)
+                if (buildErrors.Count > 0)
                 {
-                    MsgBoxEx.ShowMsg(this, "数据出错：\n" + string.Join(";", users) + "\n请联系客服解决", "出错");
+                    MsgBoxEx.ShowMsg(this, "数据出错：\n" + string.Join(";", buildErrors) + "\n请联系客服解决", "出错");
                 }
             }
         }
@@ -2652,9 +2652,9 @@ namespace GARLEZO.Pictures.Views.UCs
             // enabled only when every selected row qualifies, and any non-qualifying row turns
             // them off.
             dvtMain.SelectedIndex = ListVM.IndexOf(vm);
-            int num = 0;
-            bool? stopD = null;
-            bool? miniS = null;
+            int selectedCount = 0;
+            bool? canStopDownload = null;
+            bool? canStartMini = null;
             foreach (var item in ListVM)
             {
                 if (item.IsSelected == false)
@@ -2663,51 +2663,51 @@ namespace GARLEZO.Pictures.Views.UCs
                 }
                 else
                 {
-                    num++;
+                    selectedCount++;
                 }
                 if (item.IsTransferingItem && item.TransferType.HasFlag(TransferType.Download))
                 {
-                    if (stopD == null || stopD == true)
+                    if (canStopDownload == null || canStopDownload == true)
                     {
-                        stopD = true;
+                        canStopDownload = true;
                     }
                     else
                     {
-                        stopD = false;
+                        canStopDownload = false;
                     }
                 }
                 else
                 {
-                    stopD = false;
+                    canStopDownload = false;
                 }
                 if (item.IsMini && item.Status == 2)
                 {
-                    if (miniS == null || miniS == true)
+                    if (canStartMini == null || canStartMini == true)
                     {
-                        miniS = true;
+                        canStartMini = true;
                     }
                     else
                     {
-                        miniS = false;
+                        canStartMini = false;
                     }
                 }
                 else
                 {
-                    miniS = false;
+                    canStartMini = false;
                 }
             }
-            btnStopDownload.IsEnabled = stopD.GetValueOrDefault();
-            btnMiniStart.IsEnabled = miniS.GetValueOrDefault();
-            btnAllDownload.IsEnabled = num > 0 ? true : false;
-            btnCopySelected.IsEnabled = num > 0;
+            btnStopDownload.IsEnabled = canStopDownload.GetValueOrDefault();
+            btnMiniStart.IsEnabled = canStartMini.GetValueOrDefault();
+            btnAllDownload.IsEnabled = selectedCount > 0 ? true : false;
+            btnCopySelected.IsEnabled = selectedCount > 0;
 
-            // With an empty list num and Count are both 0, so "select all" shows checked and batch
+            // With an empty list selectedCount and Count are both 0, so "select all" shows checked and batch
             // delete and mail stay enabled.
-            if (num == ListVM.Count)
+            if (selectedCount == ListVM.Count)
             {
                 chkAll.IsChecked = true;
             }
-            else if (num == 0)
+            else if (selectedCount == 0)
             {
                 chkAll.IsChecked = false;
                 btnBDel.IsEnabled = false;
