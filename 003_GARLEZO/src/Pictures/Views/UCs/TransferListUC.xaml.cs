@@ -133,7 +133,7 @@ namespace GARLEZO.Pictures.Views.UCs {
 
 			this.Dispatcher.Invoke(() => {
 				//任务ID相同，传输项只增加一条
-				foreach(TransferVM a in this.ListVM) {
+				foreach(TransferVM vm in this.ListVM) {
 					//ZIP下载不处理
 					if(item is DownloadZipItem) {
 						break;
@@ -141,8 +141,8 @@ namespace GARLEZO.Pictures.Views.UCs {
 
 					// Rows are keyed by task id plus display name, so one task can hold several
 					// rows, one per file.
-					if(a.Id==item.TaskId&&a.FileName==item.TaskShowFileName) {
-						a.IsTransfing=true;
+					if(vm.Id==item.TaskId&&vm.FileName==item.TaskShowFileName) {
+						vm.IsTransfing=true;
 						return;
 					}
 				}
@@ -159,17 +159,17 @@ namespace GARLEZO.Pictures.Views.UCs {
 
 		private void Item_Complated(object sender,ApiEventArgs<ApiResultBasic> e) {
 			this.Dispatcher.Invoke(() => {
-				List<int> IDsRemove=new List<int>();
+				List<int> indexesToRemove=new List<int>();
 				TransferItem item=sender as TransferItem;
 				for(int i=0;i<this.ListVM.Count;i++) {
 					TransferVM vm=this.ListVM[i];
 					if(vm.Id==item.TaskId&&vm.FileName==item.TaskShowFileName) {
 						// Indices are collected first and removed from the highest down, so
 						// earlier removals do not shift the ones still pending.
-						IDsRemove.Add(i);
+						indexesToRemove.Add(i);
 					}
 				}
-				for(int i=IDsRemove.Count-1;i>=0;i--) this.ListVM.RemoveAt(IDsRemove[i]);
+				for(int i=indexesToRemove.Count-1;i>=0;i--) this.ListVM.RemoveAt(indexesToRemove[i]);
 			});
 		}
 

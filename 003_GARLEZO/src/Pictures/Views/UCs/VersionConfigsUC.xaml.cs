@@ -166,11 +166,11 @@ namespace GARLEZO.Pictures.Views.UCs
             {
                 // The list is chosen by the RenderName the dialog left on CurrentVM, so it must
                 // not be null.
-                var v = GetListVM(addOrEditWnd.CurrentVM.RenderName);
-                v.Add(addOrEditWnd.CurrentVM);
+                var list = GetListVM(addOrEditWnd.CurrentVM.RenderName);
+                list.Add(addOrEditWnd.CurrentVM);
                 // Update appears only as the Tag of the item's button panel; rewriting it raises a
                 // change notification for each item.
-                UpdateListVM(v);
+                UpdateListVM(list);
                 SaveVersion();
             }
         }
@@ -218,13 +218,13 @@ namespace GARLEZO.Pictures.Views.UCs
                 // makes it the default for its new renderer.
                 if (oldrendername != addOrEditWnd.CurrentVM.RenderName)
                 {
-                    var oldv = GetListVM(oldrendername);
-                    oldv.Remove(addOrEditWnd.CurrentVM);
-                    UpdateListVM(oldv);
+                    var oldList = GetListVM(oldrendername);
+                    oldList.Remove(addOrEditWnd.CurrentVM);
+                    UpdateListVM(oldList);
 	                
-                    var v = GetListVM(addOrEditWnd.CurrentVM.RenderName);
-                    v.Insert(0, addOrEditWnd.CurrentVM);
-                    UpdateListVM(v);
+                    var newList = GetListVM(addOrEditWnd.CurrentVM.RenderName);
+                    newList.Insert(0, addOrEditWnd.CurrentVM);
+                    UpdateListVM(newList);
                 }
 	           
                 SaveVersion();
