@@ -24,7 +24,7 @@ namespace GARLEZO.Pictures.Views.Wnds
         
 
         int NewHeight, NewWidth;
-        double proc;
+        double aspectRatio;
         /// <summary>
         /// The suggested width starts at 110 % of the original, and the height is derived from it.
         /// Example: for 1000 * 500, the field shows 1100 and the height 550.
@@ -37,7 +37,7 @@ namespace GARLEZO.Pictures.Views.Wnds
             txtSize.Text = $"{ChangeImage.Width} * {ChangeImage.Height}";
             // Width divided by height, kept in double so the height can follow the width. A zero
             // height would give an infinite ratio.
-            proc = ChangeImage.Width * 1.0 / ChangeImage.Height;
+            aspectRatio = ChangeImage.Width * 1.0 / ChangeImage.Height;
             txtSizeWidth.Text = ((int)(ChangeImage.Width * 1.1)).ToString();
             txtSizeWidth_LostFocused(null, null);
             // A pass the source image lacks is both unchecked and disabled, so it can never be
@@ -101,24 +101,24 @@ namespace GARLEZO.Pictures.Views.Wnds
                 NewWidth = w;
                 // The height is truncated, not rounded. Example: a width of 1100 at a ratio of 2
                 // gives 550.
-                NewHeight = (int)(w / proc);
+                NewHeight = (int)(w / aspectRatio);
                 txtSizeHeight.Text = NewHeight.ToString();
-                bool ctrl2 = false;
+                bool clamped = false;
                 // Width is clamped to the range from 110 % of the original to 4 times the
                 // original; for a width of 1000 that is 1100 to 4000. A clamped value is written
                 // back and this method runs again, so NewWidth and NewHeight always hold the
                 // clamped pair.
                 if (w< (int)(ChangeImage.Width * 1.1))
                 {
-                    ctrl2=true;
+                    clamped=true;
                     w = (int)(ChangeImage.Width * 1.1);
                 }
                 if (w > ChangeImage.Width * 4)
                 {
                     w= ChangeImage.Width * 4;
-                    ctrl2 = true;
+                    clamped = true;
                 }
-                if (ctrl2)
+                if (clamped)
                 {
                     txtSizeWidth.Text = w.ToString();
                     txtSizeWidth_LostFocused(null, null);

@@ -69,7 +69,7 @@ namespace GARLEZO.Pictures.Views.Wnds
         /// <summary>
         /// m值被修改
         /// </summary>
-        bool mchanged = false;
+        bool isResettingTimeLimit = false;
         /// <summary>
         /// 限时时间发生了更新
         /// </summary>
@@ -190,7 +190,7 @@ namespace GARLEZO.Pictures.Views.Wnds
             RefreshSizeChanged(txtImageProc);
         }
         /// <summary>
-        /// Sets the default limit from the longer side of the image. mchanged is raised around the
+        /// Sets the default limit from the longer side of the image. isResettingTimeLimit is raised around the
         /// assignment so IntTextBox_ValueChanged does not mark the limit as user-edited.
         /// </summary>
         private void ResetTimeLimit()
@@ -209,25 +209,25 @@ namespace GARLEZO.Pictures.Views.Wnds
                 // the limit unchanged.
                 if (sizeToTL.Size < maxsize)
                 {
-                    mchanged = true;
+                    isResettingTimeLimit = true;
                     txtTimelimit.Value = sizeToTL.TL;
-                    mchanged = false;
+                    isResettingTimeLimit = false;
                     return;
                 }
             }
         }
 
         /// <summary>
-        /// The frame index is saved only when its checkbox is ticked; otherwise fi stays null and,
+        /// The frame index is saved only when its checkbox is ticked; otherwise frameIndex stays null and,
         /// in single mode, clears the camera's stored index.
         /// </summary>
         private void SaveBtn_Click(object sender, RoutedEventArgs e)
         {
             // 获取样张范围
-            int? fi = null;
+            int? frameIndex = null;
             if (cbFrameList.IsChecked.GetValueOrDefault())
             {
-                fi = (int)txtFrameIndex.Value;
+                frameIndex = (int)txtFrameIndex.Value;
             }
 
             if (null != Current)
@@ -293,7 +293,7 @@ namespace GARLEZO.Pictures.Views.Wnds
                 Current.LockProc = cbLocked.IsChecked.GetValueOrDefault();
                 Current.Note = note;
                 Current.Resolution = new Size(width, height);
-                Current.FrameIndex = fi;
+                Current.FrameIndex = frameIndex;
                 #endregion
             }
             //批量设置
@@ -333,11 +333,11 @@ namespace GARLEZO.Pictures.Views.Wnds
                 #endregion
                 
                 #region 设置样张范围
-                if (fi != null)
+                if (frameIndex != null)
                 {
                     foreach (var item in CamList)
                     {
-                        item.FrameIndex = fi;
+                        item.FrameIndex = frameIndex;
                     }
                 }
                 #endregion
@@ -375,7 +375,7 @@ namespace GARLEZO.Pictures.Views.Wnds
         /// </summary>
         private void IntTextBox_ValueChanged(object sender,EventArgs e)
         {
-            if (!mchanged)
+            if (!isResettingTimeLimit)
             {
                 istimelimitchanged = true;
             }

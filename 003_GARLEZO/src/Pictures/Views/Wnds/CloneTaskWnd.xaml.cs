@@ -174,15 +174,15 @@ namespace GARLEZO.Pictures.Views.Wnds
         /// </summary>
         void Double_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            var c = sender as TextBox;
-            bool con = false;
-            if (c.Text.Contains("."))
+            var textBox = sender as TextBox;
+            bool hasPeriod = false;
+            if (textBox.Text.Contains("."))
             {
-                con = true;
+                hasPeriod = true;
             }
             if ((e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
                || e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Delete || e.Key == Key.Back
-               || (!con && e.Key == Key.OemPeriod))
+               || (!hasPeriod && e.Key == Key.OemPeriod))
                 return;
             e.Handled = true;
         }
@@ -227,12 +227,12 @@ namespace GARLEZO.Pictures.Views.Wnds
         {
             if (initvalue) return;
 
-            var c = sender as IntTextBox;
+            var changedBox = sender as IntTextBox;
             // The flag is raised around OnSizeChanged because that call writes back into the
             // width, height and ratio boxes, whose change handlers would otherwise re-enter this
             // method.
             this.initvalue = true;
-            CommonFunctions.OnSizeChanged(c, this.cbProcLock.IsChecked.GetValueOrDefault(), this.txtWidth, this.txtHeight, this.txtImagePro, ref this.pwidth, ref this.pheight);
+            CommonFunctions.OnSizeChanged(changedBox, this.cbProcLock.IsChecked.GetValueOrDefault(), this.txtWidth, this.txtHeight, this.txtImagePro, ref this.pwidth, ref this.pheight);
             this.camMgr.MainWidth = pwidth;
             this.camMgr.MainHeight = pheight;
             this.camMgr.RecalcGross();
@@ -348,8 +348,8 @@ namespace GARLEZO.Pictures.Views.Wnds
 
             // Only the sample button carries the "mini" tag, so ShouldCreateSample is "1" for it
             // and "0" for the full-render button.
-            var isminiColud = (sender as Button).Tag;
-            model.Properties["ShouldCreateSample"] = (isminiColud as string) == "mini" ? "1" : "0";
+            var buttonTag = (sender as Button).Tag;
+            model.Properties["ShouldCreateSample"] = (buttonTag as string) == "mini" ? "1" : "0";
 
             var cloneItem = new CloneTaskItem
             {

@@ -245,7 +245,7 @@ namespace GARLEZO.Pictures.Views.Wnds
                             Title = LanguageS.GetConstText("TaskDetail.LightProcLabel"),
                             Content = lightRateMap[GetProperty("lightrate")]
                         });
-                        var rMap = new Dictionary<string, string>()
+                        var firstEngineMap = new Dictionary<string, string>()
                         {
                             {"irradiancemap","发光图" },
                             { "bruteforce", "BF算法(暴力计算)"},
@@ -254,7 +254,7 @@ namespace GARLEZO.Pictures.Views.Wnds
                             {"","" }
                         };
                         // Unlike the first-engine table, the second engine also accepts "none".
-                        var rMap2 = new Dictionary<string, string>()
+                        var secondEngineMap = new Dictionary<string, string>()
                         {
                             { "lightcache","灯光缓存" },
                             {"bruteforce", "BF算法(暴力计算)" },
@@ -265,13 +265,13 @@ namespace GARLEZO.Pictures.Views.Wnds
                         this.taskbaseinfo.Items.Add(new DetailItem()
                         {
                             Title = LanguageS.GetConstText("TaskDetail.FirstEngineLabel"),
-                            Content = rMap[GetProperty("lightjobfirstengine")]
+                            Content = firstEngineMap[GetProperty("lightjobfirstengine")]
                         });
                         //lightjobsecondengine
                         this.taskbaseinfo.Items.Add(new DetailItem()
                         {
                             Title = LanguageS.GetConstText("TaskDetail.SecondEngineLabel"),
-                            Content = rMap2[GetProperty("lightjobsecondengine")]
+                            Content = secondEngineMap[GetProperty("lightjobsecondengine")]
                         });
                     }
                     else
@@ -748,13 +748,13 @@ namespace GARLEZO.Pictures.Views.Wnds
             // A repeated code keeps its last text.
             if (LogMapS == null)
             {
-                var d = new Dictionary<string, string>();
+                var map = new Dictionary<string, string>();
                 foreach (var item in LogMap.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    var ip = item.IndexOf(':');
-                    d[item.Substring(0, ip)] = item.Substring(ip + 1);
+                    var colonIndex = item.IndexOf(':');
+                    map[item.Substring(0, colonIndex)] = item.Substring(colonIndex + 1);
                 }
-                LogMapS = d;
+                LogMapS = map;
             }
 
             // With no recorded codes, a toast replaces the message box.
@@ -764,25 +764,25 @@ namespace GARLEZO.Pictures.Views.Wnds
                 return;
             }
 
-            List<string> msgL = new List<string>();
+            List<string> lines = new List<string>();
             int i = 0;
             // Entries are numbered from 1 in log order, and a code missing from the table is shown
             // after the unknown label. For example, ["2", "99"] gives two lines, "1." with the
             // text for code 2 and "2." with the unknown label followed by 99.
-            foreach (var wn in warns)
+            foreach (var code in warns)
             {
                 i++;
-                if (LogMapS.ContainsKey(wn))
+                if (LogMapS.ContainsKey(code))
                 {
-                    msgL.Add(i + "." + LogMapS[wn]);
+                    lines.Add(i + "." + LogMapS[code]);
                 }
                 else
                 {
-                    msgL.Add(i + ".未知问题" + wn);
+                    lines.Add(i + ".未知问题" + code);
                 }
             }
 
-            this.ShowMsg(string.Join("\n", msgL), "插件忽略提示");
+            this.ShowMsg(string.Join("\n", lines), "插件忽略提示");
         }
 
         #endregion 插件忽略问题
