@@ -15,13 +15,13 @@ namespace GARLEZO.RenderConfig.Commons
     public partial class CamManagerUC : UserControl
     {
         /// <summary>
-        /// Despite its name, UnselectedCamList holds every camera and is what the list shows.
+        /// AllCamList holds every camera and is what the list shows.
         /// SelectedCamList is the ticked subset.
         /// </summary>
         public int MaxSelectedCount { get; set; }
         public int SelectedCamCount { get; private set; } = 0;
         ObservableCollection<CamVM> SelectedCamList;
-        ObservableCollection<CamVM> UnselectedCamList;
+        ObservableCollection<CamVM> AllCamList;
         public event EventHandler SelecteChanged;
         public event EventHandler<string> SelectionChanged;
         public int MainWidth { get; set; }
@@ -38,7 +38,7 @@ namespace GARLEZO.RenderConfig.Commons
             }
             InitializeComponent();
 
-            this.lstCams.ItemsSource = UnselectedCamList = new ObservableCollection<CamVM>();
+            this.lstCams.ItemsSource = AllCamList = new ObservableCollection<CamVM>();
             SelectedCamList = new ObservableCollection<CamVM>();
             SelectedCamList.CollectionChanged += SelectedCamList_CollectionChanged;
             Themes.RenderConfigStyles.DoubleClick = LstCamsDoubleClick;
@@ -52,7 +52,7 @@ namespace GARLEZO.RenderConfig.Commons
         {
             if (AutoCalcGross)
             {
-                foreach (var cam in UnselectedCamList)
+                foreach (var cam in AllCamList)
                 {
                     int w, h;
                     if (cam.IsChangedResolution)
@@ -93,7 +93,7 @@ namespace GARLEZO.RenderConfig.Commons
             // Click handler.
             ckAllSelected.Click -= CkAllSelected_Click;
             ckAllSelected.Click += CkAllSelected_Click;
-            UnselectedCamList.Clear();
+            AllCamList.Clear();
             SelectedCamList.Clear();
             CamVM firstSelectedItem = null;
             // Every camera is listed. Only those whose key is in defaultSelected are ticked. Order
@@ -108,16 +108,16 @@ namespace GARLEZO.RenderConfig.Commons
                     if (firstSelectedItem == null)
                         firstSelectedItem = kv.Value;
                 }
-                UnselectedCamList.Add(kv.Value);
+                AllCamList.Add(kv.Value);
             }
 
-            RefreshUnselectCamList();
+            RefreshAllCamList();
 
             // The header checkbox is three-state: false for none ticked, true for all ticked, null
             // for some.
             if (SelectedCamCount == 0)
                 ckAllSelected.IsChecked = false;
-            else if (SelectedCamCount == UnselectedCamList.Count)
+            else if (SelectedCamCount == AllCamList.Count)
                 ckAllSelected.IsChecked = true;
             else
                 ckAllSelected.IsChecked = null;
@@ -135,10 +135,10 @@ namespace GARLEZO.RenderConfig.Commons
                 // Select-all only proceeds when every camera fits within MaxSelectedCount;
                 // otherwise nothing changes. When MaxSelectedCount is 0, this only passes for an
                 // empty list. Cameras with illegal names are skipped and stay unticked.
-                if (UnselectedCamList.Count <= this.MaxSelectedCount)
+                if (AllCamList.Count <= this.MaxSelectedCount)
                 {
                     SelectedCamList.Clear();
-                    foreach (var cam in UnselectedCamList)
+                    foreach (var cam in AllCamList)
                     {
                         if (AddCam(cam))
                             cam.IsSelected = true;
@@ -148,32 +148,32 @@ namespace GARLEZO.RenderConfig.Commons
             else
             {
                 SelectedCamList.Clear();
-                foreach (var cam in UnselectedCamList)
+                foreach (var cam in AllCamList)
                 {
                     cam.IsSelected = false;
                 }
             }
             RefreshCheckBoxStatus();
         }
-        private void RefreshUnselectCamList()
+        private void RefreshAllCamList()
         {
-            this.lstCams.ItemsSource = UnselectedCamList;
+            this.lstCams.ItemsSource = AllCamList;
         }
         private void btnAllUsed_Click(object sender, RoutedEventArgs e)
         {
             // Here a MaxSelectedCount of 0 means no limit.
-            if (this.MaxSelectedCount != 0 && SelectedCamList.Count + UnselectedCamList.Count > this.MaxSelectedCount)
+            if (this.MaxSelectedCount != 0 && SelectedCamList.Count + AllCamList.Count > this.MaxSelectedCount)
             {
                 ShowSelectedCamCountMax();
             }
             else
             {
-                foreach (var cam in UnselectedCamList)
+                foreach (var cam in AllCamList)
                 {
                     if (!SelectedCamList.Contains(cam) && AddCam(cam))
                         cam.IsSelected = true;
                 }
-                RefreshUnselectCamList();
+                RefreshAllCamList();
                 RefreshCheckBoxStatus();
             }
         }
@@ -181,18 +181,18 @@ namespace GARLEZO.RenderConfig.Commons
         /// <summary>
         /// Characters not allowed in a camera name before it can be selected.
         /// </summary>
-        static char[] chars = new char[] { ',', '\'', '\\', '"', '?', '/', ':', '<', '>', '|', ':', '【', '】' };
+        static char[] illegalNameChars = new char[] { ',', '\'', '\\', '"', '?', '/', ':', '<', '>', '|', ':', '【', '】' };
         /// <summary>
-        /// Returns false, after showing a message, when the name contains a character from chars. A
+        /// Returns false, after showing a message, when the name contains a character from illegalNameChars. A
         /// rejected camera is not added to SelectedCamList.
         /// </summary>
         private bool AddCam(CamVM cam)
         {
-            if (cam.Name.IndexOfAny(chars) != -1)
+            if (cam.Name.IndexOfAny(illegalNameChars) != -1)
             {
                 MsgBoxEx.ShowMsg(this, $"相机名中不能包含非法字符，请修改后再选择此相机\n" +
                     $"所有非法字符如下:\n" +
-                    $"{string.Join(" ", chars)}", "提示");
+                    $"{string.Join(" ", illegalNameChars)}", "提示");
                 return false;
             }
 
@@ -241,7 +241,7 @@ namespace GARLEZO.RenderConfig.Commons
                 cam.IsSelected = false;
             }
             SelectedCamList.Clear();
-            RefreshUnselectCamList();
+            RefreshAllCamList();
             RefreshCheckBoxStatus();
 
         }
@@ -304,7 +304,7 @@ namespace GARLEZO.RenderConfig.Commons
             SelectedCamCount = SelectedCamList.Count;
             if (SelectedCamCount == 0)
                 ckAllSelected.IsChecked = false;
-            else if (SelectedCamCount == UnselectedCamList.Count)
+            else if (SelectedCamCount == AllCamList.Count)
                 ckAllSelected.IsChecked = true;
             else
                 ckAllSelected.IsChecked = null;

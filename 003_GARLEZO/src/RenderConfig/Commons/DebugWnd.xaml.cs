@@ -222,14 +222,14 @@ namespace GARLEZO.RenderConfig.Commons
             {
                 // Style is set to null so the window's default look is not applied. Tag holds the
                 // map key, which Ck_Click passes on, while the map value is only the label.
-                CheckBox ss = new CheckBox()
+                CheckBox checkBox = new CheckBox()
                 {
                     Style = null,
                     Content = ev.Value,
                     Tag = ev.Key,
                 };
-                ss.Click += Ck_Click;
-                wpCheck.Children.Add(ss);
+                checkBox.Click += Ck_Click;
+                wpCheck.Children.Add(checkBox);
             }
             //可以向外部传入处理回调
             if (CustomEventHandleMap.Count == 0)
@@ -242,17 +242,17 @@ namespace GARLEZO.RenderConfig.Commons
             {
                 foreach (var item in CustomEventHandleMap)
                 {
-                    Button sss = new Button()
+                    Button button = new Button()
                     {
                         Style = null,
                         Content = item.Key
                     };
                     // The lambda captures the loop item. Under C# 5 and later foreach semantics
                     // each button keeps its own entry.
-                    sss.Click += (ss, ee) => {
+                    button.Click += (ss, ee) => {
                         item.Value();
                     };
-                    wpHandleItems.Children.Add(sss);
+                    wpHandleItems.Children.Add(button);
                 }
             }
             #endregion
@@ -275,13 +275,13 @@ namespace GARLEZO.RenderConfig.Commons
         /// </summary>
         private void AddSendHisModel(SendHisModel model, string title)
         {
-            Button btn1 = new Button()
+            Button button = new Button()
             {
                 Content = title,
                 Tag = model,
             };
-            btn1.Click += Btn_Click;
-            ss.Children.Add(btn1);
+            button.Click += Btn_Click;
+            ss.Children.Add(button);
         }
 
         private void DebugWnd_Closed(object sender, EventArgs e)
@@ -451,7 +451,7 @@ namespace GARLEZO.RenderConfig.Commons
             }
             if (!isExist)
             {
-                Button btn1 = new Button()
+                Button button = new Button()
                 {
                     Content = con,
                     Tag = new SendHisModel()
@@ -462,8 +462,8 @@ namespace GARLEZO.RenderConfig.Commons
                         EventName = txtEventname.Text,
                     },
                 };
-                btn1.Click += Btn_Click;
-                ss.Children.Add(btn1);
+                button.Click += Btn_Click;
+                ss.Children.Add(button);
             }
 
             // The input box is cleared only after the send call returns, so if VSend throws, the

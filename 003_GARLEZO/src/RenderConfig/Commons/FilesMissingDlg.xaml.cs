@@ -40,61 +40,61 @@ namespace GARLEZO.RenderConfig.Commons
 		/// </summary>
 		FileClass ExplainFilename(string filename)
 		{
-			FileClass v = new FileClass { Ext = "未知" };
+			FileClass result = new FileClass { Ext = "未知" };
 			try
 			{
-				int x = filename.LastIndexOfAny(new char[] { '\\', '/' });
+				int separatorIndex = filename.LastIndexOfAny(new char[] { '\\', '/' });
 
-				if (x != -1)
+				if (separatorIndex != -1)
 				{
-					v.FolderPath = filename.Substring(0, x);
-					v.ShortName = filename.Substring(x + 1);
+					result.FolderPath = filename.Substring(0, separatorIndex);
+					result.ShortName = filename.Substring(separatorIndex + 1);
 				}
 				else
 				{
-					v.ShortName = filename;
-					v.FolderPath = "";
+					result.ShortName = filename;
+					result.FolderPath = "";
 				}
 
-				int dd = filename.LastIndexOf('.');
+				int dotIndex = filename.LastIndexOf('.');
 				// A dot that sits only in a folder name, as in "a.b\file", is not taken as the
 				// extension, so Ext stays "未知".
-				if (dd != -1 && dd > x)
+				if (dotIndex != -1 && dotIndex > separatorIndex)
 				{
-					v.Ext = filename.Substring(dd + 1);
+					result.Ext = filename.Substring(dotIndex + 1);
 				}
 			}
 			catch (Exception)
 			{
-				v.ShortName = v.Ext = v.FolderPath = filename;
+				result.ShortName = result.Ext = result.FolderPath = filename;
 				MessageBox.Show("无效特殊文件名：\n" + filename);
 			}
-			return v;
+			return result;
 		}
 
 		private void FilesMissingDlg_Loaded(object sender, RoutedEventArgs e)
 		{
 			// Seeded with the "all types" entry, which the selection handler recognises by index
 			// 0. Extensions are added lower-cased, so "PNG" and "png" appear once.
-			HashSet<string> hashst = new HashSet<string> { "全部类型" };
+			HashSet<string> extensions = new HashSet<string> { "全部类型" };
 
 			foreach (var file in MissFiles)
 			{
-				var wc = ExplainFilename(file);
+				var fileInfo = ExplainFilename(file);
 
-				if (!hashst.Contains(wc.Ext.ToLower()))
+				if (!extensions.Contains(fileInfo.Ext.ToLower()))
 				{
-					hashst.Add(wc.Ext.ToLower());
+					extensions.Add(fileInfo.Ext.ToLower());
 				}
 
 				ListAll.Add(new MissFileModel
 				{
-					ExtName = wc.Ext,
-					ShortName = wc.ShortName,
-					Folder = wc.FolderPath
+					ExtName = fileInfo.Ext,
+					ShortName = fileInfo.ShortName,
+					Folder = fileInfo.FolderPath
 				});
 			}
-			comExtTypes.ItemsSource = hashst.ToArray();
+			comExtTypes.ItemsSource = extensions.ToArray();
 
 			comExtTypes.SelectedIndex = 0;
 			// Subscribed after index 0 is set, so the initial selection does not rebuild the list.

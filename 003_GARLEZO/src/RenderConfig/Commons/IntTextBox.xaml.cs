@@ -160,18 +160,18 @@ namespace GARLEZO.RenderConfig.Commons
 
 		private void RefreshTextBoxText(double newvalue)
 		{
-			string cont = null;
+			string text = null;
 			if (ToStringFormat != null)
 			{
-				cont = newvalue.ToString(ToStringFormat);
+				text = newvalue.ToString(ToStringFormat);
 			}
 			else
-				cont = newvalue.ToString();
+				text = newvalue.ToString();
 			// changetext marks this text as set from code, so the TextChanged handler does not
 			// parse it back.
 			changetext = true;
-			txtValue.Text = cont;
-			txtValue.CaretIndex = cont.Length;
+			txtValue.Text = text;
+			txtValue.CaretIndex = text.Length;
 			changetext = false;
 		}
 		private void IntTextBox_Loaded(object sender, RoutedEventArgs e)
@@ -203,9 +203,9 @@ namespace GARLEZO.RenderConfig.Commons
 
 			// In float mode, typing after the dot is refused once FloatSize decimals are present,
 			// unless text is selected. With FloatSize 3 and "1.234", a fourth decimal is refused.
-			int v = txtValue.Text.IndexOf(".");
-			if (ValueIsFloat && v != -1 && FloatSize > 0 && txtValue.Text.Length - v - 1 >= FloatSize &&
-				txtValue.CaretIndex > v && txtValue.SelectionLength == 0)
+			int dotIndex = txtValue.Text.IndexOf(".");
+			if (ValueIsFloat && dotIndex != -1 && FloatSize > 0 && txtValue.Text.Length - dotIndex - 1 >= FloatSize &&
+				txtValue.CaretIndex > dotIndex && txtValue.SelectionLength == 0)
 			{
 				e.Handled = true;
 			}

@@ -12,28 +12,28 @@ namespace GARLEZO.RenderConfig.Commons.Services
     /// </summary>
     public static class TipConfigService
     {
-        private static Dictionary<string, TipConfig> mdic;
+        private static Dictionary<string, TipConfig> tipConfigMap;
         private const string DicFilename = "plugintips.json";
         public static Dictionary<string, TipConfig> GetTipConfigMap()
         {
             // Built once and cached; later changes to the file are not read until restart.
-            if (mdic == null)
+            if (tipConfigMap == null)
             {
-                mdic = new Dictionary<string, TipConfig>();
+                tipConfigMap = new Dictionary<string, TipConfig>();
                 var jsonPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DicFilename);
                 // A missing file leaves an empty map rather than failing.
                 if (File.Exists(jsonPath))
                 {
-                    var lst = JsonConvert.DeserializeObject<List<TipConfig>>(File.ReadAllText(jsonPath));
-                    foreach (var tip in lst)
+                    var tips = JsonConvert.DeserializeObject<List<TipConfig>>(File.ReadAllText(jsonPath));
+                    foreach (var tip in tips)
                     {
                         // Add throws on a duplicate Code, or a null Code, leaving the cache partly
                         // filled.
-                        mdic.Add(tip.Code, tip);
+                        tipConfigMap.Add(tip.Code, tip);
                     }
                 }
             }
-            return mdic;
+            return tipConfigMap;
         }
     }
 }
