@@ -17,7 +17,7 @@ namespace GARLEZO.Pictures.RenderConfig
         {
             InitializeComponent();
             this.Loaded += MustRepairedTipDockLeftWnd_Loaded;
-            this.Closed += NightTipWnd_Closed;
+            this.Closed += MustRepairedTipDockLeftWnd_Closed;
             // The placement below runs after InitializeComponent so that this.Width already holds
             // its XAML value.
             MainWindow mainWindow = (Application.Current.MainWindow as MainWindow);
@@ -25,13 +25,13 @@ namespace GARLEZO.Pictures.RenderConfig
             // The window docks on the left of the main window. If that would go past the left
             // screen edge, it goes on the right. For example, Left 100 and Width 300 give -200, so
             // it moves to the main window's right edge.
-            double l = mainWindow.Left - this.Width;
-            if (l < 0)
+            double left = mainWindow.Left - this.Width;
+            if (left < 0)
             {
-                l = mainWindow.Left + mainWindow.Width;
+                left = mainWindow.Left + mainWindow.Width;
             }
 
-            this.Left = l;
+            this.Left = left;
             this.Top = mainWindow.Top;
         }
 
@@ -59,7 +59,7 @@ namespace GARLEZO.Pictures.RenderConfig
         /// On close, the main window shows a refresh status and a refill message is sent through
         /// the render pipe.
         /// </summary>
-        private void NightTipWnd_Closed(object sender, EventArgs e)
+        private void MustRepairedTipDockLeftWnd_Closed(object sender, EventArgs e)
         {
             MainWindow mainWindow = (Application.Current.MainWindow as MainWindow);
       
