@@ -67,7 +67,7 @@ namespace GARLEZO.Pictures.Views.UCs {
 		}
 
 		private void TransferItem_JoinToWaittingList(object sender,EventArgs e) {
-			this.Dispatcher.Invoke(new Action(() => {
+			this.Dispatcher.Invoke(() => {
 				foreach(TransferVM item in this.ListVM) {
 					if(item.Transfer==sender) {
 						item.RefreshTransfing();
@@ -77,11 +77,11 @@ namespace GARLEZO.Pictures.Views.UCs {
 						return;
 					}
 				}
-			}));
+			});
 		}
 
 		private void TransferItem_StatusChanged(object sender,EventArgs e) {
-			this.Dispatcher.Invoke(new Action(() => {
+			this.Dispatcher.Invoke(() => {
 				foreach(TransferVM item in this.ListVM) {
 					if(item.Transfer==sender) {
 						//反转传输按钮显示
@@ -117,7 +117,7 @@ namespace GARLEZO.Pictures.Views.UCs {
 						return;
 					}
 				}
-			}));
+			});
 		}
 
 		private void TransferItem_NewTransferTask(object sender,EventArgs e) {
@@ -131,9 +131,9 @@ namespace GARLEZO.Pictures.Views.UCs {
 			item.Complated-=this.Item_Complated;
 			item.Complated+=this.Item_Complated;
 
-			this.Dispatcher.Invoke(new Action(() => {
+			this.Dispatcher.Invoke(() => {
 				//任务ID相同，传输项只增加一条
-				foreach(TransferVM a in this.ListVM) {
+				foreach(TransferVM vm in this.ListVM) {
 					//ZIP下载不处理
 					if(item is DownloadZipItem) {
 						break;
@@ -141,8 +141,8 @@ namespace GARLEZO.Pictures.Views.UCs {
 
 					// Rows are keyed by task id plus display name, so one task can hold several
 					// rows, one per file.
-					if(a.Id==item.TaskId&&a.FileName==item.TaskShowFileName) {
-						a.IsTransfing=true;
+					if(vm.Id==item.TaskId&&vm.FileName==item.TaskShowFileName) {
+						vm.IsTransfing=true;
 						return;
 					}
 				}
@@ -154,27 +154,27 @@ namespace GARLEZO.Pictures.Views.UCs {
 					SpeedValue=item.Speed,
 					IsCanPause=!(sender is DownloadZipItem),
 				});
-			}));
+			});
 		}
 
 		private void Item_Complated(object sender,ApiEventArgs<ApiResultBasic> e) {
-			this.Dispatcher.Invoke(new Action(() => {
-				List<int> IDsRemove=new List<int>();
+			this.Dispatcher.Invoke(() => {
+				List<int> indexesToRemove=new List<int>();
 				TransferItem item=sender as TransferItem;
 				for(int i=0;i<this.ListVM.Count;i++) {
 					TransferVM vm=this.ListVM[i];
 					if(vm.Id==item.TaskId&&vm.FileName==item.TaskShowFileName) {
 						// Indices are collected first and removed from the highest down, so
 						// earlier removals do not shift the ones still pending.
-						IDsRemove.Add(i);
+						indexesToRemove.Add(i);
 					}
 				}
-				for(int i=IDsRemove.Count-1;i>=0;i--) this.ListVM.RemoveAt(IDsRemove[i]);
-			}));
+				for(int i=indexesToRemove.Count-1;i>=0;i--) this.ListVM.RemoveAt(indexesToRemove[i]);
+			});
 		}
 
 		private void Item_ProcessChanged(object sender,double e) {
-			this.Dispatcher.Invoke(new Action(() => {
+			this.Dispatcher.Invoke(() => {
 				TransferItem thisitem=sender as TransferItem;
 				foreach(TransferVM item in this.ListVM) {
 					// Upload rows match on task id alone, so every upload row of that task gets
@@ -193,7 +193,7 @@ namespace GARLEZO.Pictures.Views.UCs {
 						}
 					}
 				}
-			}));
+			});
 		}
 
 		private void DeleteBtn_Click(object sender,RoutedEventArgs e) {
@@ -211,7 +211,7 @@ namespace GARLEZO.Pictures.Views.UCs {
 
 		private void TransferItemBtn_StatusChanged(object sender,EventArgs e) {
 			TransferStatusBtn btn=(TransferStatusBtn)sender;
-			TransferVM item=(btn as FrameworkElement).DataContext as TransferVM;
+			TransferVM item=btn.DataContext as TransferVM;
 
 			// A paused button goes to Wait rather than straight to running; the transfer's own
 			// events update the row afterwards.
