@@ -132,7 +132,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		{
 			get
 			{
-				double num = (double)CalcCompletedBlockProcess() * 100.0 / (double)this.FileSize;
+				double num = CalcCompletedBlockProcess() * 100.0 / this.FileSize;
 				if (num > this._maxProgress && !IsReTransferring)
 				{
 					this._maxProgress = num;
@@ -318,7 +318,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		{
 			lock (TransferItemList)
 			{
-				return _transferItemList.RemoveAll((TransferItemBase m) => {
+				return _transferItemList.RemoveAll(m => {
 					if (!m.saved)
 					{
 						m.SaveTransferConfig();
@@ -526,7 +526,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			ITransferItem transferItem = (ITransferItem)sender;
 			if (transferItem.ErrorCode == 0)
 			{
-				DoError((sender as ITransferItem).ErrorMsg, "传输出错", "unkown");
+				DoError(transferItem.ErrorMsg, "传输出错", "unkown");
 			}
 			else if (transferItem.ErrorCode == 1)
 			{
@@ -562,7 +562,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				cindex = tib_index++;
 				if (_transferItemList.Count > 0)
 				{
-					Priority = _transferItemList.Max((TransferItemBase m) => m.Priority) + 1;
+					Priority = _transferItemList.Max(m => m.Priority) + 1;
 				}
 				_transferItemList.Add(this);
 			}
@@ -1214,7 +1214,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			{
 				// Uploads and downloads are limited separately. Only Transfering and Startuping
 				// count toward TransferItemMax.
-				if (_transferItemList.Where((TransferItemBase m) => (m.Status == TransferStatus.Transfering || m.Status == TransferStatus.Startuping) && (current ? (m.Cate == TransferType.Upload || m.Cate == TransferType.UploadQuic) : (m.Cate == TransferType.Download || m.Cate == TransferType.DownloadZip))).Count() >= TransferItemMax)
+				if (_transferItemList.Where(m => (m.Status == TransferStatus.Transfering || m.Status == TransferStatus.Startuping) && (current ? (m.Cate == TransferType.Upload || m.Cate == TransferType.UploadQuic) : (m.Cate == TransferType.Download || m.Cate == TransferType.DownloadZip))).Count() >= TransferItemMax)
 				{
 					result = false;
 				}
@@ -1305,7 +1305,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 						{
 							list.Add(downloadFrame.FrameId);
 						}
-						list.Add(_transferItemList.Where((TransferItemBase m) => m.Cate == Cate).Count());
+						list.Add(_transferItemList.Where(m => m.Cate == Cate).Count());
 						IRecorderNoCallerEx.LogFastV(Logger.Info, "transfer item list:", list.ToArray());
 					}
 					bool isupload = ((Cate == TransferType.Upload || Cate == TransferType.UploadQuic) ? true : false);
@@ -1331,7 +1331,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 							}), "querylist", JsonConvert.SerializeObject(source), DoHandleAll);
 					}
 					DoHandleAll = false;
-					TransferItemBase transferItemBase = source.OrderBy((TransferItemBase m) => m, new TransferBaseComparer()).FirstOrDefault();
+					TransferItemBase transferItemBase = source.OrderBy(m => m, new TransferBaseComparer()).FirstOrDefault();
 					transferItemBase?.Start();
 					// val stays -1 when shutdown does not apply. Only 0 remaining items of the
 					// chosen kind shows the prompt.
@@ -1340,13 +1340,13 @@ namespace GARLEZO.Renders.WebItems.Tasks
 					case AutoShutdownCate.Upload:
 						if (Cate == TransferType.Upload || Cate == TransferType.UploadQuic)
 						{
-							val = _transferItemList.Where((TransferItemBase m) => m.Cate == TransferType.Upload || m.Cate == TransferType.UploadQuic).Count();
+							val = _transferItemList.Where(m => m.Cate == TransferType.Upload || m.Cate == TransferType.UploadQuic).Count();
 						}
 						break;
 					case AutoShutdownCate.Download:
 						if (Cate == TransferType.Download)
 						{
-							val = _transferItemList.Where((TransferItemBase m) => m.Cate == TransferType.Download).Count();
+							val = _transferItemList.Where(m => m.Cate == TransferType.Download).Count();
 						}
 						break;
 					case AutoShutdownCate.All:
@@ -1371,7 +1371,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 					bool flag = false;
 					lock (TransferItemList)
 					{
-						flag = TransferItemList.Where((TransferItemBase m) => m.TaskIdList.Count == 1 && m.TaskIdList[0] == taskid && m.Cate == TransferType.Download).Count() > 0;
+						flag = TransferItemList.Where(m => m.TaskIdList.Count == 1 && m.TaskIdList[0] == taskid && m.Cate == TransferType.Download).Count() > 0;
 					}
 					// The task's downloading mark is cleared only when no other single-task
 					// download for it remains.
@@ -1432,7 +1432,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			IRecorderNoCallerEx.LogFastV(Logger.Info, "transfer item base allstart:", _transferItemList.Count);
 			if (_transferItemList != null)
 			{
-				foreach (TransferItemBase item in _transferItemList.OrderBy((TransferItemBase m) => m, new TransferBaseComparer()))
+				foreach (TransferItemBase item in _transferItemList.OrderBy(m => m, new TransferBaseComparer()))
 				{
 					item.Start();
 				}
@@ -1545,7 +1545,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 						rlist.Add(transferItem);
 					}
 				}
-				_transferItemList.RemoveAll((TransferItemBase m) => rlist.Contains(m));
+				_transferItemList.RemoveAll(m => rlist.Contains(m));
 			}
 		}
 
@@ -1553,7 +1553,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		{
 			lock (TransferItemList)
 			{
-				if (_transferItemList.Where((TransferItemBase m) => m.Cate == TransferType.Download && m.TaskIdList.Contains(id)).Any())
+				if (_transferItemList.Where(m => m.Cate == TransferType.Download && m.TaskIdList.Contains(id)).Any())
 				{
 					return true;
 				}
@@ -1636,8 +1636,8 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			}
 			// Bytes to take back from ComplatedTransferPostion. For example, mismatched blocks of
 			// 4 MB and 2 MB lower it by 6 MB.
-			long offset = list.Sum((TransferItemConfig m) => m.BlockSize);
-			List<int> resetRBList = list.Select((TransferItemConfig m) => m.Index).ToList();
+			long offset = list.Sum(m => m.BlockSize);
+			List<int> resetRBList = list.Select(m => m.Index).ToList();
 			lock (this)
 			{
 				// Drop the resent indexes from the completed list so they are not counted twice
@@ -1649,7 +1649,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				ComplatedTransferPostion -= offset;
 			}
 			HashSameCount++;
-			lastHashMap = HashMap.ToDictionary((KeyValuePair<string, HashObj> m) => m.Key, (KeyValuePair<string, HashObj> s) => s.Value.Value);
+			lastHashMap = HashMap.ToDictionary(m => m.Key, s => s.Value.Value);
 			// While IsReTransferring is set, Process does not raise its high-water mark, so resent
 			// bytes do not move the bar.
 			IsReTransferring = true;
