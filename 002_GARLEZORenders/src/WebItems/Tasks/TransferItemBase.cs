@@ -722,7 +722,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 
 		/// <summary>
 		/// Adapts the shared block size from HTTP durations in whole seconds. Nothing happens until
-		/// 10 samples exist, and only the last 20 are kept. The literal thresholds equal
+		/// 10 samples exist, and only the last 20 are kept. The thresholds are
 		/// MinRecordCount, MaxRecordCount, MaxUsedTimeSpanToLowerBlock,
 		/// MinUsedTimeSpanToUpperBlock, HasProcToDoLower and HasProcToDoUpper.
 		/// </summary>
@@ -731,11 +731,11 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			lock (ints)
 			{
 				ints.Add((int)transfer.HttpUsingTime.TotalSeconds);
-				if (ints.Count < 10)
+				if (ints.Count < MinRecordCount)
 				{
 					return;
 				}
-				if (ints.Count > 20)
+				if (ints.Count > MaxRecordCount)
 				{
 					ints.RemoveAt(0);
 				}
@@ -743,11 +743,11 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				int num2 = 0;
 				foreach (decimal s in ints)
 				{
-					if (s > 100m)
+					if (s > MaxUsedTimeSpanToLowerBlock)
 					{
 						num2++;
 					}
-					if (s < 35m)
+					if (s < MinUsedTimeSpanToUpperBlock)
 					{
 						num++;
 					}
@@ -756,7 +756,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				bool flag2 = false;
 				// More than 40% of samples over 100 s halves the size while it is above
 				// MinBlockSize. For example, 5 of 12 is more than 4.8, so 8 becomes 4.
-				if ((double)num2 > 0.4 * (double)ints.Count)
+				if ((double)num2 > HasProcToDoLower * (double)ints.Count)
 				{
 					flag = false;
 					if (blocksize > MinBlockSize)
@@ -765,12 +765,12 @@ namespace GARLEZO.Renders.WebItems.Tasks
 						flag2 = true;
 					}
 				}
-				else if ((double)num > 0.8 * (double)ints.Count)
+				else if ((double)num > HasProcToDoUpper * (double)ints.Count)
 				{
 					// More than 80% under 35 s doubles the size while it is below the cap. The cap
 					// is 80, lowered to 20 at a reported speed of 10 or less and to 40 at 20 or
 					// less. A speed of 0 leaves it at 80.
-					decimal d = 80m;
+					decimal d = MaxBlockSize;
 					int transferSpeed = TransferProcessService.GetTransferSpeed(dc, upload);
 					if (transferSpeed != 0)
 					{
