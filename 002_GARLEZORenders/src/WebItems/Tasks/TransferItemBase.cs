@@ -756,7 +756,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				bool flag2 = false;
 				// More than 40% of samples over 100 s halves the size while it is above
 				// MinBlockSize. For example, 5 of 12 is more than 4.8, so 8 becomes 4.
-				if ((double)num2 > HasProcToDoLower * (double)ints.Count)
+				if (num2 > HasProcToDoLower * ints.Count)
 				{
 					flag = false;
 					if (blocksize > MinBlockSize)
@@ -765,7 +765,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 						flag2 = true;
 					}
 				}
-				else if ((double)num > HasProcToDoUpper * (double)ints.Count)
+				else if (num > HasProcToDoUpper * ints.Count)
 				{
 					// More than 80% under 35 s doubles the size while it is below the cap. The cap
 					// is 80, lowered to 20 at a reported speed of 10 or less and to 40 at 20 or
