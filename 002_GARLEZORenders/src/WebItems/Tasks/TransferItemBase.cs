@@ -132,10 +132,10 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		{
 			get
 			{
-				double num = CalcCompletedBlockProcess() * 100.0 / this.FileSize;
-				if (num > this._maxProgress && !IsReTransferring)
+				double percent = CalcCompletedBlockProcess() * 100.0 / this.FileSize;
+				if (percent > this._maxProgress && !IsReTransferring)
 				{
-					this._maxProgress = num;
+					this._maxProgress = percent;
 				}
 				switch (Status)
 				{
@@ -175,39 +175,39 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		/// </summary>
 		protected virtual long CalcCompletedBlockProcess()
 		{
-			long num = 0L;
-			num += this.ComplatedTransferPostion;
+			long completedBytes = 0L;
+			completedBytes += this.ComplatedTransferPostion;
 			Dictionary<int, bool> busyMap = new Dictionary<int, bool>();
 			string ct = "";
 			lock (this)
 			{
-				bool flag = false;
+				bool allBusy = false;
 				if (TransferTItems.Count > 0)
 				{
 					ct = TransferTItems.Count + "complate:" + this.ComplatedTransferPostion;
-					flag = true;
+					allBusy = true;
 					foreach (ITransferItem transferTItem in TransferTItems)
 					{
-						num += transferTItem.OffsetPosition;
+						completedBytes += transferTItem.OffsetPosition;
 						ct = ct + "," + transferTItem.BlockIndex + ":" + transferTItem.StartPosition.ToShowSizeText() + transferTItem.BlockSize.ToShowSizeText() + ":" + transferTItem.OffsetPosition;
 						busyMap[transferTItem.ThreadIndex] = transferTItem.IsBusy;
 						if (!transferTItem.IsBusy)
 						{
-							flag = false;
+							allBusy = false;
 						}
 					}
 				}
-				this.IsBusy = flag;
+				this.IsBusy = allBusy;
 			}
 			if (!IsBusy && busyMap.Values.Contains(true))
 			{
 				IRecorderNoCallerEx.LogFastV(Logger.Error, "task busy info:", String.Join(",", TaskIdList), JsonConvert.SerializeObject(busyMap));
 			}
-			if (num > this.FileSize)
+			if (completedBytes > this.FileSize)
 			{
-				IRecorderNoCallerEx.LogFastV(Logger.Error, ">100%", String.Join(",", TaskIdList), CIndexShow(), num, this.FileSize, this.ComplatedTransferPostion, ct);
+				IRecorderNoCallerEx.LogFastV(Logger.Error, ">100%", String.Join(",", TaskIdList), CIndexShow(), completedBytes, this.FileSize, this.ComplatedTransferPostion, ct);
 			}
-			return num;
+			return completedBytes;
 		}
 
 		/// <summary>
@@ -453,26 +453,26 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			UploadCliTask uploadCliTask = sender as UploadCliTask;
 			if (uploadCliTask != null && (this.Status == TransferStatus.Pausing || this.Status == TransferStatus.Paused))
 			{
-				long num = uploadCliTask.StartPosition + uploadCliTask.OffsetPosition;
-				if (num < 0)
+				long reachedPosition = uploadCliTask.StartPosition + uploadCliTask.OffsetPosition;
+				if (reachedPosition < 0)
 				{
-					num = 0L;
+					reachedPosition = 0L;
 				}
-				if (num > this.FileSize)
+				if (reachedPosition > this.FileSize)
 				{
-					num = this.FileSize;
+					reachedPosition = this.FileSize;
 				}
 				lock (this)
 				{
 					this.TimeoutBlockList.Clear();
 					this.TimeoutBlockList.Add(new TransferItemConfig
 					{
-						Postion = num,
+						Postion = reachedPosition,
 						OffsetPosition = 0L,
 						Index = uploadCliTask.BlockIndex,
-						BlockSize = Math.Max(0L, this.FileSize - num)
+						BlockSize = Math.Max(0L, this.FileSize - reachedPosition)
 					});
-					this.ComplatedTransferPostion = num;
+					this.ComplatedTransferPostion = reachedPosition;
 				}
 			}
 			// Every cancel then follows the failed-block path.
@@ -492,7 +492,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				return;
 			}
 			transferItem.LastProcessChange();
-			int num = 0;
+			int remainingCount = 0;
 			IRecorderHasCallerEx.LogFast(Logger.Info, "transfer block next", new LoggerArgs(CIndexShow(), Cate.ToString(), String.Join(",", TaskIdList), transferItem.BlockIndex, Thread.CurrentThread.ManagedThreadId, suc.ToString()));
 			lock (this)
 			{
@@ -502,11 +502,11 @@ namespace GARLEZO.Renders.WebItems.Tasks
 					TransferedBlockIndex.Add(transferItem.BlockIndex);
 					IRecorderHasCallerEx.LogFast(Logger.Info, "transfer block complated", new LoggerArgs(CIndexShow(), transferItem.BlockIndex, Cate.ToString(), String.Join(",", TaskIdList), transferItem.BlockIndex, Thread.CurrentThread.ManagedThreadId, suc.ToString()));
 				}
-				num = TransferTItems.Count;
+				remainingCount = TransferTItems.Count;
 			}
 			// The last running block leaving during Pausing is what turns the task to Paused, and
 			// that state is saved for resume.
-			if (num == 0)
+			if (remainingCount == 0)
 			{
 				if (this.Status == TransferStatus.Pausing)
 				{
@@ -537,18 +537,18 @@ namespace GARLEZO.Renders.WebItems.Tasks
 
 		private void TransferItem_ProcessChanged(object sender, EventArgs e)
 		{
-			double num = 0.0;
+			double totalSpeed = 0.0;
 			StringBuilder stringBuilder = new StringBuilder();
 			lock (this)
 			{
 				foreach (ITransferItem transferTItem in TransferTItems)
 				{
-					num += transferTItem.Speed;
+					totalSpeed += transferTItem.Speed;
 					stringBuilder.Append(string.Format("{0},{1};", transferTItem.BlockIndex, transferTItem.Speed.ToShowSizeText()));
 				}
 			}
 			IRecorderHasCallerEx.LogFast(Logger.Info, "process changed show:", new LoggerArgs(stringBuilder.ToString()));
-			Speed = num;
+			Speed = totalSpeed;
 		}
 
 		/// <summary>
@@ -674,10 +674,10 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				List<string> list = new List<string>();
 				lock (this)
 				{
-					int num = 0;
+					int threadIndex = 0;
 					foreach (TransferItemConfig itemConfig in TransferConfig.Items)
 					{
-						ITransferItem transferItem = BuildRealTransferApiItem(itemConfig, num++);
+						ITransferItem transferItem = BuildRealTransferApiItem(itemConfig, threadIndex++);
 						if (transferItem == null)
 						{
 							IRecorderHasCallerEx.LogFast(Logger.Info, "build transfer null:", new LoggerArgs(CIndexShow(), Cate.ToString(), String.Join(",", TaskIdList)));
@@ -739,63 +739,63 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				{
 					ints.RemoveAt(0);
 				}
-				int num = 0;
-				int num2 = 0;
+				int fastCount = 0;
+				int slowCount = 0;
 				foreach (decimal s in ints)
 				{
 					if (s > MaxUsedTimeSpanToLowerBlock)
 					{
-						num2++;
+						slowCount++;
 					}
 					if (s < MinUsedTimeSpanToUpperBlock)
 					{
-						num++;
+						fastCount++;
 					}
 				}
-				bool? flag = null;
-				bool flag2 = false;
+				bool? bigger = null;
+				bool changed = false;
 				// More than 40% of samples over 100 s halves the size while it is above
 				// MinBlockSize. For example, 5 of 12 is more than 4.8, so 8 becomes 4.
-				if (num2 > HasProcToDoLower * ints.Count)
+				if (slowCount > HasProcToDoLower * ints.Count)
 				{
-					flag = false;
+					bigger = false;
 					if (blocksize > MinBlockSize)
 					{
 						blocksize /= 2m;
-						flag2 = true;
+						changed = true;
 					}
 				}
-				else if (num > HasProcToDoUpper * ints.Count)
+				else if (fastCount > HasProcToDoUpper * ints.Count)
 				{
 					// More than 80% under 35 s doubles the size while it is below the cap. The cap
 					// is 80, lowered to 20 at a reported speed of 10 or less and to 40 at 20 or
 					// less. A speed of 0 leaves it at 80.
-					decimal d = MaxBlockSize;
+					decimal cap = MaxBlockSize;
 					int transferSpeed = TransferProcessService.GetTransferSpeed(dc, upload);
 					if (transferSpeed != 0)
 					{
-						if (transferSpeed <= 10 && d > 20m)
+						if (transferSpeed <= 10 && cap > 20m)
 						{
-							d = 20m;
+							cap = 20m;
 						}
-						else if (transferSpeed <= 20 && d > 40m)
+						else if (transferSpeed <= 20 && cap > 40m)
 						{
-							d = 40m;
+							cap = 40m;
 						}
 					}
-					flag = true;
-					if (blocksize < d)
+					bigger = true;
+					if (blocksize < cap)
 					{
 						blocksize *= 2m;
-						flag2 = true;
+						changed = true;
 					}
 				}
-				if (flag.HasValue)
+				if (bigger.HasValue)
 				{
 					// After any decision the samples are dropped, so the next change needs 10
 					// fresh ones.
 					ints.Clear();
-					IRecorderNoCallerEx.LogFastV(Logger.Info, "blocksize to changed", upload ? "upload" : "download", flag.Value ? "bigger" : "smaller", blocksize.ToString("F2"), flag2);
+					IRecorderNoCallerEx.LogFastV(Logger.Info, "blocksize to changed", upload ? "upload" : "download", bigger.Value ? "bigger" : "smaller", blocksize.ToString("F2"), changed);
 				}
 			}
 		}
@@ -808,17 +808,17 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		{
 			lock (this)
 			{
-				long num = sender.BlockSize;
+				long blockSize = sender.BlockSize;
 				RecordList.Add(new TransferRecordModel
 				{
 					Index = sender.BlockIndex,
 					BeginTime = sender.BeginTime,
 					EndTime = DateTime.Now,
-					Size = (int)num
+					Size = (int)blockSize
 				});
 				if (f)
 				{
-					ComplatedTransferPostion += num;
+					ComplatedTransferPostion += blockSize;
 				}
 			}
 			TransferItemToNext(sender, f);
@@ -899,8 +899,8 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				// restarts the interval.
 				if (endtime >= begintime)
 				{
-					long num = (int)(endtime - begintime).TotalMilliseconds;
-					UsedTimespan += num;
+					long elapsedMs = (int)(endtime - begintime).TotalMilliseconds;
+					UsedTimespan += elapsedMs;
 					begintime = DateTime.Now;
 				}
 				try
@@ -1285,7 +1285,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			{
 				IRecorderHasCallerEx.LogFast(Logger.Info, "transfer status begin: ", new LoggerArgs(CIndexShow(), String.Join(",", TaskIdList), Status));
 			}
-			int val = -1;
+			int remainingCount = -1;
 			if (Status == TransferStatus.Completed || Status == TransferStatus.Errored || Status == TransferStatus.Paused || Status == TransferStatus.Stopped)
 			{
 				IRecorderNoCallerEx.LogFormatV(Logger.Info, "--transfer status end------ \nCate: {4}\ntaskids:{0}\nStatus: {1}\nUsedTimespan:{2}\nindex:{3}\norderlistcount:{5}\nfilesize:{6}", String.Join(",", TaskIdList), Status, UsedTimespan / 1000, CIndexShow(), Cate, TransferItemList.Count - 1, FileSize.ToShowSizeText());
@@ -1333,24 +1333,24 @@ namespace GARLEZO.Renders.WebItems.Tasks
 					DoHandleAll = false;
 					TransferItemBase transferItemBase = source.OrderBy(m => m, new TransferBaseComparer()).FirstOrDefault();
 					transferItemBase?.Start();
-					// val stays -1 when shutdown does not apply. Only 0 remaining items of the
+					// remainingCount stays -1 when shutdown does not apply. Only 0 remaining items of the
 					// chosen kind shows the prompt.
 					switch (AutoShutdownSetting)
 					{
 					case AutoShutdownCate.Upload:
 						if (Cate == TransferType.Upload || Cate == TransferType.UploadQuic)
 						{
-							val = _transferItemList.Where(m => m.Cate == TransferType.Upload || m.Cate == TransferType.UploadQuic).Count();
+							remainingCount = _transferItemList.Where(m => m.Cate == TransferType.Upload || m.Cate == TransferType.UploadQuic).Count();
 						}
 						break;
 					case AutoShutdownCate.Download:
 						if (Cate == TransferType.Download)
 						{
-							val = _transferItemList.Where(m => m.Cate == TransferType.Download).Count();
+							remainingCount = _transferItemList.Where(m => m.Cate == TransferType.Download).Count();
 						}
 						break;
 					case AutoShutdownCate.All:
-						val = _transferItemList.Count;
+						remainingCount = _transferItemList.Count;
 						break;
 					}
 				}
@@ -1368,14 +1368,14 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				{
 					arg = "fid:" + downloadFrame2.FrameId;
 					long taskid = TaskIdList[0];
-					bool flag = false;
+					bool otherDownloadLeft = false;
 					lock (TransferItemList)
 					{
-						flag = TransferItemList.Where(m => m.TaskIdList.Count == 1 && m.TaskIdList[0] == taskid && m.Cate == TransferType.Download).Count() > 0;
+						otherDownloadLeft = TransferItemList.Where(m => m.TaskIdList.Count == 1 && m.TaskIdList[0] == taskid && m.Cate == TransferType.Download).Count() > 0;
 					}
 					// The task's downloading mark is cleared only when no other single-task
 					// download for it remains.
-					if (!flag)
+					if (!otherDownloadLeft)
 					{
 						TransferProcessService.RemoveTaskDownloading(taskid);
 					}
@@ -1389,7 +1389,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 					new LogBodyModel(isBodySift: true, "ts:" + stringBuilder.ToString())
 				});
 			}
-			if (val == 0)
+			if (remainingCount == 0)
 			{
 				await MsgBoxEx.ShowMsgWait(this, TimeSpan.FromSeconds(10.0), "传输任务完成，正在自动关机", "提示", new List<MsgHandler>
 				{
@@ -1567,13 +1567,13 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			{
 				IRecorderNoCallerEx.LogFastV(Logger.Info, "check hash:", taskShowId, Filename, rawData, JsonConvert.SerializeObject(HashMap));
 			}
-			Dictionary<string, string> dictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(rawData);
+			Dictionary<string, string> serverHashMap = JsonConvert.DeserializeObject<Dictionary<string, string>>(rawData);
 			List<TransferItemConfig> list = new List<TransferItemConfig>();
 			// A block is resent when the server map lacks its key or holds a different value.
 			// Server entries with no local block are ignored.
 			foreach (KeyValuePair<string, HashObj> hashMap in HashMap)
 			{
-				if (dictionary.TryGetValue(hashMap.Key, out var value))
+				if (serverHashMap.TryGetValue(hashMap.Key, out var value))
 				{
 					if (hashMap.Value.Value != value)
 					{
@@ -1613,16 +1613,16 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				{
 					break;
 				}
-				bool flag = false;
+				bool hashChanged = false;
 				foreach (KeyValuePair<string, string> lastHash in lastHashMap)
 				{
 					if (HashMap.TryGetValue(lastHash.Key, out var lastHashObj) && lastHash.Value != lastHashObj.Value)
 					{
-						flag = true;
+						hashChanged = true;
 						break;
 					}
 				}
-				if (flag)
+				if (hashChanged)
 				{
 					HashSameCount = 0;
 					break;
