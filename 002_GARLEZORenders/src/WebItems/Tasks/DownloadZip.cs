@@ -53,7 +53,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
         /// </summary>
         static List<decimal> UsedTimeSpanList = new List<decimal>(22);
         static decimal CurrentBlockSize = 20M;
-        protected override void OnTransferItemToNext(ITransferItem sender, bool f)
+        protected override void OnTransferItemToNext(ITransferItem sender, bool succeeded)
         {
             if (HashMap != null)
             {
@@ -72,7 +72,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 }
             }
             AddTimeSpanToList(ref UsedTimeSpanList, sender, ref CurrentBlockSize, this.DataCenter.GetValueOrDefault(), false);
-            base.OnTransferItemToNext(sender, f);
+            base.OnTransferItemToNext(sender, succeeded);
         }
 
 

@@ -333,7 +333,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
             CheckValidKxhashJson(TaskShowId, e.RawData, ref HashMap, ref lastHashMap, ref HashSameCount);
         }
 
-        protected override void OnTransferItemToNext(ITransferItem sender, bool f)
+        protected override void OnTransferItemToNext(ITransferItem sender, bool succeeded)
         {
             if (IsDownloadBuildHash || MustCheckHash)
             {
@@ -357,7 +357,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
             // Every block, test or not, feeds the shared timing list that adjusts
             // CurrentBlockSize.
             AddTimeSpanToList(ref UsedTimeSpanList, sender, ref CurrentBlockSize, DataCenter.GetValueOrDefault(),false);
-            base.OnTransferItemToNext(sender, f);
+            base.OnTransferItemToNext(sender, succeeded);
         }
         /// <summary>
         /// 检测任务暂否被暂停，如果已暂停则不做任何事
@@ -667,14 +667,14 @@ namespace GARLEZO.Renders.WebItems.Tasks
         }
 
 
-        protected override void OnTransferItemToNext(ITransferItem sender, bool f)
+        protected override void OnTransferItemToNext(ITransferItem sender, bool succeeded)
         {
             AddTimeSpanToList(ref UsedTimeSpanList, sender, ref CurrentBlockSize, DataCenter.GetValueOrDefault(),true);
             // The server can set a delay between upload blocks; it blocks the calling thread.
             int inter = GetUploadAwaitItem.GetBlockInterval();
             if (inter > 0)
                 System.Threading.Thread.Sleep(inter);
-            base.OnTransferItemToNext(sender, f);
+            base.OnTransferItemToNext(sender, succeeded);
         }
         protected override long GetNextBlockSize()
         {

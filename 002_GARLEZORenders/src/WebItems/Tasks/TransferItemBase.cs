@@ -697,7 +697,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 
 		private void TransferItem_TransferCompleted(object sender, EventArgs e)
 		{
-			OnTransferItemToNext(sender as ITransferItem, f: true);
+			OnTransferItemToNext(sender as ITransferItem, succeeded: true);
 		}
 
 		/// <summary>
@@ -717,7 +717,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				TimeoutBlockList.Add(item);
 			}
 			IRecorderHasCallerEx.LogFast(Logger.Info, "transfer timeout:", new LoggerArgs(transferItem.StartPosition.ToShowSizeText(), String.Join(",", TaskIdList), transferItem.ThreadIndex, transferItem.BlockIndex, transferItem.BlockSize.ToShowSizeText()));
-			OnTransferItemToNext(transferItem, f: false);
+			OnTransferItemToNext(transferItem, succeeded: false);
 		}
 
 		/// <summary>
@@ -804,7 +804,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		/// Only a successful block adds its size to the completed position. A timed-out block adds
 		/// nothing because its whole range is queued again.
 		/// </summary>
-		protected virtual void OnTransferItemToNext(ITransferItem sender, bool f)
+		protected virtual void OnTransferItemToNext(ITransferItem sender, bool succeeded)
 		{
 			lock (this)
 			{
@@ -816,12 +816,12 @@ namespace GARLEZO.Renders.WebItems.Tasks
 					EndTime = DateTime.Now,
 					Size = (int)blockSize
 				});
-				if (f)
+				if (succeeded)
 				{
 					ComplatedTransferPostion += blockSize;
 				}
 			}
-			TransferItemToNext(sender, f);
+			TransferItemToNext(sender, succeeded);
 		}
 
 		protected void DoError(string errorMsg, string title, string type)

@@ -71,7 +71,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
         /// </summary>
         static List<decimal> UsedTimeSpanList = new List<decimal>(22);
         static decimal CurrentBlockSize = 2.5M;
-        protected override void OnTransferItemToNext(ITransferItem sender, bool f)
+        protected override void OnTransferItemToNext(ITransferItem sender, bool succeeded)
         {
             // Each finished block adds its timing, which may change CurrentBlockSize for later
             // blocks. The final argument is true here and false in DownloadZip.
@@ -85,7 +85,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 Thread.Sleep(blockInterval);
             }
 
-            base.OnTransferItemToNext(sender, f);
+            base.OnTransferItemToNext(sender, succeeded);
         }
 
         protected override long GetNextBlockSize()
