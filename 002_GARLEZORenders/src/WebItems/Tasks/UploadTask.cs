@@ -196,10 +196,10 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 IsTest = true,
                 BlockSize = 128,
             };
-            item2.TransferCancel += new EventHandler(TransferItem_TransferCancel);
-            item2.TransferErrored += new EventHandler(UploadTaskItem_TestErrored);
-            item2.TransferTimeout += new EventHandler(UploadTaskItem_TestTimeout);
-            item2.Complated += new EventHandler<ApiEventArgs<ApiResultBasic<long?>>>(UploadTaskItem_Complated);
+            item2.TransferCancel += TransferItem_TransferCancel;
+            item2.TransferErrored += UploadTaskItem_TestErrored;
+            item2.TransferTimeout += UploadTaskItem_TestTimeout;
+            item2.Complated += UploadTaskItem_Complated;
             item2.Start();
             // The three handlers below remove the test item under the same lock.
             lock (this)
@@ -271,7 +271,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 Server = this.Server,
                 UploadTimespan = this.UsedTimespan.ToString()
             };
-            api.Complated += new EventHandler<ApiEventArgs<ApiResultBasic>>(this.UploadFileFinishedItem_Complated);
+            api.Complated += this.UploadFileFinishedItem_Complated;
             api.Errored += (s, ev) => DoError("上传完成通知失败", "上传出错", "uploadfinish");
             api.Start();
         }
