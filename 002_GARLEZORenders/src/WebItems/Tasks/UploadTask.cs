@@ -128,27 +128,27 @@ namespace GARLEZO.Renders.WebItems.Tasks
                         SendData = TaskIdList
                     };
                     item.Errored += delegate { };
-                    var result1 = await item.StartAsync();
-                    if (result1.Code == 0)
+                    var stateResult = await item.StartAsync();
+                    if (stateResult.Code == 0)
                     {
-                        if ((result1.Data?.Count ?? 0) > 0)
+                        if ((stateResult.Data?.Count ?? 0) > 0)
                         {
-                            int n = 0;
-                            foreach (var d in result1.Data ?? new List<TouchTaskStateModel>())
+                            int endedCount = 0;
+                            foreach (var taskState in stateResult.Data ?? new List<TouchTaskStateModel>())
                             {
                                 // The upload stops only when every returned task has status 2, 3
                                 // or 4. A single task in any other status lets it continue.
-                                if (d.Status == 2
-                                    || d.Status == 3
-                                    || d.Status == 4
+                                if (taskState.Status == 2
+                                    || taskState.Status == 3
+                                    || taskState.Status == 4
                                     )
                                 {
-                                    ++n;
+                                    ++endedCount;
                                 }
                             }
-                            if (n == result1.Data.Count)
+                            if (endedCount == stateResult.Data.Count)
                             {
-                                Log.Fast(Logger.Info, "task no uploading", $"{string.Join(",", TaskIdList)}", $"{JsonConvert.SerializeObject(result1.Data)}");
+                                Log.Fast(Logger.Info, "task no uploading", $"{string.Join(",", TaskIdList)}", $"{JsonConvert.SerializeObject(stateResult.Data)}");
                                 this.Stop();
                                 return;
                             }
@@ -162,7 +162,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                         }
 
                     }
-                    else if (result1.Code == 8)
+                    else if (stateResult.Code == 8)
                     {
                         Log.Fast(Logger.Info, "task has not in server", $"{string.Join(",", TaskIdList)}");
                         this.Stop();
@@ -184,7 +184,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 
             // Completion of this test item starts the real transfer. An error or timeout leaves
             // this upload Errored.
-            var item2 = new UploadTask2Item
+            var testItem = new UploadTask2Item
             {
                 TransferItemBase = this,
                 TransferUID = base.TransferUID,
@@ -196,15 +196,15 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 IsTest = true,
                 BlockSize = 128,
             };
-            item2.TransferCancel += TransferItem_TransferCancel;
-            item2.TransferErrored += UploadTaskItem_TestErrored;
-            item2.TransferTimeout += UploadTaskItem_TestTimeout;
-            item2.Complated += UploadTaskItem_Complated;
-            item2.Start();
+            testItem.TransferCancel += TransferItem_TransferCancel;
+            testItem.TransferErrored += UploadTaskItem_TestErrored;
+            testItem.TransferTimeout += UploadTaskItem_TestTimeout;
+            testItem.Complated += UploadTaskItem_Complated;
+            testItem.Start();
             // The three handlers below remove the test item under the same lock.
             lock (this)
             {
-                base.TransferTItems.Add(item2);
+                base.TransferTItems.Add(testItem);
             }
 
         }
@@ -299,7 +299,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
             // Precedence: a saved "transferengine" value wins. Next, a service line tag other than
             // "A" forces engine 0. Otherwise the service default applies. This reads
             // CreateTaskService.UserLineTag, not this instance's tag, which is only loaded below.
-            if (TransferConfig.OtherParamters.TryGetValue("transferengine", out var text1) && int.TryParse(text1, out var transferEngine))
+            if (TransferConfig.OtherParamters.TryGetValue("transferengine", out var engineText) && int.TryParse(engineText, out var transferEngine))
             {
                 this.TransferEngine = transferEngine;
             }
