@@ -219,19 +219,19 @@ namespace GARLEZO.Renders.WebItems.Tasks
                     var item = _74secondarr[_74index];
                     // Random.Next excludes its upper bound. For example, New(240,0,5) gives 240 to
                     // 244 seconds.
-                    var w = item.FixSecond + Random.Next(item.RangeMin, item.RangeMax);
+                    var waitSeconds = item.FixSecond + Random.Next(item.RangeMin, item.RangeMax);
 
                     Logger.Error.LogFast("【上传限流】开始等待",
                         new LoggerArgs(
                             $"任务ID:{string.Join(",", Current.TaskIdList)}",
                             $"线程:{ThreadIndex}",
-                            $"等待时间:{w}秒",
+                            $"等待时间:{waitSeconds}秒",
                             $"任务状态:{Current.Status}",
                             $"重试级别:{_74index}"));
 
                     // Sleeping in 1 s steps lets a status change end the wait within about a
                     // second.
-                    for (int g = 0; g < w; g++)
+                    for (int waited = 0; waited < waitSeconds; waited++)
                     {
                         System.Threading.Thread.Sleep(1000);
 
@@ -249,7 +249,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                                         $"任务ID:{string.Join(",", Current.TaskIdList)}",
                                         $"线程:{ThreadIndex}",
                                         $"当前状态:{Current.Status}",
-                                        $"已等待:{g}秒"));
+                                        $"已等待:{waited}秒"));
 
                                 // Returns without restarting and without raising TransferErrored.
                                 // The status change that interrupted the wait is left to decide
@@ -267,7 +267,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                             $"块索引:{BlockIndex}",
                             $"线程:{ThreadIndex}",
                             $"重试级别:{_74index}",
-                            $"等待时间:{w}秒"));
+                            $"等待时间:{waitSeconds}秒"));
 
                     // The next throttle on this item uses the next table entry.
                     _74index++;
@@ -417,33 +417,33 @@ namespace GARLEZO.Renders.WebItems.Tasks
             if (TransferItemBase.IsUploadBuildHash)
             {
                 byte[] buffer = new byte[2 * 1024 * 1024];
-                int num = 0;
+                int totalRead = 0;
                 CRC32Hash cRC32Hash = new CRC32Hash();
                 cRC32Hash.InitCrc32();
                 using (FileStream fileStream = new FileStream(Current.Filename, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     fileStream.Position = StartPosition + OffsetPosition;
-                    while (num < BlockSize)
+                    while (totalRead < BlockSize)
                     {
-                        int num2 = fileStream.Read(buffer, 0, buffer.Length);
-                        if (num2 == 0)
+                        int bytesRead = fileStream.Read(buffer, 0, buffer.Length);
+                        if (bytesRead == 0)
                         {
                             break;
                         }
-                        num += num2;
-                        if (BlockSize <= num)
+                        totalRead += bytesRead;
+                        if (BlockSize <= totalRead)
                         {
                             hashSize = BlockSize;
                             // Trims the last chunk to the block end. For example, BlockSize 5 MB
-                            // reads 2+2+2 MB, so num is 6 MB and only 1 MB of the last chunk is
+                            // reads 2+2+2 MB, so totalRead is 6 MB and only 1 MB of the last chunk is
                             // hashed.
-                            cRC32Hash.AppendBuffer(buffer, num2 - (int)(num - BlockSize));
+                            cRC32Hash.AppendBuffer(buffer, bytesRead - (int)(totalRead - BlockSize));
                             break;
                         }
-                        cRC32Hash.AppendBuffer(buffer, num2);
+                        cRC32Hash.AppendBuffer(buffer, bytesRead);
                     }
                 }
-                hashSize = num;
+                hashSize = totalRead;
                 string value = cRC32Hash.CalcCrcValue().ToString("X8");
                 base.SetParamter("hashvalue", value);
                 base.SetParamter("hasher", "crc32");
