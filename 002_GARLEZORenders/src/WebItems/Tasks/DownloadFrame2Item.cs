@@ -77,7 +77,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			Logger.Error.LogModelList(new List<LogBodyModel>
 			{
 				new LogBodyModel("downloadFrame2Item:"),
-				new LogBodyModel(true, ((ApiBasic)(sender as DownloadFrame2Item)).Url),
+				new LogBodyModel(true, (sender as DownloadFrame2Item).Url),
 				new LogBodyModel(true, this.HttpUsingTime.ToString()),
 				new LogBodyModel(true, e.Exception.ToString())
 			});

@@ -195,7 +195,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			{
 				new LogBodyModel("【BBR下载】请求异常"),
 				new LogBodyModel(true, "Url:{0}, 耗时:{1}, 异常:{2}",
-					((ApiBasic)(sender as DownloadFrameBbrItem)).Url,
+					(sender as DownloadFrameBbrItem).Url,
 					this.HttpUsingTime.ToString(),
 					e.Exception.ToString())
 			});
