@@ -483,7 +483,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 {
                     long blockWrited = 0;
                     f.Position = StartPosition + OffsetPosition;
-                    int s = 4 * 1024 * 1024;
+                    int chunkSize = 4 * 1024 * 1024;
                     if (speed > 0)
                     {
                         // Chunk size follows the per-thread share of the limit. For example, speed
@@ -492,22 +492,22 @@ namespace GARLEZO.Renders.WebItems.Tasks
                         var fspeed = ((double)speed / (double)Current.MaxThreadCount);
                         if (fspeed < 0.5)
                         {
-                            s = 512 * 1024;
+                            chunkSize = 512 * 1024;
                         }
                         else if (fspeed <= 1)
                         {
-                            s = 1024 * 1024;
+                            chunkSize = 1024 * 1024;
                         }
                         else if (fspeed <= 2)
                         {
-                            s = 2 * 1024 * 1024;
+                            chunkSize = 2 * 1024 * 1024;
                         }
                     }
                     else
                     {
-                        s = 10 * 1024 * 1024;
+                        chunkSize = 10 * 1024 * 1024;
                     }
-                    byte[] wtemp = new byte[s];
+                    byte[] wtemp = new byte[chunkSize];
                     int rlen;
                     Stopwatch stopwatch = new Stopwatch();
                     // Pausing ends the loop early, leaving uploadWrited below BlockSize. The
@@ -515,7 +515,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
                     while (!IsPaused)
                     {
                         stopwatch.Restart();
-                        rlen = f.Read(wtemp, 0, s);
+                        rlen = f.Read(wtemp, 0, chunkSize);
                         if (rlen <= 0)
                         {
                             break;
