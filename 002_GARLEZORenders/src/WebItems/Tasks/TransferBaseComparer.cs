@@ -341,15 +341,15 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 {
                     // Blocks are recorded only when hashing applies; test blocks carry no file
                     // data and are left out.
-                    var hi = sender as DownloadFrame2Item;
-                    if (!hi.IsTest)
+                    var downloadItem = sender as DownloadFrame2Item;
+                    if (!downloadItem.IsTest)
                     {
-                        HashMap[hi.RangeKey] = new HashObj()
+                        HashMap[downloadItem.RangeKey] = new HashObj()
                         {
-                            BlockIndex = hi.BlockIndex,
-                            Value = hi.HashValue,
-                            BlockSize = hi.BlockSize,
-                            Position = hi.StartPosition
+                            BlockIndex = downloadItem.BlockIndex,
+                            Value = downloadItem.HashValue,
+                            BlockSize = downloadItem.BlockSize,
+                            Position = downloadItem.StartPosition
                         };
                     }
                 }
@@ -386,8 +386,8 @@ namespace GARLEZO.Renders.WebItems.Tasks
             {
                 if (this.LoginIndex != ApiBasic.S_LoginIndex)
                 {
-                    int c = TransferItemBase.DoClearItem(LoginIndex);
-                    Logger.Info("remove transfers", c,string.Join(",",TaskIdList));
+                    int clearedCount = TransferItemBase.DoClearItem(LoginIndex);
+                    Logger.Info("remove transfers", clearedCount,string.Join(",",TaskIdList));
                 }
                 else
                     Logger.Info("remove transfers long.MinValue", string.Join(",", TaskIdList));
@@ -536,9 +536,9 @@ namespace GARLEZO.Renders.WebItems.Tasks
             // serverfilename, userid and username must be present in the config, or the indexer
             // throws; frameid may be missing or invalid and then stays 0.
             this.ServerFilename = TransferConfig.OtherParamters["serverfilename"];
-            string v2 = this.TransferConfig.OtherParamters["subuserid"];
-            if (v2 != null)
-                this.SubuserId = long.Parse(v2);
+            string subuserIdText = this.TransferConfig.OtherParamters["subuserid"];
+            if (subuserIdText != null)
+                this.SubuserId = long.Parse(subuserIdText);
             this.UserId = long.Parse(TransferConfig.OtherParamters["userid"]);
             try
             {
@@ -547,29 +547,29 @@ namespace GARLEZO.Renders.WebItems.Tasks
             catch (Exception ex)
             { }
             this.Username = TransferConfig.OtherParamters["username"];
-            string v4;
-            if (this.TransferConfig.OtherParamters.TryGetValue("hash", out v4))
+            string hashText;
+            if (this.TransferConfig.OtherParamters.TryGetValue("hash", out hashText))
             {
                 // A saved hash map brings back the blocks already verified when a transfer is
                 // restored.
-                this.HashMap = JsonConvert.DeserializeObject<Dictionary<string, HashObj>>(v4);
+                this.HashMap = JsonConvert.DeserializeObject<Dictionary<string, HashObj>>(hashText);
             }
-            string v5;
-            if(this.TransferConfig.OtherParamters.TryGetValue("dcate", out v5))
+            string dcateText;
+            if(this.TransferConfig.OtherParamters.TryGetValue("dcate", out dcateText))
             {
                 // A missing dcate means 1, so those files count toward
                 // TaskDownloadComplatedFileCount.
-                DownloadCate = int.Parse(v5);
+                DownloadCate = int.Parse(dcateText);
             }
             else
             {
                 DownloadCate = 1;
             }
 
-            string v6;
-            if (this.TransferConfig.OtherParamters.TryGetValue("mainimage", out v6))
+            string mainImageText;
+            if (this.TransferConfig.OtherParamters.TryGetValue("mainimage", out mainImageText))
             {
-                if(string.Equals(v6, "true", StringComparison.OrdinalIgnoreCase))
+                if(string.Equals(mainImageText, "true", StringComparison.OrdinalIgnoreCase))
                     IsMainImage = true;
             }
         }
