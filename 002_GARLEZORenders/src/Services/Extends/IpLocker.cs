@@ -8,18 +8,18 @@ namespace GARLEZO.Renders.Services.Extends
 
         public static string Port { get; set; }
 
-        private static int ls;
+        private static int lineSelector;
         /// <summary>
         /// Setting this also pushes the value, cast to LineCate, into ApiBasicItemChooseIpEx, so
         /// values 0 to 3 map onto the four LineCate members in declared order.
         /// </summary>
         public static int LineSelector
         {
-            get => ls;
+            get => lineSelector;
             set
             {
-                ls = value;
-                ApiBasicItemChooseIpEx.LineCate = (LineCate)ls;
+                lineSelector = value;
+                ApiBasicItemChooseIpEx.LineCate = (LineCate)lineSelector;
             }
         }
     }

@@ -196,18 +196,18 @@ namespace GARLEZO.Renders.WebItems.Tasks
 
     public class DownloadFrameItem : DownloadBasicItem
     {
-        private static string tf = null;
+        private static string tempFile = null;
         
         public const string DownloadingFileExt = ".dl";
         private static string TempFile
         {
             get
             {
-                if (tf == null)
+                if (tempFile == null)
                 {
-                    tf = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "downloading.jpg");
+                    tempFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "downloading.jpg");
                 }
-                return tf;
+                return tempFile;
             }
         }
         public int FrameId { get; set; }

@@ -158,7 +158,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		/// <summary>
 		/// TempFile
 		/// </summary>
-		private static string tf;
+		private static string tempFile;
 		/// <summary>
 		/// TempFile
 		/// </summary>
@@ -168,9 +168,9 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			{
 				// Built once and cached in a static field. The path sits beside the application
 				// binaries.
-				if (tf == null)
-					tf = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"downloading.jpg");
-				return tf;
+				if (tempFile == null)
+					tempFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"downloading.jpg");
+				return tempFile;
 			}
 		}
 		#endregion
@@ -197,9 +197,9 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			// The thread count for throttling is capped by the number of blocks in the file.
 			// Example: FileSize 100 MB and BlockSize 4 MB give 25 blocks, so a MaxThreadCount of 8
 			// wins. A 10 MB file gives 2.5, which truncates to 2.
-			double br = this.Current.FileSize * 1.0 / this.BlockSize;
+			double blockCount = this.Current.FileSize * 1.0 / this.BlockSize;
 
-			int maxThreadCount = br > this.Current.MaxThreadCount ? this.Current.MaxThreadCount : (int)br;
+			int maxThreadCount = blockCount > this.Current.MaxThreadCount ? this.Current.MaxThreadCount : (int)blockCount;
 
 			var speed = TransferProcessService.GetTransferSpeed(this.DataCenter.Value, false);
 			Logger.Info.LogFastV("begin download m: ", this.Current.Filename, this.BlockSize, this.StartPosition,

@@ -264,8 +264,8 @@ namespace GARLEZO.Renders.WebItems.Tasks
 
 			// The throttling thread count is the number of blocks in the file, capped at
 			// MaxThreadCount. For example, 20 MB in 4 MB blocks gives 5.
-			double br = this.Current.FileSize * 1.0 / this.BlockSize;
-			int maxThreadCount = br > this.Current.MaxThreadCount ? this.Current.MaxThreadCount : (int)br;
+			double blockCount = this.Current.FileSize * 1.0 / this.BlockSize;
+			int maxThreadCount = blockCount > this.Current.MaxThreadCount ? this.Current.MaxThreadCount : (int)blockCount;
 
 			var speed = TransferProcessService.GetTransferSpeed(this.DataCenter.Value, false);
 			Logger.Info.LogFastV("【BBR下载】开始下载",
