@@ -333,7 +333,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
             CheckValidKxhashJson(TaskShowId, e.RawData, ref HashMap, ref lastHashMap, ref HashSameCount);
         }
 
-        protected override void OnTransferItemToNext(ITransferItem sender, bool f)
+        protected override void OnTransferItemToNext(ITransferItem sender, bool succeeded)
         {
             if (IsDownloadBuildHash || MustCheckHash)
             {
@@ -341,15 +341,15 @@ namespace GARLEZO.Renders.WebItems.Tasks
                 {
                     // Blocks are recorded only when hashing applies; test blocks carry no file
                     // data and are left out.
-                    var hi = sender as DownloadFrame2Item;
-                    if (!hi.IsTest)
+                    var downloadItem = sender as DownloadFrame2Item;
+                    if (!downloadItem.IsTest)
                     {
-                        HashMap[hi.RangeKey] = new HashObj()
+                        HashMap[downloadItem.RangeKey] = new HashObj()
                         {
-                            BlockIndex = hi.BlockIndex,
-                            Value = hi.HashValue,
-                            BlockSize = hi.BlockSize,
-                            Position = hi.StartPosition
+                            BlockIndex = downloadItem.BlockIndex,
+                            Value = downloadItem.HashValue,
+                            BlockSize = downloadItem.BlockSize,
+                            Position = downloadItem.StartPosition
                         };
                     }
                 }
@@ -357,7 +357,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
             // Every block, test or not, feeds the shared timing list that adjusts
             // CurrentBlockSize.
             AddTimeSpanToList(ref UsedTimeSpanList, sender, ref CurrentBlockSize, DataCenter.GetValueOrDefault(),false);
-            base.OnTransferItemToNext(sender, f);
+            base.OnTransferItemToNext(sender, succeeded);
         }
         /// <summary>
         /// 检测任务暂否被暂停，如果已暂停则不做任何事
@@ -386,8 +386,8 @@ namespace GARLEZO.Renders.WebItems.Tasks
             {
                 if (this.LoginIndex != ApiBasic.S_LoginIndex)
                 {
-                    int c = TransferItemBase.DoClearItem(LoginIndex);
-                    Logger.Info("remove transfers", c,string.Join(",",TaskIdList));
+                    int clearedCount = TransferItemBase.DoClearItem(LoginIndex);
+                    Logger.Info("remove transfers", clearedCount,string.Join(",",TaskIdList));
                 }
                 else
                     Logger.Info("remove transfers long.MinValue", string.Join(",", TaskIdList));
@@ -536,9 +536,9 @@ namespace GARLEZO.Renders.WebItems.Tasks
             // serverfilename, userid and username must be present in the config, or the indexer
             // throws; frameid may be missing or invalid and then stays 0.
             this.ServerFilename = TransferConfig.OtherParamters["serverfilename"];
-            string v2 = this.TransferConfig.OtherParamters["subuserid"];
-            if (v2 != null)
-                this.SubuserId = long.Parse(v2);
+            string subuserIdText = this.TransferConfig.OtherParamters["subuserid"];
+            if (subuserIdText != null)
+                this.SubuserId = long.Parse(subuserIdText);
             this.UserId = long.Parse(TransferConfig.OtherParamters["userid"]);
             try
             {
@@ -547,29 +547,29 @@ namespace GARLEZO.Renders.WebItems.Tasks
             catch (Exception ex)
             { }
             this.Username = TransferConfig.OtherParamters["username"];
-            string v4;
-            if (this.TransferConfig.OtherParamters.TryGetValue("hash", out v4))
+            string hashText;
+            if (this.TransferConfig.OtherParamters.TryGetValue("hash", out hashText))
             {
                 // A saved hash map brings back the blocks already verified when a transfer is
                 // restored.
-                this.HashMap = JsonConvert.DeserializeObject<Dictionary<string, HashObj>>(v4);
+                this.HashMap = JsonConvert.DeserializeObject<Dictionary<string, HashObj>>(hashText);
             }
-            string v5;
-            if(this.TransferConfig.OtherParamters.TryGetValue("dcate", out v5))
+            string dcateText;
+            if(this.TransferConfig.OtherParamters.TryGetValue("dcate", out dcateText))
             {
                 // A missing dcate means 1, so those files count toward
                 // TaskDownloadComplatedFileCount.
-                DownloadCate = int.Parse(v5);
+                DownloadCate = int.Parse(dcateText);
             }
             else
             {
                 DownloadCate = 1;
             }
 
-            string v6;
-            if (this.TransferConfig.OtherParamters.TryGetValue("mainimage", out v6))
+            string mainImageText;
+            if (this.TransferConfig.OtherParamters.TryGetValue("mainimage", out mainImageText))
             {
-                if(string.Equals(v6, "true", StringComparison.OrdinalIgnoreCase))
+                if(string.Equals(mainImageText, "true", StringComparison.OrdinalIgnoreCase))
                     IsMainImage = true;
             }
         }
@@ -667,14 +667,14 @@ namespace GARLEZO.Renders.WebItems.Tasks
         }
 
 
-        protected override void OnTransferItemToNext(ITransferItem sender, bool f)
+        protected override void OnTransferItemToNext(ITransferItem sender, bool succeeded)
         {
             AddTimeSpanToList(ref UsedTimeSpanList, sender, ref CurrentBlockSize, DataCenter.GetValueOrDefault(),true);
             // The server can set a delay between upload blocks; it blocks the calling thread.
             int inter = GetUploadAwaitItem.GetBlockInterval();
             if (inter > 0)
                 System.Threading.Thread.Sleep(inter);
-            base.OnTransferItemToNext(sender, f);
+            base.OnTransferItemToNext(sender, succeeded);
         }
         protected override long GetNextBlockSize()
         {

@@ -132,10 +132,10 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		{
 			get
 			{
-				double num = (double)CalcCompletedBlockProcess() * 100.0 / (double)this.FileSize;
-				if (num > this._maxProgress && !IsReTransferring)
+				double percent = CalcCompletedBlockProcess() * 100.0 / this.FileSize;
+				if (percent > this._maxProgress && !IsReTransferring)
 				{
-					this._maxProgress = num;
+					this._maxProgress = percent;
 				}
 				switch (Status)
 				{
@@ -175,39 +175,39 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		/// </summary>
 		protected virtual long CalcCompletedBlockProcess()
 		{
-			long num = 0L;
-			num += this.ComplatedTransferPostion;
+			long completedBytes = 0L;
+			completedBytes += this.ComplatedTransferPostion;
 			Dictionary<int, bool> busyMap = new Dictionary<int, bool>();
 			string ct = "";
 			lock (this)
 			{
-				bool flag = false;
+				bool allBusy = false;
 				if (TransferTItems.Count > 0)
 				{
 					ct = TransferTItems.Count + "complate:" + this.ComplatedTransferPostion;
-					flag = true;
+					allBusy = true;
 					foreach (ITransferItem transferTItem in TransferTItems)
 					{
-						num += transferTItem.OffsetPosition;
+						completedBytes += transferTItem.OffsetPosition;
 						ct = ct + "," + transferTItem.BlockIndex + ":" + transferTItem.StartPosition.ToShowSizeText() + transferTItem.BlockSize.ToShowSizeText() + ":" + transferTItem.OffsetPosition;
 						busyMap[transferTItem.ThreadIndex] = transferTItem.IsBusy;
 						if (!transferTItem.IsBusy)
 						{
-							flag = false;
+							allBusy = false;
 						}
 					}
 				}
-				this.IsBusy = flag;
+				this.IsBusy = allBusy;
 			}
 			if (!IsBusy && busyMap.Values.Contains(true))
 			{
 				IRecorderNoCallerEx.LogFastV(Logger.Error, "task busy info:", String.Join(",", TaskIdList), JsonConvert.SerializeObject(busyMap));
 			}
-			if (num > this.FileSize)
+			if (completedBytes > this.FileSize)
 			{
-				IRecorderNoCallerEx.LogFastV(Logger.Error, ">100%", String.Join(",", TaskIdList), CIndexShow(), num, this.FileSize, this.ComplatedTransferPostion, ct);
+				IRecorderNoCallerEx.LogFastV(Logger.Error, ">100%", String.Join(",", TaskIdList), CIndexShow(), completedBytes, this.FileSize, this.ComplatedTransferPostion, ct);
 			}
-			return num;
+			return completedBytes;
 		}
 
 		/// <summary>
@@ -318,7 +318,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		{
 			lock (TransferItemList)
 			{
-				return _transferItemList.RemoveAll((TransferItemBase m) => {
+				return _transferItemList.RemoveAll(m => {
 					if (!m.saved)
 					{
 						m.SaveTransferConfig();
@@ -453,26 +453,26 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			UploadCliTask uploadCliTask = sender as UploadCliTask;
 			if (uploadCliTask != null && (this.Status == TransferStatus.Pausing || this.Status == TransferStatus.Paused))
 			{
-				long num = uploadCliTask.StartPosition + uploadCliTask.OffsetPosition;
-				if (num < 0)
+				long reachedPosition = uploadCliTask.StartPosition + uploadCliTask.OffsetPosition;
+				if (reachedPosition < 0)
 				{
-					num = 0L;
+					reachedPosition = 0L;
 				}
-				if (num > this.FileSize)
+				if (reachedPosition > this.FileSize)
 				{
-					num = this.FileSize;
+					reachedPosition = this.FileSize;
 				}
 				lock (this)
 				{
 					this.TimeoutBlockList.Clear();
 					this.TimeoutBlockList.Add(new TransferItemConfig
 					{
-						Postion = num,
+						Postion = reachedPosition,
 						OffsetPosition = 0L,
 						Index = uploadCliTask.BlockIndex,
-						BlockSize = Math.Max(0L, this.FileSize - num)
+						BlockSize = Math.Max(0L, this.FileSize - reachedPosition)
 					});
-					this.ComplatedTransferPostion = num;
+					this.ComplatedTransferPostion = reachedPosition;
 				}
 			}
 			// Every cancel then follows the failed-block path.
@@ -492,7 +492,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				return;
 			}
 			transferItem.LastProcessChange();
-			int num = 0;
+			int remainingCount = 0;
 			IRecorderHasCallerEx.LogFast(Logger.Info, "transfer block next", new LoggerArgs(CIndexShow(), Cate.ToString(), String.Join(",", TaskIdList), transferItem.BlockIndex, Thread.CurrentThread.ManagedThreadId, suc.ToString()));
 			lock (this)
 			{
@@ -502,11 +502,11 @@ namespace GARLEZO.Renders.WebItems.Tasks
 					TransferedBlockIndex.Add(transferItem.BlockIndex);
 					IRecorderHasCallerEx.LogFast(Logger.Info, "transfer block complated", new LoggerArgs(CIndexShow(), transferItem.BlockIndex, Cate.ToString(), String.Join(",", TaskIdList), transferItem.BlockIndex, Thread.CurrentThread.ManagedThreadId, suc.ToString()));
 				}
-				num = TransferTItems.Count;
+				remainingCount = TransferTItems.Count;
 			}
 			// The last running block leaving during Pausing is what turns the task to Paused, and
 			// that state is saved for resume.
-			if (num == 0)
+			if (remainingCount == 0)
 			{
 				if (this.Status == TransferStatus.Pausing)
 				{
@@ -526,7 +526,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			ITransferItem transferItem = (ITransferItem)sender;
 			if (transferItem.ErrorCode == 0)
 			{
-				DoError((sender as ITransferItem).ErrorMsg, "传输出错", "unkown");
+				DoError(transferItem.ErrorMsg, "传输出错", "unkown");
 			}
 			else if (transferItem.ErrorCode == 1)
 			{
@@ -537,18 +537,18 @@ namespace GARLEZO.Renders.WebItems.Tasks
 
 		private void TransferItem_ProcessChanged(object sender, EventArgs e)
 		{
-			double num = 0.0;
+			double totalSpeed = 0.0;
 			StringBuilder stringBuilder = new StringBuilder();
 			lock (this)
 			{
 				foreach (ITransferItem transferTItem in TransferTItems)
 				{
-					num += transferTItem.Speed;
+					totalSpeed += transferTItem.Speed;
 					stringBuilder.Append(string.Format("{0},{1};", transferTItem.BlockIndex, transferTItem.Speed.ToShowSizeText()));
 				}
 			}
 			IRecorderHasCallerEx.LogFast(Logger.Info, "process changed show:", new LoggerArgs(stringBuilder.ToString()));
-			Speed = num;
+			Speed = totalSpeed;
 		}
 
 		/// <summary>
@@ -562,7 +562,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				cindex = tib_index++;
 				if (_transferItemList.Count > 0)
 				{
-					Priority = _transferItemList.Max((TransferItemBase m) => m.Priority) + 1;
+					Priority = _transferItemList.Max(m => m.Priority) + 1;
 				}
 				_transferItemList.Add(this);
 			}
@@ -674,10 +674,10 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				List<string> list = new List<string>();
 				lock (this)
 				{
-					int num = 0;
+					int threadIndex = 0;
 					foreach (TransferItemConfig itemConfig in TransferConfig.Items)
 					{
-						ITransferItem transferItem = BuildRealTransferApiItem(itemConfig, num++);
+						ITransferItem transferItem = BuildRealTransferApiItem(itemConfig, threadIndex++);
 						if (transferItem == null)
 						{
 							IRecorderHasCallerEx.LogFast(Logger.Info, "build transfer null:", new LoggerArgs(CIndexShow(), Cate.ToString(), String.Join(",", TaskIdList)));
@@ -697,7 +697,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 
 		private void TransferItem_TransferCompleted(object sender, EventArgs e)
 		{
-			OnTransferItemToNext(sender as ITransferItem, f: true);
+			OnTransferItemToNext(sender as ITransferItem, succeeded: true);
 		}
 
 		/// <summary>
@@ -717,12 +717,12 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				TimeoutBlockList.Add(item);
 			}
 			IRecorderHasCallerEx.LogFast(Logger.Info, "transfer timeout:", new LoggerArgs(transferItem.StartPosition.ToShowSizeText(), String.Join(",", TaskIdList), transferItem.ThreadIndex, transferItem.BlockIndex, transferItem.BlockSize.ToShowSizeText()));
-			OnTransferItemToNext(transferItem, f: false);
+			OnTransferItemToNext(transferItem, succeeded: false);
 		}
 
 		/// <summary>
 		/// Adapts the shared block size from HTTP durations in whole seconds. Nothing happens until
-		/// 10 samples exist, and only the last 20 are kept. The literal thresholds equal
+		/// 10 samples exist, and only the last 20 are kept. The thresholds are
 		/// MinRecordCount, MaxRecordCount, MaxUsedTimeSpanToLowerBlock,
 		/// MinUsedTimeSpanToUpperBlock, HasProcToDoLower and HasProcToDoUpper.
 		/// </summary>
@@ -731,71 +731,71 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			lock (ints)
 			{
 				ints.Add((int)transfer.HttpUsingTime.TotalSeconds);
-				if (ints.Count < 10)
+				if (ints.Count < MinRecordCount)
 				{
 					return;
 				}
-				if (ints.Count > 20)
+				if (ints.Count > MaxRecordCount)
 				{
 					ints.RemoveAt(0);
 				}
-				int num = 0;
-				int num2 = 0;
+				int fastCount = 0;
+				int slowCount = 0;
 				foreach (decimal s in ints)
 				{
-					if (s > 100m)
+					if (s > MaxUsedTimeSpanToLowerBlock)
 					{
-						num2++;
+						slowCount++;
 					}
-					if (s < 35m)
+					if (s < MinUsedTimeSpanToUpperBlock)
 					{
-						num++;
+						fastCount++;
 					}
 				}
-				bool? flag = null;
-				bool flag2 = false;
+				bool? bigger = null;
+				bool changed = false;
 				// More than 40% of samples over 100 s halves the size while it is above
 				// MinBlockSize. For example, 5 of 12 is more than 4.8, so 8 becomes 4.
-				if ((double)num2 > 0.4 * (double)ints.Count)
+				if (slowCount > HasProcToDoLower * ints.Count)
 				{
-					flag = false;
+					bigger = false;
 					if (blocksize > MinBlockSize)
 					{
 						blocksize /= 2m;
-						flag2 = true;
+						changed = true;
 					}
 				}
-				else if ((double)num > 0.8 * (double)ints.Count)
+				else if (fastCount > HasProcToDoUpper * ints.Count)
 				{
 					// More than 80% under 35 s doubles the size while it is below the cap. The cap
 					// is 80, lowered to 20 at a reported speed of 10 or less and to 40 at 20 or
 					// less. A speed of 0 leaves it at 80.
-					decimal d = 80m;
+					decimal cap = MaxBlockSize;
 					int transferSpeed = TransferProcessService.GetTransferSpeed(dc, upload);
 					if (transferSpeed != 0)
 					{
-						if (transferSpeed <= 10 && d > 20m)
+						if (transferSpeed <= 10 && cap > 20m)
 						{
-							d = 20m;
+							cap = 20m;
 						}
-						else if (transferSpeed <= 20 && d > 40m)
+						else if (transferSpeed <= 20 && cap > 40m)
 						{
-							d = 40m;
+							cap = 40m;
 						}
 					}
-					flag = true;
-					if (blocksize < d)
+					bigger = true;
+					if (blocksize < cap)
 					{
 						blocksize *= 2m;
-						flag2 = true;
+						changed = true;
 					}
 				}
-				if (flag.HasValue)
+				if (bigger.HasValue)
 				{
 					// After any decision the samples are dropped, so the next change needs 10
 					// fresh ones.
 					ints.Clear();
-					IRecorderNoCallerEx.LogFastV(Logger.Info, "blocksize to changed", upload ? "upload" : "download", flag.Value ? "bigger" : "smaller", blocksize.ToString("F2"), flag2);
+					IRecorderNoCallerEx.LogFastV(Logger.Info, "blocksize to changed", upload ? "upload" : "download", bigger.Value ? "bigger" : "smaller", blocksize.ToString("F2"), changed);
 				}
 			}
 		}
@@ -804,24 +804,24 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		/// Only a successful block adds its size to the completed position. A timed-out block adds
 		/// nothing because its whole range is queued again.
 		/// </summary>
-		protected virtual void OnTransferItemToNext(ITransferItem sender, bool f)
+		protected virtual void OnTransferItemToNext(ITransferItem sender, bool succeeded)
 		{
 			lock (this)
 			{
-				long num = sender.BlockSize;
+				long blockSize = sender.BlockSize;
 				RecordList.Add(new TransferRecordModel
 				{
 					Index = sender.BlockIndex,
 					BeginTime = sender.BeginTime,
 					EndTime = DateTime.Now,
-					Size = (int)num
+					Size = (int)blockSize
 				});
-				if (f)
+				if (succeeded)
 				{
-					ComplatedTransferPostion += num;
+					ComplatedTransferPostion += blockSize;
 				}
 			}
-			TransferItemToNext(sender, f);
+			TransferItemToNext(sender, succeeded);
 		}
 
 		protected void DoError(string errorMsg, string title, string type)
@@ -899,8 +899,8 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				// restarts the interval.
 				if (endtime >= begintime)
 				{
-					long num = (int)(endtime - begintime).TotalMilliseconds;
-					UsedTimespan += num;
+					long elapsedMs = (int)(endtime - begintime).TotalMilliseconds;
+					UsedTimespan += elapsedMs;
 					begintime = DateTime.Now;
 				}
 				try
@@ -1214,7 +1214,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			{
 				// Uploads and downloads are limited separately. Only Transfering and Startuping
 				// count toward TransferItemMax.
-				if (_transferItemList.Where((TransferItemBase m) => (m.Status == TransferStatus.Transfering || m.Status == TransferStatus.Startuping) && (current ? (m.Cate == TransferType.Upload || m.Cate == TransferType.UploadQuic) : (m.Cate == TransferType.Download || m.Cate == TransferType.DownloadZip))).Count() >= TransferItemMax)
+				if (_transferItemList.Where(m => (m.Status == TransferStatus.Transfering || m.Status == TransferStatus.Startuping) && (current ? (m.Cate == TransferType.Upload || m.Cate == TransferType.UploadQuic) : (m.Cate == TransferType.Download || m.Cate == TransferType.DownloadZip))).Count() >= TransferItemMax)
 				{
 					result = false;
 				}
@@ -1285,7 +1285,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			{
 				IRecorderHasCallerEx.LogFast(Logger.Info, "transfer status begin: ", new LoggerArgs(CIndexShow(), String.Join(",", TaskIdList), Status));
 			}
-			int val = -1;
+			int remainingCount = -1;
 			if (Status == TransferStatus.Completed || Status == TransferStatus.Errored || Status == TransferStatus.Paused || Status == TransferStatus.Stopped)
 			{
 				IRecorderNoCallerEx.LogFormatV(Logger.Info, "--transfer status end------ \nCate: {4}\ntaskids:{0}\nStatus: {1}\nUsedTimespan:{2}\nindex:{3}\norderlistcount:{5}\nfilesize:{6}", String.Join(",", TaskIdList), Status, UsedTimespan / 1000, CIndexShow(), Cate, TransferItemList.Count - 1, FileSize.ToShowSizeText());
@@ -1305,7 +1305,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 						{
 							list.Add(downloadFrame.FrameId);
 						}
-						list.Add(_transferItemList.Where((TransferItemBase m) => m.Cate == Cate).Count());
+						list.Add(_transferItemList.Where(m => m.Cate == Cate).Count());
 						IRecorderNoCallerEx.LogFastV(Logger.Info, "transfer item list:", list.ToArray());
 					}
 					bool isupload = ((Cate == TransferType.Upload || Cate == TransferType.UploadQuic) ? true : false);
@@ -1331,26 +1331,26 @@ namespace GARLEZO.Renders.WebItems.Tasks
 							}), "querylist", JsonConvert.SerializeObject(source), DoHandleAll);
 					}
 					DoHandleAll = false;
-					TransferItemBase transferItemBase = source.OrderBy((TransferItemBase m) => m, new TransferBaseComparer()).FirstOrDefault();
+					TransferItemBase transferItemBase = source.OrderBy(m => m, new TransferBaseComparer()).FirstOrDefault();
 					transferItemBase?.Start();
-					// val stays -1 when shutdown does not apply. Only 0 remaining items of the
+					// remainingCount stays -1 when shutdown does not apply. Only 0 remaining items of the
 					// chosen kind shows the prompt.
 					switch (AutoShutdownSetting)
 					{
 					case AutoShutdownCate.Upload:
 						if (Cate == TransferType.Upload || Cate == TransferType.UploadQuic)
 						{
-							val = _transferItemList.Where((TransferItemBase m) => m.Cate == TransferType.Upload || m.Cate == TransferType.UploadQuic).Count();
+							remainingCount = _transferItemList.Where(m => m.Cate == TransferType.Upload || m.Cate == TransferType.UploadQuic).Count();
 						}
 						break;
 					case AutoShutdownCate.Download:
 						if (Cate == TransferType.Download)
 						{
-							val = _transferItemList.Where((TransferItemBase m) => m.Cate == TransferType.Download).Count();
+							remainingCount = _transferItemList.Where(m => m.Cate == TransferType.Download).Count();
 						}
 						break;
 					case AutoShutdownCate.All:
-						val = _transferItemList.Count;
+						remainingCount = _transferItemList.Count;
 						break;
 					}
 				}
@@ -1368,14 +1368,14 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				{
 					arg = "fid:" + downloadFrame2.FrameId;
 					long taskid = TaskIdList[0];
-					bool flag = false;
+					bool otherDownloadLeft = false;
 					lock (TransferItemList)
 					{
-						flag = TransferItemList.Where((TransferItemBase m) => m.TaskIdList.Count == 1 && m.TaskIdList[0] == taskid && m.Cate == TransferType.Download).Count() > 0;
+						otherDownloadLeft = TransferItemList.Where(m => m.TaskIdList.Count == 1 && m.TaskIdList[0] == taskid && m.Cate == TransferType.Download).Count() > 0;
 					}
 					// The task's downloading mark is cleared only when no other single-task
 					// download for it remains.
-					if (!flag)
+					if (!otherDownloadLeft)
 					{
 						TransferProcessService.RemoveTaskDownloading(taskid);
 					}
@@ -1389,7 +1389,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 					new LogBodyModel(isBodySift: true, "ts:" + stringBuilder.ToString())
 				});
 			}
-			if (val == 0)
+			if (remainingCount == 0)
 			{
 				await MsgBoxEx.ShowMsgWait(this, TimeSpan.FromSeconds(10.0), "传输任务完成，正在自动关机", "提示", new List<MsgHandler>
 				{
@@ -1432,7 +1432,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			IRecorderNoCallerEx.LogFastV(Logger.Info, "transfer item base allstart:", _transferItemList.Count);
 			if (_transferItemList != null)
 			{
-				foreach (TransferItemBase item in _transferItemList.OrderBy((TransferItemBase m) => m, new TransferBaseComparer()))
+				foreach (TransferItemBase item in _transferItemList.OrderBy(m => m, new TransferBaseComparer()))
 				{
 					item.Start();
 				}
@@ -1545,7 +1545,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 						rlist.Add(transferItem);
 					}
 				}
-				_transferItemList.RemoveAll((TransferItemBase m) => rlist.Contains(m));
+				_transferItemList.RemoveAll(m => rlist.Contains(m));
 			}
 		}
 
@@ -1553,7 +1553,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 		{
 			lock (TransferItemList)
 			{
-				if (_transferItemList.Where((TransferItemBase m) => m.Cate == TransferType.Download && m.TaskIdList.Contains(id)).Any())
+				if (_transferItemList.Where(m => m.Cate == TransferType.Download && m.TaskIdList.Contains(id)).Any())
 				{
 					return true;
 				}
@@ -1567,13 +1567,13 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			{
 				IRecorderNoCallerEx.LogFastV(Logger.Info, "check hash:", taskShowId, Filename, rawData, JsonConvert.SerializeObject(HashMap));
 			}
-			Dictionary<string, string> dictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(rawData);
+			Dictionary<string, string> serverHashMap = JsonConvert.DeserializeObject<Dictionary<string, string>>(rawData);
 			List<TransferItemConfig> list = new List<TransferItemConfig>();
 			// A block is resent when the server map lacks its key or holds a different value.
 			// Server entries with no local block are ignored.
 			foreach (KeyValuePair<string, HashObj> hashMap in HashMap)
 			{
-				if (dictionary.TryGetValue(hashMap.Key, out var value))
+				if (serverHashMap.TryGetValue(hashMap.Key, out var value))
 				{
 					if (hashMap.Value.Value != value)
 					{
@@ -1613,16 +1613,16 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				{
 					break;
 				}
-				bool flag = false;
+				bool hashChanged = false;
 				foreach (KeyValuePair<string, string> lastHash in lastHashMap)
 				{
 					if (HashMap.TryGetValue(lastHash.Key, out var lastHashObj) && lastHash.Value != lastHashObj.Value)
 					{
-						flag = true;
+						hashChanged = true;
 						break;
 					}
 				}
-				if (flag)
+				if (hashChanged)
 				{
 					HashSameCount = 0;
 					break;
@@ -1636,8 +1636,8 @@ namespace GARLEZO.Renders.WebItems.Tasks
 			}
 			// Bytes to take back from ComplatedTransferPostion. For example, mismatched blocks of
 			// 4 MB and 2 MB lower it by 6 MB.
-			long offset = list.Sum((TransferItemConfig m) => m.BlockSize);
-			List<int> resetRBList = list.Select((TransferItemConfig m) => m.Index).ToList();
+			long offset = list.Sum(m => m.BlockSize);
+			List<int> resetRBList = list.Select(m => m.Index).ToList();
 			lock (this)
 			{
 				// Drop the resent indexes from the completed list so they are not counted twice
@@ -1649,7 +1649,7 @@ namespace GARLEZO.Renders.WebItems.Tasks
 				ComplatedTransferPostion -= offset;
 			}
 			HashSameCount++;
-			lastHashMap = HashMap.ToDictionary((KeyValuePair<string, HashObj> m) => m.Key, (KeyValuePair<string, HashObj> s) => s.Value.Value);
+			lastHashMap = HashMap.ToDictionary(m => m.Key, s => s.Value.Value);
 			// While IsReTransferring is set, Process does not raise its high-water mark, so resent
 			// bytes do not move the bar.
 			IsReTransferring = true;
