@@ -1400,7 +1400,7 @@ namespace GARLEZO.Client.Views.UCs
         private void RechargeBtn_Click(object sender, RoutedEventArgs e)
         {
             var payMoney = GetPayMoney();
-            //修复issue：用户余额面板充值金额为空时，点击充值按钮没有任何提示
+            //用户余额面板充值金额为空时，点击充值按钮给出提示
             if (payMoney == decimal.Zero)
             {
                 MsgBoxEx.ShowMsg(this, "请输入金额或选择金额");
