@@ -27,7 +27,7 @@ namespace GARLEZO.Client.Views.UCs
 
         private void ReferralUC_Loaded(object sender, RoutedEventArgs e)
         {
-            var user = ((IApp<UserInfoModel>)IRenderAppEx.GetApp(Application.Current)).CurrentUser;
+            var user = IRenderAppEx.GetApp(Application.Current).CurrentUser;
             string name = WebUtility.UrlEncode(user.Username);
             string url = $"https://referral.example/referrer.html?username={name}";
             // The raw username is appended after '#' only when URL-encoding changed it, so plain

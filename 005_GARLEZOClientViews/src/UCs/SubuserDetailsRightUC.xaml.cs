@@ -62,7 +62,7 @@ namespace GARLEZO.Client.Views.UCs
                 // A corporate current user sees the sub-account's quota, anyone else its balance.
                 // With two decimals at most and trailing zeros dropped, 12345 shows as "123.45"
                 // and 1200 as "12".
-                var value = (((IApp<UserInfoModel>)IRenderAppEx.GetApp(Application.Current)).CurrentUser.Type == UserType.Corp ? PictureQuota : BalancePicture) / 100.000;
+                var value = (IRenderAppEx.GetApp(Application.Current).CurrentUser.Type == UserType.Corp ? PictureQuota : BalancePicture) / 100.000;
                 return value.ToString("0.##");
             }
         }
@@ -71,7 +71,7 @@ namespace GARLEZO.Client.Views.UCs
             get
             {
                 // Same rule as Pic, applied to the video quota and balance.
-                var value = (((IApp<UserInfoModel>)IRenderAppEx.GetApp(Application.Current)).CurrentUser.Type == UserType.Corp ? VideoQuota : BalanceVideo) / 100.000;
+                var value = (IRenderAppEx.GetApp(Application.Current).CurrentUser.Type == UserType.Corp ? VideoQuota : BalanceVideo) / 100.000;
                 return value.ToString("0.##");
             }
         }

@@ -36,8 +36,8 @@ namespace GARLEZO.Client.Views.UCs
         /// </summary>
         private int GetLevel()
         {
-            var vm = ((IApp<UserInfoModel>)IRenderAppEx.GetApp(Application.Current)).CurrentUser;
-            if (((IApp)IRenderAppEx.GetApp(Application.Current)).GetClientType()== ClientType.SCENEClient)
+            var vm = IRenderAppEx.GetApp(Application.Current).CurrentUser;
+            if (IRenderAppEx.GetApp(Application.Current).GetClientType()== ClientType.SCENEClient)
             {
                 return vm.videolevel2;
             }

@@ -20,7 +20,7 @@ namespace GARLEZO.Client.Views.Wnds
         private void Timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             //如果已经初始化了,则关闭等待窗口并返回对话结果.
-            if (((IApp)System.Windows.Application.Current.GetApp()).WebViewStatus == CefStatus.Run)
+            if (System.Windows.Application.Current.GetApp().WebViewStatus == CefStatus.Run)
             {
                 // Elapsed runs off the UI thread, so window state is touched only through the
                 // dispatcher.

@@ -119,7 +119,7 @@ namespace GARLEZO.Client.Views.Wnds
         {
             string url;
             // Sandbox runs open the VIP page on the sandbox host instead of the live site.
-            if (((IApp)System.Windows.Application.Current.GetApp()).IsSandBox)
+            if (System.Windows.Application.Current.GetApp().IsSandBox)
                 url = "https://sandbox2.vipportal.example/home/index.html#/vip/new-vip";
             else
                 url = "https://www.vipportal.example/home/index.html#/vip/new-vip";

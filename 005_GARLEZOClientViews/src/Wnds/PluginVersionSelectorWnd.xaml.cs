@@ -80,7 +80,7 @@ namespace GARLEZO.Client.Views.Wnds
             {
                 try
                 {
-                    var appData = (Application.Current.GetApp() as IApp).LocalAppData;
+                    var appData = Application.Current.GetApp().LocalAppData;
                     var tptTestFile = Path.Combine(appData, CPVL);
                     if (File.Exists(tptTestFile))
                     {
@@ -226,7 +226,7 @@ namespace GARLEZO.Client.Views.Wnds
                     CostumPluginVersionList[vm.Name] = new List<string>() { vm.Version };
                 }
             }
-            var appData = (Application.Current.GetApp() as IApp).LocalAppData;
+            var appData = Application.Current.GetApp().LocalAppData;
             var tptTestFile = Path.Combine(appData, CPVL);
             // Overwrites the whole file with the full cache.
             using (System.IO.StreamWriter file =

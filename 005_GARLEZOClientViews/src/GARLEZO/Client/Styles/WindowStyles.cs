@@ -33,7 +33,7 @@ namespace GARLEZO.Client.Styles
         {
             (sender as Window).AddCommands();
             // Sandbox windows get a 2px cyan border to tell them apart.
-            if (((IApp)Application.Current.GetApp()).IsSandBox)
+            if (Application.Current.GetApp().IsSandBox)
             {
                 (sender as Window).BorderBrush = System.Windows.Media.Brushes.Cyan;
                 (sender as Window).BorderThickness = new Thickness(2);
