@@ -70,7 +70,7 @@ namespace GARLEZO.Client.Styles
                     {
                         // The handler is added only once per press; MouseButtonUpEventHandler
                         // removes it and clears the flag.
-                        if (!MouseDownInS) { Mouse.AddPreviewMouseUpHandler(sender as DependencyObject, new MouseButtonEventHandler(MouseButtonUpEventHandler)); Console.WriteLine("AddHandler"); }
+                        if (!MouseDownInS) { Mouse.AddPreviewMouseUpHandler(sender as DependencyObject, MouseButtonUpEventHandler); Console.WriteLine("AddHandler"); }
                         MouseDownInS = true;
                         Console.WriteLine(item.Name + "   " + item.GetType());
                         return;
@@ -93,7 +93,7 @@ namespace GARLEZO.Client.Styles
         private void MouseButtonUpEventHandler(object sender, MouseButtonEventArgs e)
         {
             // Removal works with a new delegate because delegates compare by target and method.
-            Mouse.RemovePreviewMouseUpHandler(sender as DependencyObject, new MouseButtonEventHandler(MouseButtonUpEventHandler));
+            Mouse.RemovePreviewMouseUpHandler(sender as DependencyObject, MouseButtonUpEventHandler);
             MouseDownInS = false;
             Console.WriteLine("RemoveHandler");
         }
@@ -118,24 +118,24 @@ namespace GARLEZO.Client.Styles
             {
                 if (element is TextBox)
                 {
-                    unmoveeles.Add((FrameworkElement)element as TextBox);
+                    unmoveeles.Add(element as TextBox);
                     return;
                 }
                 if (element is ListView)
                 {
-                    unmoveeles.Add((FrameworkElement)element as ListView);
+                    unmoveeles.Add(element as ListView);
                     return;
                 }
                 // ScrollViewer is itself a ContentControl, so this check must come before the
                 // ContentControl branch, or it would be descended into instead of recorded.
                 if (element is ScrollViewer)
                 {
-                    unmoveeles.Add((FrameworkElement)element as ScrollViewer);
+                    unmoveeles.Add(element as ScrollViewer);
                     return;
                 }
                 if (element is DataTableView)
                 {
-                    unmoveeles.Add((FrameworkElement)element as DataTableView);
+                    unmoveeles.Add(element as DataTableView);
                     return;
                 }
                 else if (element is ContentControl Content)
