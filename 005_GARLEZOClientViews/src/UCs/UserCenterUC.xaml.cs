@@ -99,7 +99,7 @@ namespace GARLEZO.Client.Views.UCs
 
 			var ui = Application.Current.GetApp().CurrentUser;
 
-			if (Application.Current.GetApp().GetClientType() == (int) ClientType.Video)
+			if (Application.Current.GetApp().GetClientType() == ClientType.Video)
 			{
 				txtClientType.Content = "影视动画";
 			}
@@ -466,7 +466,7 @@ namespace GARLEZO.Client.Views.UCs
 					vcdBorder.Visibility = Visibility.Collapsed;
 				}
 
-				if (app.GetClientType() == (int) ClientType.Picture
+				if (app.GetClientType() == ClientType.Picture
 					&& ui.Properties.TryGetValue("Mode12FreeStartTime", out string m12dts)
 					&& ui.Properties.TryGetValue("Mode12FreeEndTime", out string m12dte))
 				{
@@ -487,7 +487,7 @@ namespace GARLEZO.Client.Views.UCs
 					txtPicLevel.Text = $"{LanguageS.GetConstText("UserCenter.PictureClient")}" + getVipShow(ui.picturelevel2, ui.picturelevel2type, ui.picturelevel2begintime, ui.picturelevel2endtime);
 					// The header image changes only for the level that belongs to the running
 					// client type.
-					if (app.GetClientType() == (int) ClientType.Picture)
+					if (app.GetClientType() == ClientType.Picture)
 					{
 						newLevelHeader.Source = new BitmapImage(new Uri($"pack://application:,,,/GARLEZO.Client;component/Content/VIP/{vips[ui.picturelevel2]}.png"));
 						newLevelHeader.Visibility = Visibility.Visible;
@@ -503,7 +503,7 @@ namespace GARLEZO.Client.Views.UCs
 				{
 					txtVdoLevel.Text = $"{LanguageS.GetConstText("UserCenter.VideoClient")}" + getVipShow(ui.videolevel2, ui.videolevel2type, ui.videolevel2begintime, ui.videolevel2endtime);
 
-					if (app.GetClientType() == (int) ClientType.Video)
+					if (app.GetClientType() == ClientType.Video)
 					{
 						newLevelHeader.Source = new BitmapImage(new Uri($"pack://application:,,,/GARLEZO.Client;component/Content/VIP/{vips[ui.videolevel2]}.png"));
 						newLevelHeader.Visibility = Visibility.Visible;
@@ -517,7 +517,7 @@ namespace GARLEZO.Client.Views.UCs
 
 				if (ui.VpsEnabled)
 				{
-					if (app.GetClientType() == (int) ClientType.Picture)
+					if (app.GetClientType() == ClientType.Picture)
 					{
 						vpsinfo.Visibility = Visibility.Visible;
 						vpsBegin.Text = ui.VpsBeginTime.GetDateText();
