@@ -767,7 +767,7 @@ namespace GARLEZO.Client.Views.UCs
                 DoubleAnimation anima = new DoubleAnimation();
                 anima.To = -360;
                 anima.RepeatBehavior = RepeatBehavior.Forever;
-                anima.Duration = TimeSpan.FromSeconds((double)1);
+                anima.Duration = TimeSpan.FromSeconds(1);
                 sploadingrotate.BeginAnimation(System.Windows.Media.RotateTransform.AngleProperty, anima);
             }
             // Mail events are subscribed and the initial mail list is requested only once a user
