@@ -131,9 +131,7 @@ namespace GARLEZO.Client.Views.UCs
             // days stays null when cancel is pressed or no choice is made, and then nothing is
             // packed.
             if (days == null) return;
-            var d = days.Value;
-
-            PacketLogs(d);
+            PacketLogs(days.Value);
         }
     }
 }
