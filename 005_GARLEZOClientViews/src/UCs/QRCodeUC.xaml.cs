@@ -157,7 +157,7 @@ namespace GARLEZO.Client.Views.UCs
              "others";
             var level = "";
             // Client type 0 checks the video level. Every other type checks the picture level.
-            if (app.GetClientType() == 0)
+            if (app.GetClientType() == GARLEZO.Basic.Models.ClientType.Video)
             {
                 level = userInfo.videolevel2.ToString();
             }

@@ -171,7 +171,7 @@ namespace GARLEZO.Client.Views.UCs
             initTransferBlock = true;
             // Client type 1 takes the P values and every other type takes the V values. Both
             // download kinds share one count.
-            if (System.Windows.Application.Current.GetApp().GetClientType() == 1)
+            if (System.Windows.Application.Current.GetApp().GetClientType() == GARLEZO.Basic.Models.ClientType.Picture)
             {
                 UploadTask.OneTransferMaxItemCount = e.ResultData.Data.UploadP;
                 int download = e.ResultData.Data.DownloadP;

@@ -34,7 +34,7 @@ namespace GARLEZO.Client.Views.Wnds
         private void NewBodyTeachingWnd_Loaded(object sender, RoutedEventArgs e)
         {
             var v = Application.Current.GetApp().GetClientType();
-            if (v == 0)
+            if (v == GARLEZO.Basic.Models.ClientType.Video)
             {
                 this.cef.Load("http://cloudfarm.example/");
             }

@@ -19,7 +19,7 @@ namespace GARLEZO.Client.Services
             var app = Application.Current.GetIApp();
             if (app != null)
             {
-                if (app.GetClientType() == 1)
+                if (app.GetClientType() == GARLEZO.Basic.Models.ClientType.Picture)
                 {
                     return PicBinding;
                 }
