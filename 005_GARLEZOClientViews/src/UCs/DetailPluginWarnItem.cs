@@ -15,14 +15,14 @@ namespace GARLEZO.Client.Views.UCs
         protected override void LayoutContentToGrid(Grid grid, int column, int row, int columnSpan)
         {
             base.LayoutContentToGrid(grid, column, row, columnSpan);
-            Button vipec = new Button() { Content = "点击查看详情", HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Center, Style = Application.Current.FindResource("LinkBtn") as Style };
-            vipec.Click += Gross_Click;
-            grid.Children.Add(vipec);
-            Grid.SetRow(vipec, row);
-            Grid.SetColumn(vipec, column);
+            Button detailBtn = new Button() { Content = "点击查看详情", HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Center, Style = Application.Current.FindResource("LinkBtn") as Style };
+            detailBtn.Click += Detail_Click;
+            grid.Children.Add(detailBtn);
+            Grid.SetRow(detailBtn, row);
+            Grid.SetColumn(detailBtn, column);
         }
 
-        private void Gross_Click(object sender, RoutedEventArgs e)
+        private void Detail_Click(object sender, RoutedEventArgs e)
         {
             // There is no null check, so ClickAction must be set before the link is clicked or the
             // click throws.
