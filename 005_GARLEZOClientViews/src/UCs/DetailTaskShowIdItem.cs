@@ -20,11 +20,11 @@ namespace GARLEZO.Client.Views.UCs
         {
             base.LayoutContentToGrid(grid, column, row, columnSpan);
             grid.Children[grid.Children.Count - 1].InputBindings.AddRange(InputBindings);
-            Button vipec = new Button() { Content = "复制编号", HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Center, Style = Application.Current.FindResource("BtnDefault2") as Style };
-            vipec.Click += Copy_Click;
-            grid.Children.Add(vipec);
-            Grid.SetColumn(vipec, column);
-            Grid.SetRow(vipec, row);
+            Button copyBtn = new Button() { Content = "复制编号", HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Center, Style = Application.Current.FindResource("BtnDefault2") as Style };
+            copyBtn.Click += Copy_Click;
+            grid.Children.Add(copyBtn);
+            Grid.SetColumn(copyBtn, column);
+            Grid.SetRow(copyBtn, row);
         }
 
         private void Copy_Click(object sender, RoutedEventArgs e)
