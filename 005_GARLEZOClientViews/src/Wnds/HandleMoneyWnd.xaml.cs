@@ -36,37 +36,37 @@ namespace GARLEZO.Client.Views.Wnds
             }
             // Amounts are sent in hundredths. Math.Round rounds halves to even: 0.125 becomes 12.5
             // and then 12.
-            long bln = (long)Math.Round(balance * 100);
-            long bll = (long)Math.Round(balanceV * 100);
+            long pictureGross = (long)Math.Round(balance * 100);
+            long videoGross = (long)Math.Round(balanceV * 100);
             // Index 0 adds balance and any other index subtracts it. Both use the same model and
             // completion handler.
             if (this.com.SelectedIndex == 0)
             {
                 
 
-                var item1 = new AgentMoneyAddItem();
-                item1.SendData = new MoneyHandleModel
+                var item = new AgentMoneyAddItem();
+                item.SendData = new MoneyHandleModel
                 {
-                    BalancePicture = bln,
-                    BalanceVideo = bll,
+                    BalancePicture = pictureGross,
+                    BalanceVideo = videoGross,
                     Note =  txtNote.Text,
                     SubAccountID = SubuserId
                 };
-                item1.Complated += this.AgentMoneyAddItem_Complated;
-                item1.Start();
+                item.Complated += this.AgentMoneyAddItem_Complated;
+                item.Start();
             }
             else
             {
-                var item1 = new AgentMoneySubItem();
-                item1.SendData = new MoneyHandleModel
+                var item = new AgentMoneySubItem();
+                item.SendData = new MoneyHandleModel
                 {
-                    BalancePicture = bln,
-                    BalanceVideo = bll,
+                    BalancePicture = pictureGross,
+                    BalanceVideo = videoGross,
                     Note = txtNote.Text,
                     SubAccountID = SubuserId
                 };
-                item1.Complated += this.AgentMoneyAddItem_Complated;
-                item1.Start();
+                item.Complated += this.AgentMoneyAddItem_Complated;
+                item.Start();
             }
         }
         private void AgentMoneyAddItem_Complated(object sender, Basic.Services.WebApis.ApiEventArgs<Basic.Services.WebApis.ApiResultBasic> e)
