@@ -58,22 +58,22 @@ namespace GARLEZO.Client.Views.Wnds
         /// </summary>
         private void PCheckChanged(object sender, RoutedEventArgs e)
         {
-            var sen = sender as CheckBox;
-            var t = sen.Content as string;
-            if (t.EndsWith(unchanged))
+            var checkBox = sender as CheckBox;
+            var text = checkBox.Content as string;
+            if (text.EndsWith(unchanged))
             {
-                sen.Content = t.Substring(0, t.Length - unchanged.Length);
+                checkBox.Content = text.Substring(0, text.Length - unchanged.Length);
             }
         }
 
         private void SaveBtn_Click(object sender, RoutedEventArgs e)
         {
-            var v1 = GetCheckedValue(ckCoupon);
-            var v2 = GetCheckedValue(ckDownZip);
-            var v3 = GetCheckedValue(ckFree);
-            var v4 = GetCheckedValue(ckRender96);
+            var useCoupon = GetCheckedValue(ckCoupon);
+            var downloadZip = GetCheckedValue(ckDownZip);
+            var useFree = GetCheckedValue(ckFree);
+            var useRender96Time = GetCheckedValue(ckRender96);
             // Nothing is sent while every right is still unchanged.
-            if (v1 == 0 && v2 == 0 && v3 == 0 && v4 == 0)
+            if (useCoupon == 0 && downloadZip == 0 && useFree == 0 && useRender96Time == 0)
             {
                 this.ShowMsg("未修改");
                 return;
@@ -85,10 +85,10 @@ namespace GARLEZO.Client.Views.Wnds
                 SendData = new UpdateSubuserInfosModel()
                 {
                     Ids = SelectUserList.Select(m => m.Id).ToList(),
-                    UseCoupon = v1,
-                    DownloadZipFile = v2,
-                    UseFree = v3 ,
-                    UseRender96Time = v4
+                    UseCoupon = useCoupon,
+                    DownloadZipFile = downloadZip,
+                    UseFree = useFree ,
+                    UseRender96Time = useRender96Time
                 }
             };
             item.Complated += UpdateSubuserInfosItem_Complated;
