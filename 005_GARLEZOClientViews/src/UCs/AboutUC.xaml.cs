@@ -72,15 +72,15 @@ namespace GARLEZO.Client.Views.UCs
                     // TMP and TEMP may each hold several ';'-separated folders. Both lists are
                     // merged and de-duplicated so no folder opens twice, and one Explorer window
                     // opens per remaining folder. Distinct compares case-sensitively.
-                    var t = Environment.GetEnvironmentVariable("TMP");
-                    var t2s = Environment.GetEnvironmentVariable("TEMP").Split(new []{';'},StringSplitOptions.RemoveEmptyEntries);
-                    var ts = t.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                    var tmp = Environment.GetEnvironmentVariable("TMP");
+                    var tempDirs = Environment.GetEnvironmentVariable("TEMP").Split(new []{';'},StringSplitOptions.RemoveEmptyEntries);
+                    var tmpDirs = tmp.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
-                    var tempts = new List<string>(t2s);
-                    tempts.AddRange(ts);
+                    var allDirs = new List<string>(tempDirs);
+                    allDirs.AddRange(tmpDirs);
 
-                    var ess = tempts.Distinct().ToList();
-                    foreach (var item in ess)
+                    var distinctDirs = allDirs.Distinct().ToList();
+                    foreach (var item in distinctDirs)
                     {
                         Basic.Services.Shell.ExplorerEx.OpenDir(System.IO.Path.Combine(item, "GARLEZO.Client", "Logs"));
                     }
