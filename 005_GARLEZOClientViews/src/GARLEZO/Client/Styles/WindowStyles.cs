@@ -46,21 +46,21 @@ namespace GARLEZO.Client.Styles
             // Once a press has started inside an excluded control, the window stays still until
             // mouse up.
             if (MouseDownInS) return;
-                var f = (sender as Border).TemplatedParent as Window;
+                var wnd = (sender as Border).TemplatedParent as Window;
                 List<FrameworkElement> unmoveeles = null;
-                if (!SMap.ContainsKey(f))
+                if (!SMap.ContainsKey(wnd))
                 {
                     unmoveeles = new List<FrameworkElement>();
-                    FindChildren(f.Content as UIElement, ref unmoveeles);
-                    SMap[f] = unmoveeles;
-                    f.Closed += (s, ex) =>
+                    FindChildren(wnd.Content as UIElement, ref unmoveeles);
+                    SMap[wnd] = unmoveeles;
+                    wnd.Closed += (s, ex) =>
                     {
                         SMap.Remove(s as Window);
                     };
                 }
                 else
                 {
-                    unmoveeles = SMap[f];
+                    unmoveeles = SMap[wnd];
                 }
                 foreach (var item in unmoveeles)
                 {
@@ -79,13 +79,13 @@ namespace GARLEZO.Client.Styles
                 // A double in Tag is the height of the drag strip from the top; without one, the
                 // whole window drags. Example: with Tag 30.0, a drag starts only when Y < 30.
                 double headerHeight = double.NaN;
-                if(f.Tag!=null && f.Tag is double)
+                if(wnd.Tag!=null && wnd.Tag is double)
                 {
-                    headerHeight = (double)f.Tag;
+                    headerHeight = (double)wnd.Tag;
                 }
-                if (double.IsNaN(headerHeight) || e.GetPosition(f).Y < headerHeight)
+                if (double.IsNaN(headerHeight) || e.GetPosition(wnd).Y < headerHeight)
                 {
-                    f.DragMove();
+                    wnd.DragMove();
                 }
             }
         }
