@@ -78,7 +78,7 @@ namespace GARLEZO.Client.Views.Wnds
         private void ResetMsg()
         {
             this.pages.Total = this.MsgList.Count;
-            var mm = this.MsgList[this.pages.SelectedIndex - 1];
+            var msg = this.MsgList[this.pages.SelectedIndex - 1];
             if (this.MsgList.Count == 1)
             {
                 this.Title = "消息";
@@ -87,12 +87,12 @@ namespace GARLEZO.Client.Views.Wnds
             else
                 this.Title = $"消息({this.pages.SelectedIndex.ToString()} / {this.MsgList.Count.ToString()})";
 
-            this.txtContent.Text = mm.Content;
+            this.txtContent.Text = msg.Content;
             // The buttons depend on the current message's type, so they are rebuilt on every page
             // change. Types other than Balance and Vips get no buttons.
             this.msgHandles.Children.Clear();
 
-            switch (mm.MsgType)
+            switch (msg.MsgType)
             {
                 case MsgType.Balance:
                     this.msgHandles.Children.Add(this.Build("去充值", this.ToRecharge_Click));
