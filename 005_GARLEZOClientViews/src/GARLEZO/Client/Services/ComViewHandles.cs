@@ -33,9 +33,9 @@ namespace GARLEZO.Client.Services
         /// </summary>
         public static void CloseMsg(string uid)
         {
-            if (uid != null && MsgShowingDic.TryGetValue(uid, out var r))
+            if (uid != null && MsgShowingDic.TryGetValue(uid, out var wnd))
             {
-                r.DialogResult = false;
+                wnd.DialogResult = false;
             }
         }
         /// <summary>
@@ -120,40 +120,40 @@ namespace GARLEZO.Client.Services
             }
         }
 
-        private static void NotifyShowActionProc(MsgBoxModel obj)
+        private static void NotifyShowActionProc(MsgBoxModel msg)
         {
-            DispatcherInvoke(ShowNotify, obj);
+            DispatcherInvoke(ShowNotify, msg);
         }
-        private static void ShowNotify(MsgBoxModel obj)
+        private static void ShowNotify(MsgBoxModel msg)
         {
             // A repeated UniqueId bumps the open window instead of opening another. The entry is
             // removed on Closed, and a null UniqueId is never deduplicated.
-            if (obj.UniqueId != null && NotifyShowingHas.TryGetValue(obj.UniqueId, out NotifyItemWnd ret))
+            if (msg.UniqueId != null && NotifyShowingHas.TryGetValue(msg.UniqueId, out NotifyItemWnd wnd))
             {
-                ret.AppendIndex();
+                wnd.AppendIndex();
             }
             else
             {
-                ret = new NotifyItemWnd
+                wnd = new NotifyItemWnd
                 {
-                    Model = obj
+                    Model = msg
                 };
-                if (obj.UniqueId != null)
+                if (msg.UniqueId != null)
                 {
-                    ret.Closed += (sender, args) =>
+                    wnd.Closed += (sender, args) =>
                     {
-                        NotifyShowingHas.Remove(obj.UniqueId);
+                        NotifyShowingHas.Remove(msg.UniqueId);
                     };
-                    NotifyShowingHas.Add(obj.UniqueId, ret);
+                    NotifyShowingHas.Add(msg.UniqueId, wnd);
                 }
-                ret.Show();
+                wnd.Show();
             }
         }
 
 
-        private static void MsgShowActionProc(MsgBoxModel obj)
+        private static void MsgShowActionProc(MsgBoxModel msg)
         {
-            DispatcherInvoke(ShowMsg, obj);
+            DispatcherInvoke(ShowMsg, msg);
         }
         private static void ShowMsg(MsgBoxModel msg)
         {
