@@ -31,13 +31,13 @@ namespace GARLEZO.Client.Views.Wnds
 		{
 			this.Dispatcher.Invoke(() =>
 			{
-				foreach (var sd in ListVM)
+				foreach (var task in ListVM)
 				{
-					if (sd.GUID == e)
+					if (task.GUID == e)
 					{
 						// Removing inside the foreach works only because the loop breaks right
 						// after. Continuing would throw.
-						ListVM.Remove(sd);
+						ListVM.Remove(task);
 						break;
 					}
 				}
@@ -51,11 +51,11 @@ namespace GARLEZO.Client.Views.Wnds
 			this.Dispatcher.Invoke(() =>
 			{
 				bool has = false;
-				foreach (var sd in ListVM)
+				foreach (var task in ListVM)
 				{
-					if (sd.GUID == e.GUID)
+					if (task.GUID == e.GUID)
 					{
-						if (sd.IsStoped)
+						if (task.IsStoped)
 						{
 							// A stopped entry is not updated. The stop is reported back to the
 							// raiser through the shared event args.
@@ -65,11 +65,11 @@ namespace GARLEZO.Client.Views.Wnds
 						has = true;
 						if (e.Completed)
 						{
-							ListVM.Remove(sd);
+							ListVM.Remove(task);
 						}
 						else
 						{
-							sd.Process = e.ProcessValue;
+							task.Process = e.ProcessValue;
 						}
 						break;
 					}
@@ -109,9 +109,9 @@ namespace GARLEZO.Client.Views.Wnds
 			{
 				if (!this.IsLoaded)
 					return;
-				var plt = (this.Parent as System.Windows.Controls.Primitives.Popup).PlacementTarget;//Popup
+				var placementTarget = (this.Parent as System.Windows.Controls.Primitives.Popup).PlacementTarget;//Popup
 				// PointToScreen throws when a visual is not connected, hence the loaded checks.
-				if (plt is FrameworkElement && (!(plt as FrameworkElement).IsLoaded))
+				if (placementTarget is FrameworkElement && (!(placementTarget as FrameworkElement).IsLoaded))
 				{
 					return;
 				}
@@ -121,7 +121,7 @@ namespace GARLEZO.Client.Views.Wnds
 					// With left-aligned drops the arrow sits 10 right of the target's left edge.
 					// For example, target X 500 and popup X 420 give a margin of 90.
 					Point p = new Point(0, 0);
-					Point pp = plt.PointToScreen(p);
+					Point pp = placementTarget.PointToScreen(p);
 					Point pt = this.PointToScreen(p);
 					if (pp.X > pt.X)
 					{
@@ -138,7 +138,7 @@ namespace GARLEZO.Client.Views.Wnds
 				{//右
 					// Right edges are compared here: popup right 900 and target right 860 give a
 					// right margin of 40.
-					Point pt = plt.PointToScreen(new Point((plt as FrameworkElement).ActualWidth, 0));
+					Point pt = placementTarget.PointToScreen(new Point((placementTarget as FrameworkElement).ActualWidth, 0));
 					Point p = this.PointToScreen(new Point(this.ActualWidth, 0));
 					if (pt.X < p.X)
 					{
