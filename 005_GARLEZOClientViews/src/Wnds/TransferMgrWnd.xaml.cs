@@ -68,15 +68,15 @@ namespace GARLEZO.Client.Views.Wnds
                     {
                         // The path relative to dir gives the owner: "acct\x.json" becomes "acct"
                         // and "acct.json" becomes "acct".
-                        var _filename = filename.Substring(dir.Length + 1);
-                        var index = _filename.IndexOf("\\");
+                        var relativePath = filename.Substring(dir.Length + 1);
+                        var index = relativePath.IndexOf("\\");
                         if (index > 0)
                         {
-                            ownername = _filename.Substring(0, index);
+                            ownername = relativePath.Substring(0, index);
                         }
                         else
                         {
-                            ownername = _filename.Replace(".json", "");
+                            ownername = relativePath.Replace(".json", "");
                         }
                     }
                     catch
@@ -90,22 +90,22 @@ namespace GARLEZO.Client.Views.Wnds
                         ownernames.Add(ownername);
                     }
 
-                    string Cate = "";
+                    string cateText = "";
                     // The numbers 1 to 3 match comCate indexes, where index 0 means all. Other
                     // types keep 0 and empty text, so they appear only under index 0.
                     switch (config.Cate)
                     {
                         case TransferType.上传:
                             cate = 1;
-                            Cate = "上传";
+                            cateText = "上传";
                             break;
                         case TransferType.下载:
                             cate = 2;
-                            Cate = "下载";
+                            cateText = "下载";
                             break;
                         case TransferType.下载文件包:
                             cate = 3;
-                            Cate = "下载包";
+                            cateText = "下载包";
                             break;
                     }
                     AllListVM.Add(new TransferItemVM()
@@ -115,7 +115,7 @@ namespace GARLEZO.Client.Views.Wnds
                         CreateTime = config.CreateTime,
                         TaskName = config.TaskName,
                         Cate = cate,
-                        CateText = Cate,
+                        CateText = cateText,
                         OwnerName = ownername,
                         Filesize = config.FileSize.ToShowSizeText(),
                         ShowIdList = config.ShowIdList ?? new List<string>() { "-" }
@@ -191,7 +191,7 @@ namespace GARLEZO.Client.Views.Wnds
         private bool changall = false;
         private void chkItem_Checked(object sender, RoutedEventArgs e)
         {
-            var cnt = ListVM.Where(mbox => mbox.IsSelected).Count();
+            var cnt = ListVM.Where(m => m.IsSelected).Count();
             changall = true;
             if (cnt == ListVM.Count)
             {
@@ -263,7 +263,7 @@ namespace GARLEZO.Client.Views.Wnds
                 {
                     new MsgHandler("删除",()=>{
                         // Selection is read from the filtered view at confirm time.
-                        foreach (var vm in ListVM.Where(mbox => mbox.IsSelected))
+                        foreach (var vm in ListVM.Where(m => m.IsSelected))
                         {
                             File.Delete(vm.ConfigFile);
                         }
