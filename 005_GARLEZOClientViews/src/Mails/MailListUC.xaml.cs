@@ -87,21 +87,21 @@ namespace GARLEZO.Client.Views.Mails
         /// </summary>
         private void GetMailListItem_Complated(object sender, ApiEventArgs<ApiResultBasic<MailItemPageModel<MailItemModel>>> e)
         {
-            List<MailItemVM> ss = new List<MailItemVM>();
+            List<MailItemVM> rows = new List<MailItemVM>();
             foreach (var item in e.ResultData.Data.List)
             {
-                string v = "等待回复";
+                string statusText = "等待回复";
                 if (item.Status == 1)
                 {
-                    v = "会话关闭";
+                    statusText = "会话关闭";
                 }
                 // The status text is wrapped in brackets, the same form the live close update
                 // writes.
-                ss.Add(new MailItemVM()
+                rows.Add(new MailItemVM()
                 {
                     Id = item.Id,
                     Time = item.CreateTime,
-                    Status = "[" + v + "]",
+                    Status = "[" + statusText + "]",
                     Title = item.Title,
                     StatusValue = item.Status,
 
@@ -111,7 +111,7 @@ namespace GARLEZO.Client.Views.Mails
             // the rows are built before that call.
             Dispatcher.Invoke(new Action(() =>
             {
-                lstView.ItemsSource = ss;
+                lstView.ItemsSource = rows;
                 ps.Refresh((uint)e.ResultData.Data.TotalCount);
             }));
         }
@@ -152,13 +152,13 @@ namespace GARLEZO.Client.Views.Mails
                 // before the server answers.
                 MailDeleteStatusNormal?.Invoke(this, 1);
             }
-            DelMailItem dmi = new DelMailItem();
-            dmi.SendData = new DelMailModel()
+            DelMailItem delItem = new DelMailItem();
+            delItem.SendData = new DelMailModel()
             {
                 MailId = new List<long> { v.Id }
             };
-            dmi.Complated += DelMailItem_Complated;
-            dmi.Start();
+            delItem.Complated += DelMailItem_Complated;
+            delItem.Start();
         }
 
         /// <summary>
@@ -181,11 +181,11 @@ namespace GARLEZO.Client.Views.Mails
         {
             bool? isCheck = all.IsChecked;
             // An indeterminate header (null) counts as false, so clicking it clears every row.
-            bool redux = isCheck.GetValueOrDefault();
+            bool isSelected = isCheck.GetValueOrDefault();
 
             foreach (var v in lstView.ItemsSource)
             {
-                ((MailItemVM)v).IsSelected = redux;
+                ((MailItemVM)v).IsSelected = isSelected;
             }
         }
 
@@ -194,37 +194,37 @@ namespace GARLEZO.Client.Views.Mails
         /// </summary>
         private void Check_Click(object sender, EventArgs e)
         {
-            bool? t = false;
-            int red = 0;
-            int unred = 0;
+            bool? checkState = false;
+            int selectedCount = 0;
+            int unselectedCount = 0;
             int count = (lstView.ItemsSource as System.Collections.IList).Count;
             foreach (var item in lstView.ItemsSource)
             {
                 if (((MailItemVM)item).IsSelected)
                 {
-                    red++;
+                    selectedCount++;
                 }
                 else
                 {
-                    unred++;
+                    unselectedCount++;
                 }
             }
             // Sets the header box to three states. For example, with 3 rows, 3 selected gives
             // true, 0 gives false, and 1 gives null. An empty list gives true, because 0 equals
             // the count.
-            if (red == count)
+            if (selectedCount == count)
             {
-                t = true;
+                checkState = true;
             }
-            else if (unred == count)
+            else if (unselectedCount == count)
             {
-                t = false;
+                checkState = false;
             }
             else
             {
-                t = null;
+                checkState = null;
             }
-            all.IsChecked = t;
+            all.IsChecked = checkState;
         }
 
         /// <summary>
@@ -232,21 +232,21 @@ namespace GARLEZO.Client.Views.Mails
         /// </summary>
         private void btnBDel_Click(object sender, EventArgs e)
         {
-            var s = lstView.ItemsSource as List<MailItemVM>;
+            var mails = lstView.ItemsSource as List<MailItemVM>;
             // This is a deferred query. It is evaluated when the request is built, so it takes the
             // selection at that moment.
-            var ss = s.Where(m => m.IsSelected).Select(m => m.Id);
+            var selectedIds = mails.Where(m => m.IsSelected).Select(m => m.Id);
             //获取待处理
-            var sd = s.Where(m => m.IsSelected && m.StatusValue == 0).Count();
+            var pendingCount = mails.Where(m => m.IsSelected && m.StatusValue == 0).Count();
             //触发事件
-            MailDeleteStatusNormal(this, sd);
-            DelMailItem dmi = new DelMailItem();
-            dmi.SendData = new DelMailModel()
+            MailDeleteStatusNormal(this, pendingCount);
+            DelMailItem delItem = new DelMailItem();
+            delItem.SendData = new DelMailModel()
             {
-                MailId = ss.ToList()
+                MailId = selectedIds.ToList()
             };
-            dmi.Complated += DelMailItem_Complated;
-            dmi.Start();
+            delItem.Complated += DelMailItem_Complated;
+            delItem.Start();
         }
     }
 }
