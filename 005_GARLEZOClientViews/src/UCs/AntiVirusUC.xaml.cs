@@ -94,11 +94,11 @@ namespace GARLEZO.Client.Views.UCs
                     default:
                         break;
                 }
-                foreach (var i in item.Value)
+                foreach (var path in item.Value)
                 {
                     vms.Add(new VirusVM
                     {
-                        FileName = i,
+                        FileName = path,
                         VirusType = type,
                         Status = Basic.Services.Languages.LanguageS.GetConstText("AntiVirus.StatusUnhandle"),
                     });
@@ -163,9 +163,9 @@ namespace GARLEZO.Client.Views.UCs
         }
         void Handle(List<VirusVM> files)
         {
-            Action hd = () =>
+            Action deleteFiles = () =>
             {
-                List<VirusVM> fs = new List<VirusVM>();
+                List<VirusVM> deleted = new List<VirusVM>();
                 // Paths that no longer exist are skipped and stay in the list unchanged. A failed
                 // delete marks its row and hides its delete button.
                 foreach (var item in files)
@@ -175,7 +175,7 @@ namespace GARLEZO.Client.Views.UCs
                         try
                         {
                             File.Delete(item.FileName);
-                            fs.Add(item);
+                            deleted.Add(item);
                         }
                         catch (Exception)
                         {
@@ -187,7 +187,7 @@ namespace GARLEZO.Client.Views.UCs
                 // Removal happens after the loop because a list cannot change while it is being
                 // enumerated.
                 var all = virusList.ItemsSource as List<VirusVM>;
-                foreach (var item in fs)
+                foreach (var item in deleted)
                 {
                     files.Remove(item);
                     all.Remove(item);
@@ -202,7 +202,7 @@ namespace GARLEZO.Client.Views.UCs
                 virusList.ItemsSource = all;
             };
             // While any 3dsmax process runs, deletion waits for the user's answer. OK kills them
-            // all first, and Cancel leaves the files untouched. The return keeps hd from also
+            // all first, and Cancel leaves the files untouched. The return keeps deleteFiles from also
             // running now.
             if (Process.GetProcessesByName("3dsmax").Length != 0)
             {
@@ -210,7 +210,7 @@ namespace GARLEZO.Client.Views.UCs
                 {
                     new Basic.Models.ShowMsg.MsgHandler(Basic.Services.Languages.LanguageS.GetConstText("MsgBox.Ok"), async ()=>{
                         await KillMax();
-                        hd();
+                        deleteFiles();
                     }),
                     new Basic.Models.ShowMsg.MsgHandler(Basic.Services.Languages.LanguageS.GetConstText("MsgBox.Cancel"), ()=>{
                       
@@ -218,7 +218,7 @@ namespace GARLEZO.Client.Views.UCs
                 });
                 return;
             }
-            hd();
+            deleteFiles();
         }
         private void Copy_Click(object sender, RoutedEventArgs e)
         {
