@@ -126,14 +126,14 @@ namespace GARLEZO.Client.Views.Wnds
 
             EMail = mail;
             btnToSend.IsEnabled = false;
-            foreach (var render in TaskIds)
+            foreach (var taskId in TaskIds)
             {
                 RenderResultSavedItem savedItem = new RenderResultSavedItem
                 {
                     SendData = new RenderResultSavedModel
                     {
                         EMail = EMail,
-                        Id = render,
+                        Id = taskId,
                         Format = OutputFormat,
                         AutoDownload = !cbNotAutoDownload.IsChecked.GetValueOrDefault(),
                         SendType = diskName
@@ -201,16 +201,16 @@ namespace GARLEZO.Client.Views.Wnds
                 {
                     if (item != mail && item.Contains(mail))
                     {
-                        var ix = item.IndexOf(mail);
+                        var index = item.IndexOf(mail);
                         subMailList.Add(new MailListItem
                         {
                             Mail = item
                             ,
                             HighLight = new List<string>
                             {
-                                item.Substring(0,ix)
+                                item.Substring(0,index)
                                 ,mail
-                                ,item.Substring(ix+mail.Length)
+                                ,item.Substring(index+mail.Length)
                             }
                         });
                     }
