@@ -47,9 +47,9 @@ namespace GARLEZO.Client.Views.Wnds
             if (this.DialogResult == false && first)
             {
                 bool showError = false;
-                foreach (var it in this.ListVM)
+                foreach (var vm in this.ListVM)
                 {
-                    if (string.IsNullOrEmpty(it.Version))
+                    if (string.IsNullOrEmpty(vm.Version))
                     {
                         showError = true;
                     }
@@ -81,10 +81,10 @@ namespace GARLEZO.Client.Views.Wnds
                 try
                 {
                     var appData = Application.Current.GetApp().LocalAppData;
-                    var tptTestFile = Path.Combine(appData, CPVL);
-                    if (File.Exists(tptTestFile))
+                    var versionListFile = Path.Combine(appData, CPVL);
+                    if (File.Exists(versionListFile))
                     {
-                        using (StreamReader reader = new StreamReader(tptTestFile))
+                        using (StreamReader reader = new StreamReader(versionListFile))
                         {
                             CostumPluginVersionList = this.JsonDeserialize<Dictionary<string, List<string>>>(reader.ReadToEnd());
                         }
@@ -214,10 +214,10 @@ namespace GARLEZO.Client.Views.Wnds
             {
                 if (CostumPluginVersionList.ContainsKey(vm.Name))
                 {
-                    var exi = CostumPluginVersionList[vm.Name].IndexOf(vm.Version);
-                    if (exi != -1)
+                    var index = CostumPluginVersionList[vm.Name].IndexOf(vm.Version);
+                    if (index != -1)
                     {
-                        CostumPluginVersionList[vm.Name].RemoveAt(exi);
+                        CostumPluginVersionList[vm.Name].RemoveAt(index);
                     }
                     CostumPluginVersionList[vm.Name].Insert(0, vm.Version);
                 }
@@ -227,10 +227,10 @@ namespace GARLEZO.Client.Views.Wnds
                 }
             }
             var appData = Application.Current.GetApp().LocalAppData;
-            var tptTestFile = Path.Combine(appData, CPVL);
+            var versionListFile = Path.Combine(appData, CPVL);
             // Overwrites the whole file with the full cache.
             using (System.IO.StreamWriter file =
-                    new System.IO.StreamWriter(tptTestFile))
+                    new System.IO.StreamWriter(versionListFile))
             {
                 file.WriteLine(JsonConvert.SerializeObject(CostumPluginVersionList));
             }
