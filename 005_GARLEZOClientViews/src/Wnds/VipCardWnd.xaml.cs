@@ -159,12 +159,12 @@ namespace GARLEZO.Client.Views.Wnds
         {
             // Both handlers are attached before Start, so neither outcome can be raised without a
             // listener.
-            ActiveRenderCardItem vipInfo = new ActiveRenderCardItem();
-            vipInfo.SendData = new IdModel() { Id = CouponId };
-            vipInfo.Errored += ActiveVipCardItem_Errored;
-            vipInfo.Complated += ActiveRenderCardItem_Complated;
+            ActiveRenderCardItem item = new ActiveRenderCardItem();
+            item.SendData = new IdModel() { Id = CouponId };
+            item.Errored += ActiveVipCardItem_Errored;
+            item.Complated += ActiveRenderCardItem_Complated;
 
-            vipInfo.Start();
+            item.Start();
         }
 
         private void ActiveVipCardItem_Errored(object sender, ApiEventArgs<ApiResultBasic> e)
@@ -218,12 +218,12 @@ namespace GARLEZO.Client.Views.Wnds
                 MsgBoxEx.ShowMsg(this, "手机号不合法");
                 return;
             }
-            TranferCouponItem vipInfo = new TranferCouponItem();
-            vipInfo.SendData = new TranferCouponModel() { Id = CouponId, Phone = txtInput.Text };
-            vipInfo.Errored += TranferCouponItem_Errored;
-            vipInfo.Complated += TranferCouponItem_Complated;
+            TranferCouponItem item = new TranferCouponItem();
+            item.SendData = new TranferCouponModel() { Id = CouponId, Phone = txtInput.Text };
+            item.Errored += TranferCouponItem_Errored;
+            item.Complated += TranferCouponItem_Complated;
 
-            vipInfo.Start();
+            item.Start();
         }
 
         /// <summary>
@@ -248,11 +248,11 @@ namespace GARLEZO.Client.Views.Wnds
         /// </summary>
         public static string GetErrorMsg(ApiResultBasic result, Dictionary<int, Dictionary<int, string>> map)
         {
-            Dictionary<int, string> dic2;
-            if (map.TryGetValue(result.Code, out dic2))
+            Dictionary<int, string> subCodeMessages;
+            if (map.TryGetValue(result.Code, out subCodeMessages))
             {
                 string msg;
-                if(dic2.TryGetValue((int)(long)result.ExtraMsg, out msg))
+                if(subCodeMessages.TryGetValue((int)(long)result.ExtraMsg, out msg))
                 {
                     return msg;
                 }
