@@ -73,21 +73,21 @@ namespace GARLEZO.Client.Views.Wnds
             item.Complated += GetSmsItem_Complated;
             item.Start();
 
-            var sender_ = sender as Button;
-            sender_.IsEnabled = false;
+            var btn = sender as Button;
+            btn.IsEnabled = false;
             // The label counts down from 60 to 1, one second per step. If the error handler
             // re-enables the button, the remaining steps skip the delay, so the loop ends at once
             // and the label is restored.
             for (int i = 0; i < 60; i++)
             {
-                if (!sender_.IsEnabled)
+                if (!btn.IsEnabled)
                 {
-                    sender_.Content = $"已发送（{60 - i}）";
+                    btn.Content = $"已发送（{60 - i}）";
                     await Task.Delay(1000);
                 }
             }
-            sender_.IsEnabled = true;
-            sender_.Content = "获得验证码";
+            btn.IsEnabled = true;
+            btn.Content = "获得验证码";
         }
 
 
