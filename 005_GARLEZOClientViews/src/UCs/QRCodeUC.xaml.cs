@@ -35,7 +35,7 @@ namespace GARLEZO.Client.Views.UCs
         /// This is System.Timers.Timer, so Elapsed runs on a pool thread. UI changes must go
         /// through the Dispatcher.
         /// </summary>
-        Timer dispatcherTimer = new Timer();
+        Timer refreshTimer = new Timer();
         DateTime lastResetCode;
         bool zoomed;
 
@@ -49,16 +49,16 @@ namespace GARLEZO.Client.Views.UCs
 
         private void QRCodeUC_Unloaded(object sender, RoutedEventArgs e)
         {
-            dispatcherTimer.Stop();
+            refreshTimer.Stop();
         }
 
         private void QRCodeUC_Loaded(object sender, RoutedEventArgs e)
         {
             RefreshDDConfig();
             // The rule list is fetched again every hour while the control is loaded.
-            dispatcherTimer.Interval = TimeSpan.FromMinutes(60).TotalMilliseconds;
-            dispatcherTimer.Elapsed += Timer_Elapsed;
-            dispatcherTimer.Start();
+            refreshTimer.Interval = TimeSpan.FromMinutes(60).TotalMilliseconds;
+            refreshTimer.Elapsed += Timer_Elapsed;
+            refreshTimer.Start();
         }
 
         private void Timer_Elapsed(object sender, EventArgs e)
@@ -68,9 +68,9 @@ namespace GARLEZO.Client.Views.UCs
 
         private void RefreshDDConfig()
         {
-            var get = new GARLEZO.Renders.WebItems.Kx.GetDD2Item("/qrcodelist.json");
-            get.Complated += GetDD2Item_Complated;
-            get.Start();
+            var item = new GARLEZO.Renders.WebItems.Kx.GetDD2Item("/qrcodelist.json");
+            item.Complated += GetDD2Item_Complated;
+            item.Start();
         }
 
         private void GetDD2Item_Complated(object sender, ApiEventArgs<ApiResultBasic<List<DD2Model>>> e)
@@ -78,7 +78,7 @@ namespace GARLEZO.Client.Views.UCs
             var app = IRenderAppEx.GetApp(System.Windows.Application.Current);
 
             // Rule conditions can refer to the variables "user" and "client".
-            var cs = new Conditions.Run.Json.NET.ConditionServiceJsonNet
+            var conditionService = new Conditions.Run.Json.NET.ConditionServiceJsonNet
             {
                 VariableMap = new Dictionary<string, object> {
                 { "user", app.UserModel},
@@ -95,8 +95,8 @@ namespace GARLEZO.Client.Views.UCs
                 {
                     if (qr.AppType==-1||qr.AppType == clientType)
                     {
-                        cs.Condition = qr.ConditionModel;
-                        if (cs.CalcCodition())
+                        conditionService.Condition = qr.ConditionModel;
+                        if (conditionService.CalcCodition())
                         {
                            
                             ChangeQrCode(qr, true);
@@ -112,9 +112,9 @@ namespace GARLEZO.Client.Views.UCs
             }
         }
 
-        private void ChangeQrCode(QrCodeModel qr, bool v)
+        private void ChangeQrCode(QrCodeModel qr, bool show)
         {
-            if (v)
+            if (show)
             {
                 // A code that is already showing is not replaced by a newer match. Once the user
                 // closes the panel, userClosed is never cleared in this control, so it stays
@@ -277,21 +277,21 @@ namespace GARLEZO.Client.Views.UCs
                 // Appends the number of seconds since midnight so that each refresh encodes
                 // different text. For example, at 10:00:05 "a?x=1" becomes
                 // "a?x=1&_randparam_=36005".
-                var xx = $"_randparam_={(int)DateTime.Now.TimeOfDay.TotalSeconds}";
+                var randParam = $"_randparam_={(int)DateTime.Now.TimeOfDay.TotalSeconds}";
                 if (realContentText.Contains("?"))
                 {
-                    realContentText += $"&{xx}";
+                    realContentText += $"&{randParam}";
                 }
                 else
                 {
-                    realContentText += $"?{xx}";
+                    realContentText += $"?{randParam}";
                 }
             }
             if (QrCodeType.Contains("login"))
             {
-                var get = new CreateJumpCodeItem { WebSiteUrl = this.realContentText };
-                get.Complated += CreateJumpCodeItem_Complated;
-                get.Start();
+                var item = new CreateJumpCodeItem { WebSiteUrl = this.realContentText };
+                item.Complated += CreateJumpCodeItem_Complated;
+                item.Start();
             }
             else
             {
@@ -341,16 +341,16 @@ namespace GARLEZO.Client.Views.UCs
                 key = "sandbox2.mediaportal.example";
             }
 
-            var get = sender as CreateJumpCodeItem;
-            var uri = new Uri(get.WebSiteUrl);
+            var item = sender as CreateJumpCodeItem;
+            var uri = new Uri(item.WebSiteUrl);
 
             // A bare host is rewritten to its www form before it is URL-encoded into the path
             // parameter.
             if (uri.Host == "mediaportal.example")
             {
-                get.WebSiteUrl = uri.Scheme + "://www.mediaportal.example" + uri.PathAndQuery;
+                item.WebSiteUrl = uri.Scheme + "://www.mediaportal.example" + uri.PathAndQuery;
             }
-            this.realContentText = $"https://{key}/client-side.html?data={e.ResultData.Data}&path={WebUtility.UrlEncode(get.WebSiteUrl)}&username={IRenderAppEx.GetApp(System.Windows.Application.Current).CurrentUser.Username}";
+            this.realContentText = $"https://{key}/client-side.html?data={e.ResultData.Data}&path={WebUtility.UrlEncode(item.WebSiteUrl)}&username={IRenderAppEx.GetApp(System.Windows.Application.Current).CurrentUser.Username}";
 
             RefreshQrCodeShow();
         }
