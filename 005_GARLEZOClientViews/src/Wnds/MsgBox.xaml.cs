@@ -125,24 +125,24 @@ namespace GARLEZO.Client.Views.Wnds
 					txtContentEx.Visibility = Visibility.Visible;
 					foreach (var item in MsgBoxModel.ContentEx)
 					{
-						Inline r = null;
+						Inline inline = null;
 						if (string.IsNullOrEmpty(item.Url))
 						{
-							r = new Run() { Text = item.Text };
+							inline = new Run() { Text = item.Text };
 						}
 						else
 						{
 							var link = new Hyperlink() { DataContext = item };
 							link.Inlines.Add(new Run() { Text = item.Text });
 							link.PreviewMouseLeftButtonDown += Link_MouseLeftButtonDown;
-							r = link;
+							inline = link;
 						}
 						if (item.Color != null)
 						{
 							var color = GetColorBrush(item.Color);
 							if (color != null)
 							{
-								r.Foreground = color;
+								inline.Foreground = color;
 							}
 						}
 						if (item.MouseOverColor != null)
@@ -152,17 +152,17 @@ namespace GARLEZO.Client.Views.Wnds
 							{
 								// Holds the normal brush, read before any hover, at index 0 and
 								// the hover brush at index 1.
-								r.Tag = new Brush[] { r.Foreground, color };
-								r.MouseEnter += Line_MouseEnter;
-								r.MouseLeave += Line_MouseLeave;
+								inline.Tag = new Brush[] { inline.Foreground, color };
+								inline.MouseEnter += Line_MouseEnter;
+								inline.MouseLeave += Line_MouseLeave;
 							}
 						}
 						// NaN keeps the inherited font size.
 						if (double.IsNaN(item.FontSize) == false)
 						{
-							r.FontSize = item.FontSize;
+							inline.FontSize = item.FontSize;
 						}
-						this.txtContentEx.Inlines.Add(r);
+						this.txtContentEx.Inlines.Add(inline);
 					}
 				}
 				if (string.IsNullOrEmpty(MsgBoxModel.Content))
@@ -309,8 +309,8 @@ namespace GARLEZO.Client.Views.Wnds
 		{
 			// Handling the preview event keeps the hyperlink's own click processing from running.
 			e.Handled = true;
-			var h = sender as Hyperlink;
-			var url = (h.DataContext as ContentExModel).Url;
+			var link = sender as Hyperlink;
+			var url = (link.DataContext as ContentExModel).Url;
 			if (url.StartsWith("file:///"))
 			{
 				//打开目录并选选中
@@ -319,12 +319,12 @@ namespace GARLEZO.Client.Views.Wnds
 			else if (url.StartsWith("http://") || url.StartsWith("https://"))
 			{
 				//打开url
-				WebSiteStart.Start(url, ((h.Inlines.FirstInline) as Run).Text);
+				WebSiteStart.Start(url, ((link.Inlines.FirstInline) as Run).Text);
 			}
 			else
 			{
 				//打开url
-				WebSiteStart.Start(ConstText.DefaultAliyunHost + url, ((h.Inlines.FirstInline) as Run).Text);
+				WebSiteStart.Start(ConstText.DefaultAliyunHost + url, ((link.Inlines.FirstInline) as Run).Text);
 			}
 		}
 
