@@ -111,14 +111,14 @@ namespace GARLEZO.Client.Views.UCs
         //点击添加凭证的加号按钮
         private void AddImageBtn_Click(object sender, RoutedEventArgs e)
         {
-            Panel im = spImages;
+            Panel imagePanel = spImages;
             //按钮更新函数
             Action updateAddBtn = UpdateAddBtnStatus;
             // The sender tells which tab the button belongs to. btnUpload2 is the complaint tab;
             // anything else is the feedback tab.
             if (sender == btnUpload2)
             {
-                im = spImages2;
+                imagePanel = spImages2;
                 updateAddBtn = UpdateAddBtnStatus2;
             }
 
@@ -136,7 +136,7 @@ namespace GARLEZO.Client.Views.UCs
 
             // The whole selection must fit the free slots. With 3 images shown, picking 3 more is
             // dropped without a message.
-            if (openfile.FileNames.Length > 5 - im.Children.Count)
+            if (openfile.FileNames.Length > 5 - imagePanel.Children.Count)
             {
                 return;
             }
@@ -156,7 +156,7 @@ namespace GARLEZO.Client.Views.UCs
             foreach (var item in openfile.FileNames)
             {
                 // Filename keeps the path, because the upload reads the file again from disk.
-                im.Children.Add(new ImagePlus
+                imagePanel.Children.Add(new ImagePlus
                 {
                     Content = new Image
                     {
@@ -261,7 +261,7 @@ namespace GARLEZO.Client.Views.UCs
         }
 
         //处理提交的数据
-        private async void CommitFeedback(string content, int type, string connect, int gread, StackPanel images)
+        private async void CommitFeedback(string content, int type, string connect, int grade, StackPanel images)
         {
             if (string.IsNullOrWhiteSpace(content))
             {
@@ -278,13 +278,13 @@ namespace GARLEZO.Client.Views.UCs
 
             loading.Visibility = Visibility.Visible;
             //构建提交的数据
-            var fb = new FeedbackModel
+            var feedback = new FeedbackModel
             {
                 Context = content,
                 Connect = connect,
                 Type = type,
                 AppType = Application.Current.GetIApp().GetClientType(),
-                Grade = gread
+                Grade = grade
             };
             // Images are uploaded first, and the ids returned are attached to the entry.
             if (images.Children.Count > 0)
@@ -348,8 +348,8 @@ namespace GARLEZO.Client.Views.UCs
                     var response = await client.SendAsync(request);
                     if (response.IsSuccessStatusCode)
                     {
-                        var content2 = await response.Content.ReadAsStringAsync();
-                        result = JsonConvert.DeserializeObject<ApiResultBasic<List<ResultModel>>>(content2);
+                        var json = await response.Content.ReadAsStringAsync();
+                        result = JsonConvert.DeserializeObject<ApiResultBasic<List<ResultModel>>>(json);
                     }
                 }
                 catch (Exception)
@@ -362,18 +362,18 @@ namespace GARLEZO.Client.Views.UCs
                     this.ShowMsg(typearr[type] + "失败");
                     return;
                 }
-                fb.img_ids = result.Data.Select(m => m.Id).ToList();
+                feedback.img_ids = result.Data.Select(m => m.Id).ToList();
             }
 
-            var msg = new ApiBasicItemJson<FeedbackModel>
+            var commitItem = new ApiBasicItemJson<FeedbackModel>
             {
-                SendData = fb,
+                SendData = feedback,
                 Url = "api/v1/pay/feedback/add"
             };
-            IRecorderHasCallerEx.LogFast(Logger.Info, "feedback commit:", new LoggerArgs(new object[] { JsonConvert.SerializeObject(fb) }));
+            IRecorderHasCallerEx.LogFast(Logger.Info, "feedback commit:", new LoggerArgs(new object[] { JsonConvert.SerializeObject(feedback) }));
 
-            var r = await msg.StartAsync();
-            var ok = r != null && r.IsSuccess();
+            var commitResult = await commitItem.StartAsync();
+            var ok = commitResult != null && commitResult.IsSuccess();
 
             //更改状态
             if (ok)
@@ -382,8 +382,8 @@ namespace GARLEZO.Client.Views.UCs
             }
             loading.Visibility = Visibility.Collapsed;
 
-            var str = typearr[type] + (ok ? $"成功" : $"失败");
-            this.ShowMsg(str);
+            var resultText = typearr[type] + (ok ? $"成功" : $"失败");
+            this.ShowMsg(resultText);
         }
 
         private void txtConnect2_TextChanged(object sender, TextChangedEventArgs e)
