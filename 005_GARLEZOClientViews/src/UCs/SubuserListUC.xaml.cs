@@ -309,11 +309,11 @@ namespace GARLEZO.Client.Views.UCs
         /// true, and a mix gives null (indeterminate). For example, 3 selected with 2 using coupons
         /// gives null.
         /// </summary>
-        private bool? CalcBoolean(int count, int mcount)
+        private bool? CalcBoolean(int count, int setCount)
         {
-            if (mcount == 0)
+            if (setCount == 0)
                 return false;
-            if (mcount == count)
+            if (setCount == count)
                 return true;
             else
                 return null;
@@ -356,11 +356,11 @@ namespace GARLEZO.Client.Views.UCs
 
         private void SubuserSelected_Click(object sender, RoutedEventArgs e)
         {
-            var thisSource = mainList.ItemsSource as List<SubuserVM>;
-            var selectCount = from m in thisSource where m.IsSelected select m;
+            var shownUsers = mainList.ItemsSource as List<SubuserVM>;
+            var selectedUsers = from m in shownUsers where m.IsSelected select m;
             // The header checkbox mirrors the shown rows: none gives false, all gives true, and
             // some gives indeterminate.
-            allchecked.IsChecked = selectCount.Count() == 0 ? false : selectCount.Count() == thisSource.Count ? true : new Nullable<bool>();
+            allchecked.IsChecked = selectedUsers.Count() == 0 ? false : selectedUsers.Count() == shownUsers.Count ? true : new Nullable<bool>();
             btnPChangeStatusChanged();
         }
     }
