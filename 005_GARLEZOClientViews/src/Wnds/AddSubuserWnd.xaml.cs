@@ -106,10 +106,10 @@ namespace GARLEZO.Client.Views.Wnds
         #region 密码格式验证
         private void PwdPwd_LostFocus(object sender, RoutedEventArgs e)
         {
-            var pwd1 = sender as Control;
+            var pwdBox = sender as Control;
             // An empty password raises no tip, so it can be left blank when editing. A non-empty
             // one needs 8 to 32 characters with at least one digit and one ASCII letter.
-            var pwd = TextBoxEx.GetPasswrod(pwd1);
+            var pwd = TextBoxEx.GetPasswrod(pwdBox);
 
             TipChecked.CheckTipShow(txtPwd1Tip, () =>
             {
@@ -170,9 +170,9 @@ namespace GARLEZO.Client.Views.Wnds
         /// <summary>保存</summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // Quotas are sent in hundredths, so ss scales the entered value by 100. The cast to
+            // Quotas are sent in hundredths, so toHundredths scales the entered value by 100. The cast to
             // long truncates: 12.345 becomes 1234.5 and then 1234.
-            int ss = 100;
+            int toHundredths = 100;
             if (!TipChecked.CheckTipTextBlockArr(new[] { txtPwd1Tip, txtPwd2Tip }))
             {
                 return;
@@ -230,29 +230,29 @@ namespace GARLEZO.Client.Views.Wnds
             }
 
             //效果率图,影视×100
-            decimal? pp = null;
-            decimal? vv = null;
+            decimal? picQuota = null;
+            decimal? vdoQuota = null;
             var priority = 0;
 
-            decimal p;
-            if (decimal.TryParse(this.txtPic.Text, out p))
+            decimal picValue;
+            if (decimal.TryParse(this.txtPic.Text, out picValue))
             {
-                pp = p;
+                picQuota = picValue;
             }
-            decimal v;
-            if (decimal.TryParse(this.txtVdo.Text, out v))
+            decimal vdoValue;
+            if (decimal.TryParse(this.txtVdo.Text, out vdoValue))
             {
-                vv = v;
+                vdoQuota = vdoValue;
             }
 
             // Both quota fields are required. TryParse reads them with the current culture.
-            if (pp == null || vv == null)
+            if (picQuota == null || vdoQuota == null)
             {
                 MsgBoxEx.ShowMsg(this, "请输入必填项");
                 return;
             }
 
-            if (vv < 0 || pp < 0)
+            if (vdoQuota < 0 || picQuota < 0)
             {
                 MsgBoxEx.ShowMsg(this, "共享额度不可为负数");
                 return;
@@ -278,8 +278,8 @@ namespace GARLEZO.Client.Views.Wnds
                     UseRender96Time = this.ckUseRender96Time.IsChecked == true,
                     DownloadSourceFile = this.ckDownloadSourceFile.IsChecked == true,
 
-                    PictureQuota = (long?)(pp * ss),//分点 100
-                    VideoQuota = (long?)(vv * ss),
+                    PictureQuota = (long?)(picQuota * toHundredths),//分点 100
+                    VideoQuota = (long?)(vdoQuota * toHundredths),
 
                     SMSCode = txtSmsCode.Text
                 };
@@ -318,8 +318,8 @@ namespace GARLEZO.Client.Views.Wnds
 
                     Password = string.IsNullOrEmpty(pwd) ? null : pwd,
 
-                    PictureQuota = (long?)(pp * ss),
-                    VideoQuota = (long?)(vv * ss),
+                    PictureQuota = (long?)(picQuota * toHundredths),
+                    VideoQuota = (long?)(vdoQuota * toHundredths),
                 };
                 item.Complated += SubuserItem_Complated;
                 item.Start();
@@ -328,11 +328,11 @@ namespace GARLEZO.Client.Views.Wnds
                 // closes on the edit request's completion alone.
                 if (hidePriority == false)
                 {
-                    var item2 = new SetSubuserPriorityItem();
-                    item2.SendData = new List<SetSubuserPriorityModel>() {
+                    var priorityItem = new SetSubuserPriorityItem();
+                    priorityItem.SendData = new List<SetSubuserPriorityModel>() {
                         new SetSubuserPriorityModel (){ ID=UserModel.Id, TaskPriority=priority }
                     };
-                    item2.Start();
+                    priorityItem.Start();
                 }
                 return;
             }
@@ -391,9 +391,9 @@ namespace GARLEZO.Client.Views.Wnds
             this.imgCaptchaH.Visibility = Visibility.Visible;
             this.imgCaptchaB.Visibility = Visibility.Collapsed;
 
-            var registerItem = new GetSmsCaptchaItem();
-            registerItem.Complated += GetSmsCaptchaItem_Complated;
-            registerItem.Start();
+            var captchaItem = new GetSmsCaptchaItem();
+            captchaItem.Complated += GetSmsCaptchaItem_Complated;
+            captchaItem.Start();
         }
 
         private void GetSmsCaptchaItem_Complated(object sender, ApiEventArgs<ApiResultBasic<GetSmsCaptchaModel>> e)
@@ -408,10 +408,10 @@ namespace GARLEZO.Client.Views.Wnds
 
                 // CaptchaImage is split at its first comma and the rest is decoded as base64. With
                 // no comma, IndexOf returns -1, so Substring(0) decodes the whole string.
-                var arr = Convert.FromBase64String(e.ResultData.Data.CaptchaImage.Substring(e.ResultData.Data.CaptchaImage.IndexOf(',') + 1));
+                var bytes = Convert.FromBase64String(e.ResultData.Data.CaptchaImage.Substring(e.ResultData.Data.CaptchaImage.IndexOf(',') + 1));
                 BitmapImage image = new BitmapImage();
                 image.BeginInit();
-                image.StreamSource = new MemoryStream(arr);
+                image.StreamSource = new MemoryStream(bytes);
                 image.EndInit();
                 this.imgCaptcha.Source = image;
             });
