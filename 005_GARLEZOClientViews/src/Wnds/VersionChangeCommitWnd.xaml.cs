@@ -125,14 +125,14 @@ namespace GARLEZO.Client.Views.Wnds
                     return;
                 }
 
-                string v = maxInfo.PropertyGroupList[0].Properties[3];
+                string versionText = maxInfo.PropertyGroupList[0].Properties[3];
 
                 this.txtRenderName.Text = Path.GetFileName(filename);
 
 
                 // Only the last five characters carry the version number. A result of 0 means the
                 // text was not a number or was 14 or lower, and both cases are shown as too low.
-                this.txtVersion.Text = GetVersion(v.Substring(v.Length - 5, 5), out int version);
+                this.txtVersion.Text = GetVersion(versionText.Substring(versionText.Length - 5, 5), out int version);
                 // Stored so that GetVersion can skip rebuilding the target list when the next file
                 // has the same version.
                 this.lastVersion = version;
@@ -248,11 +248,11 @@ namespace GARLEZO.Client.Views.Wnds
         {
             this.tipStatus.Opacity = 1;
             await Task.Delay(500);
-            DoubleAnimation myDotAnimation = new DoubleAnimation();
-            myDotAnimation.To = 0D;
-            myDotAnimation.Duration = TimeSpan.FromMilliseconds(500);
-            myDotAnimation.Completed += DoubleAnimation_Completed;
-            this.tipStatus.BeginAnimation(OpacityProperty, myDotAnimation);
+            DoubleAnimation fadeOut = new DoubleAnimation();
+            fadeOut.To = 0D;
+            fadeOut.Duration = TimeSpan.FromMilliseconds(500);
+            fadeOut.Completed += DoubleAnimation_Completed;
+            this.tipStatus.BeginAnimation(OpacityProperty, fadeOut);
         }
 
         private void DoubleAnimation_Completed(object sender, EventArgs e)
@@ -276,14 +276,14 @@ namespace GARLEZO.Client.Views.Wnds
                 status = 1;
                 return null;
             }
-            var extName = filenames[0];
-            if (Path.GetExtension(extName).ToLower() != ".max")
+            var filename = filenames[0];
+            if (Path.GetExtension(filename).ToLower() != ".max")
             {
                 status = 2;
                 return null;
             }
             status = 0;
-            return extName;
+            return filename;
         }
 
         private void btnCommit_Click(object sender, RoutedEventArgs e)
