@@ -93,7 +93,7 @@ namespace GARLEZO.Client.Views.UCs
             if (MenuGroupList == null || user == null) return;
             foreach (var item in MenuGroupList)
             {
-                ToggleButton tmp = null;
+                ToggleButton header = null;
                 // Deleted groups and groups the user lacks permission for are skipped together
                 // with all their children.
                 if (item.Deleted) continue;
@@ -105,30 +105,30 @@ namespace GARLEZO.Client.Views.UCs
                 // shows or hides its children.
                 if (item.UCType != null)
                 {
-                    tmp = new MenuItemRadioButton()
+                    header = new MenuItemRadioButton()
                     {
                         Content = item.Title,
                         ToolTip = item.Tooltip,
                         Tag = item.UCType,
                         Icon = item.Icon,
                     };
-                    tmp.Checked += Cb_Checked;
+                    header.Checked += Cb_Checked;
                     // The first page-switching header is the default unless a child later takes
                     // over.
                     if (defaultBtn == null)
                     {
-                        defaultBtn = tmp;
+                        defaultBtn = header;
                     }
                 }
                 else if (item.ClickEvent != null)
                 {
-                    tmp = new MenuItemRadioButton()
+                    header = new MenuItemRadioButton()
                     {
                         Content = item.Title,
                         ToolTip = item.Tooltip,
                         Icon = item.Icon,
                     };
-                    tmp.PreviewMouseLeftButtonDown += (ss, ee) =>
+                    header.PreviewMouseLeftButtonDown += (ss, ee) =>
                     {
                         // Marking the press handled keeps the radio button from becoming checked,
                         // so the action runs without changing the current page.
@@ -139,7 +139,7 @@ namespace GARLEZO.Client.Views.UCs
                 }
                 else
                 {
-                    tmp = new MenuGroupCheckBox()
+                    header = new MenuGroupCheckBox()
                     {
                         Content = item.Title,
                         ToolTip = item.Tooltip,
@@ -147,31 +147,31 @@ namespace GARLEZO.Client.Views.UCs
                     };
                 }
 
-                sp.Children.Add(tmp);
+                sp.Children.Add(header);
 
 
 
                 // Counts only the children that pass the hidden and permission checks;
                 // ChildrenEmptyRemoveThis relies on this count.
-                int ccount = 0;
+                int shownCount = 0;
                 foreach (var mi in item.Children)
                 {
 
                     if (HiddenMenuItemCallback != null && HiddenMenuItemCallback.CalcHidden(mi)) continue;
                     if (NoShowThis(mi.TestPropKey, user))
                         continue;
-                    ccount++;
-                    var mi2 = mi as MenuItem2UCModel;
-                    if (mi2 != null)
+                    shownCount++;
+                    var ucItem = mi as MenuItem2UCModel;
+                    if (ucItem != null)
                     {
-                        var uctype = mi2.UserControlType;
+                        var uctype = ucItem.UserControlType;
                         var cb = new MenuItemRadioButton()
                         {
                             Content = mi.Title,
                             ToolTip = mi.Tooltip,
                             Tag = uctype,
                             Icon = mi.Icon,
-                            Tail = mi2.Tail,
+                            Tail = ucItem.Tail,
                         };
                         cb.Checked += Cb_Checked;
                         // The child's visibility follows the header's IsChecked through
@@ -179,7 +179,7 @@ namespace GARLEZO.Client.Views.UCs
                         Binding bind = new Binding()
                         {
                             Path = new PropertyPath("IsChecked"),
-                            Source = tmp,
+                            Source = header,
                             Converter = new Basic.Converters.NoBoolean2VisibilityConverter(),
                         };
                         BindingOperations.SetBinding(cb, Button.VisibilityProperty,bind);
@@ -231,7 +231,7 @@ namespace GARLEZO.Client.Views.UCs
                         Binding bind = new Binding()
                         {
                             Path = new PropertyPath("IsChecked"),
-                            Source = tmp,
+                            Source = header,
                             Converter = new Basic.Converters.NoBoolean2VisibilityConverter(),
                         };
                         BindingOperations.SetBinding(btn, Button.VisibilityProperty, bind);
@@ -257,7 +257,7 @@ namespace GARLEZO.Client.Views.UCs
                             Binding bind = new Binding()
                             {
                                 Path = new PropertyPath("IsChecked"),
-                                Source = tmp,
+                                Source = header,
                                 Converter = new Basic.Converters.NoBoolean2VisibilityConverter(),
                             };
                             BindingOperations.SetBinding(btn, Button.VisibilityProperty, bind);
@@ -269,9 +269,9 @@ namespace GARLEZO.Client.Views.UCs
 
                 // The header is removed only when none of its children were added, so no child is
                 // left bound to a removed header.
-                if (item.ChildrenEmptyRemoveThis && ccount == 0)
+                if (item.ChildrenEmptyRemoveThis && shownCount == 0)
                 {
-                    sp.Children.Remove(tmp);
+                    sp.Children.Remove(header);
                 }
             }
             // Setting IsChecked raises Checked, and Cb_Checked then shows the default page.
@@ -328,25 +328,25 @@ namespace GARLEZO.Client.Views.UCs
                 return;
             }
             bool hasType = false;
-            foreach (var children in ContentPanel.Children)
+            foreach (var child in ContentPanel.Children)
             {
-                if (children.GetType() == type)
+                if (child.GetType() == type)
                 {
-                    (children as UserControl).Visibility = Visibility.Visible;
+                    (child as UserControl).Visibility = Visibility.Visible;
                     hasType = true;
                     // An existing page is attached to a button that has none yet, for example a
                     // page created earlier for the achievements badge.
                     if (cb.UserControl == null)
                     {
-                        if (children is IContentUC)
+                        if (child is IContentUC)
                         {
-                            cb.UserControl = children as IContentUC;
+                            cb.UserControl = child as IContentUC;
                         }
                     }
                 }
                 else
                 {
-                    (children as UserControl).Visibility = Visibility.Hidden;
+                    (child as UserControl).Visibility = Visibility.Hidden;
                 }
             }
             if (!hasType)
@@ -363,17 +363,17 @@ namespace GARLEZO.Client.Views.UCs
         /// </summary>
         UserControl AddChildrenContent(Type uctype, MenuItemRadioButton ucRB)
         {
-            var obj = uctype.Assembly.CreateInstance(uctype.FullName);
-            ContentPanel.Children.Add(obj as UserControl);
+            var page = uctype.Assembly.CreateInstance(uctype.FullName);
+            ContentPanel.Children.Add(page as UserControl);
             if (ucRB.UserControl == null)
             {
-                if (obj is IContentUC)
+                if (page is IContentUC)
                 {
-                    ucRB.UserControl = obj as IContentUC;
+                    ucRB.UserControl = page as IContentUC;
                 }
             }
 
-            return (UserControl)obj;
+            return (UserControl)page;
         }
 
         private void Btn_Click(object sender, RoutedEventArgs e)
@@ -390,9 +390,9 @@ namespace GARLEZO.Client.Views.UCs
         /// </summary>
         public void GotoRechargeUC(Type type, string param)
         {
-            foreach (var sender in sp.Children)
+            foreach (var child in sp.Children)
             {
-                var cb = sender as MenuItemRadioButton;
+                var cb = child as MenuItemRadioButton;
                 if (cb != null)
                 {
 
