@@ -65,12 +65,12 @@ namespace GARLEZO.Client.Views.Wnds
                 // prefix. With no comma, IndexOf gives -1, so Substring(0) decodes the whole
                 // string.
                 var imageBytes = Convert.FromBase64String(e.ResultData.Data.CaptchaImage.Substring(e.ResultData.Data.CaptchaImage.IndexOf(',') + 1));
-                var bytemap = new BitmapImage();
-                bytemap.BeginInit();
+                var bitmap = new BitmapImage();
+                bitmap.BeginInit();
 
-                bytemap.StreamSource = new MemoryStream(imageBytes);
-                bytemap.EndInit();
-                imgCaptcha.Source = bytemap;
+                bitmap.StreamSource = new MemoryStream(imageBytes);
+                bitmap.EndInit();
+                imgCaptcha.Source = bitmap;
 
                 // Waits 110 s (1000 × 110 ms). If no newer captcha has replaced this id by then,
                 // it is marked expired. The border stays visible at 0.3 opacity, so clicking it
