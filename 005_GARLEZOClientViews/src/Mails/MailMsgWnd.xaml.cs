@@ -171,11 +171,11 @@ namespace GARLEZO.Client.Views.Mails
 
         private void SendEmojiClick(object sender, RoutedEventArgs e)
         {
-            var evm = (sender as Border).DataContext as EmojiItemVM;
-            var epm = lstEmoji.DataContext as EmojiPacketModel;
+            var emojiVM = (sender as Border).DataContext as EmojiItemVM;
+            var packet = lstEmoji.DataContext as EmojiPacketModel;
             // Emoji content is "packetKey/emojiKey". The packet comes from lstEmoji.DataContext,
             // which FillEmojiList sets to the packet on show.
-            string content = epm.Key + "/" + evm.Item.Key;
+            string content = packet.Key + "/" + emojiVM.Item.Key;
             AddNewSenderWatcher(content, (int)MsgContentModelType.表情);
 
             emoji.IsChecked = false;
@@ -187,7 +187,7 @@ namespace GARLEZO.Client.Views.Mails
         /// <param name="emojiPacketModel"></param>
         private void FillEmojiList(EmojiPacketModel emojiPacketModel)
         {
-            var ms = EmojiService.GetEmojiList(emojiPacketModel.Key).Select(m => new EmojiItemVM
+            var emojiItems = EmojiService.GetEmojiList(emojiPacketModel.Key).Select(m => new EmojiItemVM
             {
                 Item = m,
                 Filename = EmojiService.GetEmojiFilename(emojiPacketModel.Key, m),
@@ -196,13 +196,13 @@ namespace GARLEZO.Client.Views.Mails
             lstEmoji.DataContext = emojiPacketModel;
             // ItemsSource is a deferred Select, so the emoji view models are rebuilt each time the
             // list is enumerated.
-            lstEmoji.ItemsSource = ms;
+            lstEmoji.ItemsSource = emojiItems;
         }
 
         private void Rb_Checked(object sender, RoutedEventArgs e)
         {
-            var epm = (sender as RadioButton).Tag as EmojiPacketModel;
-            FillEmojiList(epm);
+            var packet = (sender as RadioButton).Tag as EmojiPacketModel;
+            FillEmojiList(packet);
         }
 
         private void txtContent_TextChanged(object sender, TextChangedEventArgs e)
@@ -324,7 +324,7 @@ namespace GARLEZO.Client.Views.Mails
                 Time = DateTimeEx.GetServerTime(DateTime.Now),
             };
 
-            string content2 = "";
+            string sentContent = "";
 
             switch (type)
             {
@@ -333,17 +333,17 @@ namespace GARLEZO.Client.Views.Mails
                     {
                         TextContent = content
                     };
-                    content2 = content;
+                    sentContent = content;
                     break;
                 case (int)MsgContentModelType.表情:
-                    var ess = EmojiService.GetEmojiFilename(content);
+                    var emojiFile = EmojiService.GetEmojiFilename(content);
                     msgItemVM.Content = new MsgContent_EmojiModel
                     {
-                        Filename = ess.Filename,
-                        ShowSize = ess.ShowSize,
-                        Name = ess.Name
+                        Filename = emojiFile.Filename,
+                        ShowSize = emojiFile.ShowSize,
+                        Name = emojiFile.Name
                     };
-                    content2 = content;
+                    sentContent = content;
                     break;
                 case (int)MsgContentModelType.链接:
                     {
@@ -362,7 +362,7 @@ namespace GARLEZO.Client.Views.Mails
 
             AddNewMsgToList(msgItemVM);
 
-            SendMsgToMail(msgItemVM, type, content2);
+            SendMsgToMail(msgItemVM, type, sentContent);
         }
 
         /// <summary>
@@ -662,29 +662,29 @@ namespace GARLEZO.Client.Views.Mails
             }
 
             //合并下载地址 url  filename
-            Dictionary<string, string> map = new Dictionary<string, string>();
-            Dictionary<string, List<long>> map2 = new Dictionary<string, List<long>>();
+            Dictionary<string, string> urlFilenames = new Dictionary<string, string>();
+            Dictionary<string, List<long>> urlImageIds = new Dictionary<string, List<long>>();
             foreach (var m in list)
             {
-                if (map2.TryGetValue(m.Content, out List<long> ids))
+                if (urlImageIds.TryGetValue(m.Content, out List<long> ids))
                 {
                     ids.Add(m.Id);
                 }
                 else
                 {
-                    map2.Add(m.Content, new List<long> { m.Id });
-                    map.Add(m.Content, m.Filename);
+                    urlImageIds.Add(m.Content, new List<long> { m.Id });
+                    urlFilenames.Add(m.Content, m.Filename);
                 }
             }
 
-            foreach (var url in map.Keys)
+            foreach (var url in urlFilenames.Keys)
             {
-                string filename = map[url];
+                string filename = urlFilenames[url];
 
                 var client = new MyWebClient
                 {
                     Filename = filename,
-                    ImageId = map2[url]
+                    ImageId = urlImageIds[url]
                 };
                 client.DownloadFileCompleted += Client_DownloadFileCompleted;
                 client.DownloadFileAsync(new Uri(url), filename);
@@ -697,20 +697,20 @@ namespace GARLEZO.Client.Views.Mails
             // loading model are replaced, and a failed download shows "下载失败".
             Dispatcher.Invoke(() =>
             {
-                MyWebClient w = (MyWebClient)sender;
+                MyWebClient client = (MyWebClient)sender;
 
-                foreach (var v in MsgListVM)
+                foreach (var item in MsgListVM)
                 {
-                    if (v is MsgItemVM itemVM)
+                    if (item is MsgItemVM itemVM)
                     {
-                        if (itemVM.Content is MsgContent_ImageLoadingModel modelImg && w.ImageId.Contains(modelImg.ImageId))
+                        if (itemVM.Content is MsgContent_ImageLoadingModel modelImg && client.ImageId.Contains(modelImg.ImageId))
                         {
                             if (e.Error == null)
                             {
                                 //下载成功了
                                 itemVM.Content = new MsgContent_ImageModel
                                 {
-                                    ImgFilepath = w.Filename
+                                    ImgFilepath = client.Filename
                                 };
                             }
                             else
@@ -749,14 +749,14 @@ namespace GARLEZO.Client.Views.Mails
                     model = BuildImageMsgContent(content, time);
                     break;
                 case (int)MsgContentModelType.表情:
-                    var ess = EmojiService.GetEmojiFilename(content);
-                    if (ess != null)
+                    var emojiFile = EmojiService.GetEmojiFilename(content);
+                    if (emojiFile != null)
                     {
                         model = new MsgContent_EmojiModel
                         {
-                            Filename = ess.Filename,
-                            ShowSize = ess.ShowSize,
-                            Name = ess.Name
+                            Filename = emojiFile.Filename,
+                            ShowSize = emojiFile.ShowSize,
+                            Name = emojiFile.Name
                         };
                     }
                     else
@@ -841,11 +841,11 @@ namespace GARLEZO.Client.Views.Mails
                 // result is "?a=1&b=2". An empty dictionary adds no query at all.
                 if (ApiBasic.BuilderDefaultQueryFunc != null)
                 {
-                    var dic = ApiBasic.BuilderDefaultQueryFunc();
+                    var queryParams = ApiBasic.BuilderDefaultQueryFunc();
                     StringBuilder sb = new StringBuilder();
-                    foreach (var q in dic)
+                    foreach (var param in queryParams)
                     {
-                        sb.AppendFormat("&{0}={1}", WebUtility.UrlEncode(q.Key), WebUtility.UrlEncode(q.Value));
+                        sb.AppendFormat("&{0}={1}", WebUtility.UrlEncode(param.Key), WebUtility.UrlEncode(param.Value));
                     }
                     path = sb.ToString();
                     if (path.Length > 0)
@@ -875,17 +875,17 @@ namespace GARLEZO.Client.Views.Mails
                 }
                 if (ApiBasic.BuilderDefaultHeadersFunc != null)
                 {
-                    foreach (var h in ApiBasic.BuilderDefaultHeadersFunc())
+                    foreach (var header in ApiBasic.BuilderDefaultHeadersFunc())
                     {
-                        httpRequestMessage.Headers.Add(h.Key, h.Value);
+                        httpRequestMessage.Headers.Add(header.Key, header.Value);
                     }
                 }
 
                 //内容
                 multiContentForm.Add(new StreamContent(File.OpenRead(openFileDialog.FileName)), "File", Path.GetFileName(openFileDialog.FileName));
                 httpRequestMessage.Content = multiContentForm;
-                var r = await client.SendAsync(httpRequestMessage);
-                var apiResult = JsonConvert.DeserializeObject<ApiResultBasic<string>>(await r.Content.ReadAsStringAsync());
+                var response = await client.SendAsync(httpRequestMessage);
+                var apiResult = JsonConvert.DeserializeObject<ApiResultBasic<string>>(await response.Content.ReadAsStringAsync());
                 if (apiResult.IsSuccess())
                 {
                     // The cache name comes from the URL the server returned. Copying the picked
