@@ -140,12 +140,12 @@ namespace GARLEZO.Client.Views.UCs
 
 		private void GetMyCouponListItem_Complated(object sender, ApiEventArgs<ApiResultBasic<List<MyCouponResultModel>>> e)
 		{
-			// The lock guards HasCouponIds, which is also read in NewMethod. Completion handlers
+			// The lock guards HasCouponIds, which is also read in AddCanCoupons. Completion handlers
 			// here can run off the UI thread, as the Dispatcher.Invoke calls show.
 			lock (HasCouponIds)
 			{
 				// HasCouponIds is rebuilt from the owned list before the claimable list is
-				// requested. NewMethod relies on it to hide coupons the user already holds.
+				// requested. AddCanCoupons relies on it to hide coupons the user already holds.
 				HasCouponIds.Clear();
 			if (e.ResultData.Data != null)
 			{
@@ -176,9 +176,9 @@ namespace GARLEZO.Client.Views.UCs
 			}
 			}
 
-			var myItlist = new GetCanCouponListItem();
-			myItlist.Complated += GetCanCouponListItem_Complated;
-			myItlist.Start();
+			var canListItem = new GetCanCouponListItem();
+			canListItem.Complated += GetCanCouponListItem_Complated;
+			canListItem.Start();
 		}
 
 		private void UseMoneyCouponItem_Errored(object sender, ApiEventArgs<ApiResultBasic> e)
@@ -213,12 +213,12 @@ namespace GARLEZO.Client.Views.UCs
 			ObservableCollection<CouponVM> listvm = new ObservableCollection<CouponVM>();
 			List<int> ids = new List<int>();
 			var list = e.ResultData.Data;
-			NewMethod(listvm, ids, list, false);
+			AddCanCoupons(listvm, ids, list, false);
 
-			var r4 = await new GetRegCodeCanCouponListItem().StartAsync();
-			if(r4.IsSuccess())
+			var regCodeResult = await new GetRegCodeCanCouponListItem().StartAsync();
+			if(regCodeResult.IsSuccess())
 			{
-				NewMethod(listvm, ids, r4.Data, true);
+				AddCanCoupons(listvm, ids, regCodeResult.Data, true);
 			}
 				
 			this.Dispatcher.Invoke(() =>
@@ -231,22 +231,22 @@ namespace GARLEZO.Client.Views.UCs
 			if (ids.Count == 0)
 				return;
 
-			var ci = new GetCouponFromIdItem();
-			ci.SendData = ids;
-			ci.Complated += GetCouponFromIdItem_Complated;
-			ci.Start();
+			var claimItem = new GetCouponFromIdItem();
+			claimItem.SendData = ids;
+			claimItem.Complated += GetCouponFromIdItem_Complated;
+			claimItem.Start();
 		}
 
 		private void GetCouponFromIdItem_Complated(object sender, ApiEventArgs<ApiResultBasic<List<object>>> e)
 		{
-			var ci = sender as GetCouponFromIdItem;
+			var claimItem = sender as GetCouponFromIdItem;
 			// Tag is set only by Coupon_CheckedMe. A manually claimed card is greyed out, and auto
 			// claims carry no Tag.
-			if (ci.Tag != null)
+			if (claimItem.Tag != null)
 			{
 				this.Dispatcher.Invoke(() =>
 				{
-					(ci.Tag as CouponVM).Enabled = false;
+					(claimItem.Tag as CouponVM).Enabled = false;
 				});
 			}
 
@@ -276,7 +276,7 @@ namespace GARLEZO.Client.Views.UCs
 			});
 		}
 
-		private void NewMethod(ObservableCollection<CouponVM> listvm, List<int> ids, List<CanCouponResultModel> list, bool has4)
+		private void AddCanCoupons(ObservableCollection<CouponVM> listvm, List<int> ids, List<CanCouponResultModel> list, bool has4)
         {
 			if (list == null)
 				return;
@@ -542,10 +542,10 @@ namespace GARLEZO.Client.Views.UCs
 
 		private void ChangePwd_Click(object sender, RoutedEventArgs e)
 		{
-			var ecw = new ChangePwdWnd();
-			ecw.Owner = Window.GetWindow(this);
-			ecw.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-			ecw.ShowDialog();
+			var wnd = new ChangePwdWnd();
+			wnd.Owner = Window.GetWindow(this);
+			wnd.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+			wnd.ShowDialog();
 		}
 
 		private void GotoRechargeUC_Click(object sender, RoutedEventArgs e)
@@ -621,11 +621,11 @@ namespace GARLEZO.Client.Views.UCs
 					}
 				}
 			});
-			myItem.Complated += Item_Complated1;
+			myItem.Complated += GetPayListItem_Complated;
 			myItem.Start();
 		}
 
-		private void Item_Complated1(object sender, ApiEventArgs<DataTablesResult<List<PayModel>>> e)
+		private void GetPayListItem_Complated(object sender, ApiEventArgs<DataTablesResult<List<PayModel>>> e)
 		{
 			this.Dispatcher.Invoke(() =>
 			{
@@ -867,9 +867,9 @@ namespace GARLEZO.Client.Views.UCs
 			RefreshUsedCouponList();
 
 
-			var myItem3 = new GetCouponCountItem();
-			myItem3.Complated += GetCouponCountItem_Complated;
-			myItem3.Start();
+			var countItem = new GetCouponCountItem();
+			countItem.Complated += GetCouponCountItem_Complated;
+			countItem.Start();
 
 			var myItem = new GetMyCouponListItem();
 			myItem.Complated += GetMyCouponListItem_Complated;
