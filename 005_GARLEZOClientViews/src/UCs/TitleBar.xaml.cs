@@ -228,18 +228,18 @@ namespace GARLEZO.Client.Views.UCs
 
         private void TransferItemBase_Static_FolderAuthErrored(object sender, TransferItemBase e)
         {
-            string ss = "";
+            string transferName = "";
             switch (e.Cate)
             {
-                case TransferType.Download: ss = "下载"; break;
-                case TransferType.Download_SourceChaiper: ss = "下载源包"; break;
+                case TransferType.Download: transferName = "下载"; break;
+                case TransferType.Download_SourceChaiper: transferName = "下载源包"; break;
                 default:
                     break;
             }
 
             // For categories other than the two download kinds, the prefix is empty and the
             // message starts with "失败".
-            MsgBoxEx.ShowMsg(this, ss + "失败\n原因: 可能路径文件夹存在windows权限问题\n请联系客服协助处理或自助处理", "提示", new List<MsgHandler>()
+            MsgBoxEx.ShowMsg(this, transferName + "失败\n原因: 可能路径文件夹存在windows权限问题\n请联系客服协助处理或自助处理", "提示", new List<MsgHandler>()
             {
                 new MsgHandler("联系客服",()=>{
                     new QQ().CallQQ();
@@ -406,14 +406,14 @@ namespace GARLEZO.Client.Views.UCs
             #region 设置宽带带宽
             if (user.Properties != null)
             {
-                string texj = null;
+                string taskArea = null;
                 if (client == 1 && user.Properties.ContainsKey("pic_task_area"))
                 {
-                    texj = user.Properties["pic_task_area"];
+                    taskArea = user.Properties["pic_task_area"];
                 }
                 else if (client == 0 && user.Properties.ContainsKey("vdo_task_area"))
                 {
-                    texj = user.Properties["vdo_task_area"];
+                    taskArea = user.Properties["vdo_task_area"];
                 }
 
                 if (user.Properties.ContainsKey("upload_block_hash"))
@@ -467,21 +467,21 @@ namespace GARLEZO.Client.Views.UCs
                     DownloadFrame.OneTransferMaxItemCount = idownloadblockcount;
                 }
 
-                // Holds the previous data center. When texj is null, the string comparison below
+                // Holds the previous data center. When taskArea is null, the string comparison below
                 // is always unequal, so TaskDataCenterChanged fires on every refresh for this
                 // client.
-                var ddvsw = CreateTaskService.DataCenter;
-                if (texj != null)
+                var oldDataCenter = CreateTaskService.DataCenter;
+                if (taskArea != null)
                 {
                     try
                     {
                         // A non-numeric area value is swallowed and DataCenter keeps its previous
                         // value.
-                        CreateTaskService.DataCenter = int.Parse(texj);
+                        CreateTaskService.DataCenter = int.Parse(taskArea);
                     }
                     catch (Exception) { }
                 }
-                if (texj != ddvsw.ToString())
+                if (taskArea != oldDataCenter.ToString())
                 {
                     TaskDataCenterChanged?.Invoke(this, EventArgs.Empty);
 
