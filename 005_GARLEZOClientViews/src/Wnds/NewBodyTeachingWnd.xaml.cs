@@ -33,8 +33,8 @@ namespace GARLEZO.Client.Views.Wnds
         }
         private void NewBodyTeachingWnd_Loaded(object sender, RoutedEventArgs e)
         {
-            var v = Application.Current.GetApp().GetClientType();
-            if (v == GARLEZO.Basic.Models.ClientType.Video)
+            var clientType = Application.Current.GetApp().GetClientType();
+            if (clientType == GARLEZO.Basic.Models.ClientType.Video)
             {
                 this.cef.Load("http://cloudfarm.example/");
             }
