@@ -58,17 +58,16 @@ namespace GARLEZO.Client.Styles
                     return;
                 }
                 int orderType = column.OrderType == -1 ? 1 : -1;
-                GridViewColumnHeader headerCur = sender as GridViewColumnHeader;
                 // The header is kept so that a later click on another column can reset this
                 // header's Tag.
-                column.ObjectHeader = headerCur;
+                column.ObjectHeader = columnHeader;
                 column.OrderType = orderType;
                 // Tag mirrors OrderType, so the header element itself carries the current
                 // direction.
-                headerCur.Tag = orderType;
+                columnHeader.Tag = orderType;
                 // Every column in the row must be a KxGridViewColumn, or the foreach cast throws
                 // InvalidCastException.
-                foreach (KxGridViewColumn col in (headerCur.Parent as GridViewHeaderRowPresenter).Columns)
+                foreach (KxGridViewColumn col in (columnHeader.Parent as GridViewHeaderRowPresenter).Columns)
                 {
                     // Unsortable (null) columns are left alone; the others go back to 0.
                     if (col != column && col.OrderType != null && col.OrderType != 0)
