@@ -33,7 +33,7 @@ namespace GARLEZO.Client.Styles
         {
             (sender as Window).AddCommands();
             // Sandbox windows get a 2px cyan border to tell them apart.
-            if (((IApp)Application.Current.GetApp()).IsSandBox)
+            if (Application.Current.GetApp().IsSandBox)
             {
                 (sender as Window).BorderBrush = System.Windows.Media.Brushes.Cyan;
                 (sender as Window).BorderThickness = new Thickness(2);
@@ -46,21 +46,21 @@ namespace GARLEZO.Client.Styles
             // Once a press has started inside an excluded control, the window stays still until
             // mouse up.
             if (MouseDownInS) return;
-                var f = (sender as Border).TemplatedParent as Window;
+                var wnd = (sender as Border).TemplatedParent as Window;
                 List<FrameworkElement> unmoveeles = null;
-                if (!SMap.ContainsKey(f))
+                if (!SMap.ContainsKey(wnd))
                 {
                     unmoveeles = new List<FrameworkElement>();
-                    FindChildren(f.Content as UIElement, ref unmoveeles);
-                    SMap[f] = unmoveeles;
-                    f.Closed += (s, ex) =>
+                    FindChildren(wnd.Content as UIElement, ref unmoveeles);
+                    SMap[wnd] = unmoveeles;
+                    wnd.Closed += (s, ex) =>
                     {
                         SMap.Remove(s as Window);
                     };
                 }
                 else
                 {
-                    unmoveeles = SMap[f];
+                    unmoveeles = SMap[wnd];
                 }
                 foreach (var item in unmoveeles)
                 {
@@ -70,7 +70,7 @@ namespace GARLEZO.Client.Styles
                     {
                         // The handler is added only once per press; MouseButtonUpEventHandler
                         // removes it and clears the flag.
-                        if (!MouseDownInS) { Mouse.AddPreviewMouseUpHandler(sender as DependencyObject, new MouseButtonEventHandler(MouseButtonUpEventHandler)); Console.WriteLine("AddHandler"); }
+                        if (!MouseDownInS) { Mouse.AddPreviewMouseUpHandler(sender as DependencyObject, MouseButtonUpEventHandler); Console.WriteLine("AddHandler"); }
                         MouseDownInS = true;
                         Console.WriteLine(item.Name + "   " + item.GetType());
                         return;
@@ -79,13 +79,13 @@ namespace GARLEZO.Client.Styles
                 // A double in Tag is the height of the drag strip from the top; without one, the
                 // whole window drags. Example: with Tag 30.0, a drag starts only when Y < 30.
                 double headerHeight = double.NaN;
-                if(f.Tag!=null && f.Tag is double)
+                if(wnd.Tag!=null && wnd.Tag is double)
                 {
-                    headerHeight = (double)f.Tag;
+                    headerHeight = (double)wnd.Tag;
                 }
-                if (double.IsNaN(headerHeight) || e.GetPosition(f).Y < headerHeight)
+                if (double.IsNaN(headerHeight) || e.GetPosition(wnd).Y < headerHeight)
                 {
-                    f.DragMove();
+                    wnd.DragMove();
                 }
             }
         }
@@ -93,7 +93,7 @@ namespace GARLEZO.Client.Styles
         private void MouseButtonUpEventHandler(object sender, MouseButtonEventArgs e)
         {
             // Removal works with a new delegate because delegates compare by target and method.
-            Mouse.RemovePreviewMouseUpHandler(sender as DependencyObject, new MouseButtonEventHandler(MouseButtonUpEventHandler));
+            Mouse.RemovePreviewMouseUpHandler(sender as DependencyObject, MouseButtonUpEventHandler);
             MouseDownInS = false;
             Console.WriteLine("RemoveHandler");
         }
@@ -118,24 +118,24 @@ namespace GARLEZO.Client.Styles
             {
                 if (element is TextBox)
                 {
-                    unmoveeles.Add((FrameworkElement)element as TextBox);
+                    unmoveeles.Add(element as TextBox);
                     return;
                 }
                 if (element is ListView)
                 {
-                    unmoveeles.Add((FrameworkElement)element as ListView);
+                    unmoveeles.Add(element as ListView);
                     return;
                 }
                 // ScrollViewer is itself a ContentControl, so this check must come before the
                 // ContentControl branch, or it would be descended into instead of recorded.
                 if (element is ScrollViewer)
                 {
-                    unmoveeles.Add((FrameworkElement)element as ScrollViewer);
+                    unmoveeles.Add(element as ScrollViewer);
                     return;
                 }
                 if (element is DataTableView)
                 {
-                    unmoveeles.Add((FrameworkElement)element as DataTableView);
+                    unmoveeles.Add(element as DataTableView);
                     return;
                 }
                 else if (element is ContentControl Content)
