@@ -26,7 +26,7 @@ using Xunit;
 namespace GARLEZO.Tests
 {
     /// <summary>
-    /// The jobs of GARLEZO.Client (005) beneath its screens.
+    /// The jobs of GARLEZO.Client beneath its screens.
     /// </summary>
     [Collection("StandIn")]
     public class ClientTests : IClassFixture<StandInService>

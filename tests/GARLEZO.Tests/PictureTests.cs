@@ -25,7 +25,7 @@ using Xunit;
 namespace GARLEZO.Tests
 {
     /// <summary>
-    /// The picture client's (003 with 007) jobs beneath its screens. TaskListUC, CloneTaskWnd and
+    /// The picture client's jobs beneath its screens. TaskListUC, CloneTaskWnd and
     /// VersionConfigsUC are WPF controls and DownloadMgr's path and download methods name
     /// Application or Window: these tests go through the parts beneath them, as they call them.
     /// </summary>

@@ -14,7 +14,7 @@ using Xunit;
 namespace GARLEZO.Tests
 {
     /// <summary>
-    /// The plugin setup program (001) against stand-in 3ds Max and Maya installs: registry keys in
+    /// The plugin setup program against stand-in 3ds Max and Maya installs: registry keys in
     /// a Mono registry of the tests' own (MONO_REGISTRY_PATH) and install folders under a temp
     /// folder. The program runs as shipped for kx (kx.PluginAutoSetup.exe: its name gives the
     /// plugin folder "quavera" and the edition), in an app domain whose base folder is the

@@ -12,7 +12,7 @@ using Xunit;
 namespace GARLEZO.Tests
 {
     /// <summary>
-    /// The render-config program (008) with the 3ds Max plugin played by MaxPluginPeer. App's
+    /// The render-config program with the 3ds Max plugin played by MaxPluginPeer. App's
     /// handlers and MainWindow touch WPF, so the tests run what lies beneath them: RenderPipe,
     /// SceneInfo (the scene shown, the choices submitted and kept) and RenderConfigModel.
     /// </summary>

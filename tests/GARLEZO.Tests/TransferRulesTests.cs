@@ -12,7 +12,7 @@ namespace GARLEZO.Tests
     public class TransferRulesTests
     {
         /// <summary>
-        /// The name template the video client saves frames with (011 DownloadMgr.MakeSavePath).
+        /// The name template the video client saves frames with (GARLEZO.Video.Lib.Services' DownloadMgr.MakeSavePath).
         /// </summary>
         const string VideoFrameTemplate = "<?IsGamma><RawFileName></IsGamma><?!IsGamma><TaskName>_<OutputName>_<ShowId><?Channel>[_<Channel>]</Channel>_<Index:D4></IsGamma><?SameFilenameCount>-<SameFilenameCount></SameFilenameCount><Ext>";
 

@@ -26,8 +26,8 @@ using Xunit;
 namespace GARLEZO.Tests
 {
     /// <summary>
-    /// The video client's jobs (010, 011) beneath its screens. Its transfers run on the transfer
-    /// base of 002, which saves their progress through WPF's Application: under Mono a transfer
+    /// The video client's jobs beneath its screens. Its transfers run on the transfer
+    /// base of GARLEZO.Renders, which saves their progress through WPF's Application: under Mono a transfer
     /// runs up to its first save, so the tests drive what lies beneath it.
     /// </summary>
     [Collection("StandIn")]
