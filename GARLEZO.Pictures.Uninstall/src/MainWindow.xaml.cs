@@ -134,8 +134,15 @@ namespace GARLEZO.Pictures.Uninstall
             // 查询更新版本
             // 查询客户端更新版本
             HttpClient client = new HttpClient();
-            string version = await (await client.GetAsync("http://" + ServiceHost + "/api/v1/version/client/get?type=1&count=1&apptype=1")).Content.ReadAsStringAsync();
-            ApiResultCode versionResult = JsonConvert.DeserializeObject<ApiResultCode>(version);
+            ApiResultCode versionResult = null;
+            try
+            {
+                string version = await (await client.GetAsync("http://" + ServiceHost + "/api/v1/version/client/get?type=1&count=1&apptype=1")).Content.ReadAsStringAsync();
+                versionResult = JsonConvert.DeserializeObject<ApiResultCode>(version);
+            }
+            catch (Exception)
+            {
+            }
             string exefile = Path.Combine(Path.GetDirectoryName(App.UninstallExefilename), "GARLEZO.Pictures.exe");
             Version current = new Version(1, 0);
             if (File.Exists(exefile))
@@ -144,7 +151,7 @@ namespace GARLEZO.Pictures.Uninstall
                 clientVersion = current.ToString();
             }
 
-            if (versionResult.Data != null && versionResult.Data.Count > 0 && current < versionResult.Data[0].Version)
+            if (versionResult?.Data != null && versionResult.Data.Count > 0 && current < versionResult.Data[0].Version)
             {
                 string path = versionResult.Data[0].File;
                 if (path.StartsWith("/"))
@@ -193,7 +200,8 @@ namespace GARLEZO.Pictures.Uninstall
                     this.spHome3.Visibility = Visibility.Visible;
 
                     // 清理覆盖安装的文件
-                    foreach (var file in Directory.GetFiles(Path.GetDirectoryName(App.UninstallExefilename), "unins*"))
+                    string installDir = Path.GetDirectoryName(App.UninstallExefilename);
+                    foreach (var file in Directory.Exists(installDir) ? Directory.GetFiles(installDir, "unins*") : new string[0])
                     {
                         var filename = Path.GetFileNameWithoutExtension(file);
                         if (filename.Length == 8)
@@ -319,18 +327,27 @@ namespace GARLEZO.Pictures.Uninstall
                 if (!await Task.Run<bool>(async () =>
                     {
                         HttpClient http = new HttpClient();
-                        var response = await http.GetAsync(this.downloadUrl);
-                        if (response.StatusCode == HttpStatusCode.OK)
+                        try
                         {
-                            var stream = await response.Content.ReadAsStreamAsync();
-                            using (var filestream = File.OpenWrite(filename))
+                            var response = await http.GetAsync(this.downloadUrl);
+                            if (response.StatusCode == HttpStatusCode.OK)
                             {
-                                await stream.CopyToAsync(filestream);
+                                var stream = await response.Content.ReadAsStreamAsync();
+                                using (var filestream = File.OpenWrite(filename))
+                                {
+                                    await stream.CopyToAsync(filestream);
+                                }
+                                return true;
                             }
-                            return true;
+                            else
+                            {
+                                return false;
+                            }
                         }
-                        else
+                        catch (Exception)
                         {
+                            // A broken download leaves no part of the installer for a later click to start.
+                            File.Delete(filename);
                             return false;
                         }
                     }))
@@ -429,7 +446,13 @@ namespace GARLEZO.Pictures.Uninstall
             };
 
             HttpClient client = new HttpClient() { DefaultRequestHeaders = { { "User-Agent", "uninstall" } } };
-            await client.PostAsync("http://" + ServiceHost + "/api/v1/aaa/uninstall/info", new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json"));
+            try
+            {
+                await client.PostAsync("http://" + ServiceHost + "/api/v1/aaa/uninstall/info", new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json"));
+            }
+            catch (Exception)
+            {
+            }
         }
     }
 }
