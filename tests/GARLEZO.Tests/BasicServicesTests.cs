@@ -10,9 +10,11 @@ using SolreRa.Shared.Models;
 using SolreRa.Shared.Recorder;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace GARLEZO.Tests
@@ -84,6 +86,19 @@ namespace GARLEZO.Tests
             Assert.True(ConditionService.CalcCondition(map, Leaf("level", OperationCate.InArray, "arrn:[1,3,5]"), ref errors), "case 4");
             Assert.True(ConditionService.CalcCondition(map, Leaf("tags", OperationCate.Has, "txt:b", PropertyType.Array), ref errors), "case 5");
             Assert.False(ConditionService.CalcCondition(map, Leaf("missing", OperationCate.Equal, "num:1"), ref errors), "case 6");
+
+            // Numbers written with a dot read the same where the culture's decimal separator is a comma.
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var price = new Dictionary<string, object> { ["user"] = JObject.Parse(@"{""price"":""2.5""}") };
+                Assert.True(ConditionService.CalcCondition(price, Leaf("price", OperationCate.GreaterThan, "num:2.25", PropertyType.TextNumber), ref errors), "case 7");
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

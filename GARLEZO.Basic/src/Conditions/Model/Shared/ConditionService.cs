@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Conditions.Model.Shared;
 
 namespace Conditions.Model.Shared
@@ -163,7 +164,7 @@ namespace Conditions.Model.Shared
                 return numthan(leftDouble.Value, dright);
             }
 
-            if (leftDouble != null && valueright is string strright && double.TryParse(strright, out var strd))
+            if (leftDouble != null && valueright is string strright && double.TryParse(strright, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var strd))
             {
                 return numthan(leftDouble.Value, strd);
             }
@@ -438,7 +439,7 @@ namespace Conditions.Model.Shared
 
                     if (sv.StartsWith("num:"))
                     {
-                        return double.Parse(sv.Substring(4));
+                        return double.Parse(sv.Substring(4), CultureInfo.InvariantCulture);
                     }
 
                     if (sv.StartsWith("bool:"))

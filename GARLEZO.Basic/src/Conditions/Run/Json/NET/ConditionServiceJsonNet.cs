@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Conditions.Run.Json.NET
@@ -142,10 +143,8 @@ namespace Conditions.Run.Json.NET
                                     {
                                         if (tokenlast.Type == JTokenType.String)
                                         {
-                                            // Parses with the current culture, so a decimal
-                                            // separator in the text depends on the machine's
-                                            // settings.
-                                            if (double.TryParse(val.Value<string>(), out var tx))
+                                            // A dot is the decimal separator on every machine.
+                                            if (double.TryParse(val.Value<string>(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var tx))
                                             {
                                                 return tx;
                                             }
