@@ -24,9 +24,10 @@ namespace GARLEZO.Client.Views.Wnds
             this.ps.ResetFirstPage();
         }
 
-        private void Ps_PageSelectionChanged(object sender, EventArgs e)
+        private async void Ps_PageSelectionChanged(object sender, EventArgs e)
         {
-            var item = new GetRedeemCodeHisItem();
+            await ps.WaitPageSize();
+            var item = new GetRedeemCodeHisItem { Page = (ps.PageIndex + 1).ToString(), Count = ps.PageSize.ToString() };
             item.Complated += GetRedeemCodeHisItem_Complated;
             item.Start();
         }
