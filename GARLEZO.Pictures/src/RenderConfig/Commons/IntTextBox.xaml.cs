@@ -233,7 +233,8 @@ namespace GARLEZO.RenderConfig.Commons
 			//focusd: true 失去焦点
 			//focusd: false 按键
 			//focusd: null text更改
-			if (!focusd.HasValue && txtValue.Text.EndsWith("."))
+			// While typing, "1." and "1.0" stay as typed so that "1.05" can still be entered.
+			if (!focusd.HasValue && (txtValue.Text.EndsWith(".") || txtValue.Text.Contains(".") && txtValue.Text.EndsWith("0")))
 				return;
 			// An empty box is ignored only for a button press. On lost focus or live editing it
 			// falls through to the reset below.
