@@ -42,8 +42,8 @@ namespace GARLEZO.Client.Views.Wnds
 
         private void PreviewWnd_Loaded(object sender, RoutedEventArgs e)
         {
-            this.OpenImageFile(RedayImage, 1);
             title = this.Title;
+            this.OpenImageFile(RedayImage, 1);
         }
 
         private void PreviewWnd_Closing(object sender, System.ComponentModel.CancelEventArgs e)
